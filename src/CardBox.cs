@@ -1,0 +1,52 @@
+using UnityEngine;
+
+/// <summary>
+/// Deck box view that can swap to sepia materials and back.
+/// </summary>
+public class CardBox : MonoBehaviour {
+
+	public Renderer BoxRenderer;
+	public Material SepiaBoxMaterial;
+	
+	public Renderer RibbonRenderer;
+	public Material SepiaRibbonMaterial;
+	
+	public Animation Animation;
+	
+	public WestModel.DeckName DeckName { get; protected set; }
+	
+	public void SetType(WestModel.DeckName name, bool sepia) {
+		DeckName = name;
+		
+		// The renderer materials in use are stored first so that a later non-sepia call can
+		// restore them.
+		if (sepia) {
+			originalBox = BoxRenderer.material;
+			BoxRenderer.material = SepiaBoxMaterial;
+			originalRibbon = RibbonRenderer.material;
+			RibbonRenderer.material = SepiaRibbonMaterial;			
+		} else {
+			// Nothing is stored until sepia has been applied once, so the current materials are
+			// left alone.
+			if (originalBox != null) {
+				BoxRenderer.material = originalBox;
+			}
+			
+			if (originalRibbon != null) {
+				RibbonRenderer.material = originalRibbon;
+			}
+		}
+	}
+	
+	private Material originalBox;
+	private Material originalRibbon;
+	
+	public void StopAnimation() {
+		Animation.Stop();
+	}
+	
+	public void SetAnimation(AnimationClip clip) {
+		// The clip must already be in the Animation component, since it is played by name.
+		Animation.Play(clip.name);
+	}
+}

@@ -1,0 +1,69 @@
+using UnityEngine;
+using WestDataModel;
+using WestModel;
+
+/// <summary>
+/// Counts down whole seconds until deployment, shows "GO!" when time runs out, then fades the
+/// number label out over FadeDelayInMillis milliseconds.
+/// </summary>
+public class DeployCountdownTimer : MonoBehaviour
+{
+    public UILabel Header;
+    public UILabel Seconds;
+
+    public bool Enabled { get; protected set; }
+    public Color Color;
+
+    private WestModel.TownModel townModel;
+    public int FadeDelayInMillis = 1000;
+    private bool timeout = false;
+
+    public void StartTimer(WestModel.TownModel townModel)
+    {
+        this.Seconds.color = this.Color;
+        this.townModel = townModel;
+        this.Enabled = true;
+        this.gameObject.SetActive(true);
+        // Rounds down here, but Update rounds up; at 2500 ms this shows "2" for the first frame
+        // and then "3".
+        this.Seconds.text = "" + (int)(townModel.DeploymentDelayInMillis / 1000);
+    }
+
+    public void StopTimer()
+    {
+        Enabled = false;
+    }
+
+    private void Update()
+    {
+        if (this.Enabled && GameManager.instance != null && GameManager.instance.modelManager.RaidLogic != null && this.townModel != null) {
+            long timeLeftInMillis = this.townModel.DeploymentDelayInMillis - (GameManager.instance.modelManager.Time - this.townModel.DeploymentStartedTime);
+            if (!this.timeout) {
+                if (timeLeftInMillis > 0) {
+                    long milliSecs = timeLeftInMillis % 1000;
+                    // Partial seconds round up, so 2001 ms shows "3" and exactly 2000 ms shows
+                    // "2".
+                    this.Seconds.text = "" + (int)((timeLeftInMillis / 1000) + ((milliSecs > 0) ? 1 : 0));
+                    // Clamp01 turns any remainder of 1 ms or more into 1, so alpha only falls
+                    // below 1 when the remainder is under 1 ms.
+                    this.Seconds.alpha = Mathf.Clamp01((milliSecs == 0 ? 1 : milliSecs));
+                } else {
+                    this.Header.gameObject.SetActive(false);
+                    this.Seconds.text = "GO!";
+                    this.timeout = true;
+                }
+            } else {
+                // timeLeftInMillis is now negative, and the division is between integers, so alpha
+                // is 1 until the fade time has fully passed and then drops straight to 0.
+                this.Seconds.alpha = Mathf.Clamp01((this.FadeDelayInMillis - Mathf.Abs(timeLeftInMillis)) / this.FadeDelayInMillis);
+                // After the fade time is up, the timer turns itself off and hides the label.
+                // Nothing in this class resets timeout, so later StartTimer calls keep running in
+                // this fade branch.
+                if (this.FadeDelayInMillis - Mathf.Abs(timeLeftInMillis) < 0) {
+                    this.Enabled = false;
+                    this.Seconds.gameObject.SetActive(false);
+                }
+            }
+        }
+    }
+}

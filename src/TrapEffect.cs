@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class TrapEffect : MonoBehaviour
+{
+	public abstract void Trigger();
+}

@@ -1,0 +1,1222 @@
+using System;
+using System.Collections.Generic;
+using BaseModel;
+using AppUtils;
+
+namespace WestModel
+{
+    public class PosseModel : GroupModelBase
+    {
+        public PosseModel (string id) : base(id) { }
+
+        public PosseModel () : base() { }
+
+        public string PosseName {
+
+            get { return Name; }
+
+            set { Name = value; }
+
+        }
+
+        public int PossePoints {
+
+            get { return Score; }
+
+            set { Score = value; }
+
+        }
+
+        public int MaxMembers { get; set; }
+
+        public int MinLevelRequired { get; set; }
+        public PosseJoinType JoinType { get; set; }
+
+        public List<PosseMemberInfo> PosseMembers { get; set; }
+
+        public List<ChatMessage> ChatMessages { get; set; }
+
+        public List<InboxMessage> InboxMessages { get; set; }
+
+        public Dictionary<String, int> PosseEventPoints { get; set; }
+        public String LatestPosseEventName { get; set; }
+
+        public int NumMembers { 
+
+            get { return GetMemberAmount(false); } 
+
+            set {  } 
+
+        }
+
+        public long TimeStamp {
+
+            get {
+
+                DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToUniversalTime();
+                return (long)((Created.ToUniversalTime() - epoch).TotalSeconds) * 1000 + LifeTime;
+            }
+        }
+        
+        public long GetJoinTimeStamp (long time) {
+            
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).ToUniversalTime();
+            return (long)((Created.ToUniversalTime() - epoch).TotalSeconds) * 1000 + time;
+        }
+
+        public void AddChatMessage (ChatMessage msg) {
+                     
+            if (ChatMessages.Count >= 50) {
+
+                ChatMessages.RemoveAt(0);
+
+            }
+
+            ChatMessages.Add(msg);
+        }
+        
+        public int GetUnreadChatAmount (string id, long lastRead) {
+            
+            int amount = 0;
+            
+            PosseMemberInfo member = GetMember(id);
+            
+            if (member == null || member.State != PosseMemberState.Normal) {
+                
+                return 0;
+            }
+            
+            for (int i = 0; i < ChatMessages.Count; i++ ) {
+                
+                if (ChatMessages[i].SendTime > lastRead && ChatMessages[i].SenderId != id && ChatMessages[i].IsNotification == false) {
+                    
+                    amount++;
+                }
+            }
+            
+            return amount;
+        }
+        
+        
+        public int GetUnreadInboxAmount (string id, long lastRead) {
+            
+            int amount = 0;
+            
+            PosseMemberInfo member = GetMember(id);
+            
+            if (member == null || (member.State != PosseMemberState.Normal && member.State != PosseMemberState.PendingInvite)) {
+                
+                return 0;
+            }
+            
+            for (int i = 0; i < InboxMessages.Count; i++ ) {
+                
+                InboxMessage msg = InboxMessages[i];
+                
+                if (msg.type == InboxMessageType.Request && member.Role != PosseMemberRole.Leader && member.Role != PosseMemberRole.CoLeader && member.Role != PosseMemberRole.Deputy) {
+                    
+                    continue;
+                }
+                
+                if (msg.type == InboxMessageType.Invite && msg.TargetId != id) {
+                    
+                    continue;
+                }
+                
+                if (member.State != PosseMemberState.Normal && member.State != PosseMemberState.PendingInvite) {
+                    
+                    continue;
+                }
+                
+                if (member.State == PosseMemberState.PendingInvite && msg.TargetId != id) {
+                    
+                    continue;
+                }
+                
+                if (InboxMessages[i].SendTime > lastRead && InboxMessages[i].SenderId != id) {
+                    
+                    amount++;
+                }
+            }
+            
+            return amount;
+        }
+        
+        public bool CanModify (string hid) {
+            
+            return IsPosseLeader(hid);
+        }
+        
+        public long GetLastInboxTime () {
+            
+            long timestamp = 0;
+            
+            for (int i = 0; i < (InboxMessages == null ? 0 : InboxMessages.Count); i++) {
+                                
+                if (InboxMessages[i].SendTime > timestamp) {
+                    
+                    timestamp = InboxMessages[i].SendTime;                  
+                    
+                }
+            }
+            
+            return timestamp;
+        }
+        
+        public long GetLastChatTime () {
+            
+            long timestamp = 0;
+            
+            for (int i = 0; i < (ChatMessages == null ? 0 : ChatMessages.Count); i++) {
+                                
+                if (ChatMessages[i].SendTime > timestamp) {
+                    
+                    timestamp = ChatMessages[i].SendTime;                   
+                    
+                }
+            }
+
+            return timestamp;
+        }
+        
+        public int SetRead (String senderId, long ModificationTime) {
+            
+            PosseMemberInfo member = GetMember(senderId);
+            
+            if (member == null) {
+                
+                NotifyChange("ErrorSetRead", senderId);
+                return -1;
+                
+            }
+            
+            member.LastReadChat = ModificationTime;
+            member.LastReadInbbox = ModificationTime;
+            NotifyChange("MarkedAsRead", senderId);
+            return 0;
+        }
+        
+        public int ModifyPosse (
+            DrillModelManager manager,
+            String senderId, 
+            String description, 
+            PosseJoinType joinType, 
+            int maxMembers, 
+            String posseName, 
+            int levelRequired, 
+            String notificationMessage, 
+            long ModificationTime) {
+            
+            var Posse = this;
+            PosseMemberInfo leader = Posse.GetMember(senderId);
+            
+            if (leader == null) {
+                
+                Posse.NotifyChange("ErrorModify", senderId);
+                return -1;
+                
+            } 
+            
+            if (leader.Role != PosseMemberRole.Leader && leader.Role != PosseMemberRole.CoLeader) {
+                
+                Posse.NotifyChange("ErrorModify", senderId);
+                return -1;
+            }
+            
+            if (joinType == PosseJoinType.None) {
+                
+                NotifyChange("ErrorModify", senderId);
+                return -1;
+            }
+            
+            if (description.Length < 3 || description.Length > 350) {
+                
+                NotifyChange("ErrorModify", senderId);                
+                return -1;
+            }
+            
+            if (levelRequired < 10 || levelRequired > manager.GameEconomyData.PlayerLevelData.Count) {
+                
+                Posse.NotifyChange("ErrorModify", senderId);
+                return -1;
+            }
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            
+            PosseMemberInfo member = GetMember(senderId);
+            
+            notification.Role = member.Role;
+            notification.SenderId = member.MemberId;
+            notification.SenderName = member.Name;
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+
+            Posse.NotifyChange("ChatMessage", member.MemberId);
+            
+            Posse.Description = description;
+            Posse.JoinType = joinType;
+            Posse.MaxMembers = maxMembers;
+            Posse.MinLevelRequired = levelRequired;
+            
+            Posse.NotifyChange("PosseModification", senderId);
+            return 0;
+        }
+        
+        public int AcceptRequestToJoin (
+            String senderId, 
+            String joinerId, 
+            String notificationMessage, 
+            long ModificationTime) {
+            
+            var Posse = this;
+            PosseMemberInfo leader = Posse.GetMember(senderId);
+            
+            if (leader == null) {
+                
+                Posse.NotifyChange("ErrorJoin", senderId);
+                return -1;
+            } 
+            
+            if (leader.Role != PosseMemberRole.Leader 
+                && leader.Role != PosseMemberRole.CoLeader 
+                && leader.Role != PosseMemberRole.Deputy) {
+                
+                Posse.NotifyChange("ErrorJoin", senderId);
+                return -1;
+            }
+            
+            if (Posse.HasSpace() == false) {
+                
+                Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                return -1;
+            }
+            
+            PosseMemberInfo newMember = Posse.GetMember(joinerId);
+            
+            if (newMember == null) {
+                
+                Posse.NotifyChange("ErrorJoin", senderId);
+                return -1;
+            }
+            
+            if (newMember.State != PosseMemberState.Normal) {
+                newMember.PreviousState = newMember.State;
+            }
+            
+            newMember.State = PosseMemberState.Normal;
+            
+            newMember.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+            
+            Posse.NotifyChange("PosseJoinAccepted", senderId);
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            notification.Role = newMember.Role;
+            notification.SenderId = newMember.MemberId;
+            notification.SenderName = newMember.Name;
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+            
+            Posse.NotifyChange("ChatMessage", newMember.MemberId);
+            
+            RemoveInboxNotification(joinerId, InboxMessageType.Request);
+            
+            Posse.NotifyChange("InboxMessage", senderId);
+            return 0;
+        }
+        
+        public int BanPosseMember (String senderId, String bannedId, String notificationMessage, long ModificationTime) {
+            
+            var Posse = this;
+            PosseMemberInfo sender = Posse.GetMember(senderId);
+            
+            if (sender == null) {
+                
+                Posse.NotifyChange("ErrorBan", senderId);
+                return -1;
+                
+            }
+            
+            PosseMemberInfo banned = Posse.GetMember(bannedId);
+            
+            if (banned == null) {
+                
+                Posse.NotifyChange("ErrorBan", senderId);
+                return -1;
+            } 
+            
+            if (!Posse.HasPermission(sender.Role, banned.Role) || sender == banned) {         
+             
+                Posse.NotifyChange("ErrorBan", senderId);
+                return -1;
+            }
+            
+            if (banned.State != PosseMemberState.Banned) {
+                banned.PreviousState = banned.State;
+            }
+            
+            banned.State = PosseMemberState.Banned;
+            
+            Posse.NotifyChange("PosseBanned", senderId);
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            
+            var sendingMember = Posse.GetMember(senderId);
+            
+            notification.Role = banned.Role;
+            notification.SenderId = banned.MemberId;
+            notification.SenderName = banned.Name;
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+            
+            Posse.NotifyChange("ChatMessage", sendingMember.MemberId);
+            return 0;
+        }
+        
+        
+        
+        public void RemoveInboxNotification (string targetId, InboxMessageType type) {
+            
+            int notificationDelete = -1;
+            
+            for (int i = 0; i < InboxMessages.Count; i++) {
+                
+                InboxMessage notification = InboxMessages[i];
+                
+                if (notification.type == InboxMessageType.Request && notification.SenderId == targetId ||
+                    (notification.type == InboxMessageType.Invite && notification.TargetId == targetId)) {
+                    
+                    notificationDelete = i;
+                    break;
+                    
+                }
+            }
+            
+            if (notificationDelete != -1) {
+                
+                InboxMessages.RemoveAt(notificationDelete);
+            }
+        }
+        
+        public int AcceptInviteToJoin (String senderId, String notificationMessage, long ModificationTime) {
+            
+            var Posse = this;
+            
+            PosseMemberInfo member = Posse.GetMember(senderId);
+            
+            if (member == null) {
+                
+                Posse.NotifyChange("ErrorJoinAccept", senderId);
+                return -1;
+                
+            }
+            
+            if (Posse.HasSpace() == false) {
+                
+                Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                return -1;
+            }
+            
+            if (member.State != PosseMemberState.Normal) {
+                member.PreviousState = member.State;
+            }
+            
+            member.State = PosseMemberState.Normal;
+            
+            member.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+            
+            Posse.NotifyChange("PosseInviteAccepted", senderId);
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            notification.Role = member.Role;
+            notification.SenderId = member.MemberId;
+            notification.SenderName = member.Name;
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+            
+            Posse.NotifyChange("ChatMessage", member.MemberId);
+            
+            RemoveInboxNotification(senderId, InboxMessageType.Invite);
+
+            Posse.NotifyChange("InboxMessage", senderId);
+            return 0;
+        }
+        
+        public int ModifyPosseMember (String senderId, PosseMemberRole role, String memberId, String notificationMessage, long ModificationTime) {
+            
+            var Posse = this;
+            
+            PosseMemberInfo sender = Posse.GetMember(senderId);
+            
+            if (sender == null) {
+                
+                Posse.NotifyChange("ErrorModifyMember", senderId);
+                return -1;
+            }
+            
+            PosseMemberInfo member = Posse.GetMember(memberId);
+            
+            if (member == null) {
+                
+                Posse.NotifyChange("ErrorModifyMember", senderId);
+                return -1;
+            }
+            
+            if (!Posse.HasPermission(sender.Role, member.Role)) {
+                
+                Posse.NotifyChange("ErrorModifyMember", senderId);
+                return -1;
+            }
+            
+            if (!Posse.HasPermission(sender.Role, role)) {
+                
+                Posse.NotifyChange("ErrorModifyMember", senderId);
+                return -1;
+            }
+            
+            if (role == PosseMemberRole.Leader && member != sender) {
+                
+                sender.Role = PosseMemberRole.CoLeader;
+            }
+            
+            if (member.Role == role) {
+                
+                Posse.NotifyChange("PosseMemberModification", senderId);
+                return 0;
+            }
+            
+            member.Role = role;
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            notification.Role = sender.Role;
+            notification.SenderId = sender.MemberId;
+            notification.SenderName = sender.Name;
+            notification.MessageValue = member.Name;
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+            
+            Posse.NotifyChange("ChatMessage", senderId);
+            
+            Posse.NotifyChange("PosseMemberModification", senderId);
+            return 0;
+        }
+        
+        public int ModifyPosseMemberLevel (String senderId, int level, String notificationMessage, long ModificationTime) {
+            
+            var Posse = this;
+            
+            PosseMemberInfo member = Posse.GetMember(senderId);
+            
+            if (member == null) {
+                
+                Posse.NotifyChange("ErrorModifyMember", senderId);
+                return -1;
+            }
+            
+            member.Level = level;
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            notification.Role = member.Role;
+            notification.SenderId = member.MemberId;
+            notification.SenderName = member.Name;
+            notification.MessageValue = member.Level.ToString();
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+            
+            Posse.NotifyChange("ChatMessage", senderId);
+            
+            Posse.NotifyChange("PosseMemberLevel", senderId);
+            return 0;
+        }
+
+        public int StartPosseEvent (string eventName) {
+
+            if (LatestPosseEventName != eventName) {
+
+                if (PosseEventPoints.ContainsKey (eventName)) {
+
+                    return -1;
+                }
+
+                LatestPosseEventName = eventName;
+                PosseEventPoints.Add (LatestPosseEventName, 0);
+
+                for (int i = 0; i < PosseMembers.Count; i++) {
+
+                    PosseMembers [i].LatestPosseEventPoints = 0;
+                }
+            }
+
+            NotifyChange ("PosseEventStarted", null);
+
+            return 0;
+        }
+
+        public int AddPoints (int points, string hashId, long ModificationTime, string notificationMessage) {
+
+            PosseMemberInfo member = GetMember (hashId);
+
+            if (member == null) {
+
+                return -1;
+            }
+
+            if (string.IsNullOrEmpty(LatestPosseEventName)) {
+
+                return -2;
+            }
+
+            member.LatestPosseEventPoints += points;
+            PosseEventPoints[LatestPosseEventName] += points;
+
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.MessageValue = points.ToString();
+            notification.PosseId = Id;
+            notification.Role = member.Role;
+            notification.SenderId = member.MemberId;
+            notification.SenderName = member.Name;
+            notification.SendTime = ModificationTime;
+            
+            AddChatMessage(notification);
+            
+            PossePoints += points;
+
+            NotifyChange("PossePoints", hashId);
+            
+            return 0;
+        }
+        
+        public int AddChat (String senderId, ChatMessage message) {
+            
+            var Posse = this;
+            PosseMemberInfo sender = Posse.GetMember(senderId);
+            
+            if (sender == null || sender.State != PosseMemberState.Normal) {
+                
+                Posse.NotifyChange("ErrorChat", senderId);
+                return -1;
+                
+            }
+            
+            Posse.AddChatMessage(message);
+            Posse.NotifyChange("ChatMessage", senderId);
+            return 0;
+        }
+        
+
+        public int AddInboxChat (String senderId, InboxMessage message) {
+
+            var Posse = this;
+            PosseMemberInfo sender = Posse.GetMember (senderId);
+
+            if (sender == null || sender.State != PosseMemberState.Normal) {
+
+                Posse.NotifyChange ("ErrorInbox", senderId);
+                return -1;
+
+            }
+
+            if (sender.Role != PosseMemberRole.Leader && sender.Role != PosseMemberRole.CoLeader) {
+
+                Posse.NotifyChange ("ErrorInbox", senderId);
+                return -1;
+
+            }
+
+            Posse.InboxMessages.Add(message);
+            Posse.NotifyChange("InboxMessage", senderId);
+            
+            return 0;
+        }
+        
+        public int LeavePosse (String senderId, String leaverId, String notificationMessage, long ModificationTime ) {
+            
+            PosseModel Posse = this;
+            PosseMemberInfo sender = Posse.GetMember(senderId);
+            
+            if (sender == null) {
+                
+                Posse.NotifyChange("ErrorLeave", senderId);
+                return -1;
+            }
+            
+            PosseMemberInfo leaver = Posse.GetMember(leaverId);
+            
+            if (leaver == null) {
+                
+                Posse.NotifyChange("ErrorLeave", senderId);
+                return -1;
+            }
+            
+            if (sender.MemberId == leaver.MemberId) {
+                
+                if (sender.Role == PosseMemberRole.Leader && Posse.GetActiveMembers() != 1) {
+                    
+                    Posse.NotifyChange("ErrorLeave", senderId);
+                    return -1;
+                }
+            }
+            else if (leaver.Role != PosseMemberRole.None && !Posse.HasPermission(sender.Role, leaver.Role)) {
+                
+                Posse.NotifyChange("ErrorLeave", senderId);
+                return -1;
+            }
+            
+            if (leaver.State == PosseMemberState.PendingInvite) {
+                
+                Posse.RemoveInboxNotification(leaver.MemberId, InboxMessageType.Invite);
+                NotifyChange("InboxMessage", senderId);
+                
+                if (leaver.MemberId == senderId) {
+                    
+                    ChatMessage notification = new ChatMessage();
+                    notification.IsNotification = true;
+                    notification.Message = "LOC_POSSE_INVITE_REJECTED";
+                    notification.PosseId = Posse.Id;
+                    notification.Role = leaver.Role;
+                    notification.SenderId = leaver.MemberId;
+                    notification.SenderName = leaver.Name;
+                    notification.SendTime = ModificationTime;
+                    
+                    Posse.AddChatMessage(notification);
+                    
+                    Posse.NotifyChange("ChatMessage", leaver.MemberId);
+                }
+                
+            } 
+            else if (leaver.State == PosseMemberState.PendingRequest) {
+                
+                RemoveInboxNotification(leaver.MemberId, InboxMessageType.Request);
+                NotifyChange("InboxMessage", senderId);
+                
+            } 
+            else {
+                
+                ChatMessage notification = new ChatMessage();
+                notification.IsNotification = true;
+                notification.Message = notificationMessage;
+                notification.PosseId = Posse.Id;
+                
+                notification.Role = leaver.Role;
+                notification.SenderId = leaver.MemberId;
+                notification.SenderName = leaver.Name;
+                notification.SendTime = ModificationTime;
+                
+                Posse.AddChatMessage(notification);
+                
+                Posse.NotifyChange("ChatMessage", leaver.MemberId);
+            }
+            
+            int memberDelete = -1;
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].MemberId == leaver.MemberId) {
+                    
+                    memberDelete = i;
+                    break;
+                }
+            }
+            
+            if (memberDelete != -1) {
+                
+                Posse.PosseMembers.RemoveAt(memberDelete);
+            }
+            
+            Posse.NotifyChange("PosseMemberLeft", senderId);
+            return 0;
+        }
+        
+        public int JoinPosse (String senderId, String joinerId, String joinerName, int joinerLevel, String notificationMessage, long ModificationTime) {
+            
+            PosseModel Posse = this;
+            PosseMemberInfo existingMember = Posse.GetMember(joinerId);
+            
+            PosseMemberInfo sender = Posse.GetMember(senderId);
+            
+            PosseMemberState state = PosseMemberState.None;
+            
+            if (existingMember != null) {
+                
+                if (existingMember.State == PosseMemberState.Banned) {
+                    
+                    Posse.NotifyChange("ErrorJoinBanned", senderId);
+                    return -1;
+                }
+                
+                Posse.NotifyChange("ErrorJoin", senderId);
+                return -1;
+            }
+            
+            if (Posse.JoinType == PosseJoinType.Open) {
+                
+                if (senderId != joinerId) {
+                    
+                    if (sender == null || sender.Role == PosseMemberRole.Member) {
+                        
+                        Posse.NotifyChange("ErrorJoin", senderId);
+                        return -1;
+                    }
+                    
+                    state = PosseMemberState.PendingInvite;
+                }
+                
+                else {
+                    
+                    state = PosseMemberState.Normal;
+                }
+            }
+            
+            else if (Posse.JoinType == PosseJoinType.Invite) {
+                
+                if (sender == null || sender.Role == PosseMemberRole.Member) {
+                    
+                    Posse.NotifyChange("ErrorJoin", senderId);
+                    return -1;
+                }
+                
+                state = PosseMemberState.PendingInvite;
+            }
+            
+            else if (Posse.JoinType == PosseJoinType.Request) {
+                
+                if (senderId != joinerId) {
+                    
+                    Posse.NotifyChange("ErrorJoin", senderId);
+                    return -1;
+                }
+                
+                state = PosseMemberState.PendingRequest;
+            }
+            
+            if (joinerLevel < Posse.MinLevelRequired) {
+                
+                if (joinerId == senderId) {
+
+                    Posse.NotifyChange("ErrorJoinLevel", senderId);
+                    
+                }
+                
+                else {
+                    
+                    Posse.NotifyChange("ErrorJoinLevelInvite", new KeyValuePair<string, string>(senderId, joinerId));
+                }
+                return -1;
+            }
+            
+            if (Posse.HasSpace() == false) {
+                
+                Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                return -1;
+            }
+            
+            PosseMemberInfo newMember = new PosseMemberInfo();
+            newMember.LastReadChat = ModificationTime;
+            newMember.LastReadInbbox = 0;
+            newMember.Level = joinerLevel;
+            newMember.MemberId = joinerId;
+            newMember.Name = joinerName;
+            newMember.Role = PosseMemberRole.Member;
+            newMember.State = state;
+            
+            if (newMember.State == PosseMemberState.Normal) {
+                
+                newMember.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+            }
+            
+            Posse.PosseMembers.Add(newMember);
+            
+            if (newMember.State == PosseMemberState.Normal) {
+                
+                ChatMessage notification = new ChatMessage();
+                notification.IsNotification = true;
+                notification.Message = notificationMessage;
+                notification.PosseId = Posse.Id;
+                
+                notification.Role = newMember.Role;
+                notification.SenderId = newMember.MemberId;
+                notification.SenderName = newMember.Name;
+                notification.SendTime = ModificationTime;
+                
+                Posse.AddChatMessage(notification);
+                
+                Posse.NotifyChange("ChatMessage", newMember.MemberId);
+                
+                Posse.NotifyChange("PosseMemberJoined", senderId);
+            }
+            
+            if (newMember.State == PosseMemberState.PendingRequest) {
+                
+                InboxMessage request = new InboxMessage();
+                request.Message = "LOC_POSSE_JOIN_REQUESTED_NOTIFICATION";
+                request.PosseId = Posse.Id;
+                request.Role = PosseMemberRole.None;
+                request.SenderId = newMember.MemberId;
+                request.SenderLevel = newMember.Level;
+                request.SenderName = newMember.Name;
+                request.SendTime = ModificationTime;
+                request.type = InboxMessageType.Request;
+                
+                Posse.InboxMessages.Add(request);
+                Posse.NotifyChange("InboxMessage", newMember.MemberId);
+                Posse.NotifyChange("PosseMemberRequested", senderId);
+                
+            }
+            
+            else if (newMember.State == PosseMemberState.PendingInvite) {
+                
+                InboxMessage request = new InboxMessage();
+                request.Message = "LOC_POSSE_JOIN_INVITE_NOTIFICATION";
+                request.PosseId = Posse.Id;
+                
+                request.Role = sender.Role;
+                request.SenderId = sender.MemberId;
+                request.SenderLevel = sender.Level;
+                request.SenderName = sender.Name;
+                request.TargetId = newMember.MemberId;
+                request.TargerName = Posse.PosseName;
+                request.SendTime = ModificationTime + 1;
+                request.type = InboxMessageType.Invite;
+                
+                Posse.InboxMessages.Add(request);
+                Posse.NotifyChange("InboxMessage", newMember.MemberId);
+                Posse.NotifyChange("PosseMemberInvited", senderId);
+            }
+            
+            return 0;
+        }
+        
+        public int CreatePosse (
+            String senderId,
+            String description, 
+            PosseJoinType joinType, 
+            int maxMembers, 
+            String posseName, 
+            PosseMemberInfo leader, 
+            int levelRequired, 
+            String notificationMessage, 
+            long ModificationTime) {
+            
+            PosseModel Posse = this;
+            
+            if (joinType == PosseJoinType.None) {
+                
+                Posse.NotifyChange("ErrorCreate", senderId);
+                return -1;
+            }
+            
+            if (leader.MemberId != senderId) {
+                
+                Posse.NotifyChange("ErrorCreate", senderId);
+                return -1;
+            }
+            
+            if (leader.Role != PosseMemberRole.Leader) {
+                
+                Posse.NotifyChange("ErrorCreate", senderId);
+                return -1;
+            }
+            
+            if (description.Length < 3 || description.Length > 350) {
+                
+                Posse.NotifyChange("ErrorCreate", senderId);
+                return -1;
+            }
+            
+            if (posseName.Length > 13 || posseName.Length < 3) {
+                
+                Posse.NotifyChange("ErrorCreate", senderId);
+                return -1;
+            }
+            
+            if (levelRequired < 10 || levelRequired > 60) {
+                
+                Posse.NotifyChange("ErrorCreate", senderId);
+                return -1;
+            }
+
+            Posse.ChatMessages = new List<ChatMessage>();
+            Posse.InboxMessages = new List<InboxMessage>();
+            Posse.PosseEventPoints = new Dictionary<String, int>();
+            
+            ChatMessage notification = new ChatMessage();
+            notification.IsNotification = true;
+            notification.Message = notificationMessage;
+            notification.PosseId = Posse.Id;
+            
+            notification.Role = leader.Role;
+            notification.SenderId = leader.MemberId;
+            notification.SenderName = leader.Name;
+            notification.SendTime = ModificationTime;
+            
+            Posse.AddChatMessage(notification);
+
+            Posse.NotifyChange("ChatMessage", leader.MemberId);
+            
+            Posse.Description = description;
+            Posse.JoinType = joinType;
+            Posse.MaxMembers = maxMembers;
+            Posse.PosseName = posseName;
+            Posse.MinLevelRequired = levelRequired;
+            Posse.PosseMembers = new List<PosseMemberInfo>();
+            
+            leader.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+            Posse.PosseMembers.Add(leader);
+
+            Posse.NotifyChange("PosseCreated", senderId);
+            
+            return 0;
+        }
+        
+        public bool IsPosseLeader (string memberId) {
+            
+            PosseModel Posse = this;
+            
+            if (Posse.PosseMembers == null) {
+                
+                return false;
+                
+            }
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].MemberId == memberId) {
+                    
+                    if (Posse.PosseMembers[i].Role == PosseMemberRole.Leader) {
+                        
+                        return true;
+                    }
+                    return false;
+                }
+            }
+            return false;
+        }
+        
+        public int GetActiveMembers () {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return 0;
+            }
+            
+            int amount = 0;
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].State != PosseMemberState.Banned) {
+                    
+                    amount++;
+                }
+            }
+            
+            return amount;
+        }
+        
+        public PosseMemberRole GetRoleInPosse (string memberId) {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return PosseMemberRole.None;
+            }
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].MemberId == memberId) {
+                    
+                    return Posse.PosseMembers[i].Role;
+                }
+            }
+            
+            return PosseMemberRole.None;
+        }
+        
+        public bool HasSpace () {
+            
+            PosseModel Posse = this;
+            
+            if (Posse.PosseMembers == null) {
+                
+                return false;
+            }
+            
+            return Posse.NumMembers < Posse.MaxMembers;
+        }
+        
+        public bool IsPosseMember (string memberId) {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return false;
+            }
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].MemberId == memberId && Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                    return true;
+                }
+            }
+            
+            return false;
+        }
+        
+        public bool IsPosseInitiate (string memberId) {
+            
+            PosseModel Posse = this;
+            
+            if (Posse.PosseMembers == null) {
+                
+                return false;
+                
+            }
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].MemberId == memberId && Posse.PosseMembers[i].State != PosseMemberState.Normal) {
+                    
+                    return true;
+                }
+            }
+            
+            return false;
+        }
+        
+        public int GetMemberAmount (bool includePending = false) {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return 0;
+            }
+            
+            if (includePending) {
+                
+                return Posse.PosseMembers.Count;
+            }
+            
+            int amount = 0;
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                    
+                    amount++;
+                }
+            }
+            
+            return amount;
+        }
+        
+        public PosseMemberInfo GetMember(String id) {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return null;
+            }
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].MemberId == id) {
+                    
+                    return Posse.PosseMembers[i];
+                }
+            }
+            
+            return null;
+        }
+
+        public int GetPosseEventPoints (String eventName) {
+
+            int points = 0;
+            PosseEventPoints.TryGetValue (eventName, out points);
+            return points;
+        }
+        
+        public int GetAveragePlayerLevel () {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return 0;
+            }
+            
+            int averageLvl = 0;
+            int count = 0;
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                    
+                    count++;
+                    averageLvl += Posse.PosseMembers[i].Level;
+                }
+            }
+            
+            return count > 0 ? averageLvl / count : 0;
+        }
+
+        public int GetTopPlayerLevel () {
+            
+            PosseModel Posse = this;
+            if (Posse.PosseMembers == null) {
+                
+                return 0;
+            }
+            
+            int topLvl = 0;
+            
+            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+                
+                if (Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                    
+                    topLvl = Math.Max (Posse.PosseMembers[i].Level, topLvl);
+                    
+                }
+            }
+            
+            return topLvl;
+        }
+
+        public bool HasPermission (PosseMemberRole modifierRole, PosseMemberRole targetRole) {
+            
+            // Cannot modify none role
+            if (modifierRole == PosseMemberRole.None || targetRole == PosseMemberRole.None) {
+                
+                return false;
+                
+            }
+            
+            return modifierRole.CompareTo(targetRole) <= 0;
+        }
+    }
+    
+}

@@ -1,0 +1,13 @@
+namespace WestModel
+{
+	public enum TargetType
+	{
+		/// <summary>
+		/// None is 0, meaning no attack target is chosen.
+		/// </summary>
+		None,
+		Currency,
+		Troops,
+		Buildings
+	}
+}
