@@ -108,7 +108,7 @@ public class BattleLogPopup : GUIController
 		Close(false);
 	}
 	
-	public void Open(WestModel.RaidResultData data, Vector3 iconPosition, GameObject iconPrefab, Vector3 currentScale, System.Action stateChangeCallback = null)
+	public void Open(WestModel.RaidResultData data, Vector3 iconPosition, GameObject iconPrefab = null, Vector3 currentScale = default(Vector3), System.Action stateChangeCallback = null)
 	{
 		this.data = data;
 		this.iconPosition = iconPosition;
@@ -466,7 +466,7 @@ public class BattleLogPopup : GUIController
 		WestModel.DrillModelCommandRespond response = GameManager.instance.modelManager.ExecuteCommand(command) as WestModel.DrillModelCommandRespond;
 		 
 		WestModel.DrillModelResult modelResult = response.GetModelResult();
-		if (modelResult != WestModel.DrillModelResult.Success)
+		if (modelResult != WestModel.DrillModelResult.OK)
 		{
 			TownManager.instance.townView.hud.SetNotification("LOC_UNABLE_TO_CLAIM_PRICE", 4f);
 		}
@@ -512,7 +512,7 @@ public class BattleLogPopup : GUIController
 		WestModel.DrillModelCommandRespond response = GameManager.instance.modelManager.ExecuteCommand(command) as WestModel.DrillModelCommandRespond;
 		 
 		WestModel.DrillModelResult modelResult = response.GetModelResult();
-		if (modelResult == WestModel.DrillModelResult.Success)
+		if (modelResult == WestModel.DrillModelResult.OK)
 		{
 			GameManager.instance.LoadVisitModel(BaseModel.VisitMode.ScoutPVP, new WestModel.GridPosition(-1f, -1f), null);
 		}

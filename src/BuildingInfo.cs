@@ -709,7 +709,7 @@ public class BuildingInfo : PopupController {
         // No handler does nothing and leaves the popup open.
         if(building.Type == BuildingType.Saloon) {
             RecruitModel model = GameManager.instance.playerModel.Recruit;
-            if(model.CurrentDrawCount != 1 && model.CurrentInstantDeckType == DeckType.None) {
+            if(model.CurrentDrawCount != 1 && model.CurrentInstantDeckType == DeckName.None) {
                 TownHUD hud = TownManager.instance.townView.hud;
                 hud.confirmation.SetContent(LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_TITLE"), LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_MESSAGE"), LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_YES"), LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_NO"));
                 hud.confirmation.SetListeners((GUIEventTarget t, string e) =>
@@ -816,7 +816,7 @@ public class BuildingInfo : PopupController {
 
         if(buildingView.model.Type == BuildingType.Saloon) {
             RecruitModel model = GameManager.instance.playerModel.Recruit;
-            if(model.CurrentDrawCount != 1 && model.CurrentInstantDeckType == DeckType.None) {
+            if(model.CurrentDrawCount != 1 && model.CurrentInstantDeckType == DeckName.None) {
                 TownHUD hud = TownManager.instance.townView.hud;
                 hud.confirmation.SetContent(LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_TITLE"), LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_MESSAGE"), LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_YES"), LocalizationManager.GetText("LOC_SALOON_UPGRADE_CONFIRM_NO"));
                 hud.confirmation.SetListeners((GUIEventTarget t, string e) =>

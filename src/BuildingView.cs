@@ -106,7 +106,7 @@ public class BuildingView : ViewObject<BuildingModel>
 
 		VisitMode visitmode = GameManager.instance.modelManager.VisitMode;
 
-		if (visitmode == VisitMode.Own && model.Town != null)
+		if (visitmode == VisitMode.None && model.Town != null)
 		{
 			showIndicators = true;
 		}
@@ -139,7 +139,7 @@ public class BuildingView : ViewObject<BuildingModel>
 
 		// Rubble is prepared up front for recovering buildings and for any visit mode other than
 		// own town and scouting, where buildings can be destroyed.
-		if (model.Recovering || visitmode != VisitMode.Own && visitmode != VisitMode.ScoutPVE && visitmode != VisitMode.ScoutPVP)
+		if (model.Recovering || visitmode != VisitMode.None && visitmode != VisitMode.ScoutPVE && visitmode != VisitMode.ScoutPVP)
 		{
 			CreateDestroyedVisualisation(visualizationData.destroyedPrefab);
 		}
@@ -296,7 +296,7 @@ public class BuildingView : ViewObject<BuildingModel>
 		if (scale)
 		{
 			Vector3 targetScale;
-			if (model.Orientation == FlipEnum.NOT_FLIPPED)
+			if (model.Orientation == BuildingOrientation.Left)
 			{
 				// Grows from one fifth size; a flipped building keeps its negative z scale so
 				// mirroring survives the tween, and the finished tween chains into a short
@@ -995,7 +995,7 @@ public class BuildingView : ViewObject<BuildingModel>
 		Vector3 targetScale;
 		Vector3 targetStartScale;
 
-		if (model.Orientation == FlipEnum.NOT_FLIPPED)
+		if (model.Orientation == BuildingOrientation.Left)
 		{
 			targetScale = new Vector3(1.04f, 0.9f, 1.04f);
 			targetStartScale = new Vector3(1f, 1f, 1f);
@@ -1224,7 +1224,7 @@ public class BuildingView : ViewObject<BuildingModel>
 	{
 		Vector3 targetScale;
 
-		if (model.Orientation == FlipEnum.NOT_FLIPPED)
+		if (model.Orientation == BuildingOrientation.Left)
 		{
 			targetScale = new Vector3(1.05f, 1.05f, 1.05f);
 		}
@@ -1244,7 +1244,7 @@ public class BuildingView : ViewObject<BuildingModel>
 	{
 		Vector3 targetScale;
 
-		if (model.Orientation == FlipEnum.NOT_FLIPPED)
+		if (model.Orientation == BuildingOrientation.Left)
 		{
 			targetScale = Vector3.one;
 		}

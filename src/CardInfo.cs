@@ -87,7 +87,7 @@ public class CardInfo : PopupController
 		SetEventHandler(ClickableCombineSteel, OnClickableCombine);
 		SetEventHandler(ClickableRemove, OnClickableRemove);
 		// The popup starts closed and without animation, so it only appears through Open.
-		Close(animate: false);
+		Close(false, null, false);
 	}
 
 	public void OnCloseClick(GUIEventTarget eventTarget, string eventType)

@@ -73,7 +73,7 @@ public class CurrencyWagonView : WagonView
 		DrillModelCommandRespond response = (DrillModelCommandRespond)GameManager.instance.modelManager.ExecuteCommand(command);
 		DrillModelResult modelResult = response.GetModelResult();
 		
-		if(modelResult == DrillModelResult.SUCCESS)
+		if(modelResult == DrillModelResult.OK)
 		{
 			// Only Coins and Goods map to a reward type; any other currency animates as None.
 			RewardType rewardType = RewardType.None;

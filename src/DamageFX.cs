@@ -21,7 +21,7 @@ public class DamageFX : MonoBehaviour
 	private void Awake()
 	{
 		// Remove damage effects in building mode or when scouting
-		if((GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.BuildingMode ||
+		if((GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.None ||
 			GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.ScoutPVP ||
 			GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.ScoutPVE) )
 		{

@@ -50,12 +50,12 @@ public class DiamondShop : PopupController
 
 	protected void OnClickDiamonds(GUIEventTarget target, string eventType)
 	{
-		ActivateTab((int) Tabs.Diamonds);
+		ActivateTab((int) DiamondShopTab.Diamonds);
 	}
 
 	protected void OnClickBoosters(GUIEventTarget target, string eventType)
 	{
-		ActivateTab((int) Tabs.Boosters);
+		ActivateTab((int) DiamondShopTab.Boosters);
 	}
 
 	protected void OnClickClose(GUIEventTarget target, string eventType)
@@ -69,13 +69,13 @@ public class DiamondShop : PopupController
 		// can't be led off its tab. OnOpen still works because it passes CurrentTab.
 		if(TutorialLogic.instance.Running && index != this.CurrentTab) return;
 
-		switch ((Tabs) index)
+		switch ((DiamondShopTab) index)
 		{
-			case Tabs.Diamonds:	
+			case DiamondShopTab.Diamonds:	
 				DiamondsTab.SetActive(true); 
 				BoostersTab.SetActive(false); 
 				break;
-			case Tabs.Boosters:	
+			case DiamondShopTab.Boosters:	
 				DiamondsTab.SetActive(false); 
 				BoostersTab.SetActive(true); 
 				break;
@@ -141,7 +141,7 @@ public class DiamondShop : PopupController
 		diamondCards = new List<ShopCardDiamond>();
 		boosterCards = new List<ShopCardBooster>();
 		
-		if (tab == (int) Tabs.Diamonds)
+		if (tab == (int) DiamondShopTab.Diamonds)
 		{
 			AddDiamondCards();
 		}
@@ -331,7 +331,7 @@ public class DiamondShop : PopupController
 			GameManager.instance.ExecuteConsumeCurrencyCommand(command, (DrillModelResult result) =>
 			{
 				TownHUD hud = TownManager.instance.townView.hud;
-				if (result == DrillModelResult.Success)
+				if (result == DrillModelResult.OK)
 				{
 					hud.SetNotification("LOC_BOOSTER_BOUGHT", 4f);
 					// The popup closes only on success; other results leave it open.

@@ -9,7 +9,7 @@ public class GUIEventTarget : MonoBehaviour
     protected GUIEventHandler eventHandler;
     protected GUIController controller;
 
-	public void SetEventHandler(GUIEventHandler eventHandler, GUIController controller)
+	public void SetEventHandler(GUIEventHandler eventHandler, GUIController controller = null)
 	{
 		this.eventHandler = eventHandler;
         this.controller = controller;

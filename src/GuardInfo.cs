@@ -431,7 +431,7 @@ public class GuardInfo: PopupController
         command.UseDiamonds = false;
         GameManager.instance.ExecuteConsumeCurrencyCommand(command, delegate(WestModel.DrillModelResult result)
         {
-            if (result == WestModel.DrillModelResult.Ok)
+            if (result == WestModel.DrillModelResult.OK)
             {
                 // On success the building is deselected and the popup closes; a capacity shortfall
                 // shows a notice and keeps it open.
@@ -459,7 +459,7 @@ public class GuardInfo: PopupController
         command.NeedCarpenter = true;
         GameManager.instance.ExecuteConsumeCurrencyCommand(command, delegate(WestModel.DrillModelResult result)
         {
-            if (result == WestModel.DrillModelResult.Ok)
+            if (result == WestModel.DrillModelResult.OK)
             {
                 TownManager.instance.townView.SelectBuilding(null);
                 Close();

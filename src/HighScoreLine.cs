@@ -239,7 +239,7 @@ public class HighScoreLine : MonoBehaviour
 		addToPosseCommand.Command = command;
 		WestModel.DrillModelCommandRespond respond = GameManager.instance.modelManager.ExecuteCommand(addToPosseCommand) as WestModel.DrillModelCommandRespond;
 		WestModel.DrillModelResult result = respond.GetModelResult();
-		if (result != WestModel.DrillModelResult.Success)
+		if (result != WestModel.DrillModelResult.OK)
 		{
 			TownManager.instance.townView.hud.SetNotification( "LOC_POSSE_UNABLE_JOIN", 4.0f );
 			

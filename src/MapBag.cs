@@ -41,7 +41,7 @@ public class MapBag : MonoBehaviour {
 
 					// The reward animation and effects only start on a successful command;
 					// otherwise AnimationComplete is never called and the bag is not destroyed.
-					if (result == WestModel.DrillModelResult.Success) {
+					if (result == WestModel.DrillModelResult.OK) {
 						CollectAnim anim = MapManager.instance.hud.CreateCollectAnim(RewardType.Diamonds);
 						Vector3 pos = this.transform.position;
 						// The animation starts 20 units above the bag in world space before

@@ -81,7 +81,7 @@ public class MapManager : MonoBehaviour {
 		yield return 0;
 
 		// Create map view, local player only
-		if (GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.Local) {
+		if (GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.None) {
 			
 			WestModel.PlayerModel playerModel = GameManager.instance.playerModel;
 			mapView.SetModel(playerModel.Map);

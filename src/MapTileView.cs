@@ -1317,8 +1317,8 @@ public class MapTileView : MonoBehaviour {
 			GameManager.instance.modelManager.ExecuteCommand(scout);
 			
 			BaseModel.VisitMode mode = tileModel.TileType == MapTileType.PlayerOpponent ? 
-									BaseModel.VisitMode.MapVisitPVE : 
-										BaseModel.VisitMode.MapVisit;
+									BaseModel.VisitMode.ScoutPVP : 
+										BaseModel.VisitMode.ScoutPVE;
                                         
 						/* NEW VISIT WORKFLOW */
 			GameManager.instance.LoadVisitModel(mode, new GridPosition(tileModel.GetX(), tileModel.GetY()));
@@ -1563,8 +1563,8 @@ public class MapTileView : MonoBehaviour {
 			{
 				/* NEW VISIT WORKFLOW */
 				BaseModel.VisitMode mode = tileModel.TileType == MapTileType.PlayerOpponent ? 
-									BaseModel.VisitMode.MapAttackPVE : 
-										BaseModel.VisitMode.MapVisitPVP;
+									BaseModel.VisitMode.PVP : 
+										BaseModel.VisitMode.PVE;
 				gm.LoadVisitModel(mode, new GridPosition(tileModel.GetX(), tileModel.GetY()));
 			}
 		});

@@ -117,7 +117,7 @@ public class MapView : MonoBehaviour
 				DrillModelResult res = result.GetModelResult();
 				
 				// A failed clear only shows a notification; the refresh steps below still run.
-				if (res != DrillModelResult.Ok)
+				if (res != DrillModelResult.OK)
 				{
 					TownManager.instance.townView.hud.SetNotification("Unable to set spawned enemies as viewed", 4f);
 				}
@@ -577,7 +577,7 @@ public class MapView : MonoBehaviour
 		// track can be drawn.
 		if (tileModel.TileType == MapTileType.Empty || tileModel.TileType == 0) // Dont render if it's a blank tile
 		{
-			if (tileModel.RailroadType == RailroadType.None)
+			if (tileModel.RailroadType == MapRailroadType.None)
 			{
 				return null;
 			}

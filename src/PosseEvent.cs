@@ -430,7 +430,7 @@ public class PosseEvent : PopupController
             }
             return;
         }
-        else if (modelResult != DrillModelResult.Ok)
+        else if (modelResult != DrillModelResult.OK)
         {
             view.hud.SetNotification("LOC_EVENT_CANNOT_START", 4f);
             return;
@@ -442,7 +442,7 @@ public class PosseEvent : PopupController
         DailyEventRewardLevelData levelData = GameManager.instance.gameEconomyData.
             GetDailyEventRewardData(raidSite).GetLevelData(player.DailyEventModel.EventLevel);
         TownManager.instance.townView.townRailroad.SpawnTrain(levelData.CowWagons,
-                                                              levelData.HorseWagons);
+                                                              levelData.HorseWagons, false);
         GameManager.instance.NotifyClick(target, "start-event");
     }
 
@@ -457,7 +457,7 @@ public class PosseEvent : PopupController
         DrillModelCommandRespond response = gm.modelManager.ExecuteCommand(cmd) as DrillModelCommandRespond;
         DrillModelResult modelResult = response.GetModelResult ();
 
-        if (modelResult != DrillModelResult.Ok)
+        if (modelResult != DrillModelResult.OK)
 		{
 			view.hud.SetNotification("LOC_EVENT_CANNOT_END", 4f);
             return;

@@ -119,7 +119,7 @@ public class PosseEventObjectiveView : MonoBehaviour
 		DrillModelResult result = respond.GetModelResult();
 
 		// On failure, the view stays claimable so the player can try again.
-		if (result != DrillModelResult.Success)
+		if (result != DrillModelResult.OK)
 		{
 			TownView townView = TownManager.instance.townView;
 			townView.hud.SetNotification("LOC_POSSE_EVENT_CANNOT_REWARD", 4f);

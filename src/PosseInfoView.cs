@@ -216,7 +216,7 @@ public class PosseInfoView : PosseWindow
                         // same pattern.
                         var leaveResponse = GameManager.instance.modelManager.ExecuteCommand(leaveRequest) as WestModel.DrillModelCommandRespond;
                         var leaveResult = leaveResponse.GetModelResult();
-                        if (leaveResult != WestModel.DrillModelResult.Ok)
+                        if (leaveResult != WestModel.DrillModelResult.OK)
                         {
                             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                             // After a failure the info view is reopened only while posse
@@ -269,7 +269,7 @@ public class PosseInfoView : PosseWindow
                     request.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(leaveCommand), Type = leaveCommand.GetType().ToString() };
                     var r2 = GameManager.instance.modelManager.ExecuteCommand(request) as WestModel.DrillModelCommandRespond;
                     var result = r2.GetModelResult();
-                    if (result != WestModel.DrillModelResult.Ok)
+                    if (result != WestModel.DrillModelResult.OK)
                     {
                         TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                         if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -303,7 +303,7 @@ public class PosseInfoView : PosseWindow
                 rejectRequest.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(inviteCommand), Type = inviteCommand.GetType().ToString() };
                 var rejectResponse = GameManager.instance.modelManager.ExecuteCommand(rejectRequest) as WestModel.DrillModelCommandRespond;
                 var rejectResult = rejectResponse.GetModelResult();
-                if (rejectResult != WestModel.DrillModelResult.Ok)
+                if (rejectResult != WestModel.DrillModelResult.OK)
                 {
                     TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                     if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -328,7 +328,7 @@ public class PosseInfoView : PosseWindow
                 rejectRequest.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(rejectCommand), Type = rejectCommand.GetType().ToString() };
                 var rejectResponse = GameManager.instance.modelManager.ExecuteCommand(rejectRequest) as WestModel.DrillModelCommandRespond;
                 var rejectResult = rejectResponse.GetModelResult();
-                if (rejectResult != WestModel.DrillModelResult.Ok)
+                if (rejectResult != WestModel.DrillModelResult.OK)
                 {
                     TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                     if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -431,7 +431,7 @@ public class PosseInfoView : PosseWindow
         joinRequest.Command = request;
         var response = GameManager.instance.modelManager.ExecuteCommand(joinRequest) as WestModel.DrillModelCommandRespond;
         var result = response.GetModelResult();
-        if (result != WestModel.DrillModelResult.Ok)
+        if (result != WestModel.DrillModelResult.OK)
         {
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN", 4);
             if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -460,7 +460,7 @@ public class PosseInfoView : PosseWindow
         joinRequest.Command = request;
         var response = GameManager.instance.modelManager.ExecuteCommand(joinRequest) as WestModel.DrillModelCommandRespond;
         var result = response.GetModelResult();
-        if (result != WestModel.DrillModelResult.Ok)
+        if (result != WestModel.DrillModelResult.OK)
         {
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN", 4);
             if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -534,7 +534,7 @@ public class PosseInfoView : PosseWindow
             acceptRequest.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(acceptCommand), Type = acceptCommand.GetType().ToString() };
             var response = GameManager.instance.modelManager.ExecuteCommand(acceptRequest) as WestModel.DrillModelCommandRespond;
             var result = response.GetModelResult();
-            if (result != WestModel.DrillModelResult.Ok)
+            if (result != WestModel.DrillModelResult.OK)
             {
                 TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_MODIFY", 4);
                 if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -564,7 +564,7 @@ public class PosseInfoView : PosseWindow
                 acceptRequest.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(acceptCommand), Type = acceptCommand.GetType().ToString() };
                 var response = GameManager.instance.modelManager.ExecuteCommand(acceptRequest) as WestModel.DrillModelCommandRespond;
                 var result = response.GetModelResult();
-                if (result != WestModel.DrillModelResult.Ok)
+                if (result != WestModel.DrillModelResult.OK)
                 {
                     TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_MODIFY", 4);
                 }
@@ -589,7 +589,7 @@ public class PosseInfoView : PosseWindow
                 cancelRequest.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(cancelCommand), Type = cancelCommand.GetType().ToString() };
                 var response = GameManager.instance.modelManager.ExecuteCommand(cancelRequest) as WestModel.DrillModelCommandRespond;
                 var result = response.GetModelResult();
-                if (result != WestModel.DrillModelResult.Ok)
+                if (result != WestModel.DrillModelResult.OK)
                 {
                     TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                     if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -630,7 +630,7 @@ public class PosseInfoView : PosseWindow
             leaveRequest.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(leave), Type = leave.GetType().ToString() };
             var response = GameManager.instance.modelManager.ExecuteCommand(leaveRequest) as WestModel.DrillModelCommandRespond;
             var result = response.GetModelResult();
-            if (result != WestModel.DrillModelResult.Ok)
+            if (result != WestModel.DrillModelResult.OK)
             {
                 TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                 if (TownManager.instance.townView.hud.posseManagement.isOpen)
@@ -655,7 +655,7 @@ public class PosseInfoView : PosseWindow
             cancelRequest1.Command = new BaseModel.JsonCommand() { Command = GameManager.MessageSerializer.SerializeObject(cancelCommand1), Type = cancelCommand1.GetType().ToString() };
             var response1 = GameManager.instance.modelManager.ExecuteCommand(cancelRequest1) as WestModel.DrillModelCommandRespond;
             var result1 = response1.GetModelResult();
-            if (result1 != WestModel.DrillModelResult.Ok)
+            if (result1 != WestModel.DrillModelResult.OK)
             {
                 TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4);
                 if (TownManager.instance.townView.hud.posseManagement.isOpen)

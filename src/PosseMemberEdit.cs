@@ -259,7 +259,7 @@ public class PosseMemberEdit : PosseWindow
         // throw.
         WestModel.DrillModelResult res = result.GetModelResult();
 
-        if (res != WestModel.DrillModelResult.Ok)
+        if (res != WestModel.DrillModelResult.OK)
         {
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_BAN", 4f);
 
@@ -415,7 +415,7 @@ public class PosseMemberEdit : PosseWindow
 
         WestModel.DrillModelResult res = result.GetModelResult();
 
-        if (res != WestModel.DrillModelResult.Ok)
+        if (res != WestModel.DrillModelResult.OK)
         {
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_MODIFY", 4f);
 
@@ -468,7 +468,7 @@ public class PosseMemberEdit : PosseWindow
 
         WestModel.DrillModelResult res = result.GetModelResult();
 
-        if (res != WestModel.DrillModelResult.Ok)
+        if (res != WestModel.DrillModelResult.OK)
         {
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_LEAVE", 4f);
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using WestModel;
 
 /// <summary>
 /// A unit card face and back used on recruit and reward screens; every SetType overload expects
@@ -196,7 +197,7 @@ public class RecruitCard : MonoBehaviour
 				RankBannerBGSprite.spriteName = LegendaryRankBannerName;
 				InstantSprite.color = LegendaryBackColor;
 			}
-            if (d.CharacterType == WestModel.CardCategory.Powerup)
+            if (d.CharacterType == WestModel.CharacterType.Nothing)
             {
 				InstantSprite.enabled = true;
 				TypeIcon.spriteName = "ui_icon_building_upgrade_timer";
@@ -303,7 +304,7 @@ public class RecruitCard : MonoBehaviour
 				InstantSprite.color = LegendaryBackColor;
 			}
 			
-            if (d.CharacterType == WestModel.CardCategory.Powerup) 
+            if (d.CharacterType == WestModel.CharacterType.Nothing) 
             {
 				InstantSprite.enabled = true;
             	TypeIcon.spriteName = "ui_icon_building_upgrade_timer";
@@ -395,7 +396,7 @@ public class RecruitCard : MonoBehaviour
 					InstantSprite.color = LegendaryBackColor;
 				}
 				
-				if(d.CharacterType == WestModel.CardCategory.Powerup) 
+				if(d.CharacterType == WestModel.CharacterType.Nothing) 
 				{
 					InstantSprite.enabled = true;
 					TypeIcon.spriteName = "ui_icon_building_upgrade_timer";
@@ -454,7 +455,7 @@ public class RecruitCard : MonoBehaviour
 					InstantSprite.color = LegendaryBackColor;
 				}
 				
-				if(d.CharacterType == WestModel.CardCategory.Powerup) 
+				if(d.CharacterType == WestModel.CharacterType.Nothing) 
 				{
 					InstantSprite.enabled = true;
 					TypeIcon.spriteName = "ui_icon_building_upgrade_timer";

@@ -2442,11 +2442,11 @@ public class RecruitChoose : GUIController
 		
 		if (CanOpenRewardPack())
 		{
-			WestModel.DeckData deckData = GameManager.instance.gameEconomyData.GetDeckData(player.Recruit.CurrentInstantDeckType, GetSaloonLevel());
+			WestModel.DeckData packDeckData = GameManager.instance.gameEconomyData.GetDeckData(player.Recruit.CurrentInstantDeckType, GetSaloonLevel());
 			
 			// The check is current troops plus every hand of the pack against camp space. With 18
 			// of 20 used and 3 hands, the open is refused.
-			if (player.Troops.GetHousingSpace() + GetDrawHands(deckData.Name) > player.GetHousingSpace())
+			if (player.Troops.GetHousingSpace() + GetDrawHands(packDeckData.Name) > player.GetHousingSpace())
 			{
 				TownManager.instance.townView.hud.SetNotification("LOC_NO_CAMP_SPACE", 4.0f);
 	  			return;

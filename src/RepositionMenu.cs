@@ -98,7 +98,7 @@ public class RepositionMenu : PopupController
 					RepoBuilding repoBuilding = GameManager.instance.RepositionBuildings[i];
 					// BuildingIds and NewPositions are parallel lists; index i of one pairs with
 					// index i of the other.
-					list.Add(repoBuilding.ModeId);
+					list.Add(repoBuilding.ModelId);
 					list2.Add(repoBuilding.NewPosition);
 				}
 				RepositionTownCommand drillModelCommand = new RepositionTownCommand(GameManager.instance.playerModel.Town)
@@ -108,7 +108,7 @@ public class RepositionMenu : PopupController
 				};
 				DrillModelCommandRespond drillModelCommandRespond = GameManager.instance.modelManager.ExecuteCommand(drillModelCommand) as DrillModelCommandRespond;
 				DrillModelResult modelResult = drillModelCommandRespond.GetModelResult();
-				if (modelResult == DrillModelResult.Ok)
+				if (modelResult == DrillModelResult.OK)
 				{
 					// Reposition is finished and the menu closed only after the model accepts the
 					// command; on failure the player stays in reposition mode.

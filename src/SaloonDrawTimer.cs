@@ -137,7 +137,7 @@ public class SaloonDrawTimer : MonoBehaviour
 					}
 					// Zero time or an active instant deck shows the open deck text with an empty
 					// meter.
-					if (this.currentTime != 0L && recruit.CurrentInstantDeckType == InstantDeckType.None)
+					if (this.currentTime != 0L && recruit.CurrentInstantDeckType == DeckName.None)
 					{
 						this.DrawTime.text = Helpers.FormatTime2ofDHMS(TimeSpan.FromMilliseconds((double)this.currentTime));
 						if (this.DrawMeter != null)

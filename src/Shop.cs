@@ -75,7 +75,7 @@ public class Shop : PopupController
         }
         // Preview textures are rendered only once, and only in the player's own town, not while
         // visiting.
-        if ((PicsLoaded == false) && (GameManager.instance.modelManager.VisitMode == WestModel.VisitModeType.MyState))
+        if ((PicsLoaded == false) && (GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.None))
         {
             PicsLoaded = true;
             CreateBuildingTextures();

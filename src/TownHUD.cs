@@ -1406,7 +1406,7 @@ public class TownHUD : GUIController
     {
         RecruitModel recruit = GameManager.instance.playerModel.Recruit;                
         if (recruit.RewardPackOpen 
-            && (CardDeckType)recruit.CurrentInstantDeckType != CardDeckType.None 
+            && recruit.CurrentInstantDeckType != DeckName.None 
             && recruit.CurrentDrawCount == 1)
         {
             TrainPackIndicator.SetActive(true);
@@ -1710,7 +1710,7 @@ public class TownHUD : GUIController
             recruitChoose.DeckOpened = false;
         }
 
-        if (tab == (int)CardManagementTab.Battle) {
+        if (tab == (int)CardManagementTab.BattleCards) {
             GameManager.instance.NotifyClick(null, "battle-card-management");
         }
         else {
@@ -1749,7 +1749,7 @@ public class TownHUD : GUIController
 			return;
 		}
 
-        OpenOrSwitchToCardManagement((int)CardManagementTab.Town);
+        OpenOrSwitchToCardManagement((int)CardManagementTab.TownCards);
 	}
 
 	public void OpenOrSwichToRecruitChoose()

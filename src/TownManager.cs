@@ -78,7 +78,7 @@ public class TownManager : MonoBehaviour
 		yield return 0;
 
 		// The Map scene is only loaded when the VisitMode is Unknown.
-		if(gm.modelManager.VisitMode == BaseModel.VisitMode.Unknown)
+		if(gm.modelManager.VisitMode == BaseModel.VisitMode.None)
 		{
 			Application.LoadLevelAdditive("Map");
 			Loading.instance.TickProgress();

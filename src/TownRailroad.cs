@@ -90,7 +90,7 @@ public class TownRailroad : MonoBehaviour
 	public void SpawnTrain(int cowCars, int horseCars, bool isAtStation)
 	{
 		// Trains only spawn when the VisitMode is Unknown.
-		if(GameManager.instance.modelManager.VisitMode != BaseModel.VisitMode.Unknown) return;
+		if(GameManager.instance.modelManager.VisitMode != BaseModel.VisitMode.None) return;
 		if(trainOnTracks == false)
 		{
 			GameObject engineObj = Helpers.InstantiateToParent(TrainEnginePrefab, gameObject);
@@ -132,7 +132,7 @@ public class TownRailroad : MonoBehaviour
 				Vector3 localPosition = car.transform.localPosition;
 				localPosition.z = offset;
 				car.transform.localPosition = localPosition;
-				trainView.AddCar(car, i < cowCars ? LivestockType.Cattle : LivestockType.Horse);
+				trainView.AddCar(car, i < cowCars ? LivestockType.Cow : LivestockType.Horse);
 				offset += CarToCarSpacing;
 			}
 		}

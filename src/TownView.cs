@@ -777,7 +777,7 @@ public class TownView : MonoBehaviour
     bool inhibitButtonHold;
 
     float troopDeployRemainder = 0f;
-    CharacterType troopDeployCharacterType = CharacterType.NONE;
+    CharacterType troopDeployCharacterType = CharacterType.None;
     bool multipleTroopsDeployed = false;
     
     protected void Update()
@@ -1189,7 +1189,7 @@ public class TownView : MonoBehaviour
     {
         CharacterType selectedTroop = hud.raidUnitButtonsInstance.GetSelected();
         
-        if (selectedTroop != CharacterType.NONE && selectedTroop == troopDeployCharacterType)
+        if (selectedTroop != CharacterType.None && selectedTroop == troopDeployCharacterType)
         {
             clickTarget = gridCenterPos;
 
@@ -1223,7 +1223,7 @@ public class TownView : MonoBehaviour
     {
         GameManager gm = GameManager.instance;
         CharacterType type = hud.raidUnitButtonsInstance.GetSelected();
-        if (type == CharacterType.NONE)
+        if (type == CharacterType.None)
         {
             RaidActionButton button = hud.raidUnitButtonsInstance.GetActionForAbility(BattleAbilityType.Rally);
  
@@ -1246,7 +1246,7 @@ public class TownView : MonoBehaviour
                     DrillModelCommandRespond result = GameManager.instance.modelManager.ExecuteCommand(command) as DrillModelCommandRespond;
                     DrillModelResult commandResult = result.GetModelResult();
 
-                    if (commandResult != DrillModelResult.NoError)
+                    if (commandResult != DrillModelResult.OK)
                     {
                         hud.SetNotification("LOC_UNABLE_TO_MOVE_TROOP", 4f);
                         return;
@@ -1401,7 +1401,7 @@ public class TownView : MonoBehaviour
     public void ShowPendingVictoryScreen()
     {
         TownHUD hud = MapManager.instance.hud;
-        hud.raidResult.Open(hud);
+        hud.raidResult.Open(hud, true);
 
         hud.raidResult.SetOkListener((GUIEventTarget t, string e) => {
                                         GameManager.instance.RewardPlayer(false);
@@ -2009,7 +2009,7 @@ public class TownView : MonoBehaviour
         DrillModelCommandRespond result = GameManager.instance.modelManager.ExecuteCommand(command) as DrillModelCommandRespond;
         DrillModelResult commandResult = result.GetModelResult();
         
-        if(commandResult != DrillModelResult.NoError)
+        if(commandResult != DrillModelResult.OK)
         {
             // did we try to deploy totally outside of an allowed deployment area?
                 hud.SetNotification("LOC_UNABLE_TO_DEPLOY", 4f);
@@ -2116,7 +2116,7 @@ public class TownView : MonoBehaviour
                 
                 DrillModelCommandRespond result = GameManager.instance.modelManager.ExecuteCommand(command) as DrillModelCommandRespond;
                 DrillModelResult commandResult = result.GetModelResult();
-                if (commandResult != DrillModelResult.NoError)
+                if (commandResult != DrillModelResult.OK)
                 {
                     // error is caught on client side.
                     hud.SetNotification("LOC_UNABLE_TO_PLACE_BUILDING", 4f);
@@ -2239,7 +2239,7 @@ public class TownView : MonoBehaviour
             return;
         }
 
-        if (building.model.Data.Guard != CharacterType.NONE)
+        if (building.model.Data.Guard != CharacterType.None)
         {
             float range = 0f;
             if (building.model.Guard == null)
@@ -2472,7 +2472,7 @@ public class TownView : MonoBehaviour
                 moveArrows.SetArrows(building.model.Data.GridSize.x / 2f + 0.5f, building.model.Data.GridSize.y / 2f + 0.5f);
             }
 
-            if (building.model.Data.Guard != CharacterType.NONE)
+            if (building.model.Data.Guard != CharacterType.None)
             {
                 float range = 0f;
                 if (building.model.Guard == null)
@@ -2733,7 +2733,7 @@ public class TownView : MonoBehaviour
                 }
                 // Selection is cleared only when removal succeeds, so an error keeps the tree
                 // selected.
-                if(result == DrillModelResult.NoError)
+                if(result == DrillModelResult.OK)
                 {
                     // Confirming procedure ready and no more handling of select required.
                     selectedVegetation = null;
@@ -3255,7 +3255,7 @@ public class TownView : MonoBehaviour
                     roadDecals.UpdateRoadGrid(building.gridPosition, building);
                 }
 
-                if (model.Player.CanBuyBuilding(buildingModel.Type) == BuyBuildingResult.Success)
+                if (model.Player.CanBuyBuilding(buildingModel.Type) == DrillModelResult.OK)
                 {
                     // After buying a road, mine or mud pit, placement of another of the same type
                     // starts right away while the player can still afford one. Roads continue from

@@ -117,7 +117,7 @@ public class TrainView : WagonView
 			long timeStamp = instance.playerModel.TimeStamp;
 			raidSiteType = instance.gameEconomyData.PosseEventData.GetLatestEvent(timeStamp).RaidSiteType;
 		}
-		DailyEventData dailyEventRewardData = GameManager.instance.gameEconomyData.GetDailyEventRewardData(raidSiteType);
+		DailyEventRewardData dailyEventRewardData = GameManager.instance.gameEconomyData.GetDailyEventRewardData(raidSiteType);
 		DailyEventRewardLevelData levelData = dailyEventRewardData.GetLevelData(dailyEventModel.EventLevel);
 		if (levelData == null || (levelData.CowAmountPerWagon == 0 && levelData.HorseAmountPerWagon == 0))
 		{

@@ -368,7 +368,7 @@ public class TutorialLogic : TutorialBase
 		// Requires a loaded local town (not a visit), completed PvE, merge not yet unlocked, a
 		// running recruit cooldown, at least one level-1 Gunslinger card, and no open
 		// BuildingMenu.
-		return TownManager.instance.Loaded && instance.modelManager.VisitMode == VisitMode.Local && player.Tutorial.PVECompleted && !player.MergeAllowed && player.Recruit.CooldownTime > 0L && troops.GetCardAmount(CardData.GetId(CardName.Gunslinger, 1)) >= 1 && !instance.HasOpenMenus(new Type[]
+		return TownManager.instance.Loaded && instance.modelManager.VisitMode == BaseModel.VisitMode.None && player.Tutorial.PVECompleted && !player.MergeAllowed && player.Recruit.CooldownTime > 0L && troops.GetCardAmount(CardData.GetId(CardName.Gunslinger, 1)) >= 1 && !instance.HasOpenMenus(new Type[]
 		{
 			typeof(BuildingMenu)
 		});
@@ -1409,7 +1409,7 @@ public class TutorialLogic : TutorialBase
 		this.hud.UpdateTroopAmounts();
 		// The invite reward dialog opens only once no tutorial is running. CompleteStep has just
 		// run, so this relies on it having cleared Running.
-		if (GameManager.instance.modelManager.VisitMode == VisitMode.Local && !TutorialLogic.instance.Running && GameManager.instance.playerModel.Inviter != null && !GameManager.instance.playerModel.Inviter.Rewarded)
+		if (GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.None && !TutorialLogic.instance.Running && GameManager.instance.playerModel.Inviter != null && !GameManager.instance.playerModel.Inviter.Rewarded)
 		{
 			TownManager.instance.townView.hud.FBInviteDialog.Open();
 		}
@@ -1500,7 +1500,7 @@ public class TutorialLogic : TutorialBase
 		// Housing check, for example: used 10, no extra-draw booster, draw count 1 gives 10 + 3 +
 		// 0 - 1 + 1 = 13, which must not exceed the player's housing space. The remaining draws of
 		// the deck must fit.
-		if (!instance.playerModel.Tutorial.PVECompleted || !instance.playerModel.Town.ClientLoaded || (instance.playerModel.Recruit.CurrentDrawCount != 1 && !this.player.Tutorial.InPremium) || this.player.Troops.GetHousingSpace() + 3 + (this.player.HasBooster(BoosterType.ExtraDraw) ? 1 : 0) - this.player.Recruit.CurrentDrawCount + 1 > this.player.GetHousingSpace() || instance.playerModel.Tutorial.PremiumDeckCompleted || instance.playerModel.Manager.VisitMode != VisitMode.Local || instance.HasOpenMenus(new Type[]
+		if (!instance.playerModel.Tutorial.PVECompleted || !instance.playerModel.Town.ClientLoaded || (instance.playerModel.Recruit.CurrentDrawCount != 1 && !this.player.Tutorial.InPremium) || this.player.Troops.GetHousingSpace() + 3 + (this.player.HasBooster(BoosterType.ExtraDraw) ? 1 : 0) - this.player.Recruit.CurrentDrawCount + 1 > this.player.GetHousingSpace() || instance.playerModel.Tutorial.PremiumDeckCompleted || instance.playerModel.Manager.VisitMode != BaseModel.VisitMode.None || instance.HasOpenMenus(new Type[]
 		{
 			typeof(RecruitChoose),
 			typeof(BuildingMenu)

@@ -255,7 +255,7 @@ public class WebSocketSignalRBackend
 
             TimeSinceLastReconnect = 0;
         }
-        if (ws == null)
+        if (oldWebSocket == null)
         {
             // tid is the current ticks followed by a random number from 0 to 10, since the upper
             // bound is exclusive.
@@ -265,7 +265,7 @@ public class WebSocketSignalRBackend
         else
         {
             oldWebSocket.Close();
-            oldWebSocket.Dispose();
+            ((IDisposable)oldWebSocket).Dispose();
             ws = new WebSocket(wsUrlPrefix + "/reconnect?transport=webSockets&connectionToken=" + connectionToken +
                 "&connectionData=%5B%7B%22name%22%3A%22" + hubName + "%22%7D%5D&tid=" + DateTime.Now.Ticks + myRandom.Range(0, 11));
         }
@@ -291,8 +291,8 @@ public class WebSocketSignalRBackend
             }
             finally
             {
-                ws.Close(CloseStatusCode.NORMAL, "Disconnected by user");
-                ws.Dispose();
+                ws.Close(CloseStatusCode.Normal, "Disconnected by user");
+                ((IDisposable)ws).Dispose();
             }
         }
     }
@@ -304,11 +304,10 @@ public class WebSocketSignalRBackend
         ws.OnMessage += ws_OnMessage;
         ws.OnOpen += ws_OnOpen;
         var log = ws.Log;
-        log.Level = LogLevel.DEBUG;
+        log.Level = LogLevel.Debug;
         // Accepts the server certificate only when there are no SSL policy errors.
-        ws.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
-        Action<LogData> output = OutputLog;
-        log.SetOutput(output);
+        if (ws.IsSecure) ws.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
+        log.Output = (data, path) => OutputLog(data);
         ws.ConnectAsync();
     }
 

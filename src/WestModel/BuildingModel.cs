@@ -393,7 +393,7 @@ namespace WestModel
             // health.
             if(HitPoints != MaxHitPoints)
             {
-                if(Manager.VisitMode == VisitMode.Normal && Manager.Player.GetTutorialStep() < 0)
+                if(Manager.VisitMode == VisitMode.None && Manager.Player.GetTutorialStep() < 0)
                 {
                     Recovering = true;
                     RecoveryHitPoints = HitPoints;
@@ -583,7 +583,7 @@ namespace WestModel
             NotifyChange("level");
             // Upgrade notices are queued only under local authority and before the client has
             // loaded, i.e. for builds that finished while offline.
-            if(Manager.Mode == DrillModelManagerMode.LocalAuthority && !Town.ClientLoaded)
+            if(Manager.Mode == ModelManagerMode.Client && !Town.ClientLoaded)
             {
                 if(Guard == null)
                 {

@@ -245,7 +245,7 @@ namespace WestModel
 			CommandLifeTime = lifetime;
 		}
 
-		public void SetAttackTarget( TownObjectModel attackTarget, bool force, long lifetime = 0, long delay = 0 )
+		public void SetAttackTarget( TownObjectModel attackTarget, bool force = false, long lifetime = 0, long delay = 0 )
 		{
 			// An unforced target cannot replace a command whose lifetime is still running.
 			if( ! force && CommandLifeTime > 0 ) return;
@@ -357,7 +357,7 @@ namespace WestModel
 		}
 
 		// Moves along a found path, or straight to the position if directly is true; a roadblock on the way is attacked instead
-		public void MoveTo( GridPosition gridPosition, bool directly )
+		public void MoveTo( GridPosition gridPosition, bool directly = false )
 		{
 			TargetPosition = new GridPosition( gridPosition );
 			if( directly )

@@ -48,7 +48,7 @@ namespace WestModel
             RaidResultData player = drillManager.Player.RaidResultData;
             if (drillManager.Mode == ModelManagerMode.Client && player != null && logic != null)
             {
-                ClientResult = player.AttackerWon ? ClientResult.Victory : ClientResult.Defeat;
+                ClientResult = player.AttackerWon ? ClientResult.Won : ClientResult.Lost;
                 ClientInjuredTroops = logic.InjuredTroops;
             }
 

@@ -818,7 +818,7 @@ namespace WestModel
 
 			NotifyChange ("abilityUpgraded", Type);
 			
-			if (Manager.Mode == GameMode.Town&&!Manager.Player.Town.ClientLoaded) // Notify only when this is true
+			if (Manager.Mode == BaseModel.ModelManagerMode.Client&&!Manager.Player.Town.ClientLoaded) // Notify only when this is true
 				Manager.Player.Town.AddNotificationQueueItem(new NotificationQueueItem{LocalizationKey="LOC_UPGRADED", ModelId = ModelId, Name = GameManager.instance.GetBattleAbilityName(Type), Level = Level.ToString() });
 
 			Manager.Player.AddXP (LevelData.Xp);

@@ -38,7 +38,7 @@ namespace WestModel
             if ((player.RaidResultData != null)
                 && (player.DailyEventModel != null)
                 && (player.DailyEventModel.Running)
-                && (player.RaidResultData.AttackerCattleBonusType != LivestockType.Unknown)
+                && (player.RaidResultData.AttackerCattleBonusType != LivestockType.None)
                 && (dmm.Analytics != null))
             {
                 DailyEventModel dailyEventModel = player.DailyEventModel;
@@ -62,7 +62,7 @@ namespace WestModel
             if ((player.RaidResultData != null)
                 && (player.DailyEventModel != null)
                 && (player.DailyEventModel.Running)
-                && (player.RaidResultData.AttackerCattleBonusType != LivestockType.Unknown)
+                && (player.RaidResultData.AttackerCattleBonusType != LivestockType.None)
                 && (dmm.Analytics != null))
             {
                 DailyEventModel dailyEventModel = player.DailyEventModel;

@@ -122,7 +122,7 @@ namespace WestModel
             }
             else if (changed == "town")
             {
-                if (Railroad == null && Manager.VisitMode == VisitMode.Player)
+                if (Railroad == null && Manager.VisitMode == VisitMode.None)
                 {
                     CreateRailroad();
 
@@ -1313,7 +1313,7 @@ namespace WestModel
                 RewardModel reward = RewardModels[i];
                 reward.SetMapModel(this);
                 // Rewards send changes only for the player's own map, not when visiting.
-                if (Manager.VisitMode == VisitMode.Player)
+                if (Manager.VisitMode == VisitMode.None)
                     reward.Changed += HandleRewardChange;                
             }
 
@@ -1493,7 +1493,7 @@ namespace WestModel
         {
             MapTile nodeTile = GetTile((int)Math.Floor(node.Value.X), (int)Math.Floor(node.Value.Y));
             // Marks each node's tile as railroad, which keeps diamond bags off it.
-            nodeTile.RailroadType = node.Value.RaidSite ? MapRailroadType.RaidSite : MapRailroadType.Normal;
+            nodeTile.RailroadType = node.Value.RaidSite ? MapRailroadType.RaidSite : MapRailroadType.Railroad;
             node.Value.Opened = nodeTile.Opened;
 
             for (int i = 0; i < points?.Count; i++)

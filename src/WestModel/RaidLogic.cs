@@ -195,7 +195,7 @@ namespace WestModel
 			int sum = 0;
 			for (int i = 0; i < (InjuredTroops == null ? 0 : InjuredTroops.Count); i++)
 			{
-				var cardData = this.Manager.GameEconomyData.GetCardData (InjuredTroops[i].Type);
+				var cardData = this.Manager.GameEconomyData.GetCardData (InjuredTroops[i].Type + "_" + InjuredTroops[i].Level);
 				sum += cardData.DeploymentCost;
 			}
 

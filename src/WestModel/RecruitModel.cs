@@ -256,14 +256,14 @@ namespace WestModel
 			{
 				if (this.CurrentDeckType == DeckName.Basic)
 				{
-					this.Player.Blackboard.IncreaseCounter("Counter.BasicPacks.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.BasicPacks.Collected", 1);
 				}
 				else if (this.CurrentDeckType == DeckName.Silver)
 				{
-					this.Player.Blackboard.IncreaseCounter("Counter.SilverPacks.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.SilverPacks.Collected", 1);
 					if (this.Player.HasBooster(BoosterType.SilverPack))
 					{
-						this.Player.Blackboard.IncreaseCounter("Counter.BasicPacks.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.BasicPacks.Collected", 1);
 					}
 				}
 				// DrawTime is in seconds and the cooldown is kept in milliseconds; a DrawTime of
@@ -279,11 +279,11 @@ namespace WestModel
 			{
 				if (this.CurrentInstantDeckType == DeckName.TrainPack1 || this.CurrentInstantDeckType == DeckName.TrainPackGR1)
 				{
-					this.Player.Blackboard.IncreaseCounter("Counter.BasicPacks.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.BasicPacks.Collected", 1);
 				}
 				else if (this.CurrentInstantDeckType == DeckName.TrainPack2 || this.CurrentInstantDeckType == DeckName.TrainPackGR2)
 				{
-					this.Player.Blackboard.IncreaseCounter("Counter.SilverPacks.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.SilverPacks.Collected", 1);
 				}
 				this.InstantDeckCards.Clear();
 				this.CurrentInstantDeckType = DeckName.None;
@@ -396,36 +396,36 @@ namespace WestModel
 				{
 					return drillModelResult;
 				}
-				this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1L);
+				this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1);
 				CardData cardData = this.GameEconomyData.GetCardData(cardId);
 				switch (cardData.CharacterType)
 				{
 				case CharacterType.Gunslinger:
-					this.Player.Blackboard.IncreaseCounter("Counter.Gunslingers.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Gunslingers.Collected", 1);
 					break;
 				case CharacterType.TinMan:
-					this.Player.Blackboard.IncreaseCounter("Counter.Tinmen.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Tinmen.Collected", 1);
 					break;
 				case CharacterType.FortyNiner:
-					this.Player.Blackboard.IncreaseCounter("Counter.FortyNiners.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.FortyNiners.Collected", 1);
 					break;
 				case CharacterType.Wrangler:
-					this.Player.Blackboard.IncreaseCounter("Counter.Wranglers.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Wranglers.Collected", 1);
 					break;
 				case CharacterType.Bigfoot:
-					this.Player.Blackboard.IncreaseCounter("Counter.Bigfoots.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Bigfoots.Collected", 1);
 					break;
 				case CharacterType.GatlingGun:
-					this.Player.Blackboard.IncreaseCounter("Counter.GatlingGuns.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.GatlingGuns.Collected", 1);
 					break;
 				case CharacterType.Shaman:
-					this.Player.Blackboard.IncreaseCounter("Counter.Shamans.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Shamans.Collected", 1);
 					break;
 				case CharacterType.Mercenary:
-					this.Player.Blackboard.IncreaseCounter("Counter.Mercenaries.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Mercenaries.Collected", 1);
 					break;
 				case CharacterType.Ranger:
-					this.Player.Blackboard.IncreaseCounter("Counter.Rangers.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Rangers.Collected", 1);
 					break;
 				}
 				if (this.SelectedCards != null)
@@ -644,8 +644,8 @@ namespace WestModel
 							this.BoostCooldown(effectParamInt2 * 1000);
 						}
 					}
-					this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1L);
-					this.Player.Blackboard.IncreaseCounter("Counter.MysteryPacks.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1);
+					this.Player.Blackboard.IncreaseCounter("Counter.MysteryPacks.Collected", 1);
 					if (Manager.Analytics != null)
 					{
 						Dictionary<string, string> dictionary = new Dictionary<string, string>();
@@ -665,36 +665,36 @@ namespace WestModel
 					{
 						return drillModelResult;
 					}
-					this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1L);
-					this.Player.Blackboard.IncreaseCounter("Counter.MysteryPacks.Collected", 1L);
+					this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1);
+					this.Player.Blackboard.IncreaseCounter("Counter.MysteryPacks.Collected", 1);
 					switch (cardData.CharacterType)
 					{
 					case CharacterType.Gunslinger:
-						this.Player.Blackboard.IncreaseCounter("Counter.Gunslingers.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Gunslingers.Collected", 1);
 						break;
 					case CharacterType.TinMan:
-						this.Player.Blackboard.IncreaseCounter("Counter.Tinmen.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Tinmen.Collected", 1);
 						break;
 					case CharacterType.FortyNiner:
-						this.Player.Blackboard.IncreaseCounter("Counter.FortyNiners.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.FortyNiners.Collected", 1);
 						break;
 					case CharacterType.Wrangler:
-						this.Player.Blackboard.IncreaseCounter("Counter.Wranglers.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Wranglers.Collected", 1);
 						break;
 					case CharacterType.Bigfoot:
-						this.Player.Blackboard.IncreaseCounter("Counter.Bigfoots.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Bigfoots.Collected", 1);
 						break;
 					case CharacterType.GatlingGun:
-						this.Player.Blackboard.IncreaseCounter("Counter.GatlingGuns.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.GatlingGuns.Collected", 1);
 						break;
 					case CharacterType.Shaman:
-						this.Player.Blackboard.IncreaseCounter("Counter.Shamans.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Shamans.Collected", 1);
 						break;
 					case CharacterType.Mercenary:
-						this.Player.Blackboard.IncreaseCounter("Counter.Mercenaries.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Mercenaries.Collected", 1);
 						break;
 					case CharacterType.Ranger:
-						this.Player.Blackboard.IncreaseCounter("Counter.Rangers.Collected", 1L);
+						this.Player.Blackboard.IncreaseCounter("Counter.Rangers.Collected", 1);
 						break;
 					}
 				}

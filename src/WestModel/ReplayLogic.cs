@@ -89,7 +89,7 @@ namespace WestModel
                 {
                     currentAction.DeployTroopsCommand.Execute(Manager);
                 }
-                else if (currentAction.CommandType == BattleAction.BattleActionType.ActiveBattleAbility)
+                else if (currentAction.CommandType == BattleAction.BattleActionType.Action)
                 {
                     currentAction.UseBattleActionCommand.Execute(Manager);
                 }

@@ -1279,7 +1279,7 @@ namespace WestModel
 			
 			// The path finder only exists in normal mode or on a visit manager. Every caller that
 			// uses pathFinder must cope with it being null.
-			if(Manager.Mode == DrillModelManagerMode.Normal || Manager.IsVisitManager)
+			if(Manager.Mode == ModelManagerMode.Client || Manager.IsVisitManager)
 			{
 				if(this.pathFinder == null)
 				{

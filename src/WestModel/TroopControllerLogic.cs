@@ -209,7 +209,7 @@ namespace WestModel
 				return;
 			}
 			
-			if (controller.WaypointMode != DeployWaypointMode.None)
+			if (controller.WaypointMode != WaypointMode.None)
 			{
 				controller.MoveToWaypoint();
 				return;
@@ -277,7 +277,7 @@ namespace WestModel
 				// calls nearby friends.
 				if (!character.Attacker && Camp != null)
 				{
-					if (info.EffectType == SkillEffectType.Damage)
+					if (info.EffectType == EffectType.Direct)
 						AlertCamp(Camp, instigator);
 				}
 				else

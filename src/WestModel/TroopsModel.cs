@@ -230,7 +230,7 @@ namespace WestModel
                         card.Used = false;
                         card.Reserved = false;
                         card.Injured = false;
-                        if ((Manager.VisitMode == BaseModel.VisitMode.Normal) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
+                        if ((Manager.VisitMode == BaseModel.VisitMode.None) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
                         {
                             NotifyChange("end-party", card);
                         }
@@ -254,14 +254,14 @@ namespace WestModel
                         HealingQueue.RemoveAt(0);
                         if (HealingQueue.Count > 0)
                         {
-                            if ((Manager.VisitMode == BaseModel.VisitMode.Normal) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
+                            if ((Manager.VisitMode == BaseModel.VisitMode.None) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
                             {
                                 NotifyChange("start-healing");
                             }
                         }
                         if (HealingQueue.Count == 0)
                         {
-                            if ((Manager.VisitMode == BaseModel.VisitMode.Normal) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
+                            if ((Manager.VisitMode == BaseModel.VisitMode.None) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
                             {
                                 NotifyChange("healing-completed");
                             }
@@ -320,14 +320,14 @@ namespace WestModel
                 }
                 if (HealingQueue.Count > 0)
                 {
-                    if ((Manager.VisitMode == BaseModel.VisitMode.Normal) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
+                    if ((Manager.VisitMode == BaseModel.VisitMode.None) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
                     {
                         NotifyChange("start-healing");
                     }
                 }
                 if (HealingQueue.Count == 0)
                 {
-                    if ((Manager.VisitMode == BaseModel.VisitMode.Normal) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
+                    if ((Manager.VisitMode == BaseModel.VisitMode.None) || (Manager.VisitMode == BaseModel.VisitMode.Visit))
                     {
                         NotifyChange("healing-completed");
                     }

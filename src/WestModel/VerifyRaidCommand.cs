@@ -59,7 +59,7 @@ namespace WestModel
             }
 
             // The master writes its sums into the command; any other mode compares against them.
-            if (drillManager.Mode == DrillModelMode.Master)
+            if (drillManager.Mode == ModelManagerMode.Client)
             {
                 this.TypeSum = localTypeSum;
                 this.HpSum = localHpSum;

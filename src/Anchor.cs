@@ -1,0 +1,7 @@
+public enum Anchor
+{
+	TopLeft,
+	TopRight,
+	BottomLeft,
+	BottomRight
+}

@@ -1,0 +1,8 @@
+public enum AnimationDirection
+{
+	Up,
+	UpDiagonal,
+	Side,
+	DownDiagonal,
+	Down
+}

@@ -1,0 +1,9 @@
+public enum AssetBundleContentType
+{
+	NONE,
+	HDAsset,
+	HiresResources,
+	News,
+	NewsHD,
+	GoldRushResources
+}

@@ -1,0 +1,5 @@
+public enum CardManagementTab
+{
+	TownCards,
+	BattleCards
+}

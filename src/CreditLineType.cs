@@ -1,0 +1,6 @@
+public enum CreditLineType
+{
+	Normal,
+	Title,
+	NormalLocalized
+}

@@ -1,0 +1,5 @@
+public enum DiamondShopTab
+{
+	Diamonds,
+	Boosters
+}

@@ -1,0 +1,9 @@
+public enum FriendlyPopupType
+{
+	Coins,
+	Goods,
+	Steel,
+	CampSpace,
+	WantedLevel,
+	XP
+}

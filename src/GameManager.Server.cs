@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using WestModel;
+
+/// <summary>
+/// Visits, raids and replays, and the requests that need the game server (other players' towns,
+/// locks, posses, high scores). Those report the server as unreachable until a connection exists:
+/// the log says so, the player sees the callers' own offline notice, and no answer arrives.
+/// </summary>
+public partial class GameManager
+{
+	/// <summary>
+	/// The map tile being scouted or attacked, null in the own town.
+	/// </summary>
+	public MapTile visitTile { get; protected set; }
+
+	public MapTileType LastAttackTargetType { get; set; }
+	public int LastAttackTargetX { get; protected set; }
+	public int LastAttackTargetY { get; protected set; }
+
+	/// <summary>
+	/// True while a lock on another player is requested.
+	/// </summary>
+	public bool LockingPlayer { get; protected set; }
+
+	/// <summary>
+	/// The raid whose replay is shown.
+	/// </summary>
+	public RaidResultData CurrentRaidResultData { get; set; }
+
+	public BaseModel.HighScores HighScores { get; set; }
+	public BaseModel.HighScores HighScoresCountry { get; set; }
+	public BaseModel.HighScores HighScoresFriends { get; set; }
+
+	/// <summary>
+	/// Raised with the tab index (global, country, friends) whose scores have arrived.
+	/// </summary>
+	public event Action<int> OnHighscoreChange;
+
+	public List<PosseModel> PosseSearchResult { get; protected set; }
+	public string PosseSearchKeyword { get; protected set; }
+
+	/// <summary>
+	/// Set when the player confirms the server's disconnect message: the connection is left and
+	/// the game goes on offline.
+	/// </summary>
+	public bool disconnectFromServer
+	{
+		set
+		{
+			if (value)
+				ForceOffline = true;
+		}
+	}
+
+	private void ReportServerUnreachable(string request)
+	{
+		DrillLog.Log(request + ": the game server is unreachable");
+	}
+
+	/// <summary>
+	/// Scouts or attacks a tile of the own map, or visits another player (playerId). The mission
+	/// towns of the own map are built locally; other players' towns come from the server.
+	/// </summary>
+	public void LoadVisitModel(BaseModel.VisitMode mode, GridPosition tile, string playerId = null)
+	{
+		// (-1, -1) stands for the revenge tile, which GetTile returns while revenging.
+		MapTile mapTile = null;
+		if (tile != null && (playerModel.IsRevenging || (tile.x >= 0 && tile.y >= 0)))
+			mapTile = playerModel.Map.GetTile((int)tile.x, (int)tile.y);
+		if (playerId != null || mapTile == null || mapTile.TileType == MapTileType.PlayerOpponent)
+		{
+			ReportServerUnreachable("LoadVisitModel " + mode);
+			TownHUD hud = GetHUD();
+			if (hud != null)
+				hud.SetNotification("LOC_UNABLE_UPDATE_PLAYER_INFO", 4f);
+			return;
+		}
+
+		visitTile = mapTile;
+		if (mode == BaseModel.VisitMode.PVE || mode == BaseModel.VisitMode.PVP)
+		{
+			LastAttackTargetType = mapTile.TileType;
+			LastAttackTargetX = mapTile.GetX();
+			LastAttackTargetY = mapTile.GetY();
+		}
+		modelManager.StartVisit(mode, CreateMissionPlayer(mapTile));
+		LoadTownScene();
+	}
+
+	/// <summary>
+	/// The defender of a mission tile: a player whose town is the mission's layout
+	/// (Resources/Missions), with a raid site's modules (Resources/Modules) placed in it.
+	/// </summary>
+	private PlayerModel CreateMissionPlayer(MapTile tile)
+	{
+		PVEMission mission = gameEconomyData.GetPVEMission(tile.MissionId);
+		JObject layout = JObject.Parse(Resources.Load<TextAsset>("Missions/" + mission.Id).text);
+		JObject town = new JObject();
+		town["GridWidth"] = layout["Width"];
+		town["GridHeight"] = layout["Height"];
+		town["Buildings"] = new JObject(new JProperty("Models", layout["Buildings"] ?? new JArray()));
+		town["Vegetations"] = new JObject(new JProperty("Models", layout["Vegetations"] ?? new JArray()));
+		foreach (string list in new string[] { "SpawnPoints", "BlockerObjects", "CustomObjects" })
+		{
+			if (layout[list] != null)
+				town[list] = layout[list];
+		}
+		JObject player = new JObject();
+		player["Version"] = DrillModelManager.CurrentVersion;
+		player["Name"] = mission.Name;
+		player["Level"] = mission.Level;
+		player["Town"] = town;
+		PlayerModel defender = MessageSerializer.DeserializeObject<PlayerModel>(player.ToString());
+
+		if (tile.RaidSiteInfo != null && tile.RaidSiteInfo.ModuleIds != null && mission.RaidSiteModuleObjects != null)
+		{
+			List<RaidSiteModule> modules = new List<RaidSiteModule>();
+			for (int i = 0; i < tile.RaidSiteInfo.ModuleIds.Count; i++)
+				modules.Add(MessageSerializer.DeserializeObject<RaidSiteModule>(Resources.Load<TextAsset>("Modules/" + tile.RaidSiteInfo.ModuleIds[i]).text));
+			defender.Town.RaidSiteModuleObjects = mission.RaidSiteModuleObjects;
+			defender.Town.LoadRaidSiteModules(modules);
+		}
+		return defender;
+	}
+
+	/// <summary>
+	/// Ends the raid or visit; the visited town stays on screen for the raid result.
+	/// </summary>
+	public void ReturnFromVisit()
+	{
+		if (modelManager.VisitMode == BaseModel.VisitMode.None)
+			return;
+		EndVisitCommand command = new EndVisitCommand();
+		command.MessageTranslations = LocalizationManager.GetTextForNotification("LOC_NEW_CARDS_AVAILABLE");
+		command.HealingMessageTranslations = LocalizationManager.GetTextForNotification("LOC_NOTIFICATION_TROOPS_HEALED");
+		Execute(command);
+		playerModel.ForceUpdate();
+	}
+
+	/// <summary>
+	/// Back to the own town, ending a visit still running.
+	/// </summary>
+	public void ReturnToTown()
+	{
+		ReturnFromVisit();
+		visitTile = null;
+		LoadTownScene();
+	}
+
+	public void ReturnFromReplay()
+	{
+		if (modelManager.VisitMode == BaseModel.VisitMode.Replay)
+			modelManager.EndVisit();
+		CurrentRaidResultData = null;
+		LoadTownScene();
+	}
+
+	/// <summary>
+	/// Replays are kept on the server.
+	/// </summary>
+	public void LoadReplay(string replayGuid)
+	{
+		ReportServerUnreachable("LoadReplay " + replayGuid);
+		CurrentRaidResultData = null;
+	}
+
+	/// <summary>
+	/// Plays the loaded replay again from its start.
+	/// </summary>
+	public void RestartReplay()
+	{
+		modelManager.StartReplay(modelManager.ReplayData);
+		LoadTownScene();
+	}
+
+	/// <summary>
+	/// Asks the server to lock another player for an attack. Unreachable, the lock is answered as
+	/// failed.
+	/// </summary>
+	public void LockPlayer(string hashedPlayerId, Action<BaseModel.LockRespond> onCompleted)
+	{
+		LockingPlayer = true;
+		ReportServerUnreachable("LockPlayer " + hashedPlayerId);
+		BaseModel.LockRespond respond = new BaseModel.LockRespond();
+		respond.Status = BaseModel.LockRespond.LockStatus.Failed;
+		if (onCompleted != null)
+			onCompleted(respond);
+	}
+
+	public void ReleaseLock()
+	{
+		LockingPlayer = false;
+	}
+
+	/// <summary>
+	/// Brings the opponents on the map up to date; offline their cached levels are used.
+	/// </summary>
+	public void CheckPlayerOpponents()
+	{
+		if (!ForceOffline)
+		{
+			ReportServerUnreachable("CheckPlayerOpponents");
+			return;
+		}
+		if (MapManager.instance != null)
+			MapManager.instance.mapView.RefreshPlayerOppopnentLevels();
+	}
+
+	/// <summary>
+	/// The scores stay unset, which the list shows as empty.
+	/// </summary>
+	public void GetHighScoreList()
+	{
+		ReportServerUnreachable("GetHighScoreList");
+	}
+
+	public void GetHighScoreCountryList()
+	{
+		ReportServerUnreachable("GetHighScoreCountryList");
+	}
+
+	public void GetHighScoreFriendsList()
+	{
+		ReportServerUnreachable("GetHighScoreFriendsList");
+	}
+
+	/// <summary>
+	/// Posse requests end in the posse window's offline notice.
+	/// </summary>
+	private void ReportPossesOffline(string request)
+	{
+		ReportServerUnreachable(request);
+		TownHUD hud = GetHUD();
+		if (hud == null)
+			return;
+		if (hud.posseManagement != null && hud.posseManagement.isOpen)
+			hud.posseManagement.Refresh();
+		else
+			hud.SetNotification("LOC_POSSES_OFFLINE", 4f);
+	}
+
+	public void SearchPosses(string keyword)
+	{
+		PosseSearchKeyword = keyword;
+		ReportPossesOffline("SearchPosses");
+	}
+
+	public void GetPosseInfo(string posseId)
+	{
+		ReportPossesOffline("GetPosseInfo " + posseId);
+	}
+
+	public void GetUserPosses(string playerId, SignalREventHandler onResult)
+	{
+		ReportPossesOffline("GetUserPosses " + playerId);
+	}
+}

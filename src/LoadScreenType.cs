@@ -1,0 +1,19 @@
+public enum LoadScreenType
+{
+	Loading,
+	Info,
+	Search,
+	Create,
+	Modify,
+	ModifyMember,
+	Join,
+	Request,
+	Leave,
+	Kick,
+	Disband,
+	AcceptRequest,
+	RejectRequest,
+	CancelRequest,
+	RejectInvite,
+	CancelInvite
+}

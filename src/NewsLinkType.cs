@@ -1,0 +1,25 @@
+public enum NewsLinkType
+{
+	None,
+	WWW,
+	Facebook,
+	Twitter,
+	HelpShiftFAQ,
+	HelpShiftSection,
+	HelpShiftRate,
+	IngameBattleCards,
+	IngameBoosterShop,
+	IngameBuildingMenu,
+	IngameDailyEvent,
+	IngameDiamondShop,
+	IngameFort,
+	IngameInvite,
+	IngameLeadeboardCountry,
+	IngameLeadeboardFriends,
+	IngameLeadeboardGlobal,
+	IngamePosseEvent,
+	IngamePosseInfo,
+	IngamePosseSearch,
+	IngameSaloon,
+	IngameTownCards
+}

@@ -1,0 +1,5 @@
+public enum PosseCreateWindowType
+{
+	Create,
+	Modify
+}

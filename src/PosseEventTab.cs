@@ -1,0 +1,5 @@
+public enum PosseEventTab
+{
+	Event,
+	Posse
+}

@@ -1,0 +1,4 @@
+public enum PosseManagementTab
+{
+	PosseSearch = 1
+}

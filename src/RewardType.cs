@@ -1,0 +1,13 @@
+public enum RewardType
+{
+	None,
+	Coins,
+	Goods,
+	Steel,
+	Diamonds,
+	Star,
+	RecruitTime,
+	Cow,
+	Horse,
+	PossePoints
+}

@@ -1,0 +1,8 @@
+public enum RoadDecalType
+{
+	Single,
+	Straight2,
+	Straight3,
+	Curve,
+	T
+}

@@ -1,0 +1,1 @@
+public delegate System.Collections.IEnumerator TutorialStep();

@@ -1,0 +1,10 @@
+public enum UpgradeType
+{
+	Building,
+	Guard,
+	Recovering,
+	AbilityUpgrading,
+	Troop,
+	CowRaidsiteCooldown,
+	HorseRaidsiteCooldown
+}

@@ -1,0 +1,12 @@
+// Stand-in for the video ad service: no ad is ever available.
+public class VideoAdManager
+{
+	public void Init()
+	{
+	}
+
+	public bool IsAdAvailable()
+	{
+		return false;
+	}
+}

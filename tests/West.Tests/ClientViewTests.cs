@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using WestModel;
+using Xunit;
+
+/// <summary>
+/// First-commit views driven frame by frame on the engine stand-in, without a scene: a popup, the
+/// deploy animation and the name prompt, each reaching the model through its real handlers.
+/// </summary>
+[Collection("Engine")]
+public class ClientViewTests : IDisposable
+{
+	private readonly string dataPath;
+	private readonly GameManager gm;
+
+	public ClientViewTests()
+	{
+		FrameLoop.Reset();
+		dataPath = Path.Combine(Path.GetTempPath(), "WestClientViewTests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", dataPath);
+		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+		gm = new GameObject("GameManager").AddComponent<GameManager>();
+		gm.ForceOffline = true;
+		FrameLoop.Run(5);
+	}
+
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", null);
+		if (Directory.Exists(dataPath))
+			Directory.Delete(dataPath, true);
+	}
+
+	private static T AddDisabled<T>(string name) where T : MonoBehaviour
+	{
+		T component = new GameObject(name).AddComponent<T>();
+		component.enabled = false;
+		return component;
+	}
+
+	private static Clickable AddButton(string name, GameObject parent)
+	{
+		Clickable button = new GameObject(name).AddComponent<Clickable>();
+		button.transform.parent = parent.transform;
+		return button;
+	}
+
+	/// <summary>
+	/// Presses and releases a button the way NGUI does: the press takes the GUI target, the click fires.
+	/// </summary>
+	private static void Click(Clickable button)
+	{
+		button.gameObject.SendMessage("OnPress", true);
+		button.gameObject.SendMessage("OnClick");
+		button.gameObject.SendMessage("OnPress", false);
+	}
+
+	/// <summary>
+	/// The scene parts the views reach: TownManager with its TownView and a TownHUD that shows
+	/// notifications. None of them runs its own Start.
+	/// </summary>
+	private TownHUD CreateTown(out TownView townView)
+	{
+		TownManager townManager = AddDisabled<TownManager>("TownManager");
+		townView = AddDisabled<TownView>("TownView");
+		TownHUD hud = AddDisabled<TownHUD>("HUD");
+		hud.labelNotification = new GameObject("Notification").AddComponent<UILabel>();
+		hud.labelNotification.gameObject.SetActive(false);
+		townManager.townView = townView;
+		typeof(TownManager).GetProperty("instance").SetValue(null, townManager);
+		typeof(TownView).GetProperty("hud").SetValue(townView, hud);
+		return hud;
+	}
+
+	[Fact]
+	public void ConfirmationOkRunsCommandAndClosesAfterFade()
+	{
+		TownView townView;
+		TownHUD hud = CreateTown(out townView);
+		GameObject popup = new GameObject("Confirmation");
+		hud.confirmation = popup.AddComponent<Confirmation>();
+		hud.confirmation.panel = popup.AddComponent<UIPanel>();
+		Clickable ok = AddButton("OK", popup);
+		hud.confirmation.clickableOK = ok;
+		FrameLoop.Run(15);
+		Assert.False(popup.activeSelf);
+
+		hud.CreateDialog("Rename", "Rename the player?", delegate(GUIEventTarget target, string eventType) {
+			SetNameCommand command = new SetNameCommand(gm.playerModel);
+			command.Name = "Confirmed";
+			gm.modelManager.ExecuteCommand(command);
+		}, null);
+		Assert.True(hud.confirmation.isOpen);
+		Assert.True(popup.activeSelf);
+		Assert.True(gm.HasOpenMenus(typeof(Confirmation)));
+		FrameLoop.Run(15);
+		Assert.True(hud.confirmation.Active);
+
+		Click(ok);
+
+		Assert.Equal("Confirmed", gm.playerModel.Name);
+		Assert.False(hud.confirmation.isOpen);
+		Assert.True(popup.activeSelf);
+		FrameLoop.Run(15);
+		Assert.False(popup.activeSelf);
+		Assert.False(hud.confirmation.fading);
+		Assert.False(gm.HasOpenMenus(typeof(Confirmation)));
+	}
+
+	[Fact]
+	public void DeployAnimCompletionDeploysTroopThroughTownView()
+	{
+		TownView townView;
+		CreateTown(out townView);
+		TownModel town = gm.playerModel.Town;
+		townView.SetModel(town);
+		town.InRaid = true;
+		town.DeploymentStarted = true;
+		TroopsModel troops = gm.playerModel.Troops;
+		string cardId = CardData.GetId(CardName.Gunslinger, CardRank.Rank1);
+		Assert.Equal(DrillModelResult.OK, troops.AddCard(cardId, CardSource.Start));
+		// A raid starts with deployment points; reserving and deploying spend them.
+		troops.DeploymentPoints = 100;
+		troops.ReservedDeploymentPoints = 100;
+		int available = troops.GetAvailableTroopAmount(cardId);
+		int characters = town.Characters.Count;
+		List<TroopCard> cards = troops.ReserveTroopsByCharacterType(CharacterType.Gunslinger);
+		Assert.NotEmpty(cards);
+		GridPosition target = town.DeploymentAreas != null && town.DeploymentAreas.Count > 0 ? new GridPosition(town.DeploymentAreas[0].Position) : new GridPosition(1, 1);
+
+		DeployAnim anim = new GameObject("DeployAnim").AddComponent<DeployAnim>();
+		anim.StartAnimation(Vector3.zero, new Vector3(100f, -50f, 0f), cards[0], 0.2f, target, townView.OnDeployAnimComplete);
+		FrameLoop.Run(5);
+		Assert.Equal(characters, town.Characters.Count);
+		Assert.Equal(available, troops.GetAvailableTroopAmount(cardId));
+
+		FrameLoop.Run(30);
+
+		Assert.Equal(characters + 1, town.Characters.Count);
+		Assert.Equal(available - 1, troops.GetAvailableTroopAmount(cardId));
+		Assert.Null(GameObject.Find("DeployAnim"));
+	}
+
+	private InputDialog CreateNamePrompt(TownHUD hud, out Clickable ok)
+	{
+		GameObject dialog = new GameObject("InputDialog");
+		hud.inputDialog = dialog.AddComponent<InputDialog>();
+		hud.inputDialog.topicTitle = new GameObject("Title").AddComponent<UILabel>();
+		hud.inputDialog.labelInfo = new GameObject("Info").AddComponent<UILabel>();
+		hud.inputDialog.inputText = new GameObject("Text").AddComponent<UILabel>();
+		ok = AddButton("OK", dialog);
+		hud.inputDialog.clickableOK = ok;
+		hud.inputDialog.clickableCancel = AddButton("Cancel", dialog);
+		FrameLoop.Run(15);
+		hud.PromptPlayerName();
+		FrameLoop.Run(15);
+		return hud.inputDialog;
+	}
+
+	[Fact]
+	public void InputDialogHandsEnteredNameToSetNameCommand()
+	{
+		TownView townView;
+		TownHUD hud = CreateTown(out townView);
+		Clickable ok;
+		InputDialog dialog = CreateNamePrompt(hud, out ok);
+		Assert.True(dialog.isOpen);
+		Assert.Equal(gm.playerModel.Name, dialog.inputText.text);
+
+		dialog.inputText.text = "  Calamity  ";
+		Click(ok);
+
+		Assert.Equal("Calamity", gm.playerModel.Name);
+		Assert.False(dialog.isOpen);
+	}
+
+	[Fact]
+	public void InputDialogRefusesEmptyName()
+	{
+		TownView townView;
+		TownHUD hud = CreateTown(out townView);
+		Clickable ok;
+		InputDialog dialog = CreateNamePrompt(hud, out ok);
+		string name = gm.playerModel.Name;
+
+		dialog.inputText.text = "   ";
+		Click(ok);
+
+		Assert.Equal(name, gm.playerModel.Name);
+		Assert.True(dialog.isOpen);
+		Assert.True(hud.labelNotification.gameObject.activeSelf);
+		Assert.Contains(hud.labelNotification.text, new[] { LocalizationManager.GetText("LOC_INVALID_NAME"), LocalizationManager.GetText("LOC_INVALID_NAME_LENGTH") });
+	}
+}

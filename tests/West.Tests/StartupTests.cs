@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using WestModel;
+using Xunit;
+
+/// <summary>
+/// Starts the game the way the Startup example does and drives GameManager's own flows.
+/// </summary>
+[Collection("Engine")]
+public class StartupTests : IDisposable
+{
+	private readonly string dataPath;
+	private readonly GameManager gm;
+
+	public StartupTests()
+	{
+		FrameLoop.Reset();
+		dataPath = Path.Combine(Path.GetTempPath(), "WestStartupTests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", dataPath);
+
+		GameObject loadingObject = new GameObject("Loading");
+		Loading loading = loadingObject.AddComponent<Loading>();
+		loading.doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
+		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+		gm = new GameObject("GameManager").AddComponent<GameManager>();
+		gm.ForceOffline = true;
+		FrameLoop.Run(5);
+	}
+
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", null);
+		if (Directory.Exists(dataPath))
+			Directory.Delete(dataPath, true);
+	}
+
+	private static void SetProperty(object target, Type type, string name, object value)
+	{
+		type.GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	private static T AddDisabled<T>(string name) where T : MonoBehaviour
+	{
+		T component = new GameObject(name).AddComponent<T>();
+		component.enabled = false;
+		return component;
+	}
+
+	/// <summary>
+	/// The town scene's part that ExecuteConsumeCurrencyCommand reaches: TownManager, TownView and
+	/// a TownHUD holding the buy-resources question. Only the question runs its Start.
+	/// </summary>
+	private BuyResources CreateHUD(out Clickable yes, out Clickable no)
+	{
+		TownManager townManager = AddDisabled<TownManager>("TownManager");
+		TownView townView = AddDisabled<TownView>("TownView");
+		TownHUD hud = AddDisabled<TownHUD>("HUD");
+		townManager.townView = townView;
+		SetProperty(null, typeof(TownManager), "instance", townManager);
+		SetProperty(townView, typeof(TownView), "hud", hud);
+
+		GameObject question = new GameObject("BuyResources");
+		BuyResources buyResources = question.AddComponent<BuyResources>();
+		buyResources.diamondLabel = new GameObject("DiamondLabel").AddComponent<UILabel>();
+		yes = new GameObject("Yes").AddComponent<Clickable>();
+		no = new GameObject("No").AddComponent<Clickable>();
+		yes.transform.parent = question.transform;
+		no.transform.parent = question.transform;
+		buyResources.clickableOK = yes;
+		buyResources.clickableCancel = no;
+		hud.buyResources = buyResources;
+		FrameLoop.Run(15);
+		return buyResources;
+	}
+
+	private static void Click(Clickable clickable)
+	{
+		GameManager.instance.SetGUITarget(clickable, false);
+		clickable.gameObject.SendMessage("OnClick");
+	}
+
+	/// <summary>
+	/// A building the new player may buy that costs coins.
+	/// </summary>
+	private BuildingType FindBuildingToBuy()
+	{
+		foreach (BuildingType type in Enum.GetValues(typeof(BuildingType)))
+		{
+			if (gm.gameEconomyData.GetBuildingData(type) == null || gm.playerModel.GetBuildCostCoins(type) <= 0)
+				continue;
+			if (gm.playerModel.CanBuyBuilding(type) == DrillModelResult.OK)
+				return type;
+		}
+		throw new InvalidOperationException("no building to buy");
+	}
+
+	private BuyBuildingCommand ShortOfCoins(out int shortfallDiamonds)
+	{
+		BuildingType type = FindBuildingToBuy();
+		PlayerModel player = gm.playerModel;
+		BuyBuildingCommand command = new BuyBuildingCommand(player);
+		command.BuildingType = type;
+		command.GridPosition = new GridPosition(2, 2);
+		command.CostCoins = player.GetBuildCostCoins(type);
+		command.CostGoods = player.GetBuildCostGoods(type);
+		command.CostSteel = player.GetBuildCostSteel(type);
+		command.NeedCarpenter = true;
+		player.Coins.Value = command.CostCoins - 1;
+		player.Goods.Value = Math.Max(player.Goods.Value, command.CostGoods);
+		player.Steel.Value = Math.Max(player.Steel.Value, command.CostSteel);
+		player.Diamonds.Value = 1000;
+		shortfallDiamonds = gm.gameEconomyData.CurrencyToDiamonds(1);
+		return command;
+	}
+
+	[Fact]
+	public void StartsWithPlayerFromInitialPlayerData()
+	{
+		Assert.Same(gm, GameManager.instance);
+		Assert.NotNull(gm.gameEconomyData);
+		Assert.NotNull(gm.modelManager);
+		InitialPlayerData initial = gm.gameEconomyData.InitialPlayerData;
+		Assert.NotNull(gm.playerModel);
+		Assert.Equal(initial.Name, gm.playerModel.Name);
+		Assert.Equal(initial.Diamonds, gm.playerModel.Diamonds.Value);
+		Assert.Equal(initial.TownData.BuildingData.Count, gm.playerModel.Town.Buildings.Count);
+		Assert.Same(gm.playerModel.Town, gm.townModel);
+		Assert.Equal("Town", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void ShortOfCoinsAnsweredYesPaysShortfallInDiamonds()
+	{
+		Clickable yes, no;
+		BuyResources question = CreateHUD(out yes, out no);
+		int shortfall;
+		BuyBuildingCommand command = ShortOfCoins(out shortfall);
+		int buildings = gm.playerModel.Town.Buildings.Count;
+		DrillModelResult? answer = null;
+
+		gm.ExecuteConsumeCurrencyCommand(command, delegate(DrillModelResult result) { answer = result; });
+		Assert.True(question.isOpen);
+		Assert.Null(answer);
+		FrameLoop.Run(15);
+		Click(yes);
+
+		Assert.Equal(DrillModelResult.OK, answer);
+		Assert.True(command.UseDiamonds);
+		Assert.Equal(1000 - shortfall, gm.playerModel.Diamonds.Value);
+		Assert.Equal(buildings + 1, gm.playerModel.Town.Buildings.Count);
+	}
+
+	[Fact]
+	public void ShortOfCoinsAnsweredNoIsCancelled()
+	{
+		Clickable yes, no;
+		BuyResources question = CreateHUD(out yes, out no);
+		int shortfall;
+		BuyBuildingCommand command = ShortOfCoins(out shortfall);
+		int buildings = gm.playerModel.Town.Buildings.Count;
+		DrillModelResult? answer = null;
+
+		gm.ExecuteConsumeCurrencyCommand(command, delegate(DrillModelResult result) { answer = result; });
+		FrameLoop.Run(15);
+		Click(no);
+
+		Assert.Equal(DrillModelResult.Cancelled, answer);
+		Assert.Equal(1000, gm.playerModel.Diamonds.Value);
+		Assert.Equal(buildings, gm.playerModel.Town.Buildings.Count);
+	}
+
+	[Fact]
+	public void NotifyClickReachesOnClickSubscriber()
+	{
+		string heard = null;
+		gm.OnClick += delegate(GUIEventTarget target, string eventType) { heard = eventType; };
+		gm.NotifyClick(null, "shop");
+		Assert.Equal("shop", heard);
+	}
+
+	[Fact]
+	public void StorePurchaseIsRefused()
+	{
+		int diamonds = gm.playerModel.Diamonds.Value;
+		Assert.False(gm.IAPManager.CanMakePayments());
+		gm.IAPManager.PurchaseProduct("diamonds_small", 0);
+		gm.CheckPurchaseStatus();
+
+		Assert.True(gm.IAPManager.purchases[0].Failed);
+		Assert.False(gm.IAPManager.purchases[0].Completed);
+		Assert.Equal(diamonds, gm.playerModel.Diamonds.Value);
+	}
+
+	[Fact]
+	public void PurchasePaidByTestIsCredited()
+	{
+		int diamonds = gm.playerModel.Diamonds.Value;
+		gm.IAPManager.PayNextPurchaseForTest();
+		gm.IAPManager.PurchaseProduct("diamonds_small", 0);
+		gm.CheckPurchaseStatus();
+
+		Assert.True(gm.IAPManager.purchases[0].Completed);
+		Assert.True(gm.playerModel.Diamonds.Value > diamonds);
+	}
+}
