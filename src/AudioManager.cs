@@ -66,6 +66,23 @@ public class AudioManager : MonoBehaviour
 			instance = null;
 	}
 
+	/// <summary>
+	/// Switching sound or music off silences what is still playing.
+	/// </summary>
+	void Update()
+	{
+		if (!SoundOn)
+		{
+			for (int i = 0; i < effectSources.Count; i++)
+			{
+				if (effectSources[i].isPlaying)
+					effectSources[i].Stop();
+			}
+		}
+		if (!MusicOn && ambientSource.isPlaying)
+			ambientSource.Stop();
+	}
+
 	private static bool SoundOn
 	{
 		get { return GameManager.instance == null || GameManager.instance.Settings.SoundOn; }

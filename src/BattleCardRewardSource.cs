@@ -26,9 +26,9 @@ public class BattleCardRewardSource : ICardRewardSource {
 	public bool IsRewardAvailable { get { return resultData.AttackerWon; } }
 
 	/// <summary>
-	/// PVE raids draw from their own daily bonus deck.
+	/// PVE raids draw from the PVE deck, the others from the PVP deck.
 	/// </summary>
-	public RecruitModel.DrawDeckType DeckType { get { return resultData.IsPVE ? RecruitModel.DrawDeckType.DailyBonusPVE : RecruitModel.DrawDeckType.DailyBonus; } }
+	public RecruitModel.DrawDeckType DeckType { get { return resultData.IsPVE ? RecruitModel.DrawDeckType.PVE : RecruitModel.DrawDeckType.PVP; } }
 
 	public string AnalyticsIdentifier { get { return "BattleReward"; } }
 

@@ -202,10 +202,8 @@ public partial class GameManager
 	/// </summary>
 	public void RewardPlayer(bool fromMap)
 	{
-		RaidResultData data = playerModel.RaidResultData;
-		if (data != null)
+		if (playerModel.RaidResultData != null)
 		{
-			LastAttackTargetType = data.Target;
 			BattleCardRewardSource source = new BattleCardRewardSource(fromMap, playerModel, LastAttackTargetX, LastAttackTargetY);
 			TownHUD hud = GetHUD();
 			if (source.IsRewardAvailable && hud != null && hud.CardReward != null)
@@ -418,10 +416,7 @@ public partial class GameManager
 	{
 		yield return null;
 		SavePlayer();
-		modelManager = new DrillModelManager(gameEconomyData, new DefaultServerService());
-		modelManager.GEDHash = gedHash;
-		modelManager.Analytics = AnalyticsManager.instance;
-		LoadPlayer();
+		StartModel();
 		LoadTownScene();
 	}
 

@@ -86,44 +86,81 @@ public partial class GameManager
 			LastAttackTargetX = mapTile.GetX();
 			LastAttackTargetY = mapTile.GetY();
 		}
+		// From scouting straight into the attack: the scouting visit ends first.
+		if (modelManager.VisitMode != BaseModel.VisitMode.None)
+			modelManager.EndVisit();
 		modelManager.StartVisit(mode, CreateMissionPlayer(mapTile));
 		LoadTownScene();
 	}
 
 	/// <summary>
-	/// The defender of a mission tile: a player whose town is the mission's layout
-	/// (Resources/Missions), with a raid site's modules (Resources/Modules) placed in it.
+	/// The defender of a mission tile: a new player whose town is the mission's layout
+	/// (Resources/Missions) plus, on a raid site, its modules (Resources/Modules) at the mission's
+	/// module places. It is handed over as a save, to be set up by the visit manager.
 	/// </summary>
-	private PlayerModel CreateMissionPlayer(MapTile tile)
+	private string CreateMissionPlayer(MapTile tile)
 	{
 		PVEMission mission = gameEconomyData.GetPVEMission(tile.MissionId);
-		JObject layout = JObject.Parse(Resources.Load<TextAsset>("Missions/" + mission.Id).text);
-		JObject town = new JObject();
-		town["GridWidth"] = layout["Width"];
-		town["GridHeight"] = layout["Height"];
-		town["Buildings"] = new JObject(new JProperty("Models", layout["Buildings"] ?? new JArray()));
-		town["Vegetations"] = new JObject(new JProperty("Models", layout["Vegetations"] ?? new JArray()));
-		foreach (string list in new string[] { "SpawnPoints", "BlockerObjects", "CustomObjects" })
+		RaidSiteModule layout = LoadLayout("Missions/" + mission.Id);
+		List<RaidSiteModule> parts = new List<RaidSiteModule>();
+		parts.Add(layout);
+		for (int i = 0; tile.RaidSiteInfo != null && tile.RaidSiteInfo.ModuleIds != null && i < tile.RaidSiteInfo.ModuleIds.Count; i++)
 		{
-			if (layout[list] != null)
-				town[list] = layout[list];
+			RaidSiteModule module = LoadLayout("Modules/" + tile.RaidSiteInfo.ModuleIds[i]);
+			module.Offset(mission.RaidSiteModuleObjects[i].Position, layout.Width, layout.Height);
+			parts.Add(module);
 		}
-		JObject player = new JObject();
-		player["Version"] = DrillModelManager.CurrentVersion;
+
+		PlayerModel defender = new PlayerModel();
+		new DrillModelManager(gameEconomyData).SetPlayer(defender);
+		TownModel town = defender.Town;
+		town.Buildings.Clear();
+		town.Vegetations.Clear();
+		town.SetGridSize(layout.Width, layout.Height);
+		town.RaidSiteModuleObjects = mission.RaidSiteModuleObjects;
+		town.SpawnPoints = new List<SpawnPoint>();
+		town.BlockerObjects = new List<BlockerObject>();
+		town.CustomObjects = new List<CustomObject>();
+		for (int p = 0; p < parts.Count; p++)
+		{
+			RaidSiteModule part = parts[p];
+			string moduleId = p > 0 ? part.Id : null;
+			for (int i = 0; part.Buildings != null && i < part.Buildings.Count; i++)
+			{
+				BuildingModel building = town.SpawnBuilding(part.Buildings[i].Type, part.Buildings[i].Level, part.Buildings[i].GridPosition);
+				building.ModuleId = moduleId;
+			}
+			for (int i = 0; part.Vegetations != null && i < part.Vegetations.Count; i++)
+			{
+				VegetationModel vegetation = part.Vegetations[i];
+				InitialVegetationData data = new InitialVegetationData();
+				data.Type = vegetation.Type;
+				data.CostType = vegetation.CostType;
+				data.Cost = vegetation.Cost;
+				data.BonusType = vegetation.BonusType;
+				data.Bonus = vegetation.Bonus;
+				town.SpawnVegetation(data, vegetation.GridPosition);
+			}
+			for (int i = 0; part.SpawnPoints != null && i < part.SpawnPoints.Count; i++)
+			{
+				part.SpawnPoints[i].ModuleId = moduleId;
+				town.SpawnPoints.Add(part.SpawnPoints[i]);
+			}
+			if (part.BlockerObjects != null)
+				town.BlockerObjects.AddRange(part.BlockerObjects);
+			if (part.CustomObjects != null)
+				town.CustomObjects.AddRange(part.CustomObjects);
+		}
+
+		JObject player = JObject.Parse(MessageSerializer.SerializeObject(defender));
 		player["Name"] = mission.Name;
 		player["Level"] = mission.Level;
-		player["Town"] = town;
-		PlayerModel defender = MessageSerializer.DeserializeObject<PlayerModel>(player.ToString());
+		return player.ToString();
+	}
 
-		if (tile.RaidSiteInfo != null && tile.RaidSiteInfo.ModuleIds != null && mission.RaidSiteModuleObjects != null)
-		{
-			List<RaidSiteModule> modules = new List<RaidSiteModule>();
-			for (int i = 0; i < tile.RaidSiteInfo.ModuleIds.Count; i++)
-				modules.Add(MessageSerializer.DeserializeObject<RaidSiteModule>(Resources.Load<TextAsset>("Modules/" + tile.RaidSiteInfo.ModuleIds[i]).text));
-			defender.Town.RaidSiteModuleObjects = mission.RaidSiteModuleObjects;
-			defender.Town.LoadRaidSiteModules(modules);
-		}
-		return defender;
+	private RaidSiteModule LoadLayout(string path)
+	{
+		return MessageSerializer.DeserializeObject<RaidSiteModule>(Resources.Load<TextAsset>(path).text);
 	}
 
 	/// <summary>

@@ -72,6 +72,11 @@ public partial class GameManager : MonoBehaviour
 	private bool townLoadedHandled;
 
 	/// <summary>
+	/// SHA-1 of the economy data text; replays need the same data on both sides.
+	/// </summary>
+	private string gedHash;
+
+	/// <summary>
 	/// Milliseconds since 1970 UTC.
 	/// </summary>
 	public long UtcTimeStamp
@@ -116,19 +121,22 @@ public partial class GameManager : MonoBehaviour
 		DrillLog.Log("Build " + BuildConfigurationManager.Instance.VersionNumber + " (" + BuildConfigurationManager.Instance.BuildId + "), branch " + ActiveBuildConfiguration.Branch + ", server " + ActiveBuildConfiguration.ServerHostPort);
 
 		LoadEconomyData();
+		StartModel();
+		LoadTownScene();
+	}
 
+	/// <summary>
+	/// A new model manager with the stored player (or a new one).
+	/// </summary>
+	private void StartModel()
+	{
 		// Until the server connection exists every build runs on the offline service.
 		modelManager = new DrillModelManager(gameEconomyData, new DefaultServerService());
 		modelManager.GEDHash = gedHash;
 		modelManager.Analytics = AnalyticsManager.instance;
-
 		LoadPlayer();
 		LogPlayer();
-
-		LoadTownScene();
 	}
-
-	private string gedHash;
 
 	private void LoadEconomyData()
 	{

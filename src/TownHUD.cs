@@ -2048,7 +2048,7 @@ public class TownHUD : GUIController
 			SetNotification("LOC_CANNOT_ATTACK_PLAYER_NOT_FOUND");
 			gameManager.visitTile.SetPlayerOpponent(null, 0);
 			gameManager.CheckPlayerOpponents();
-		} else if (result.Status == BaseModel.LockRespond.LockStatus.Error) {
+		} else if (result.Status == BaseModel.LockRespond.LockStatus.Failed) {
 			Debug.LogError("LockPlayer failed: internal error");
 		}
 	}

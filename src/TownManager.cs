@@ -185,7 +185,7 @@ public class TownManager : MonoBehaviour
 		
 		for (int i = 0; i < troopCards.Count; ++i)
 		{
-			BaseCard card = troopCards[i];
+			TroopCard card = troopCards[i];
 			
 			if(card.CardData.CharacterType != CharacterType.Hero && !card.Used)
 			{			

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
@@ -6,7 +7,8 @@ namespace BaseModel
 	/// <summary>
 	/// A list of models, saved as its Models list, that hands the lifecycle on to every item.
 	/// </summary>
-	public class ModelList<T> : IModelNode where T : ModelObject
+	[JsonObject]
+	public class ModelList<T> : IModelNode, IEnumerable<T> where T : ModelObject
 	{
 		public ModelList()
 		{
@@ -50,6 +52,16 @@ namespace BaseModel
 		public void Clear()
 		{
 			Models.Clear();
+		}
+
+		public IEnumerator<T> GetEnumerator()
+		{
+			return Models.GetEnumerator();
+		}
+
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			return Models.GetEnumerator();
 		}
 
 		public void SetManager(ModelManager manager)

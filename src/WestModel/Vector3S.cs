@@ -19,5 +19,10 @@ namespace WestModel
 			this.y = y;
 			this.z = z;
 		}
+
+		public UnityEngine.Vector3 GetVector()
+		{
+			return new UnityEngine.Vector3(x, y, z);
+		}
 	}
 }

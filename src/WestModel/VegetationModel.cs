@@ -28,6 +28,9 @@ namespace WestModel
 		[JsonIgnore]
 		public bool Removed { get; protected set; }
 
+		[JsonIgnore]
+		public bool IsSelectable { get { return !Removed; } }
+
 		public VegetationModel()
 		{
 		}

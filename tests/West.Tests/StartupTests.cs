@@ -182,6 +182,17 @@ public class StartupTests : IDisposable
 	}
 
 	[Fact]
+	public void TextsAndWordListAreShipped()
+	{
+		Assert.Equal("Buy the missing resources for 5 diamonds?", LocalizationManager.GetText("LOC_BUY_RESOURCES_INFO", 5));
+		Assert.Equal("LOC_NO_SUCH_KEY", LocalizationManager.GetText("LOC_NO_SUCH_KEY"));
+		Assert.Contains("en", LocalizationManager.Instance.SupportedLanguages);
+		Assert.Equal("Courthouse", gm.GetBuildingName(BuildingType.Courthouse));
+		Assert.True(InappropriateWords.instance.IsWordInappropriate("Big SHIT posse"));
+		Assert.False(InappropriateWords.instance.IsWordInappropriate("Dusty Riders"));
+	}
+
+	[Fact]
 	public void StorePurchaseIsRefused()
 	{
 		int diamonds = gm.playerModel.Diamonds.Value;

@@ -1,0 +1,18 @@
+// Stand-in for the game server: serves the hub DrillHub on 127.0.0.1 at the port of the build configuration (or the first argument) until Enter.
+using System;
+
+namespace WestServer
+{
+	public static class Program
+	{
+		public static void Main(string[] args)
+		{
+			int port = args.Length > 0 ? int.Parse(args[0]) : GameServer.ConfiguredPort();
+			GameServer server = new GameServer(port);
+			server.Start();
+			Console.WriteLine("Game server stand-in listening on 127.0.0.1:" + port + ". Press Enter to stop.");
+			Console.ReadLine();
+			server.Stop();
+		}
+	}
+}
