@@ -77,7 +77,7 @@ public class TownManager : MonoBehaviour
 		Loading.instance.TickProgress();
 		yield return 0;
 
-		// The Map scene is only loaded when the VisitMode is Unknown.
+		// The Map scene is only loaded in the own town (VisitMode None).
 		if(gm.modelManager.VisitMode == BaseModel.VisitMode.None)
 		{
 			Application.LoadLevelAdditive("Map");

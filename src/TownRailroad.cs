@@ -89,7 +89,7 @@ public class TownRailroad : MonoBehaviour
 
 	public void SpawnTrain(int cowCars, int horseCars, bool isAtStation)
 	{
-		// Trains only spawn when the VisitMode is Unknown.
+		// Trains only spawn in the own town (VisitMode None).
 		if(GameManager.instance.modelManager.VisitMode != BaseModel.VisitMode.None) return;
 		if(trainOnTracks == false)
 		{

@@ -231,7 +231,7 @@ namespace WestModel
 					Level = BuildLevel;
 					Debug.Log( "Upgraded " + Type + " to level " + Level );
 					NotifyChange( "level" );
-					if( Manager.Mode == BaseModel.ModelManagerMode.Server && !Town.ClientLoaded )
+					if( Manager.Mode == BaseModel.ModelManagerMode.Client && !Town.ClientLoaded )
 					{
 						Town.AddNotificationQueueItem( new NotificationQueueItem() { LocalizationKey = "LOC_UPGRADED", ModelId = ModelId, Name = GameManager.instance.GetCharacterName( Type ), Level = Level.ToString() } );
 					}

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 using WestModel;
 using Xunit;
@@ -10,72 +8,8 @@ using Xunit;
 /// First-commit views driven frame by frame on the engine stand-in, without a scene: a popup, the
 /// deploy animation and the name prompt, each reaching the model through its real handlers.
 /// </summary>
-[Collection("Engine")]
-public class ClientViewTests : IDisposable
+public class ClientViewTests : GameTest
 {
-	private readonly string dataPath;
-	private readonly GameManager gm;
-
-	public ClientViewTests()
-	{
-		FrameLoop.Reset();
-		dataPath = Path.Combine(Path.GetTempPath(), "WestClientViewTests", Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("WEST_DATA_PATH", dataPath);
-		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-		gm = new GameObject("GameManager").AddComponent<GameManager>();
-		gm.ForceOffline = true;
-		FrameLoop.Run(5);
-	}
-
-	public void Dispose()
-	{
-		FrameLoop.Reset();
-		Environment.SetEnvironmentVariable("WEST_DATA_PATH", null);
-		if (Directory.Exists(dataPath))
-			Directory.Delete(dataPath, true);
-	}
-
-	private static T AddDisabled<T>(string name) where T : MonoBehaviour
-	{
-		T component = new GameObject(name).AddComponent<T>();
-		component.enabled = false;
-		return component;
-	}
-
-	private static Clickable AddButton(string name, GameObject parent)
-	{
-		Clickable button = new GameObject(name).AddComponent<Clickable>();
-		button.transform.parent = parent.transform;
-		return button;
-	}
-
-	/// <summary>
-	/// Presses and releases a button the way NGUI does: the press takes the GUI target, the click fires.
-	/// </summary>
-	private static void Click(Clickable button)
-	{
-		button.gameObject.SendMessage("OnPress", true);
-		button.gameObject.SendMessage("OnClick");
-		button.gameObject.SendMessage("OnPress", false);
-	}
-
-	/// <summary>
-	/// The scene parts the views reach: TownManager with its TownView and a TownHUD that shows
-	/// notifications. None of them runs its own Start.
-	/// </summary>
-	private TownHUD CreateTown(out TownView townView)
-	{
-		TownManager townManager = AddDisabled<TownManager>("TownManager");
-		townView = AddDisabled<TownView>("TownView");
-		TownHUD hud = AddDisabled<TownHUD>("HUD");
-		hud.labelNotification = new GameObject("Notification").AddComponent<UILabel>();
-		hud.labelNotification.gameObject.SetActive(false);
-		townManager.townView = townView;
-		typeof(TownManager).GetProperty("instance").SetValue(null, townManager);
-		typeof(TownView).GetProperty("hud").SetValue(townView, hud);
-		return hud;
-	}
-
 	[Fact]
 	public void ConfirmationOkRunsCommandAndClosesAfterFade()
 	{

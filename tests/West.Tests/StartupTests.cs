@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Reflection;
 using UnityEngine;
 using WestModel;
 using Xunit;
@@ -8,78 +6,26 @@ using Xunit;
 /// <summary>
 /// Starts the game the way the Startup example does and drives GameManager's own flows.
 /// </summary>
-[Collection("Engine")]
-public class StartupTests : IDisposable
+public class StartupTests : GameTest
 {
-	private readonly string dataPath;
-	private readonly GameManager gm;
-
-	public StartupTests()
-	{
-		FrameLoop.Reset();
-		dataPath = Path.Combine(Path.GetTempPath(), "WestStartupTests", Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("WEST_DATA_PATH", dataPath);
-
-		GameObject loadingObject = new GameObject("Loading");
-		Loading loading = loadingObject.AddComponent<Loading>();
-		loading.doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
-		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-		gm = new GameObject("GameManager").AddComponent<GameManager>();
-		gm.ForceOffline = true;
-		FrameLoop.Run(5);
-	}
-
-	public void Dispose()
-	{
-		FrameLoop.Reset();
-		Environment.SetEnvironmentVariable("WEST_DATA_PATH", null);
-		if (Directory.Exists(dataPath))
-			Directory.Delete(dataPath, true);
-	}
-
-	private static void SetProperty(object target, Type type, string name, object value)
-	{
-		type.GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	private static T AddDisabled<T>(string name) where T : MonoBehaviour
-	{
-		T component = new GameObject(name).AddComponent<T>();
-		component.enabled = false;
-		return component;
-	}
-
 	/// <summary>
 	/// The town scene's part that ExecuteConsumeCurrencyCommand reaches: TownManager, TownView and
 	/// a TownHUD holding the buy-resources question. Only the question runs its Start.
 	/// </summary>
 	private BuyResources CreateHUD(out Clickable yes, out Clickable no)
 	{
-		TownManager townManager = AddDisabled<TownManager>("TownManager");
-		TownView townView = AddDisabled<TownView>("TownView");
-		TownHUD hud = AddDisabled<TownHUD>("HUD");
-		townManager.townView = townView;
-		SetProperty(null, typeof(TownManager), "instance", townManager);
-		SetProperty(townView, typeof(TownView), "hud", hud);
-
+		TownView townView;
+		TownHUD hud = CreateTown(out townView);
 		GameObject question = new GameObject("BuyResources");
 		BuyResources buyResources = question.AddComponent<BuyResources>();
 		buyResources.diamondLabel = new GameObject("DiamondLabel").AddComponent<UILabel>();
-		yes = new GameObject("Yes").AddComponent<Clickable>();
-		no = new GameObject("No").AddComponent<Clickable>();
-		yes.transform.parent = question.transform;
-		no.transform.parent = question.transform;
+		yes = AddButton("Yes", question);
+		no = AddButton("No", question);
 		buyResources.clickableOK = yes;
 		buyResources.clickableCancel = no;
 		hud.buyResources = buyResources;
 		FrameLoop.Run(15);
 		return buyResources;
-	}
-
-	private static void Click(Clickable clickable)
-	{
-		GameManager.instance.SetGUITarget(clickable, false);
-		clickable.gameObject.SendMessage("OnClick");
 	}
 
 	/// <summary>
