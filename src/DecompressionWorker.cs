@@ -21,9 +21,10 @@ public class DecompressionWorker
 	public Exception Error { get; private set; }
 	public long durationMilliseconds { get; private set; }
 	/// <summary>
-	/// Throws the worker's error instead of reporting ready.
+	/// Throws the worker's error instead of reporting ready. Set when the work is done, as the
+	/// worker is polled from the main thread while the download thread may still be starting it.
 	/// </summary>
-	public bool Ready { get { if (Error != null) throw Error; return !worker.IsAlive; } }
+	public bool Ready { get { if (Error != null) throw Error; return done; } }
 
 	public void Join()
 	{
@@ -48,9 +49,11 @@ public class DecompressionWorker
 			this.Error = e;
 		}
 		durationMilliseconds = watch.ElapsedMilliseconds;
+		done = true;
 	}
 
 	private string compressedFile;
 	private string uncompressedFile;
 	private Thread worker;
+	private volatile bool done;
 }

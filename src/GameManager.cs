@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
@@ -116,13 +117,36 @@ public partial class GameManager : MonoBehaviour
 			instance = null;
 	}
 
-	void Start()
+	IEnumerator Start()
 	{
 		DrillLog.Log("Build " + BuildConfigurationManager.Instance.VersionNumber + " (" + BuildConfigurationManager.Instance.BuildId + "), branch " + ActiveBuildConfiguration.Branch + ", server " + ActiveBuildConfiguration.ServerHostPort);
 
 		LoadEconomyData();
 		StartModel();
+		if (ActiveBuildConfiguration.UseBundles && AssetBundleLoader.Instance != null)
+			yield return StartCoroutine(DownloadAssetBundles(AssetBundleLoader.Instance));
 		LoadTownScene();
+	}
+
+	/// <summary>
+	/// Fetches the manifest and downloads the bundles (the optional ones go on in the background);
+	/// the town loads once the mandatory bundles are in. A failed manifest or mandatory bundle
+	/// stops here, with the loader's error logged.
+	/// </summary>
+	private IEnumerator DownloadAssetBundles(AssetBundleLoader loader)
+	{
+		yield return StartCoroutine(loader.LoadManifest());
+		if (loader.GetError() == null)
+			StartCoroutine(loader.DownloadBundles());
+		while (loader.GetError() == null && !loader.IsDownloadComplete(true))
+			yield return null;
+		string error = loader.GetError();
+		if (error != null)
+		{
+			Debug.LogError("Asset bundles failed: " + error);
+			yield break;
+		}
+		loader.LoadBundles();
 	}
 
 	/// <summary>

@@ -20,6 +20,7 @@ public static class Program
 
 		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
 		new GameObject("FrameRateLogic").AddComponent<FrameRateLogic>();
+		new GameObject("AssetBundleLoader").AddComponent<AssetBundleLoader>();
 
 		GameObject gameManagerObject = new GameObject("GameManager");
 		GameManager gameManager = gameManagerObject.AddComponent<GameManager>();

@@ -135,7 +135,7 @@ namespace West.Tests
 			Assert.True(initial.Coins > 0 && initial.Goods > 0 && initial.Diamonds > 0);
 			List<BuildingType> types = initial.TownData.BuildingData.ConvertAll(b => b.Type);
 			foreach (BuildingType type in new[] { BuildingType.Courthouse, BuildingType.Saloon, BuildingType.Camp, BuildingType.Fort,
-				BuildingType.PonyExpress, BuildingType.ProspectorsCabin, BuildingType.RailStation })
+				BuildingType.PonyExpress, BuildingType.ProspectorsCabin, BuildingType.RailStation, BuildingType.MedicineWagon })
 			{
 				Assert.Contains(type, types);
 			}

@@ -117,6 +117,8 @@ namespace UnityEngine
 		public Object LoadAsset(string name, Type type)
 		{
 			string key = Find(name);
+			// A prefab entry holds the path of a prefab registered with Resources.Register.
+			if (key != null && key.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)) return Resources.Load(m_Assets[key], type);
 			return key != null ? Resources.FromBytes(Path.GetFileNameWithoutExtension(key), Encoding.UTF8.GetBytes(m_Assets[key]), type) : null;
 		}
 		public void Unload(bool unloadAllLoadedObjects) { m_Assets.Clear(); }
