@@ -129,17 +129,14 @@ public partial class GameManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fetches the manifest and downloads the bundles (the optional ones go on in the background);
-	/// the town loads once the mandatory bundles are in. A failed manifest or mandatory bundle
-	/// stops here, with the loader's error logged.
+	/// Fetches the manifest, downloads the bundles (the mandatory ones first) and loads them. A
+	/// manifest or mandatory bundle that fails stops here, with the loader's error logged.
 	/// </summary>
 	private IEnumerator DownloadAssetBundles(AssetBundleLoader loader)
 	{
 		yield return StartCoroutine(loader.LoadManifest());
 		if (loader.GetError() == null)
-			StartCoroutine(loader.DownloadBundles());
-		while (loader.GetError() == null && !loader.IsDownloadComplete(true))
-			yield return null;
+			yield return StartCoroutine(loader.DownloadBundles());
 		string error = loader.GetError();
 		if (error != null)
 		{

@@ -120,14 +120,11 @@ public class AssetJobsTests : GameTest, IDisposable
 	}
 
 	/// <summary>
-	/// What GameManager's start does with bundles on (the manifest, the mandatory bundles, then
-	/// loading them), and then waiting for the optional ones that go on in the background.
+	/// What GameManager's start does with bundles on: the manifest, the downloads, then loading them.
 	/// </summary>
 	private IEnumerator LoadAssets(AssetBundleLoader loader)
 	{
-		yield return typeof(GameManager).GetMethod("DownloadAssetBundles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(gm, new object[] { loader });
-		while (loader.GetError() == null && !loader.IsDownloadComplete(false))
-			yield return null;
+		return (IEnumerator)typeof(GameManager).GetMethod("DownloadAssetBundles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(gm, new object[] { loader });
 	}
 
 	private static void RunUntilDone(MonoBehaviour owner, IEnumerator routine)
