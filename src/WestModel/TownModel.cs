@@ -448,7 +448,7 @@ namespace WestModel
 				
 				if(!this.IsTargetDestroyed())
 				{
-					attackersDead = false;
+					defendersDead = false;
 				}
 					
 				for(int i=0; i < Characters.Count; ++i)
@@ -456,7 +456,7 @@ namespace WestModel
 					CharacterModel character = Characters[i];
 					if(character.Attacker && character.HitPoints > 0)
 					{
-						defendersDead = false;
+						attackersDead = false;
 						break;
 					}
 				}
@@ -484,7 +484,7 @@ namespace WestModel
 					// unused troop card.
 					if(minCardCost <= this.Manager.Player.Attacker.Troops.DeploymentPoints)
 					{
-						defendersDead = false;
+						attackersDead = false;
 					}
 				}
 				
@@ -2016,6 +2016,7 @@ namespace WestModel
 			if(source.Guard != null)
 			{
 				CharacterModel guard = source.Guard;
+				source.Guard = null;
 				return target.SetGuard(guard);
 			}
 			else

@@ -79,6 +79,8 @@ namespace WestModel
 		{
 			if (Removing || Removed)
 				return DrillModelResult.AlreadyRemoving;
+			if (Town.NumFreeCarpenters == 0)
+				return DrillModelResult.NoFreeCarpenters;
 			CurrencyModel currency = Town.Player.GetCurrency(CostType);
 			if (Cost > 0)
 			{

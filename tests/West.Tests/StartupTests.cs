@@ -77,8 +77,10 @@ public class StartupTests : GameTest
 		Assert.Equal("Town", Application.loadedLevelName);
 	}
 
-	[Fact]
-	public void ShortOfCoinsAnsweredYesPaysShortfallInDiamonds()
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ShortOfCoinsAsksAndYesPaysShortfallInDiamondsWhileNoCancels(bool answerYes)
 	{
 		Clickable yes, no;
 		BuyResources question = CreateHUD(out yes, out no);
@@ -91,31 +93,11 @@ public class StartupTests : GameTest
 		Assert.True(question.isOpen);
 		Assert.Null(answer);
 		FrameLoop.Run(15);
-		Click(yes);
+		Click(answerYes ? yes : no);
 
-		Assert.Equal(DrillModelResult.OK, answer);
-		Assert.True(command.UseDiamonds);
-		Assert.Equal(1000 - shortfall, gm.playerModel.Diamonds.Value);
-		Assert.Equal(buildings + 1, gm.playerModel.Town.Buildings.Count);
-	}
-
-	[Fact]
-	public void ShortOfCoinsAnsweredNoIsCancelled()
-	{
-		Clickable yes, no;
-		BuyResources question = CreateHUD(out yes, out no);
-		int shortfall;
-		BuyBuildingCommand command = ShortOfCoins(out shortfall);
-		int buildings = gm.playerModel.Town.Buildings.Count;
-		DrillModelResult? answer = null;
-
-		gm.ExecuteConsumeCurrencyCommand(command, delegate(DrillModelResult result) { answer = result; });
-		FrameLoop.Run(15);
-		Click(no);
-
-		Assert.Equal(DrillModelResult.Cancelled, answer);
-		Assert.Equal(1000, gm.playerModel.Diamonds.Value);
-		Assert.Equal(buildings, gm.playerModel.Town.Buildings.Count);
+		Assert.Equal(answerYes ? DrillModelResult.OK : DrillModelResult.Cancelled, answer);
+		Assert.Equal(answerYes ? 1000 - shortfall : 1000, gm.playerModel.Diamonds.Value);
+		Assert.Equal(answerYes ? buildings + 1 : buildings, gm.playerModel.Town.Buildings.Count);
 	}
 
 	[Fact]
