@@ -6,11 +6,20 @@ using WestModel;
 
 /// <summary>
 /// Visits, raids and replays, and the requests that need the game server (other players' towns,
-/// locks, posses, high scores). Those report the server as unreachable until a connection exists:
-/// the log says so, the player sees the callers' own offline notice, and no answer arrives.
+/// locks, posses, high scores). When a server is configured and ForceOffline is off, the model
+/// runs on the online server service; a request that fails ends in the callers' own notice.
 /// </summary>
 public partial class GameManager
 {
+	private const int HighScoreCount = 100;
+
+	private OnlineServerService onlineService;
+
+	/// <summary>
+	/// Whether the server's copy of the player has been looked at since the game started.
+	/// </summary>
+	private bool serverPlayerChecked;
+
 	/// <summary>
 	/// The map tile being scouted or attacked, null in the own town.
 	/// </summary>
@@ -50,14 +59,95 @@ public partial class GameManager
 	{
 		set
 		{
-			if (value)
-				ForceOffline = true;
+			if (!value)
+				return;
+			ForceOffline = true;
+			if (onlineService != null)
+			{
+				SignalRClient.instance.Disconnect();
+				modelManager.ServerService = new DefaultServerService();
+			}
 		}
 	}
 
-	private void ReportServerUnreachable(string request)
+	/// <summary>
+	/// The online service when a server is configured and ForceOffline is off, else the offline one.
+	/// </summary>
+	private BaseModel.IServerServiceV1 CreateServerService()
 	{
-		DrillLog.Log(request + ": the game server is unreachable");
+		if (ForceOffline || string.IsNullOrEmpty(ActiveBuildConfiguration.ServerHostPort))
+			return new DefaultServerService();
+		if (onlineService == null)
+		{
+			onlineService = new OnlineServerService(SignalRClient.instance);
+			SignalRClient.instance.OnPlayerModel += HandleServerPlayer;
+			SignalRClient.instance.OnQueueMessage += HandleQueueMessage;
+			GroupManager.SetService(onlineService);
+		}
+		return onlineService;
+	}
+
+	/// <summary>
+	/// Hands the model to the online service; the first time it connects, later (a reloaded model)
+	/// it fetches the player's posse again.
+	/// </summary>
+	private void ConnectToServer()
+	{
+		if (onlineService == null)
+			return;
+		bool first = onlineService.Manager == null;
+		onlineService.Manager = modelManager;
+		if (first)
+			SignalRClient.instance.Connect(ActiveBuildConfiguration.ServerHostPort, ActiveBuildConfiguration.ServerSecureConnection);
+		else if (SignalRClient.instance.Connected)
+			LoadPlayerPosse();
+	}
+
+	/// <summary>
+	/// At the first login the server's copy of the player, when it has one, replaces the local
+	/// one (attacks on the town are in it). Otherwise the player takes the server's user id and
+	/// is saved there.
+	/// </summary>
+	private void HandleServerPlayer(string json)
+	{
+		if (!serverPlayerChecked && !string.IsNullOrEmpty(json) && modelManager.VisitMode == BaseModel.VisitMode.None)
+		{
+			serverPlayerChecked = true;
+			modelManager = new DrillModelManager(gameEconomyData, onlineService);
+			modelManager.GEDHash = gedHash;
+			modelManager.Analytics = AnalyticsManager.instance;
+			playerModel = modelManager.LoadPlayer(json);
+			onlineService.Manager = modelManager;
+			DrillLog.Log("Player loaded from the server");
+			LoadPlayerPosse();
+			LoadTownScene();
+			return;
+		}
+		serverPlayerChecked = true;
+		playerModel.HashedId = SignalRClient.instance.userId;
+		modelManager.Save(BaseModel.SaveType.Player);
+		LoadPlayerPosse();
+	}
+
+	private void LoadPlayerPosse()
+	{
+		string posseId = playerModel.GetPosseId();
+		if (!string.IsNullOrEmpty(posseId) && modelManager.GetGroupModel(posseId) == null)
+			onlineService.LoadGroup(posseId);
+	}
+
+	/// <summary>
+	/// A command another player queued for this one (an invitee's reward claim), run on the own
+	/// player at the current time.
+	/// </summary>
+	private void HandleQueueMessage(string json)
+	{
+		BaseModel.JsonCommand jsonCommand = MessageSerializer.DeserializeObject<BaseModel.JsonCommand>(json);
+		BaseModel.ModelCommand command = MessageSerializer.DeserializeObject(typeof(DrillModelManager).Assembly.GetType(jsonCommand.Type), jsonCommand.Command) as BaseModel.ModelCommand;
+		command.ModelId = playerModel.ModelId;
+		command.Time = 0;
+		command.SequenceId = 0;
+		modelManager.ExecuteCommand(command);
 	}
 
 	/// <summary>
@@ -72,13 +162,31 @@ public partial class GameManager
 			mapTile = playerModel.Map.GetTile((int)tile.x, (int)tile.y);
 		if (playerId != null || mapTile == null || mapTile.TileType == MapTileType.PlayerOpponent)
 		{
-			ReportServerUnreachable("LoadVisitModel " + mode);
-			TownHUD hud = GetHUD();
-			if (hud != null)
-				hud.SetNotification("LOC_UNABLE_UPDATE_PLAYER_INFO", 4f);
+			if (playerId == null && mapTile != null && mapTile.PlayerOpponent != null)
+				playerId = mapTile.PlayerOpponent.HashedId;
+			SignalRClient.instance.RequestCommand("LoadPlayer", playerId, mode.ToString(), delegate(string json)
+			{
+				if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+				{
+					DrillLog.Log("LoadPlayer " + playerId + " failed: " + SignalRClient.instance.lastError);
+					SignalRClient.instance.ClearError();
+					TownHUD hud = GetHUD();
+					if (hud != null)
+						hud.SetNotification("LOC_UNABLE_UPDATE_PLAYER_INFO", 4f);
+					return;
+				}
+				StartVisit(mode, mapTile, json);
+			});
 			return;
 		}
+		StartVisit(mode, mapTile, CreateMissionPlayer(mapTile));
+	}
 
+	/// <summary>
+	/// Visits the player saved as visitedJson, from the map tile (null for a visit from a list).
+	/// </summary>
+	private void StartVisit(BaseModel.VisitMode mode, MapTile mapTile, string visitedJson)
+	{
 		visitTile = mapTile;
 		if (mode == BaseModel.VisitMode.PVE || mode == BaseModel.VisitMode.PVP)
 		{
@@ -89,7 +197,9 @@ public partial class GameManager
 		// From scouting straight into the attack: the scouting visit ends first.
 		if (modelManager.VisitMode != BaseModel.VisitMode.None)
 			modelManager.EndVisit();
-		modelManager.StartVisit(mode, CreateMissionPlayer(mapTile));
+		modelManager.StartVisit(mode, visitedJson);
+		if (onlineService != null)
+			onlineService.VisitedPlayer = modelManager.VisitManager.Player;
 		LoadTownScene();
 	}
 
@@ -113,6 +223,8 @@ public partial class GameManager
 
 		PlayerModel defender = new PlayerModel();
 		new DrillModelManager(gameEconomyData).SetPlayer(defender);
+		// Not in a tutorial, so the town spawns its mission characters.
+		defender.Tutorial.Step = -1;
 		TownModel town = defender.Town;
 		town.Buildings.Clear();
 		town.Vegetations.Clear();
@@ -200,8 +312,18 @@ public partial class GameManager
 	/// </summary>
 	public void LoadReplay(string replayGuid)
 	{
-		ReportServerUnreachable("LoadReplay " + replayGuid);
-		CurrentRaidResultData = null;
+		SignalRClient.instance.RequestCommand("LoadReplay", replayGuid, null, delegate(string json)
+		{
+			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			{
+				DrillLog.Log("LoadReplay " + replayGuid + " failed: " + SignalRClient.instance.lastError);
+				SignalRClient.instance.ClearError();
+				CurrentRaidResultData = null;
+				return;
+			}
+			modelManager.StartReplay(MessageSerializer.DeserializeObject<ReplayData>(json));
+			LoadTownScene();
+		});
 	}
 
 	/// <summary>
@@ -214,17 +336,29 @@ public partial class GameManager
 	}
 
 	/// <summary>
-	/// Asks the server to lock another player for an attack. Unreachable, the lock is answered as
-	/// failed.
+	/// Asks the server to lock another player for an attack; a failed request is answered as
+	/// Failed.
 	/// </summary>
 	public void LockPlayer(string hashedPlayerId, Action<BaseModel.LockRespond> onCompleted)
 	{
 		LockingPlayer = true;
-		ReportServerUnreachable("LockPlayer " + hashedPlayerId);
-		BaseModel.LockRespond respond = new BaseModel.LockRespond();
-		respond.Status = BaseModel.LockRespond.LockStatus.Failed;
-		if (onCompleted != null)
-			onCompleted(respond);
+		SignalRClient.instance.RequestCommand("LockPlayer", hashedPlayerId, null, delegate(string json)
+		{
+			BaseModel.LockRespond respond;
+			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			{
+				DrillLog.Log("LockPlayer " + hashedPlayerId + " failed: " + SignalRClient.instance.lastError);
+				SignalRClient.instance.ClearError();
+				respond = new BaseModel.LockRespond();
+				respond.Status = BaseModel.LockRespond.LockStatus.Failed;
+			}
+			else
+			{
+				respond = MessageSerializer.DeserializeObject<BaseModel.LockRespond>(json);
+			}
+			if (onCompleted != null)
+				onCompleted(respond);
+		});
 	}
 
 	public void ReleaseLock()
@@ -233,43 +367,97 @@ public partial class GameManager
 	}
 
 	/// <summary>
-	/// Brings the opponents on the map up to date; offline their cached levels are used.
+	/// A player opponent as the server describes it.
+	/// </summary>
+	private class Opponent : BaseModel.IPlayerModel
+	{
+		public string HashedId { get; set; }
+
+		public string Name { get; set; }
+
+		public int Level { get; set; }
+
+		public int Score { get; set; }
+	}
+
+	/// <summary>
+	/// Online, the server gives players for the opponent tiles left empty. Then the opponents'
+	/// levels are brought up to date (offline from their cached levels).
 	/// </summary>
 	public void CheckPlayerOpponents()
 	{
-		if (!ForceOffline)
+		List<GridPosition> positions = new List<GridPosition>();
+		for (int i = 0; !ForceOffline && i < playerModel.Map.MapTiles.Count; i++)
 		{
-			ReportServerUnreachable("CheckPlayerOpponents");
-			return;
+			MapTile tile = playerModel.Map.MapTiles[i];
+			if (tile.TileType == MapTileType.PlayerOpponent && tile.PlayerOpponent == null)
+				positions.Add(new GridPosition(tile.GetX(), tile.GetY()));
+		}
+		if (positions.Count > 0)
+		{
+			SignalRClient.instance.RequestCommand("GetPlayerOpponents", playerModel.Level.ToString(), positions.Count.ToString(), delegate(string json)
+			{
+				if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+				{
+					SignalRClient.instance.ClearError();
+					return;
+				}
+				List<BaseModel.IPlayerModel> players = new List<BaseModel.IPlayerModel>(MessageSerializer.DeserializeObject<List<Opponent>>(json));
+				playerModel.Map.SetPlayerOpponents(positions.GetRange(0, players.Count), players);
+			});
 		}
 		if (MapManager.instance != null)
 			MapManager.instance.mapView.RefreshPlayerOppopnentLevels();
 	}
 
-	/// <summary>
-	/// The scores stay unset, which the list shows as empty.
-	/// </summary>
 	public void GetHighScoreList()
 	{
-		ReportServerUnreachable("GetHighScoreList");
+		RequestHighScores("global", 0);
 	}
 
 	public void GetHighScoreCountryList()
 	{
-		ReportServerUnreachable("GetHighScoreCountryList");
+		RequestHighScores("country", 1);
 	}
 
 	public void GetHighScoreFriendsList()
 	{
-		ReportServerUnreachable("GetHighScoreFriendsList");
+		RequestHighScores("friends", 2);
 	}
 
 	/// <summary>
-	/// Posse requests end in the posse window's offline notice.
+	/// Fetches a score list (global, country or friends, tab index 0 to 2); on failure the scores
+	/// stay as they are.
+	/// </summary>
+	private void RequestHighScores(string list, int index)
+	{
+		SignalRClient.instance.RequestCommand("GetHighScores", list, HighScoreCount.ToString(), delegate(string json)
+		{
+			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			{
+				DrillLog.Log("GetHighScores " + list + " failed: " + SignalRClient.instance.lastError);
+				SignalRClient.instance.ClearError();
+				return;
+			}
+			BaseModel.HighScores scores = MessageSerializer.DeserializeObject<BaseModel.HighScores>(json);
+			if (index == 0)
+				HighScores = scores;
+			else if (index == 1)
+				HighScoresCountry = scores;
+			else
+				HighScoresFriends = scores;
+			if (OnHighscoreChange != null)
+				OnHighscoreChange(index);
+		});
+	}
+
+	/// <summary>
+	/// A failed posse request ends in the posse window's offline notice.
 	/// </summary>
 	private void ReportPossesOffline(string request)
 	{
-		ReportServerUnreachable(request);
+		DrillLog.Log(request + " failed: " + SignalRClient.instance.lastError);
+		SignalRClient.instance.ClearError();
 		TownHUD hud = GetHUD();
 		if (hud == null)
 			return;
@@ -279,19 +467,50 @@ public partial class GameManager
 			hud.SetNotification("LOC_POSSES_OFFLINE", 4f);
 	}
 
+	/// <summary>
+	/// The posses whose name holds the keyword; they are kept in PosseSearchResult and shown in
+	/// the search window if posse management is open.
+	/// </summary>
 	public void SearchPosses(string keyword)
 	{
 		PosseSearchKeyword = keyword;
-		ReportPossesOffline("SearchPosses");
+		SignalRClient.instance.RequestCommand("SearchPosses", keyword, null, delegate(string json)
+		{
+			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			{
+				ReportPossesOffline("SearchPosses");
+				return;
+			}
+			PosseSearchResult = MessageSerializer.DeserializeObject<List<PosseModel>>(json);
+			TownHUD hud = GetHUD();
+			if (hud != null && hud.posseManagement != null && hud.posseManagement.isOpen)
+				hud.posseManagement.OpenPosseSearch(PosseSearchResult);
+		});
 	}
 
+	/// <summary>
+	/// Shows a posse as the server has it in posse management.
+	/// </summary>
 	public void GetPosseInfo(string posseId)
 	{
-		ReportPossesOffline("GetPosseInfo " + posseId);
+		SignalRClient.instance.RequestCommand("GetGroupModel", posseId, null, delegate(string json)
+		{
+			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			{
+				ReportPossesOffline("GetPosseInfo " + posseId);
+				return;
+			}
+			TownHUD hud = GetHUD();
+			if (hud != null && hud.posseManagement != null)
+				hud.posseManagement.OpenPosseInfo(MessageSerializer.DeserializeObject<PosseModel>(json));
+		});
 	}
 
+	/// <summary>
+	/// onResult gets the ids of the posses the player is a member of, as a JSON array.
+	/// </summary>
 	public void GetUserPosses(string playerId, SignalREventHandler onResult)
 	{
-		ReportPossesOffline("GetUserPosses " + playerId);
+		SignalRClient.instance.RequestCommand("GetUserPosses", playerId, null, onResult);
 	}
 }

@@ -108,6 +108,7 @@ public partial class GameManager : MonoBehaviour
 		videoAdManager = new VideoAdManager();
 		Helpshift = new HelpshiftManager();
 		GroupManager = new GroupManager();
+		gameObject.AddComponent<WebSocketSignalRClient>();
 		CreatePendingRewards();
 	}
 
@@ -151,12 +152,12 @@ public partial class GameManager : MonoBehaviour
 	/// </summary>
 	private void StartModel()
 	{
-		// Until the server connection exists every build runs on the offline service.
-		modelManager = new DrillModelManager(gameEconomyData, new DefaultServerService());
+		modelManager = new DrillModelManager(gameEconomyData, CreateServerService());
 		modelManager.GEDHash = gedHash;
 		modelManager.Analytics = AnalyticsManager.instance;
 		LoadPlayer();
 		LogPlayer();
+		ConnectToServer();
 	}
 
 	private void LoadEconomyData()

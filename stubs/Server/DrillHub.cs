@@ -111,9 +111,6 @@ namespace WestServer
 					case "CancelNotification":
 						Record(connection.UserId).Notifications.Remove(a[0]);
 						break;
-					case "ReleaseLock":
-						ReleaseLocks(connection.UserId);
-						break;
 					case "FreeVisit":
 						break;
 					default:
@@ -299,15 +296,6 @@ namespace WestServer
 				respond.Status = LockRespond.LockStatus.Locked;
 			}
 			return respond;
-		}
-
-		private void ReleaseLocks(string userId)
-		{
-			foreach (PlayerRecord record in players.Values)
-			{
-				if (record.LockedBy == userId)
-					record.LockedBy = null;
-			}
 		}
 
 		private List<PlayerInfo> GetPlayerInfo(List<PlayerInfoId> ids)

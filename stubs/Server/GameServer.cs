@@ -17,6 +17,7 @@ namespace WestServer
 		public string Token;
 		public string UserId;
 		public WebSocket Socket;
+		public HttpListenerContext Context;
 		public int MessageId;
 	}
 
@@ -78,9 +79,9 @@ namespace WestServer
 		{
 			foreach (Connection connection in Connections())
 			{
-				WebSocket socket = connection.Socket;
-				if (socket != null)
-					socket.Abort();
+				HttpListenerContext context = connection.Context;
+				if (context != null)
+					context.Response.Abort();
 			}
 		}
 
@@ -139,8 +140,6 @@ namespace WestServer
 						{
 							connections.Remove(token);
 						}
-						if (connection.Socket != null)
-							connection.Socket.Abort();
 					}
 					Reply(context, 200, "");
 					break;
@@ -186,14 +185,15 @@ namespace WestServer
 		private void Serve(HttpListenerContext context, Connection connection, bool reconnect)
 		{
 			WebSocket socket = context.AcceptWebSocketAsync(null).Result.WebSocket;
-			WebSocket old;
+			HttpListenerContext old;
 			lock (connection)
 			{
-				old = connection.Socket;
+				old = connection.Context;
 				connection.Socket = socket;
+				connection.Context = context;
 			}
 			if (old != null)
-				old.Abort();
+				old.Response.Abort();
 			if (reconnect)
 				Reconnects++;
 			else
@@ -216,9 +216,14 @@ namespace WestServer
 					{
 						string text = Encoding.UTF8.GetString(message.ToArray());
 						message.SetLength(0);
-						HubInvocation call = SignalRSerialization.DeserializeObject<HubInvocation>(text);
-						if (call != null && call.M != null)
-							Hub.Receive(connection, call);
+						try
+						{
+							Hub.Receive(connection, SignalRSerialization.DeserializeObject<HubInvocation>(text));
+						}
+						catch (Exception e)
+						{
+							Console.WriteLine("Hub call failed: " + text + "\n" + e);
+						}
 					}
 				}
 			}
@@ -228,7 +233,10 @@ namespace WestServer
 			lock (connection)
 			{
 				if (connection.Socket == socket)
+				{
 					connection.Socket = null;
+					connection.Context = null;
+				}
 			}
 		}
 

@@ -1,5 +1,6 @@
-// Stand-in for the game server: serves the hub DrillHub on 127.0.0.1 at the port of the build configuration (or the first argument) until Enter.
+// Stand-in for the game server: serves the hub DrillHub on 127.0.0.1 at the port of the build configuration (or the first argument) until Ctrl+C.
 using System;
+using System.Threading;
 
 namespace WestServer
 {
@@ -10,8 +11,14 @@ namespace WestServer
 			int port = args.Length > 0 ? int.Parse(args[0]) : GameServer.ConfiguredPort();
 			GameServer server = new GameServer(port);
 			server.Start();
-			Console.WriteLine("Game server stand-in listening on 127.0.0.1:" + port + ". Press Enter to stop.");
-			Console.ReadLine();
+			Console.WriteLine("Game server stand-in listening on 127.0.0.1:" + port + ". Ctrl+C stops it.");
+			ManualResetEvent stop = new ManualResetEvent(false);
+			Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
+			{
+				e.Cancel = true;
+				stop.Set();
+			};
+			stop.WaitOne();
 			server.Stop();
 		}
 	}
