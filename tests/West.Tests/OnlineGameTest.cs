@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BaseModel;
+using UnityEngine;
+using WestModel;
+using WestServer;
+using Xunit;
+
+/// <summary>
+/// The game online against the game server stand-in, started here on a free loopback port. Players
+/// take turns, each a new game in a data folder of its own.
+/// </summary>
+[Collection("Engine")]
+public abstract class OnlineGameTest : IDisposable
+{
+	private readonly string dataPath;
+	protected readonly GameServer server;
+	private readonly string hostPort;
+	private readonly string configuredHostPort;
+
+	protected OnlineGameTest()
+	{
+		FrameLoop.Reset();
+		dataPath = Path.Combine(Path.GetTempPath(), "WestTests", Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", dataPath);
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		server = new GameServer(port);
+		server.Start();
+		hostPort = "127.0.0.1:" + port;
+		configuredHostPort = BuildConfiguration.Active.ServerHostPort;
+	}
+
+	public void Dispose()
+	{
+		FrameLoop.Reset();
+		server.Stop();
+		BuildConfiguration.Active.ServerHostPort = configuredHostPort;
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", null);
+		if (Directory.Exists(dataPath))
+			Directory.Delete(dataPath, true);
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds or the time is up.
+	/// </summary>
+	protected static bool RunUntil(Func<bool> condition, int millis = 15000)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition() && watch.ElapsedMilliseconds < millis)
+		{
+			FrameLoop.Step();
+			Thread.Sleep(10);
+		}
+		return condition();
+	}
+
+	/// <summary>
+	/// A player starting the game for the first time, online: a new data folder, a new user id
+	/// from the server and a new player whose id it is.
+	/// </summary>
+	protected GameManager StartGame(string name)
+	{
+		FrameLoop.Reset();
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", Path.Combine(dataPath, name));
+		DrillPlayerPrefs.DeleteKey("SignalRUserId");
+		BuildConfiguration.Active.ServerHostPort = hostPort;
+		new GameObject("Loading").AddComponent<Loading>().doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
+		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+		GameManager gm = new GameObject("GameManager").AddComponent<GameManager>();
+		Assert.True(RunUntil(() => gm.playerModel != null && SignalRClient.instance.userId != null && gm.playerModel.HashedId == SignalRClient.instance.userId), name + " did not log in");
+		gm.playerModel.Level = 12;
+		typeof(PlayerModel).GetProperty("Name").SetValue(gm.playerModel, name);
+		return gm;
+	}
+
+	protected static string Request(SignalRClient client, string method, string arg1, string arg2)
+	{
+		string answer = null;
+		bool answered = false;
+		client.RequestCommand(method, arg1, arg2, delegate(string result)
+		{
+			answered = true;
+			answer = result;
+		});
+		Assert.True(RunUntil(() => answered), method + " got no answer");
+		Assert.Null(client.lastError);
+		return answer;
+	}
+}
