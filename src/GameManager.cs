@@ -69,6 +69,7 @@ public partial class GameManager : MonoBehaviour
 	/// Model time not yet passed to the model, in milliseconds.
 	/// </summary>
 	private float pendingTickMillis;
+	private const long ModelTickMillis = 33;
 
 	private bool townLoadedHandled;
 
@@ -243,12 +244,13 @@ public partial class GameManager : MonoBehaviour
 		if (modelManager == null)
 			return;
 
+		// The model runs in steps of one length, so a raid and its replay, which starts from the
+		// raid's first step, see the same ticks.
 		pendingTickMillis += Time.deltaTime * 1000f;
-		long millis = (long)pendingTickMillis;
-		if (millis > 0)
+		while (pendingTickMillis >= ModelTickMillis)
 		{
-			pendingTickMillis -= millis;
-			modelManager.Tick(millis);
+			pendingTickMillis -= ModelTickMillis;
+			modelManager.Tick(ModelTickMillis);
 		}
 
 		UpdateInput();

@@ -290,7 +290,7 @@ public class TownView : MonoBehaviour
         // The deployment area is set for an active PVP or ScoutPVP attack, and for Replay in any
         // state. && binds tighter than ||.
         if ((model.Manager.VisitMode == BaseModel.VisitMode.PVP ||
-            model.Manager.VisitMode == BaseModel.VisitMode.ScoutPVP) && model.Manager.State == DrillModelManagerState.Attacking ||
+            model.Manager.VisitMode == BaseModel.VisitMode.ScoutPVP) && model.Manager.State == DrillModelManagerState.Defending ||
             model.Manager.VisitMode == BaseModel.VisitMode.Replay)
         {
             model.SetDeploymentArea();

@@ -274,12 +274,9 @@ namespace WestModel
 			visit.IsVisitManager = true;
 			visit.VisitMode = mode;
 			visit.AttackingPlayer = Player;
-			visit.Random = new ModelRandom(GetRandomSeed());
 			visit.SetPlayer(visited);
-			if (deltaTime > 0)
-			{
-				visit.Tick(deltaTime);
-			}
+			// The first tick also sets up the town's characters, which the raid start needs.
+			visit.Tick(deltaTime);
 			visit.Time = Time;
 			if (mode == VisitMode.PVE || mode == VisitMode.PVP || mode == VisitMode.Replay)
 			{

@@ -107,11 +107,11 @@ namespace WestModel
         }
 
         /// <summary>
-        /// Matches GetAttackCost: raid sites are paid in Supply, everything else in Gold.
+        /// Matches GetAttackCost: raid sites are paid in Steel, everything else in Coins.
         /// </summary>
         public CurrencyType GetAttackCurrency()
         {
-            return RailroadType == MapRailroadType.RaidSite ? CurrencyType.Supply : CurrencyType.Gold;
+            return RailroadType == MapRailroadType.RaidSite ? CurrencyType.Steel : CurrencyType.Coins;
         }
 
         /// <summary>

@@ -4,6 +4,9 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
+// The engine stand-in's state is static, and the model reaches GameManager.instance: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Starts the game the way the Startup example does (offline, with its own data folder) and gives
 /// the tests the parts of the town scene that no scene file builds here.

@@ -1,0 +1,796 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using WestModel;
+using Xunit;
+
+/// <summary>
+/// Map, raid and battle jobs from the game's start: exploring, loot, scouting, attacking,
+/// fighting, the raid result, the battle log and visits.
+/// </summary>
+public class MapRaidJobsTests : GameTest
+{
+	private static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	/// <summary>
+	/// Gives a scene object the children and prefabs its inspector fields (public or
+	/// [SerializeField]) would hold: a plain object for each empty GameObject field, a disabled
+	/// component, filled two levels down, for each empty component field.
+	/// </summary>
+	private static T Fill<T>(T target, params string[] names) where T : Component
+	{
+		Fill(target, 2, names);
+		return target;
+	}
+
+	private static void Fill(Component target, int depth, string[] names)
+	{
+		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+		{
+			if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null || (names.Length > 0 && Array.IndexOf(names, field.Name) < 0))
+				continue;
+			if (field.FieldType == typeof(GameObject))
+				field.SetValue(target, new GameObject(field.Name));
+			else if (field.FieldType == typeof(Transform))
+				field.SetValue(target, new GameObject(field.Name).transform);
+			else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+			{
+				Component child = new GameObject(field.Name).AddComponent(field.FieldType);
+				if (child is Behaviour)
+					((Behaviour)child).enabled = false;
+				field.SetValue(target, child);
+				if (depth > 0)
+					Fill(child, depth - 1, new string[0]);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Every HUD part the map toggle and the raid screens reach, with the battle log's day bar.
+	/// </summary>
+	private static void FillHUD(TownHUD hud)
+	{
+		Fill(hud);
+		BattleLogSliderBar bar = Fill(hud.battleLogSlider.sliderBarPrefab.AddComponent<BattleLogSliderBar>());
+		Fill(bar.SliderItemPrefab.AddComponent<BattleLogItem>()).enabled = false;
+		hud.battleLogSlider.scrollView.gameObject.AddComponent<UIPanel>();
+		foreach (GameObject prefab in new[] { hud.collectCoinsAnim, hud.collectGoodsAnim, hud.CollectSteelAnim, hud.collectDiamondsAnim, hud.collectTimeAnim, hud.collectStarAnim })
+			Fill(prefab.AddComponent<CollectAnim>()).enabled = false;
+	}
+
+	/// <summary>
+	/// The town scene with the map scene's MapManager and its MapView built from the player's map
+	/// the way MapManager.CreateMap does (Init), each tile view from a plain tile prefab.
+	/// </summary>
+	private MapView CreateMap(out TownHUD hud)
+	{
+		TownView townView;
+		hud = CreateTown(out townView);
+		new GameObject("AudioManager").AddComponent<AudioManager>();
+		SetProperty(null, typeof(TutorialLogic), "instance", AddDisabled<TutorialLogic>("TutorialLogic"));
+		Fill(TownManager.instance, "cameraController").cameraController.gameObject.AddComponent<Camera>();
+		TownManager.instance.townView.SetModel(gm.townModel);
+		// What TownHUD.Start keeps.
+		SetField(hud, "playerModel", gm.playerModel);
+		SetField(hud, "townModel", gm.townModel);
+		MapManager mapManager = AddDisabled<MapManager>("MapManager");
+		mapManager.hud = hud;
+		mapManager.cameraController = AddDisabled<CameraController>("MapCamera");
+		mapManager.cameraController.gameObject.AddComponent<Camera>();
+		mapManager.mapBase = new GameObject("MapBase");
+		mapManager.vignetting = AddDisabled<Vignetting>("Vignetting");
+		SetProperty(null, typeof(MapManager), "instance", mapManager);
+		MapView mapView = Fill(AddDisabled<MapView>("MapView"));
+		MapTileView tilePrefab = Fill(mapView.mapTilePrefab.AddComponent<MapTileView>());
+		tilePrefab.groundPrefab.AddComponent<tk2dSprite>();
+		Fill(tilePrefab.diamondBagPrefab.AddComponent<MapBag>()).gameObject.AddComponent<Animation>();
+		mapView.mapTilePrefab.GetComponent<MapTileView>().enabled = false;
+		mapView.PonyPrefab.AddComponent<PonyView>();
+		mapManager.mapView = mapView;
+		mapView.SetModel(gm.playerModel.Map);
+		mapView.Init();
+		return mapView;
+	}
+
+	/// <summary>
+	/// The town scene with the map scene's MapManager and a view of one map tile.
+	/// </summary>
+	private MapTileView CreateMapTile(int x, int y, out TownHUD hud)
+	{
+		MapView mapView = CreateMap(out hud);
+		MapTileView tile = mapView.GetMapTileView(x, y);
+		if (tile == null)
+		{
+			tile = AddDisabled<MapTileView>("MapTile");
+			tile.SetModel(gm.playerModel.Map.GetTile(x, y), mapView);
+		}
+		return tile;
+	}
+
+	/// <summary>
+	/// A player past the main tutorial and its first PVE win, as the map's jobs expect.
+	/// </summary>
+	private void FinishTutorial()
+	{
+		TutorialModel tutorial = gm.playerModel.Tutorial;
+		tutorial.Step = -1;
+		tutorial.PVECompleted = true;
+		tutorial.PonyExpressCompleted = true;
+		tutorial.PVPIntroduced = true;
+	}
+
+	[Fact]
+	public void ExploreRevealsTilesWithPonyAndConnectsRailroad()
+	{
+		FinishTutorial();
+		gm.playerModel.Town.GetBuilding(BuildingType.RailStation).Level = 2;
+		gm.playerModel.Map.CreateRailroad();
+		TownHUD hud;
+		MapView mapView = CreateMap(out hud);
+		FillHUD(hud);
+		gm.ToggleMap();
+		Assert.True(MapManager.instance.mapActive);
+		Assert.True(mapView.gameObject.activeSelf);
+		MapModel map = gm.playerModel.Map;
+		PlayerModel player = gm.playerModel;
+		int coins = player.Coins.Value;
+		MapTile far = map.MapTiles.Find(t => t.TileType == MapTileType.Unrevealed && t.PonyExpressLevel > map.GetPonyExpressLevel());
+		MapTile near = map.MapTiles.Find(t => t.TileType == MapTileType.Unrevealed && t.PonyExpressLevel <= map.GetPonyExpressLevel());
+
+		mapView.GetMapTileView(far.GetX(), far.GetY()).ClickMenuHandler(null, "click");
+		Assert.Equal(coins, player.Coins.Value);
+		Assert.Equal(MapTileType.Unrevealed, far.TileType);
+
+		int cost = gm.gameEconomyData.MapData.GetMapLevelData(near.PonyExpressLevel).RevealCostGold;
+		mapView.GetMapTileView(near.GetX(), near.GetY()).ClickMenuHandler(null, "click");
+		Assert.Equal(coins - cost, player.Coins.Value);
+		Assert.NotEqual(MapTileType.Unrevealed, near.TileType);
+		FrameLoop.Run(60);
+		Assert.Null(GameObject.Find("PonyPrefab(Clone)"));
+
+		// The railroad, laid when the rail station reached level 2: its first node costs steel.
+		MapTile node = map.MapTiles.Find(t => t.RailroadType == MapRailroadType.Railroad && !t.Opened);
+		MapTileView nodeView = mapView.GetMapTileView(node.GetX(), node.GetY());
+		int steel = gm.gameEconomyData.RailroadCostData.GetCostData(map.Railroad.GetDistanceFromRoot(node.GetX(), node.GetY())).CostSteel;
+		nodeView.ClickConnectHandler(null, "click");
+		Assert.False(node.Opened);
+		Assert.Equal(0, player.Steel.Value);
+
+		player.Steel.Value = steel;
+		nodeView.ClickConnectHandler(null, "click");
+		Assert.True(node.Opened);
+		Assert.Equal(0, player.Steel.Value);
+	}
+
+	private void AddTroops(CardName name, int count)
+	{
+		for (int i = 0; i < count; i++)
+			Assert.Equal(DrillModelResult.OK, gm.playerModel.Troops.AddCard(CardData.GetId(name, CardRank.Rank1), CardSource.Start));
+	}
+
+	/// <summary>
+	/// What MapTileView.StartAttack does once the attack is confirmed: pay, then load the target
+	/// in attack mode.
+	/// </summary>
+	private void AttackFarm(int x, int y)
+	{
+		MapTile tile = gm.playerModel.Map.GetTile(x, y);
+		AttackCommand attack = new AttackCommand(gm.playerModel.Map);
+		attack.X = x;
+		attack.Y = y;
+		attack.CostCoins = tile.GetAttackCost();
+		DrillModelResult result = DrillModelResult.Cancelled;
+		gm.ExecuteConsumeCurrencyCommand(attack, r => result = r);
+		Assert.Equal(DrillModelResult.OK, result);
+		gm.LoadVisitModel(BaseModel.VisitMode.PVE, new GridPosition(x, y));
+	}
+
+	/// <summary>
+	/// What TownView.OnDeployAnimComplete sends when a troop lands.
+	/// </summary>
+	private DrillModelResult Deploy(CardName name, GridPosition position)
+	{
+		DeployTroopsCommand command = new DeployTroopsCommand(gm.townModel);
+		command.CardId = CardData.GetId(name, CardRank.Rank1);
+		command.GridPosition = position;
+		command.Attacker = true;
+		return (gm.modelManager.ExecuteCommand(command) as DrillModelCommandRespond).GetModelResult();
+	}
+
+	/// <summary>
+	/// The battle runs frame by frame until the town reports the raid complete.
+	/// </summary>
+	private int RunBattle(float deltaTime = 1f / 30f)
+	{
+		TownModel town = gm.townModel;
+		int frames = 0;
+		while (town.InRaid && frames < 30 * 300)
+		{
+			FrameLoop.Step(deltaTime);
+			frames++;
+		}
+		Assert.False(town.InRaid);
+		return frames;
+	}
+
+	/// <summary>
+	/// Six gunslingers take the level 1 farm next to home; the raid is ended as the HUD does.
+	/// </summary>
+	private RaidResultData WinFarm()
+	{
+		AddTroops(CardName.Gunslinger, 6);
+		AttackFarm(16, 16);
+		for (int i = 0; i < 6; i++)
+			Assert.Equal(DrillModelResult.OK, Deploy(CardName.Gunslinger, new GridPosition(1, 1 + i)));
+		RunBattle();
+		gm.ReturnFromVisit();
+		return gm.playerModel.RaidResultData;
+	}
+
+	[Fact]
+	public void AttackOnFarmLoadsMissionTownInAttackMode()
+	{
+		TownHUD hud;
+		MapTileView farm = CreateMapTile(16, 16, out hud);
+		int coins = gm.playerModel.Coins.Value;
+
+		farm.ClickMenuHandler(null, "click");
+		Assert.Equal(LocalizationManager.GetText("LOC_NO_TROOPS"), hud.labelNotification.text);
+		Assert.Equal(coins, gm.playerModel.Coins.Value);
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+
+		AddTroops(CardName.Gunslinger, 1);
+		farm.ClickMenuHandler(null, "click");
+
+		Assert.Equal(BaseModel.VisitMode.PVE, gm.modelManager.VisitMode);
+		Assert.Equal(DrillModelManagerState.Attacking, gm.modelManager.State);
+		Assert.Equal(coins - farm.tileModel.GetAttackCost(), gm.playerModel.Coins.Value);
+		TownModel target = gm.townModel;
+		Assert.NotSame(gm.playerModel.Town, target);
+		Assert.True(target.InRaid);
+		Assert.Equal(DrillModelManagerState.Defending, target.Manager.State);
+		Assert.Contains(target.Buildings.Models, b => b.Type == BuildingType.Farm);
+		Assert.NotEmpty(target.Characters.Models);
+		Assert.Equal(MapTileType.Farm, gm.LastAttackTargetType);
+		Assert.Same(farm.tileModel, gm.visitTile);
+	}
+
+	[Fact]
+	public void FightDeploysRalliesAndEndsInVictory()
+	{
+		AddTroops(CardName.Gunslinger, 6);
+		AttackFarm(16, 16);
+		TownModel town = gm.townModel;
+		TroopsModel troops = gm.playerModel.Troops;
+		RaidLogic raid = gm.modelManager.RaidLogic;
+		for (int i = 0; i < 6; i++)
+			Assert.Equal(DrillModelResult.OK, Deploy(CardName.Gunslinger, new GridPosition(1, 1 + i)));
+		Assert.Equal(6, town.Characters.Models.FindAll(c => c.Attacker).Count);
+		Assert.Equal(0, troops.GetAvailableTroopAmount(CardData.GetId(CardName.Gunslinger, CardRank.Rank1)));
+
+		UseBattleActionCommand rally = new UseBattleActionCommand();
+		rally.GridPosition = new GridPosition(10, 10);
+		rally.AbilityType = BattleAbilityType.Rally;
+		rally.AbilityLevel = gm.playerModel.GetBattleAbility(BattleAbilityType.Rally).LevelData.Level;
+		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(rally) as DrillModelCommandRespond).GetModelResult());
+		Assert.NotNull(town.GetActiveBattleAbility(BattleAbilityType.Rally));
+		Assert.Equal(0, raid.GetBattleAbilityAmountLeft(BattleAbilityType.Rally));
+		// No rally left: the second is refused (the HUD says LOC_NO_MOVE_COMMANDS).
+		Assert.Equal(DrillModelResult.NotEnoughPoints, (gm.modelManager.ExecuteCommand(rally) as DrillModelCommandRespond).GetModelResult());
+
+		FrameLoop.Run(30 * 5);
+		VerifyRaidCommand verify = new VerifyRaidCommand(town);
+		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(verify) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(6, verify.NumAttackers);
+		Assert.NotEqual(0, verify.HpSum);
+
+		RunBattle();
+		Assert.True(town.IsTargetDestroyed());
+		gm.ReturnFromVisit();
+
+		RaidResultData result = gm.playerModel.RaidResultData;
+		Assert.True(result.AttackerWon);
+		Assert.Contains(BuildingType.Farm, result.DestroyedBuildings);
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+		Assert.Same(gm.playerModel.Town, gm.townModel);
+		Assert.Equal(MapTileType.OwnFarm, gm.playerModel.Map.GetTile(16, 16).TileType);
+	}
+
+	[Fact]
+	public void LootTownWagonUpToStorageAndMapDiamondBag()
+	{
+		FinishTutorial();
+		WinFarm();
+		gm.ReturnToTown();
+		TownHUD hud;
+		MapView mapView = CreateMap(out hud);
+		FillHUD(hud);
+		PlayerModel player = gm.playerModel;
+		MapModel map = player.Map;
+		// The own farm produces for an hour.
+		FrameLoop.Step(3600f);
+		CurrencyType type = map.RewardModels[0].Currency;
+		CurrencyModel currency = player.GetCurrency(type);
+		int reward = map.GetRewardAmount(type);
+		Assert.True(reward > 0);
+
+		CurrencyWagonView wagon = Fill(AddDisabled<CurrencyWagonView>("CurrencyWagon"));
+		wagon.SetType(type);
+		SetField(wagon, "indicator", AddDisabled<WagonIndicator>("WagonIndicator"));
+		int full = currency.Max;
+		currency.Value = full;
+		wagon.Collect();
+		Assert.True(hud.labelNotification.gameObject.activeSelf);
+		Assert.Equal(full, currency.Value);
+		Assert.Equal(reward, map.GetRewardAmount(type));
+
+		int room = reward / 2;
+		currency.Value = full - room;
+		wagon.Collect();
+		Assert.Equal(full, currency.Value);
+		Assert.Equal(reward - room, map.GetRewardAmount(type));
+
+		// A diamond bag drops on the map; tapping it opens the bag, which collects the diamonds.
+		map.CreateDiamondBag();
+		MapTile bagTile = map.MapTiles.Find(t => t.TileType == MapTileType.Diamond);
+		int diamonds = player.Diamonds.Value;
+		int amount = bagTile.DiamondAmount;
+		Assert.True(amount > 0);
+		mapView.GetMapTileView(bagTile.GetX(), bagTile.GetY()).ClickHandler(null, "click");
+		FrameLoop.Run(60);
+		Assert.Equal(diamonds + amount, player.Diamonds.Value);
+		Assert.Equal(MapTileType.Empty, bagTile.TileType);
+	}
+
+	[Fact]
+	public void ScoutFarmShowsItWithoutRaidAndReturns()
+	{
+		TownHUD hud;
+		MapTileView farm = CreateMapTile(16, 16, out hud);
+		int coins = gm.playerModel.Coins.Value;
+		SetProperty(gm, typeof(GameManager), "LockingPlayer", true);
+		farm.ClickScoutHandler(null, "click");
+		Assert.Equal(LocalizationManager.GetText("LOC_ALREADY_LOADING"), hud.labelNotification.text);
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+
+		gm.ReleaseLock();
+		farm.ClickScoutHandler(null, "click");
+		Assert.Equal(BaseModel.VisitMode.ScoutPVE, gm.modelManager.VisitMode);
+		Assert.Null(gm.modelManager.RaidLogic);
+		Assert.NotSame(gm.playerModel.Town, gm.townModel);
+		Assert.False(gm.townModel.InRaid);
+		Assert.Contains(gm.townModel.Buildings.Models, b => b.Type == BuildingType.Farm);
+		Assert.Equal(coins, gm.playerModel.Coins.Value);
+
+		gm.ReturnToTown();
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+		Assert.Same(gm.playerModel.Town, gm.townModel);
+		Assert.Null(gm.playerModel.RaidResultData);
+	}
+
+	[Fact]
+	public void RaidResultScreenThenCardRewardPaysLoot()
+	{
+		FinishTutorial();
+		TownHUD hud;
+		CreateMap(out hud);
+		hud.raidResult = Fill(new GameObject("RaidResult").AddComponent<RaidResultUI>());
+		hud.CardReward = Fill(new GameObject("CardReward").AddComponent<CardReward>());
+		FillHUD(hud);
+		Fill(hud.CardReward.RecruitCardPrefab.AddComponent<RecruitCard>());
+		hud.CardReward.RecruitCardPrefab.AddComponent<Clickable>();
+		FrameLoop.Run(15);
+		AddTroops(CardName.Gunslinger, 6);
+		AttackFarm(16, 16);
+		int coins = gm.playerModel.Coins.Value;
+		// What TownHUD.Start keeps for the raid.
+		SetField(hud, "townModel", gm.townModel);
+		SetProperty(hud, typeof(TownHUD), "attacking", true);
+		for (int i = 0; i < 6; i++)
+			Deploy(CardName.Gunslinger, new GridPosition(1, 1 + i));
+		RunBattle();
+
+		// The raid's end: the result screen over the raided town.
+		hud.ReturnFromVisit();
+		RaidResultData result = gm.playerModel.RaidResultData;
+		Assert.True(result.AttackerWon);
+		Assert.True(hud.raidResult.isOpen);
+		Assert.Equal(LocalizationManager.GetText("LOC_RAIDRESULT_YOUWON"), hud.raidResult.VictoryPanel.topic.text);
+		FrameLoop.Run(15);
+		Click(hud.raidResult.VictoryPanel.OkButton);
+		Assert.False(hud.raidResult.isOpen);
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+		Assert.Equal(coins, gm.playerModel.Coins.Value);
+
+		// Back in town the pending victory is shown; its OK offers the card reward, and the card
+		// picked pays out the raid's loot.
+		FrameLoop.Run(15);
+		TownManager.instance.townView.ShowPendingVictoryScreen();
+		FrameLoop.Run(15);
+		int cards = gm.playerModel.Troops.Cards.Count;
+		Click(hud.raidResult.VictoryPanel.OkButton);
+		Assert.True(hud.CardReward.isOpen);
+		List<RecruitCard> offered = new List<RecruitCard>((List<RecruitCard>)typeof(CardReward).GetField("cards", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud.CardReward));
+		Assert.Equal(hud.CardReward.DrawCount, offered.Count);
+		FrameLoop.Run(15);
+		Click(offered[0].GetComponent<Clickable>());
+		Assert.Equal(offered[0].CardId, gm.PendingCard);
+		Assert.Equal(cards + 1, gm.playerModel.Troops.Cards.Count);
+		Assert.Equal(coins + result.AttackerBonusCoins, gm.playerModel.Coins.Value);
+		Assert.Equal(result.BonusScore, gm.playerModel.Score);
+		// A second pick is ignored.
+		Click(offered[1].GetComponent<Clickable>());
+		Assert.Equal(offered[0].CardId, gm.PendingCard);
+		Assert.Equal(cards + 1, gm.playerModel.Troops.Cards.Count);
+	}
+
+	/// <summary>
+	/// The offline service that also keeps the replays RaidLogic saves, as the server does.
+	/// </summary>
+	private class ReplayKeeper : DefaultServerService, BaseModel.IServerServiceV1
+	{
+		public string ReplayJson;
+
+		public new void SaveReplay(string guid, string replayData)
+		{
+			ReplayJson = replayData;
+		}
+	}
+
+	/// <summary>
+	/// Another player as the server hands it out: a day old, past the tutorial, shown on
+	/// the map tile next to home the way CheckPlayerOpponents places the server's opponents.
+	/// </summary>
+	private PlayerModel PlaceOpponent(string hashedId)
+	{
+		PlayerModel opponent = new PlayerModel();
+		new DrillModelManager(gm.gameEconomyData).SetPlayer(opponent);
+		opponent.Tutorial.Step = -1;
+		opponent.HashedId = hashedId;
+		opponent.LifeTime = 24 * 3600 * 1000L;
+		MapTile tile = gm.playerModel.Map.GetTile(16, 16);
+		tile.SetTileType(MapTileType.PlayerOpponent);
+		Assert.True(gm.playerModel.Map.SetPlayerOpponents(new List<GridPosition> { new GridPosition(16, 16) }, new List<BaseModel.IPlayerModel> { opponent }));
+		return opponent;
+	}
+
+	/// <summary>
+	/// StartAttack after the lock: the attack is paid and the opponent's saved town is visited in
+	/// attack mode, where gunslingers land in the deployment strip; six fight the battle out, fewer
+	/// leave at once.
+	/// </summary>
+	private TownModel RaidOpponent(PlayerModel opponent, int troops = 6)
+	{
+		AddTroops(CardName.Gunslinger, troops);
+		MapTile tile = gm.playerModel.Map.GetTile(16, 16);
+		AttackCommand attack = new AttackCommand(gm.playerModel.Map);
+		attack.X = 16;
+		attack.Y = 16;
+		attack.CostCoins = tile.GetAttackCost();
+		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(attack) as DrillModelCommandRespond).GetModelResult());
+		gm.modelManager.StartVisit(BaseModel.VisitMode.PVP, GameManager.MessageSerializer.SerializeObject(opponent));
+		TownModel town = gm.townModel;
+		FrameLoop.Run(10, 0.1f);
+		DeploymentArea area = town.DeploymentAreas[0];
+		for (int i = 0; i < troops; i++)
+			Assert.Equal(DrillModelResult.OK, Deploy(CardName.Gunslinger, new GridPosition(area.Position.x, area.Position.y + area.Size.y / 2 + i)));
+		if (troops == 6)
+			RunBattle();
+		return town;
+	}
+
+	private static long[] Sums(VerifyRaidCommand verify)
+	{
+		return new long[] { verify.NumAttackers, verify.NumDefenders, verify.NumBuildings, verify.TypeSum, verify.HpSum, verify.PositionSum };
+	}
+
+	private long[] VerifySums(TownModel town)
+	{
+		VerifyRaidCommand verify = new VerifyRaidCommand(town);
+		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(verify) as DrillModelCommandRespond).GetModelResult());
+		return Sums(verify);
+	}
+
+	[Fact]
+	public void PlayerRaidReplaysToTheSameEnd()
+	{
+		ReplayKeeper server = new ReplayKeeper();
+		gm.modelManager.ServerService = server;
+		TownHUD hud;
+		CreateMap(out hud);
+		FillHUD(hud);
+		PlayerModel opponent = PlaceOpponent("opponent");
+		TownModel town = RaidOpponent(opponent);
+		long[] sums = VerifySums(town);
+		List<BuildingType> destroyed = town.Buildings.Models.FindAll(b => b.HitPoints <= 0).ConvertAll(b => b.Type);
+		gm.ReturnFromVisit();
+		RaidResultData result = gm.playerModel.RaidResultData;
+		Assert.True(result.AttackerWon);
+		Assert.NotNull(result.ReplayGuid);
+		Assert.NotNull(server.ReplayJson);
+
+		// What LoadReplay does with the server's copy: the raid plays again from the defender's
+		// start state.
+		ReplayData replay = GameManager.MessageSerializer.DeserializeObject<ReplayData>(server.ReplayJson);
+		gm.modelManager.StartReplay(replay);
+		TownModel replayed = gm.townModel;
+		Assert.NotSame(town, replayed);
+		// As TownView.Create and TownHUD.Start do for a replay.
+		replayed.SetDeploymentArea();
+		SetField(hud, "townModel", replayed);
+		Handle(hud, "OnClickReplayFF");
+		Assert.Equal(2f, Time.timeScale);
+		Handle(hud, "OnClickReplayFF");
+		Assert.Equal(1f, Time.timeScale);
+		int frames = 0;
+		while (!gm.modelManager.ReplayLogic.EndStarted && frames++ < 30 * 300)
+			FrameLoop.Step();
+		Assert.True(replayed.IsTargetDestroyed());
+		Assert.Equal(destroyed, replayed.Buildings.Models.FindAll(b => b.HitPoints <= 0).ConvertAll(b => b.Type));
+		Assert.Equal(sums, VerifySums(replayed));
+
+		// The HUD's end of a replay offers to leave it; leaving goes back home.
+		hud.ReturnFromVisit();
+		Assert.True(hud.replayComplete.isOpen);
+		hud.replayComplete.OnCloseClick(null, "click");
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+		Assert.Same(gm.playerModel.Town, gm.townModel);
+	}
+
+	private static void Handle(Component view, string handler)
+	{
+		view.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { null, "click" });
+	}
+
+	[Fact]
+	public void BattleLogMarksViewedRefusesRewardAfterNoInjuriesAndOffersRevenge()
+	{
+		FinishTutorial();
+		PlayerModel player = gm.playerModel;
+		// The own farm is taken back by its outlaws while the player is away: a PVE entry.
+		WinFarm();
+		gm.ReturnToTown();
+		for (int i = 0; i < 48 && player.RaidResults.Count == 0; i++)
+			FrameLoop.Step(3600f);
+		RaidResultData retaken = player.RaidResults[0];
+		Assert.True(retaken.IsPVE);
+		Assert.True(player.HasNewRaidResults);
+
+		// Two players' raids on this town, a failed and a won one, as the server hands the
+		// defender the results.
+		PlayerModel opponent = PlaceOpponent("opponent");
+		player.Troops.Cards.Clear();
+		RaidOpponent(opponent, 1);
+		PlayerModel defender = gm.modelManager.VisitManager.Player;
+		gm.ReturnFromVisit();
+		RaidResultData held = defender.RaidResults[0];
+		Assert.False(held.AttackerWon);
+		RaidOpponent(opponent);
+		defender = gm.modelManager.VisitManager.Player;
+		gm.ReturnFromVisit();
+		RaidResultData defence = defender.RaidResults[0];
+		Assert.True(defence.CanRevenge);
+		player.RaidResults.Add(held);
+		player.RaidResults.Add(defence);
+
+		TownHUD hud;
+		CreateMap(out hud);
+		FillHUD(hud);
+		// On the map the battle log opens by itself for the new results and marks them seen.
+		gm.ToggleMap();
+		Assert.False(player.HasNewRaidResults);
+		BattleLogPopupPVE pve = Fill(new GameObject("BattleLogPopupPVE").AddComponent<BattleLogPopupPVE>());
+		FrameLoop.Run(15);
+		GameObject icon = new GameObject("LogIcon");
+		Fill(icon.AddComponent<BattleLogItem>()).enabled = false;
+		pve.Open(retaken, Vector3.zero, icon, Vector3.one);
+		Assert.True(retaken.IsNew);
+		FrameLoop.Run(15);
+		pve.Close();
+		Assert.False(retaken.IsNew);
+
+		BattleLogPopup popup = Fill(new GameObject("BattleLogPopup").AddComponent<BattleLogPopup>());
+		popup.BattleLogCamera.gameObject.AddComponent<Camera>();
+		Fill(popup.battleLogCardPrefab.AddComponent<BattleLogCard>());
+		FrameLoop.Run(15);
+		// The defence held but injured no troop: no diamonds to claim.
+		popup.Open(held, Vector3.zero, icon, Vector3.one);
+		Assert.True(popup.ClickableNoReward.gameObject.activeSelf);
+		int diamonds = player.Diamonds.Value;
+		Handle(popup, "OnClickNoReward");
+		Assert.Equal(LocalizationManager.GetText("LOC_DEFENCE_REWARD_CAUSE_INJURIES"), hud.labelNotification.text);
+		Assert.Equal(diamonds, player.Diamonds.Value);
+		FrameLoop.Run(15);
+		popup.Close();
+		Assert.False(held.IsNew);
+
+		FrameLoop.Run(15);
+		popup.Open(defence, Vector3.zero, icon, Vector3.one);
+		Assert.True(popup.clickableRevenge.gameObject.activeSelf);
+
+		// The farm's outlaws can't be revenged.
+		RevengeCommand wrong = new RevengeCommand();
+		wrong.RevengeIndex = player.RaidResults.IndexOf(retaken);
+		Assert.Equal(DrillModelResult.Error, (gm.modelManager.ExecuteCommand(wrong) as DrillModelCommandRespond).GetModelResult());
+		Assert.False(player.IsRevenging);
+
+		// Revenge targets the attacker; its town comes from the server, unreachable offline.
+		Handle(popup, "OnClickRevenge");
+		Assert.True(player.IsRevenging);
+		Assert.Equal(defence.AttackerHashedId, player.Map.RevengeTile.PlayerOpponent.HashedId);
+		Assert.Equal(LocalizationManager.GetText("LOC_UNABLE_UPDATE_PLAYER_INFO"), hud.labelNotification.text);
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+	}
+
+	[Fact]
+	public void PlayerRaidLootFollowsMultipliersAndShieldProtectsRecentlyRaided()
+	{
+		GameEconomyData data = gm.gameEconomyData;
+		PlayerModel opponent = PlaceOpponent("opponent");
+		int coins = opponent.Coins.Value;
+		int goods = opponent.Goods.Value;
+		int score = opponent.Score;
+		RaidOpponent(opponent);
+		PlayerModel defender = gm.modelManager.VisitManager.Player;
+		gm.ReturnFromVisit();
+		RaidResultData result = gm.playerModel.RaidResultData;
+		Assert.True(result.AttackerWon);
+		Assert.False(result.ShieldActive);
+		Assert.True(result.AttackerBonusCoins > 0);
+		Assert.InRange(result.DefenderLostCoins, Math.Min((int)(result.AttackerBonusCoins * data.LootMultiplierMin), (int)(coins * RaidLogic.MaxLootAmount)), (int)(result.AttackerBonusCoins * data.LootMultiplierMax));
+		Assert.True(result.DefenderLostCoins <= (int)(coins * RaidLogic.MaxLootAmount));
+		Assert.True(result.DefenderLostGoods <= (int)(result.AttackerBonusGoods * data.LootMultiplierMax) && result.DefenderLostGoods <= (int)(goods * RaidLogic.MaxLootAmount));
+		Assert.Equal(coins - result.DefenderLostCoins, defender.Coins.Value);
+		Assert.Equal(goods - result.DefenderLostGoods, defender.Goods.Value);
+		Assert.Equal(Math.Max(score - result.BonusScoreLost, 0), defender.Score);
+		Assert.Same(result, defender.RaidResults[0]);
+
+		// Raided and beaten a minute ago: the shield keeps the town's currency and score and no
+		// replay is kept.
+		int shield = data.GetRaidShieldTime(true, opponent.Town.GetBuilding(BuildingType.Courthouse).Level);
+		Assert.True(shield > 60 * 1000);
+		result.RaidTargetEndTime = opponent.LifeTime - 60 * 1000L;
+		opponent.RaidResults.Add(result);
+		gm.playerModel.Map.GetTile(16, 16).SetTileType(MapTileType.PlayerOpponent);
+		Assert.True(gm.playerModel.Map.SetPlayerOpponents(new List<GridPosition> { new GridPosition(16, 16) }, new List<BaseModel.IPlayerModel> { opponent }));
+		RaidOpponent(opponent);
+		defender = gm.modelManager.VisitManager.Player;
+		gm.ReturnFromVisit();
+		RaidResultData shielded = gm.playerModel.RaidResultData;
+		Assert.True(shielded.AttackerWon);
+		Assert.True(shielded.ShieldActive);
+		Assert.Equal(coins, defender.Coins.Value);
+		Assert.Equal(goods, defender.Goods.Value);
+		Assert.Equal(score, defender.Score);
+		Assert.Null(shielded.ReplayGuid);
+		Assert.Single(defender.RaidResults);
+	}
+}
+
+/// <summary>
+/// The map and raid jobs that need the game server: opponents and their info, locking and
+/// attacking another player, the raid's replay, and visits.
+/// </summary>
+public class MapRaidOnlineJobsTests : OnlineGameTest
+{
+	private static void RunWhile(Func<bool> condition)
+	{
+		for (int frames = 0; condition() && frames < 30 * 300; frames++)
+			FrameLoop.Step();
+		Assert.False(condition());
+	}
+
+	[Fact]
+	public void AttackOpponentFromServerAfterLockAndWatchTheReplay()
+	{
+		// Wyatt has played for a day, long enough to lose a new player's raid shield.
+		GameManager defender = StartGame("Wyatt");
+		string wyatt = defender.playerModel.HashedId;
+		defender.playerModel.LifeTime = 24 * 3600 * 1000L;
+		defender.modelManager.Save(BaseModel.SaveType.Player);
+		Assert.True(RunUntil(() => Request(SignalRClient.instance, "LoadPlayer", wyatt, null).Contains("\"LifeTime\":86400000")));
+		GameManager gm = StartGame("Doc");
+		MapModel map = gm.playerModel.Map;
+		MapTile tile = map.GetTile(16, 16);
+		// An opponent tile of the map waits for a player from the server.
+		tile.SetTileType(MapTileType.PlayerOpponent);
+		gm.CheckPlayerOpponents();
+		Assert.True(RunUntil(() => tile.PlayerOpponent != null));
+		Assert.Equal(wyatt, tile.PlayerOpponent.HashedId);
+
+		// Two days on, the map asks the server for the opponent's info again.
+		gm.playerModel.LifeTime += 49 * 3600 * 1000L;
+		MapView mapView = new GameObject("MapView").AddComponent<MapView>();
+		mapView.enabled = false;
+		mapView.SetModel(map);
+		mapView.RefreshPlayerOppopnentLevels();
+		Assert.True(RunUntil(() => tile.RefreshTimeStamp >= gm.playerModel.LifeTime - 1000));
+
+		// A new opponent is asked for; the server has only the one.
+		ResetOpponentCommand reset = new ResetOpponentCommand(map);
+		reset.X = 16;
+		reset.Y = 16;
+		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(reset) as DrillModelCommandRespond).GetModelResult());
+		Assert.Null(tile.PlayerOpponent);
+		gm.CheckPlayerOpponents();
+		Assert.True(RunUntil(() => tile.PlayerOpponent != null));
+
+		BaseModel.LockRespond respond = null;
+		gm.LockPlayer("nobody", r => respond = r);
+		Assert.True(RunUntil(() => respond != null));
+		gm.ReleaseLock();
+		Assert.Equal(BaseModel.LockRespond.LockStatus.UnkonwnPlayer, respond.Status);
+
+		respond = null;
+		gm.LockPlayer(wyatt, r => respond = r);
+		Assert.True(RunUntil(() => respond != null));
+		gm.ReleaseLock();
+		Assert.Equal(BaseModel.LockRespond.LockStatus.Locked, respond.Status);
+		for (int i = 0; i < 6; i++)
+			gm.playerModel.Troops.AddCard(CardData.GetId(CardName.Gunslinger, CardRank.Rank1), CardSource.Start);
+		AttackCommand attack = new AttackCommand(map);
+		attack.X = 16;
+		attack.Y = 16;
+		attack.CostCoins = tile.GetAttackCost();
+		DrillModelResult result = DrillModelResult.Cancelled;
+		gm.ExecuteConsumeCurrencyCommand(attack, r => result = r);
+		Assert.Equal(DrillModelResult.OK, result);
+		gm.LoadVisitModel(BaseModel.VisitMode.PVP, new GridPosition(16, 16));
+		Assert.True(RunUntil(() => gm.modelManager.VisitMode == BaseModel.VisitMode.PVP));
+		TownModel town = gm.townModel;
+		Assert.Equal(wyatt, town.Player.HashedId);
+		DeploymentArea area = town.DeploymentAreas[0];
+		for (int i = 0; i < 6; i++)
+		{
+			DeployTroopsCommand deploy = new DeployTroopsCommand(town);
+			deploy.CardId = CardData.GetId(CardName.Gunslinger, CardRank.Rank1);
+			deploy.GridPosition = new GridPosition(area.Position.x, area.Position.y + area.Size.y / 2 + i);
+			deploy.Attacker = true;
+			Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(deploy) as DrillModelCommandRespond).GetModelResult());
+		}
+		RunWhile(() => town.InRaid);
+		gm.ReturnFromVisit();
+		RaidResultData raid = gm.playerModel.RaidResultData;
+		Assert.True(raid.AttackerWon);
+		Assert.NotNull(raid.ReplayGuid);
+
+		// The replay comes back from the server and plays to its end.
+		gm.LoadReplay(raid.ReplayGuid);
+		Assert.True(RunUntil(() => gm.modelManager.VisitMode == BaseModel.VisitMode.Replay));
+		TownModel replayed = gm.townModel;
+		replayed.SetDeploymentArea();
+		RunWhile(() => !gm.modelManager.ReplayLogic.EndStarted);
+		Assert.True(replayed.IsTargetDestroyed());
+		gm.ReturnFromReplay();
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+	}
+
+	[Fact]
+	public void VisitAnotherPlayersTownAndReturn()
+	{
+		GameManager wyatt = StartGame("Wyatt");
+		string wyattId = wyatt.playerModel.HashedId;
+		int buildings = wyatt.playerModel.Town.Buildings.Count;
+		GameManager gm = StartGame("Doc");
+
+		gm.LoadVisitModel(BaseModel.VisitMode.Visit, null, "nobody");
+		FrameLoop.Run(30);
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+
+		gm.LoadVisitModel(BaseModel.VisitMode.Visit, null, wyattId);
+		Assert.True(RunUntil(() => gm.modelManager.VisitMode == BaseModel.VisitMode.Visit));
+		TownModel town = gm.townModel;
+		Assert.Equal(wyattId, town.Player.HashedId);
+		Assert.Equal(buildings, town.Buildings.Count);
+		Assert.False(town.InRaid);
+		Assert.Null(gm.modelManager.RaidLogic);
+
+		gm.ReturnToTown();
+		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
+		Assert.Same(gm.playerModel.Town, gm.townModel);
+	}
+}
