@@ -347,7 +347,7 @@ public class CardInfo : PopupController
 
 		CardTitle.text = GameManager.instance.GetCardName(cardId);
 		CardDescription.text = GameManager.instance.GetCardDescription(cardId);
-		if (cardData.CharacterType != WestModel.CharacterType.Nothing)
+		if (cardData.CharacterType != WestModel.CharacterType.None)
 		{
 			ClickableCombineUnit.gameObject.SetActive(true);
 			ClickableCombineInstant.gameObject.SetActive(false);
@@ -529,7 +529,7 @@ public class CardInfo : PopupController
 				CostGoods.text = LocalizationManager.GetText("LOC_PREMIUM_FREE");
 			}
 
-			if (cardData.CharacterType == WestModel.CharacterType.Nothing)
+			if (cardData.CharacterType == WestModel.CharacterType.None)
 			{
 				InstantInfo.SetActive(true);
 			}

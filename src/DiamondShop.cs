@@ -240,32 +240,32 @@ public class DiamondShop : PopupController
 		GameObject cardPrefab = null;
 		InAppPurchaseProduct iapProduct = GameManager.instance.gameEconomyData.GetInAppPurchaseProduct(product.ProductIdentifier);
 
-		if(iapProduct.BoosterType == BoosterType.Invalid &&
-		   iapProduct.CardName == CardName.Invalid &&
+		if(iapProduct.BoosterType == BoosterType.None &&
+		   iapProduct.CardName == CardName.None &&
 		   !iapProduct.FillCoins &&
 		   !iapProduct.FillGoods &&
 		   !iapProduct.FillSteel)
 		{
 			cardPrefab = DiamondCardPrefab;
 		}
-		else if(iapProduct.BoosterType != BoosterType.Invalid &&
-		        iapProduct.CardName == CardName.Invalid &&
+		else if(iapProduct.BoosterType != BoosterType.None &&
+		        iapProduct.CardName == CardName.None &&
 		        !iapProduct.FillCoins &&
 		        !iapProduct.FillGoods &&
 		        !iapProduct.FillSteel)
 		{
 			cardPrefab = BoosterBundlePrefab;
 		}
-		else if(iapProduct.BoosterType == BoosterType.Invalid &&
-		        iapProduct.CardName != CardName.Invalid &&
+		else if(iapProduct.BoosterType == BoosterType.None &&
+		        iapProduct.CardName != CardName.None &&
 		        !iapProduct.FillCoins &&
 		        !iapProduct.FillGoods &&
 		        !iapProduct.FillSteel)
 		{
 			cardPrefab = CardBundlePrefab;
 		}
-		else if(iapProduct.BoosterType == BoosterType.Invalid &&
-		        iapProduct.CardName == CardName.Invalid &&
+		else if(iapProduct.BoosterType == BoosterType.None &&
+		        iapProduct.CardName == CardName.None &&
 		        iapProduct.FillCoins &&
 		        iapProduct.FillGoods &&
 		        iapProduct.FillSteel)
@@ -355,7 +355,7 @@ public class DiamondShop : PopupController
 
 		// if booster draw is in progress, to avoid getting cards confused with their counters we will
 		// not process booster card purchases in the middle of a quick draw
-		if(ShopCardBooster.DrawInProgress() && card.GetProductData().BoosterType != BoosterType.Invalid)
+		if(ShopCardBooster.DrawInProgress() && card.GetProductData().BoosterType != BoosterType.None)
 		{
 			return;
 		}
@@ -377,7 +377,7 @@ public class DiamondShop : PopupController
 		InAppPurchaseProduct productData = card.GetProductData();
 		// Card bundles need free housing: a full camp (cards >= housing space) blocks the purchase
 		// before any payment.
-		if(productData.CardName != CardName.Invalid && GameManager.instance.playerModel.Troops.Cards.Count >= GameManager.instance.playerModel.GetHousingSpace())
+		if(productData.CardName != CardName.None && GameManager.instance.playerModel.Troops.Cards.Count >= GameManager.instance.playerModel.GetHousingSpace())
 		{
 			hud.SetNotification("LOC_NO_CAMP_SPACE", 4f);
 			return;

@@ -197,7 +197,7 @@ public class RecruitCard : MonoBehaviour
 				RankBannerBGSprite.spriteName = LegendaryRankBannerName;
 				InstantSprite.color = LegendaryBackColor;
 			}
-            if (d.CharacterType == WestModel.CharacterType.Nothing)
+            if (d.CharacterType == WestModel.CharacterType.None)
             {
 				InstantSprite.enabled = true;
 				TypeIcon.spriteName = "ui_icon_building_upgrade_timer";
@@ -304,7 +304,7 @@ public class RecruitCard : MonoBehaviour
 				InstantSprite.color = LegendaryBackColor;
 			}
 			
-            if (d.CharacterType == WestModel.CharacterType.Nothing) 
+            if (d.CharacterType == WestModel.CharacterType.None) 
             {
 				InstantSprite.enabled = true;
             	TypeIcon.spriteName = "ui_icon_building_upgrade_timer";
@@ -396,7 +396,7 @@ public class RecruitCard : MonoBehaviour
 					InstantSprite.color = LegendaryBackColor;
 				}
 				
-				if(d.CharacterType == WestModel.CharacterType.Nothing) 
+				if(d.CharacterType == WestModel.CharacterType.None) 
 				{
 					InstantSprite.enabled = true;
 					TypeIcon.spriteName = "ui_icon_building_upgrade_timer";
@@ -455,7 +455,7 @@ public class RecruitCard : MonoBehaviour
 					InstantSprite.color = LegendaryBackColor;
 				}
 				
-				if(d.CharacterType == WestModel.CharacterType.Nothing) 
+				if(d.CharacterType == WestModel.CharacterType.None) 
 				{
 					InstantSprite.enabled = true;
 					TypeIcon.spriteName = "ui_icon_building_upgrade_timer";

@@ -89,8 +89,8 @@ public class ShopCardDiamond : MonoBehaviour
 			diamondAmount.text = Helpers.FormatNumber(amount);
 		}
 
-		if (this.productData.BoosterType == BoosterType.Undefined
-			&& this.productData.CardName == CardName.Undefined
+		if (this.productData.BoosterType == BoosterType.None
+			&& this.productData.CardName == CardName.None
 			&& !productData.FillCoins && !productData.FillGoods && !productData.FillSteel)
 		{
 			topicName.text = Helpers.GetLocalizedProductName(product.ProductIdentifier);
@@ -101,8 +101,8 @@ public class ShopCardDiamond : MonoBehaviour
 				diamondSprite.spriteName = imageName;
 			}
 		}
-		else if (this.productData.BoosterType != BoosterType.Undefined
-		       && this.productData.CardName == CardName.Undefined
+		else if (this.productData.BoosterType != BoosterType.None
+		       && this.productData.CardName == CardName.None
 		       && !productData.FillCoins && !productData.FillGoods && !productData.FillSteel)
 		{
 			this.SilverPackBoosterHolder.SetActive(false);
@@ -127,8 +127,8 @@ public class ShopCardDiamond : MonoBehaviour
 				this.ExtraDrawDiamondAmount.text = Helpers.FormatNumber(amount);
 			}
 		}
-		else if (this.productData.BoosterType == BoosterType.Undefined
-		         && this.productData.CardName != CardName.Undefined
+		else if (this.productData.BoosterType == BoosterType.None
+		         && this.productData.CardName != CardName.None
 		         && !productData.FillCoins && !productData.FillGoods && !productData.FillSteel)
 		{
 			this.SilverPackBoosterHolder.SetActive(false);
@@ -163,7 +163,7 @@ public class ShopCardDiamond : MonoBehaviour
 
 		// Booster bundles are disabled while a draw is in progress, the same rule as
 		// ShopCardBooster.
-		if (productData.BoosterType != BoosterType.Undefined)
+		if (productData.BoosterType != BoosterType.None)
 		{
 			if (ShopCardBooster.DrawInProgress())
 			{

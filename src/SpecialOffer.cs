@@ -64,7 +64,7 @@ public class SpecialOffer : MonoBehaviour
 		for (int i = 0; i < iapList.Count; i++)
 		{
 			int scheduleId = Helpers.GetAvailableIAPScheduleId(iapList[i].Id, true);
-			if (iapList[i].CardName != CardName.Undefined && Helpers.GetAvailableIAPScheduleId(iapList[i].Id, true) != -1)
+			if (iapList[i].CardName != CardName.None && Helpers.GetAvailableIAPScheduleId(iapList[i].Id, true) != -1)
 			{
 				InAppPurchaseSchedule schedule = manager.gameEconomyData.GetInAppPurchaseScheduleById(scheduleId);
 				if (schedule.EndTime != manager.LastOfferEndTime || OfferNotClicked())
@@ -137,7 +137,7 @@ public class SpecialOffer : MonoBehaviour
 		for (int i = 0; i < iapList.Count; i++)
 		{
 			int scheduleId = Helpers.GetAvailableIAPScheduleId(iapList[i].Id, true);
-			if (iapList[i].CardName != CardName.Undefined && scheduleId != -1)
+			if (iapList[i].CardName != CardName.None && scheduleId != -1)
 			{
 				availableSchedules.Add(manager.gameEconomyData.GetInAppPurchaseScheduleById(scheduleId));
 			}

@@ -62,8 +62,7 @@ namespace WestModel
 		Cowboy,
 		Hero,
 		Worker,
-		Any,
-		Nothing
+		Any
 	}
 
 	public enum CurrencyType
@@ -73,8 +72,6 @@ namespace WestModel
 		Goods,
 		Diamonds,
 		Steel,
-		Gold,
-		Supply,
 		Invalid
 	}
 
@@ -165,9 +162,7 @@ namespace WestModel
 		JamesSpencer,
 		SpiritHealer,
 		CattleRaidTimer,
-		GoldRushRaidTimer,
-		Invalid,
-		Undefined
+		GoldRushRaidTimer
 	}
 
 	public enum EffectType
@@ -191,9 +186,7 @@ namespace WestModel
 		StarterBundle,
 		StarterBundle2,
 		TrickOrTreatBundle,
-		XmasBundle,
-		Invalid,
-		Undefined
+		XmasBundle
 	}
 
 	public enum CharacterState

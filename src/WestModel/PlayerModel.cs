@@ -165,6 +165,10 @@ namespace WestModel
 			Map = Create(new MapModel());
 			Tutorial = Create(new TutorialModel());
 			DailyEventModel = Create(new DailyEventModel());
+			// The starting town's saloon is already built, so its first hand is dealt as a finished
+			// saloon deals it.
+			Recruit.SetPlayer(this);
+			Recruit.Reset();
 
 			BattleAbilities = new ModelList<BattleAbilityModel>();
 			BattleAbilities.SetManager(Manager);

@@ -334,12 +334,11 @@ namespace WestModel
 				{
 					Fill(Steel);
 				}
-				if (product.BoosterType != BoosterType.None && product.BoosterType != BoosterType.Undefined &&
-					product.BoosterType != BoosterType.Invalid && !HasBooster(product.BoosterType))
+				if (product.BoosterType != BoosterType.None && !HasBooster(product.BoosterType))
 				{
 					AddBooster(product.BoosterType);
 				}
-				if (product.CardName != CardName.None && product.CardName != CardName.Undefined && product.CardName != CardName.Invalid)
+				if (product.CardName != CardName.None)
 				{
 					Recruit.GetCardReward(CardData.GetId(product.CardName, product.CardRank), true, CardSource.Bought);
 				}

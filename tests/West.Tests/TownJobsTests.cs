@@ -152,13 +152,8 @@ public class TownJobsTests : GameTest
 		int price = data.CurrencyToDiamonds(courthouse.GetBuildCostCoins(2)) + data.CurrencyToDiamonds(courthouse.GetBuildCostGoods(2)) + data.TimeToDiamonds(courthouse.Data.GetLevelData(2).BuildTime * 1000L);
 		Assert.Equal(diamonds - price, player.Diamonds.Value);
 
-		// The new player's saloon has dealt no hand yet, which BuildingInfo takes for a draw under way: it asks first.
-		Clickable yes = CreateConfirmation();
 		SetField(info, "buildingView", View(saloon));
 		Call(info, "OnPayTime", null, "click");
-		Assert.False(saloon.IsBuilding());
-		FrameLoop.Run(15);
-		Click(yes);
 		Assert.True(saloon.IsBuilding());
 		Assert.Equal(2, saloon.BuildLevel);
 		Assert.Equal(coins - saloon.GetBuildCostCoins(2), player.Coins.Value);
