@@ -230,6 +230,8 @@ public partial class GameManager
 		town.Vegetations.Clear();
 		town.SetGridSize(layout.Width, layout.Height);
 		town.RaidSiteModuleObjects = mission.RaidSiteModuleObjects;
+		// The mission's deployment areas; modules have none.
+		town.DeploymentAreas = JObject.Parse(Resources.Load<TextAsset>("Missions/" + mission.Id).text)["DeploymentAreas"].ToObject<List<DeploymentArea>>();
 		town.SpawnPoints = new List<SpawnPoint>();
 		town.BlockerObjects = new List<BlockerObject>();
 		town.CustomObjects = new List<CustomObject>();

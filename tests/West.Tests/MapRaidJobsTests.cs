@@ -127,11 +127,12 @@ public class MapRaidJobsTests : GameTest
 	public void ExploreRevealsTilesWithPonyAndConnectsRailroad()
 	{
 		FinishTutorial();
-		gm.playerModel.Town.GetBuilding(BuildingType.RailStation).Level = 2;
-		gm.playerModel.Map.CreateRailroad();
 		TownHUD hud;
 		MapView mapView = CreateMap(out hud);
 		FillHUD(hud);
+		MapScoutMenu scoutMenu = Fill(hud.mapScoutMenu.AddComponent<MapScoutMenu>());
+		hud.MapTileMenuRailroad.AddComponent<Clickable>();
+		hud.MapTileMenuRailroad.AddComponent<MapTileMenuRailroad>();
 		gm.ToggleMap();
 		Assert.True(MapManager.instance.mapActive);
 		Assert.True(mapView.gameObject.activeSelf);
@@ -152,16 +153,25 @@ public class MapRaidJobsTests : GameTest
 		FrameLoop.Run(60);
 		Assert.Null(GameObject.Find("PonyPrefab(Clone)"));
 
-		// The railroad, laid when the rail station reached level 2: its first node costs steel.
-		MapTile node = map.MapTiles.Find(t => t.RailroadType == MapRailroadType.Railroad && !t.Opened);
+		// The rail station reaches level 2 with the map open and the map lays the railroad, as on
+		// the town's change. The marker over its first node opens the connect menu (whose parts
+		// lie outside the prefab here, so every menu shares them); its button pays the steel.
+		gm.playerModel.Town.GetBuilding(BuildingType.RailStation).Level = 2;
+		map.CreateRailroad();
+		MapTile node = map.MapTiles.Find(t => t.RailroadType == MapRailroadType.Railroad && !t.Opened && map.Railroad.CanConnectRailroad(t.GetX(), t.GetY()));
 		MapTileView nodeView = mapView.GetMapTileView(node.GetX(), node.GetY());
+		Clickable marker = ((MapTileMenuRailroad)typeof(MapTileView).GetField("mapTileMenuRailroad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nodeView)).GetComponent<Clickable>();
 		int steel = gm.gameEconomyData.RailroadCostData.GetCostData(map.Railroad.GetDistanceFromRoot(node.GetX(), node.GetY())).CostSteel;
-		nodeView.ClickConnectHandler(null, "click");
+		Click(marker);
+		Assert.Equal(LocalizationManager.GetText("LOC_MAP_RAILROAD_CONNECT"), scoutMenu.title.text);
+		Click(scoutMenu.ClickMenu);
 		Assert.False(node.Opened);
 		Assert.Equal(0, player.Steel.Value);
 
 		player.Steel.Value = steel;
-		nodeView.ClickConnectHandler(null, "click");
+		Click(marker);
+		Click(scoutMenu.ClickMenu);
+		FrameLoop.Run(5);
 		Assert.True(node.Opened);
 		Assert.Equal(0, player.Steel.Value);
 	}
@@ -262,13 +272,48 @@ public class MapRaidJobsTests : GameTest
 	[Fact]
 	public void FightDeploysRalliesAndEndsInVictory()
 	{
+		TownHUD hud;
+		CreateMap(out hud);
+		FillHUD(hud);
+		RaidUnitButtons buttons = hud.raidUnitButtonsInstance;
+		Fill(buttons.raidUnitButtonPrefab.AddComponent<RaidUnitButton>());
+		buttons.raidUnitButtonPrefab.AddComponent<Clickable>();
+		Fill(buttons.raidActionButtonPrefab.AddComponent<RaidActionButton>());
+		buttons.raidActionButtonPrefab.AddComponent<Clickable>();
+		buttons.ClickSafeZones = new List<UIWidget>();
+		buttons.pointsCircle = new TutorialCircle[0];
+		buttons.buttonAmountH = buttons.buttonAmountV = 4;
+		// The troop row's Start makes its ability buttons.
+		buttons.enabled = true;
+		FrameLoop.Step();
+		hud.deployTroopsAnim.AddComponent<DeployAnim>();
+		hud.clickIndicator.AddComponent<ClickIndicator>().lifeTime = 1f;
+		TownView townView = Fill(TownManager.instance.townView, "cameraController");
+		townView.cameraController.gameObject.AddComponent<Camera>();
 		AddTroops(CardName.Gunslinger, 6);
 		AttackFarm(16, 16);
 		TownModel town = gm.townModel;
 		TroopsModel troops = gm.playerModel.Troops;
 		RaidLogic raid = gm.modelManager.RaidLogic;
-		for (int i = 0; i < 6; i++)
-			Assert.Equal(DrillModelResult.OK, Deploy(CardName.Gunslinger, new GridPosition(1, 1 + i)));
+		// What TownManager and TownHUD.Start do for the raid: the view shows the mission town,
+		// and the troop row picks the gunslingers.
+		townView.SetModel(town);
+		SetProperty(hud, typeof(TownHUD), "attacking", true);
+		buttons.SetActive(true);
+		Assert.Equal(CharacterType.Gunslinger, buttons.GetSelected());
+
+		// A tap outside the mission's deployment strip is refused.
+		townView.PlayerBattleAction(new GridPosition(20, 20), Vector2.zero);
+		Assert.Equal(LocalizationManager.GetText("LOC_NOT_ENOUGH_SPACE_TO_DEPLOY"), hud.labelNotification.text);
+		Assert.Equal(6, troops.GetAvailableTroopAmount(CardData.GetId(CardName.Gunslinger, CardRank.Rank1)));
+		Assert.Empty(town.Characters.Models.FindAll(c => c.Attacker));
+
+		// Taps inside it send the cards flying, five a tap; the last card empties the row. Each
+		// card lands as a troop.
+		townView.PlayerBattleAction(new GridPosition(2, 10), Vector2.zero);
+		townView.PlayerBattleAction(new GridPosition(2, 14), Vector2.zero);
+		Assert.Equal(CharacterType.None, buttons.GetSelected());
+		FrameLoop.Run(60);
 		Assert.Equal(6, town.Characters.Models.FindAll(c => c.Attacker).Count);
 		Assert.Equal(0, troops.GetAvailableTroopAmount(CardData.GetId(CardName.Gunslinger, CardRank.Rank1)));
 
@@ -290,6 +335,10 @@ public class MapRaidJobsTests : GameTest
 
 		RunBattle();
 		Assert.True(town.IsTargetDestroyed());
+		// The fallen cow paddock became another deployment area.
+		BuildingModel paddock = town.Buildings.Models.Find(b => b.Type == BuildingType.CowPaddock);
+		Assert.Equal(0, paddock.HitPoints);
+		Assert.Contains(town.DeploymentAreas, a => !a.FirstDeploymentArea && a.Position.x == paddock.GridPosition.x && a.Position.y == paddock.GridPosition.y);
 		gm.ReturnFromVisit();
 
 		RaidResultData result = gm.playerModel.RaidResultData;
