@@ -273,6 +273,22 @@ public partial class GameManager : MonoBehaviour
 			Loading.instance.Hide();
 		if (modelManager.VisitMode == BaseModel.VisitMode.None && !playerModel.Town.HasBuildingsPlacedCorrectly())
 			StartRepositionTown();
+		if (modelManager.VisitMode == BaseModel.VisitMode.None)
+			UpdatePosseEvents();
+	}
+
+	/// <summary>
+	/// When a new posse event has begun, the player's earlier events are ended (their leftover
+	/// rewards paid) and the new one is started.
+	/// </summary>
+	private void UpdatePosseEvents()
+	{
+		PosseEventInfo latest = gameEconomyData.PosseEventData.GetLatestEvent(playerModel.GetEventTime());
+		if (latest == null || playerModel.GetPosseEvent(latest.Name) != null)
+			return;
+		foreach (PosseEventModel ended in new List<PosseEventModel>(playerModel.PosseEvents))
+			modelManager.ExecuteCommand(new EndPosseEventCommand(ended));
+		modelManager.ExecuteCommand(new StartPosseEventCommand());
 	}
 
 	private TownHUD GetHUD()

@@ -753,7 +753,7 @@ public class HighScoreList : PopupController
 		}
 
 		// TimeStamp is in milliseconds; dividing by 1000 gives seconds, so 90000 ms gives 90.
-		long currets = ( GameManager.instance.playerModel.TimeStamp - tabEntry.Updated ) / 1000;
+		long currets = ( GameManager.instance.playerModel.TimeStamp - tabCachedEntry.Updated ) / 1000;
 
 		int configuredTimeOut = GameManager.instance.gameEconomyData.RankCacheRefreshTime;
 		if( currets >= configuredTimeOut )

@@ -106,7 +106,7 @@ namespace WestModel
 			return DrillModelResult.OK;
 		}
 
-		protected long GetEventTime()
+		public long GetEventTime()
 		{
 			PosseModel posse = GetPosseModelActuallyIn();
 			return posse == null ? TimeStamp : posse.TimeStamp;

@@ -1,0 +1,764 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using BaseModel;
+using UnityEngine;
+using WestModel;
+using Xunit;
+
+/// <summary>
+/// Posse, event and social jobs from the game's start against the server stand-in, through the
+/// posse windows' own handlers (the windows built from their fields, without a scene).
+/// </summary>
+public class SocialJobsTests : OnlineGameTest
+{
+	/// <summary>
+	/// Gives each empty field of a view an object of its own under the view (a button for a GUI
+	/// target); the project's other behaviours among them stay disabled.
+	/// </summary>
+	internal static T Fill<T>(T view) where T : MonoBehaviour
+	{
+		foreach (FieldInfo field in view.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+		{
+			if (field.GetValue(view) != null)
+				continue;
+			GameObject part = null;
+			if (field.FieldType.IsArray)
+				field.SetValue(view, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+			else if (field.FieldType == typeof(GameObject))
+				part = new GameObject(field.Name);
+			else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+			{
+				Component component = new GameObject(field.Name).AddComponent(field.FieldType == typeof(GUIEventTarget) ? typeof(Clickable) : field.FieldType);
+				if (component is MonoBehaviour && !(component is GUIEventTarget) && field.FieldType.Assembly == typeof(GameManager).Assembly)
+					((MonoBehaviour)component).enabled = false;
+				field.SetValue(view, component);
+				part = component.gameObject;
+			}
+			if (part == null)
+				continue;
+			part.transform.parent = view.transform;
+			if (field.FieldType == typeof(GameObject))
+				field.SetValue(view, part);
+		}
+		return view;
+	}
+
+	internal static T View<T>() where T : MonoBehaviour
+	{
+		T view = new GameObject(typeof(T).Name).AddComponent<T>();
+		view.enabled = false;
+		return Fill(view);
+	}
+
+	/// <summary>
+	/// Calls a view's (protected) button handler as its button would.
+	/// </summary>
+	internal static void Handle(object view, string handler, GUIEventTarget target = null)
+	{
+		view.GetType().GetMethod(handler, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { target, "click" });
+	}
+
+	/// <summary>
+	/// The town scene's HUD (none of it running Start) with posse management and its windows, and
+	/// a confirmation popup.
+	/// </summary>
+	protected static TownHUD CreateTown()
+	{
+		TownManager townManager = new GameObject("TownManager").AddComponent<TownManager>();
+		townManager.enabled = false;
+		TownView townView = new GameObject("TownView").AddComponent<TownView>();
+		townView.enabled = false;
+		TownHUD hud = new GameObject("HUD").AddComponent<TownHUD>();
+		hud.enabled = false;
+		hud.labelNotification = new GameObject("Notification").AddComponent<UILabel>();
+		townManager.townView = townView;
+		typeof(TownManager).GetProperty("instance").SetValue(null, townManager);
+		typeof(TownView).GetProperty("hud").SetValue(townView, hud);
+		hud.confirmation = View<Confirmation>();
+		PosseManagement posses = View<PosseManagement>();
+		posses.ContentPanel.scrollView = posses.ContentPanel.gameObject.AddComponent<UIScrollView>();
+		posses.CreatePossePrefab = View<PosseCreate>().gameObject;
+		PosseSearch search = View<PosseSearch>();
+		PosseSearchLine row = new GameObject("Row").AddComponent<PosseSearchLine>();
+		row.ClickablePosseInfo = row.gameObject.AddComponent<Clickable>();
+		search.SearchLinePrefab = Fill(row).gameObject;
+		posses.SearchPossePrefab = search.gameObject;
+		PosseInfoView info = View<PosseInfoView>();
+		info.PosseMemberLinePrefab = View<PosseMemberLine>().gameObject;
+		posses.PosseInfoPrefab = info.gameObject;
+		posses.EditMemberPrefab = View<PosseMemberEdit>().gameObject;
+		posses.LoadingrPrefab = View<PosseLoading>().gameObject;
+		hud.posseManagement = posses;
+		posses.enabled = true;
+		hud.confirmation.enabled = true;
+		FrameLoop.Run(2);
+		return hud;
+	}
+
+	protected static T Window<T>(TownHUD hud) where T : PosseWindow
+	{
+		return typeof(PosseManagement).GetField("currentWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud.posseManagement) as T;
+	}
+
+	/// <summary>
+	/// Saves the player here and on the server, as when leaving the game.
+	/// </summary>
+	protected static void SaveGame(GameManager gm)
+	{
+		gm.SavePlayer();
+		gm.modelManager.Save(SaveType.Player);
+		// Answered after the save on the same connection.
+		Request(SignalRClient.instance, "GetUserPosses", gm.playerModel.HashedId, null);
+	}
+
+	/// <summary>
+	/// A player coming back to the game with the user id of its first start, after the current
+	/// one has quit.
+	/// </summary>
+	protected GameManager Resume(GameManager current, string name, string userId)
+	{
+		SaveGame(current);
+		string folder = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("WEST_DATA_PATH")), name);
+		FrameLoop.Reset();
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", folder);
+		DrillPlayerPrefs.SetString("SignalRUserId", userId);
+		new GameObject("Loading").AddComponent<Loading>().doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
+		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+		GameManager gm = new GameObject("GameManager").AddComponent<GameManager>();
+		Assert.True(RunUntil(() => gm.playerModel != null && SignalRClient.instance.Connected && gm.playerModel.HashedId == userId
+			&& (string.IsNullOrEmpty(gm.playerModel.GetPosseId()) || gm.playerModel.GetPosseModelMaybeIn() != null)), name + " did not come back");
+		return gm;
+	}
+
+	protected static PosseModel CreatePosse(GameManager gm, string name, PosseJoinType joinType)
+	{
+		PosseModel posse = new PosseModel();
+		posse.PosseName = name;
+		posse.Description = "We ride at dawn";
+		posse.JoinType = joinType;
+		posse.MinLevelRequired = 10;
+		Assert.True(gm.GroupManager.CreatePosse(posse));
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelActuallyIn() != null));
+		return gm.playerModel.GetPosseModelActuallyIn();
+	}
+
+	protected static PosseMemberLine MemberLine(TownHUD hud, string memberId)
+	{
+		foreach (PosseMemberLine line in Window<PosseInfoView>(hud).GetComponentsInChildren<PosseMemberLine>(true))
+		{
+			if (line.MemberInfo.MemberId == memberId)
+				return line;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Confirms the open confirmation once its fade has ended.
+	/// </summary>
+	protected static void Confirm(TownHUD hud)
+	{
+		Assert.True(hud.confirmation.isOpen);
+		FrameLoop.Run(15);
+		GUIEventTarget ok = hud.confirmation.clickableOK;
+		ok.gameObject.SendMessage("OnPress", true);
+		ok.gameObject.SendMessage("OnClick");
+		ok.gameObject.SendMessage("OnPress", false);
+	}
+
+	/// <summary>
+	/// The player's reward packs of a deck, waiting or open in the saloon.
+	/// </summary>
+	internal static int Packs(PlayerModel player, DeckName deck)
+	{
+		return player.Recruit.RewardPacks.FindAll(p => p.Pack == deck).Count + (player.Recruit.CurrentInstantDeckType == deck ? 1 : 0);
+	}
+
+	protected static string Notice(TownHUD hud)
+	{
+		return hud.labelNotification.text;
+	}
+
+	[Fact]
+	public void APosseIsCreatedAndModifiedThroughItsForm()
+	{
+		GameManager gm = StartGame("Wyatt");
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		PosseCreate form = Window<PosseCreate>(hud);
+		form.PosseName.value = "Al";
+		form.PosseDescription.value = "We ride at dawn";
+		Handle(form, "OnClickCreate");
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_NAME_ERROR"), Notice(hud));
+		Assert.Same(form, Window<PosseCreate>(hud));
+		FrameLoop.Run(10);
+		Assert.Null(gm.playerModel.GetPosseModelMaybeIn());
+
+		form.PosseName.value = "Rangers";
+		Handle(form, "OnClickJoinTypeIncrease");
+		Handle(form, "OnClickCreate");
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelActuallyIn() != null));
+		PosseModel posse = gm.playerModel.GetPosseModelActuallyIn();
+		Assert.Equal("Rangers", posse.PosseName);
+		Assert.Equal(PosseJoinType.Request, posse.JoinType);
+		Assert.True(posse.IsPosseLeader(gm.playerModel.HashedId));
+		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null));
+
+		Handle(Window<PosseInfoView>(hud), "OnClickEdit");
+		form = Window<PosseCreate>(hud);
+		form.PosseDescription.value = "Sheriffs only";
+		Handle(form, "OnClickJoinTypeDecrease");
+		Handle(form, "OnClickCreate");
+		Assert.True(RunUntil(() => posse.Description == "Sheriffs only"));
+		Assert.Equal(PosseJoinType.Open, posse.JoinType);
+	}
+
+	[Fact]
+	public void PossesAreSearchedAndOneIsViewed()
+	{
+		string posseId = CreatePosse(StartGame("Wyatt"), "Rangers", PosseJoinType.Open).Id;
+		GameManager gm = StartGame("Doc");
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		Handle(hud.posseManagement, "OnClickRight");
+		PosseSearch search = Window<PosseSearch>(hud);
+		search.SearchText.value = "  rANg ";
+		Handle(search, "OnClickSearch");
+		Assert.True(RunUntil(() => Window<PosseSearch>(hud) != null && gm.PosseSearchKeyword == "rANg"));
+		PosseSearchLine row = Array.Find(Window<PosseSearch>(hud).GetComponentsInChildren<PosseSearchLine>(true), r => r.PosseID == posseId);
+		Assert.Equal("Rangers", row.PosseName.text);
+		Assert.Equal("1/" + gm.gameEconomyData.MaxMembersInPosse, row.MemberAmount.text);
+
+		Handle(Window<PosseSearch>(hud), "OnClickPosseInfo", row.ClickablePosseInfo);
+		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null));
+		PosseInfoView info = Window<PosseInfoView>(hud);
+		Assert.Equal(posseId, info.PosseInfo.Id);
+		Assert.Equal("Rangers", info.PosseName.text);
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_JOIN"), info.LeaveJoin.text);
+		Assert.Equal(1, hud.posseManagement.CurrentTab);
+		Assert.Null(gm.playerModel.GetPosseModelMaybeIn());
+	}
+
+	[Fact]
+	public void ARequestIsAcceptedAndTheLeaderMustPromoteBeforeDisbanding()
+	{
+		GameManager leader = StartGame("Wyatt");
+		string leaderId = leader.playerModel.HashedId;
+		string posseId = CreatePosse(leader, "Rangers", PosseJoinType.Request).Id;
+		SaveGame(leader);
+
+		GameManager gm = StartGame("Doc");
+		string docId = gm.playerModel.HashedId;
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		hud.posseManagement.OpenPosseInfo(GameManager.MessageSerializer.DeserializeObject<PosseModel>(Request(SignalRClient.instance, "GetGroupModel", posseId, null)));
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_REQUEST_TO_JOIN"), Window<PosseInfoView>(hud).LeaveJoin.text);
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelMaybeIn() != null));
+		Assert.Equal(PosseMemberState.PendingRequest, gm.playerModel.GetPosseModelMaybeIn().GetMember(docId).State);
+		Assert.Null(gm.playerModel.GetPosseModelActuallyIn());
+
+		gm = Resume(gm, "Wyatt", leaderId);
+		hud = CreateTown();
+		hud.posseManagement.Open();
+		Assert.True(RunUntil(() => MemberLine(hud, docId) != null));
+		Handle(Window<PosseInfoView>(hud), "OnClickMemberEdit", MemberLine(hud, docId).ClickableEdit);
+		PosseModel posse = gm.playerModel.GetPosseModelActuallyIn();
+		Assert.True(RunUntil(() => posse.IsPosseMember(docId)));
+		Assert.Equal(2, posse.GetActiveMembers());
+
+		// The leader tries to disband a posse that still has a member.
+		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null));
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Confirm(hud);
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_PROMOTE_FIRST"), Notice(hud));
+		FrameLoop.Run(10);
+		Assert.True(posse.IsPosseLeader(leaderId));
+		Assert.Equal(2, posse.GetActiveMembers());
+
+		gm = Resume(gm, "Doc", docId);
+		hud = CreateTown();
+		hud.posseManagement.Open();
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Confirm(hud);
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelMaybeIn() == null));
+		Assert.False(GameManager.MessageSerializer.DeserializeObject<PosseModel>(Request(SignalRClient.instance, "GetGroupModel", posseId, null)).IsPosseMember(docId));
+	}
+
+	[Fact]
+	public void TheLeaderPromotesAndBansAMemberAndInvitesAnother()
+	{
+		GameManager gm = StartGame("Ike");
+		string ikeId = gm.playerModel.HashedId;
+		SaveGame(gm);
+		GameManager leader = StartGame("Wyatt");
+		string leaderId = leader.playerModel.HashedId;
+		string posseId = CreatePosse(leader, "Rangers", PosseJoinType.Open).Id;
+		SaveGame(leader);
+		gm = StartGame("Doc");
+		string docId = gm.playerModel.HashedId;
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		hud.posseManagement.OpenPosseInfo(GameManager.MessageSerializer.DeserializeObject<PosseModel>(Request(SignalRClient.instance, "GetGroupModel", posseId, null)));
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelActuallyIn() != null));
+
+		gm = Resume(gm, "Wyatt", leaderId);
+		PosseModel posse = gm.playerModel.GetPosseModelActuallyIn();
+		hud = CreateTown();
+		hud.posseManagement.Open();
+		// The leader tries to demote himself.
+		Handle(Window<PosseInfoView>(hud), "OnClickMemberEdit", MemberLine(hud, leaderId).ClickableEdit);
+		Handle(Window<PosseMemberEdit>(hud), "OnClickDecreaseRole");
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_LEADER_DEMOTE"), Notice(hud));
+		Assert.Equal(PosseMemberRole.Leader, posse.GetRoleInPosse(leaderId));
+
+		hud.posseManagement.OpenMemberEdit(docId);
+		PosseMemberEdit edit = Window<PosseMemberEdit>(hud);
+		Handle(edit, "OnClickIncreaseRole");
+		Handle(edit, "OnClickSave");
+		Assert.True(RunUntil(() => posse.GetRoleInPosse(docId) == PosseMemberRole.Deputy));
+		hud.posseManagement.OpenMemberEdit(docId);
+		Handle(Window<PosseMemberEdit>(hud), "OnClickBan");
+		Assert.True(RunUntil(() => posse.GetMember(docId).State == PosseMemberState.Banned));
+		Assert.Equal(1, posse.GetActiveMembers());
+		Assert.Empty(GameManager.MessageSerializer.DeserializeObject<string[]>(Request(SignalRClient.instance, "GetUserPosses", docId, null)));
+
+		HighScoreLine row = View<HighScoreLine>();
+		row.SetValues(12, 2, 0, "Ike", ikeId, hud.posseManagement, false, false, true, true, null);
+		Assert.True(row.inviteButton.activeSelf);
+		Handle(row, "OnInvite");
+		Assert.True(RunUntil(() => posse.GetMember(ikeId) != null));
+		Assert.Equal(PosseMemberState.PendingInvite, posse.GetMember(ikeId).State);
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_INVITE_SENT"), Notice(hud));
+		Assert.False(row.inviteButton.activeSelf);
+	}
+
+	[Fact]
+	public void PosseChatSendsALineAndMarksTheChatRead()
+	{
+		GameManager gm = StartGame("Wyatt");
+		PosseModel posse = CreatePosse(gm, "Rangers", PosseJoinType.Open);
+		Assert.Contains(posse.ChatMessages, m => m.IsNotification && m.Message == "LOC_POSSE_JOIN_NOTIFICATION");
+		ChatDialog chat = View<ChatDialog>();
+		ChatLine line = View<ChatLine>();
+		chat.chatLinePrefab = line.gameObject;
+		chat.enabled = true;
+		FrameLoop.Run(2);
+		Handle(chat, "OnClickToggle");
+		Assert.True(chat.IsOpen);
+		int messages = posse.ChatMessages.Count;
+
+		chat.input.value = "   ";
+		Handle(chat, "OnClickSend");
+		FrameLoop.Run(10);
+		Assert.Equal(messages, posse.ChatMessages.Count);
+
+		chat.input.value = "Howdy";
+		Handle(chat, "OnClickSend");
+		Assert.Equal(string.Empty, chat.input.value);
+		Assert.True(RunUntil(() => posse.ChatMessages.Count == messages + 1));
+		ChatMessage sent = posse.ChatMessages[messages];
+		Assert.Equal("Howdy", sent.Message);
+		Assert.Equal(PosseMemberRole.Leader, sent.Role);
+		Assert.Equal(messages + 1, chat.lineContainer.GetComponentsInChildren<ChatLine>(true).Length);
+		Assert.Equal(posse.GetLastChatTime(), gm.playerModel.LastReadChatTime);
+	}
+
+	[Fact]
+	public void APosseEventIsAnnouncedEarnsPointsPaysItsTierAndRanksThePosse()
+	{
+		GameManager gm = StartGame("Wyatt");
+		PosseModel posse = CreatePosse(gm, "Rangers", PosseJoinType.Open);
+		TownHUD hud = CreateTown();
+		// The posse's clock is set inside the Gold Rush of 14 December 2026.
+		posse.Created = new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc).AddMilliseconds(-posse.LifeTime);
+		PosseEventInfo info = gm.gameEconomyData.PosseEventData.GetCurrentEvent(posse.TimeStamp);
+		// The town's load starts the posse event running now.
+		typeof(TownManager).GetProperty("Loaded").SetValue(TownManager.instance, true);
+		FrameLoop.Step();
+		Assert.True(RunUntil(() => posse.LatestPosseEventName == info.Name));
+		PosseEventModel posseEvent = gm.playerModel.CurrentPosseEventModel;
+		Assert.Equal(info.Name, posseEvent.Name);
+
+		hud.EventStartPopup = View<EventStartPopup>();
+		hud.EventStartPopup.enabled = true;
+		FrameLoop.Run(2);
+		gm.GroupManager.TryShowEventPops();
+		Assert.True(hud.EventStartPopup.isOpen);
+		Assert.True(posseEvent.StartPopupShown);
+
+		DailyEventModel dailyEvent = gm.playerModel.DailyEventModel;
+		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(new StartDailyEventCommand(dailyEvent))).GetModelResult());
+		DailyEventRewardLevelData level = gm.gameEconomyData.GetDailyEventRewardData(dailyEvent.RaidSiteType).GetLevelData(dailyEvent.EventLevel);
+		dailyEvent.AddLivestock(LivestockType.Cow, level.CowWagons * level.CowAmountPerWagon);
+		dailyEvent.AddLivestock(LivestockType.Horse, level.HorseWagons * level.HorseAmountPerWagon);
+		int points = dailyEvent.CalculateDailyEventRewardPoints();
+		EndDailyEventCommand end = new EndDailyEventCommand(dailyEvent);
+		end.PosseNotification = "LOC_POSSE_ADDED_POINTS";
+		gm.modelManager.ExecuteCommand(end);
+		Assert.True(posseEvent.Participated);
+		Assert.True(RunUntil(() => posse.GetPosseEventPoints(info.Name) == points));
+		Assert.Equal(points, posse.GetMember(gm.playerModel.HashedId).LatestPosseEventPoints);
+
+		MapManager map = new GameObject("MapManager").AddComponent<MapManager>();
+		map.enabled = false;
+		typeof(MapManager).GetProperty("instance").SetValue(null, map);
+		map.hud = hud;
+		hud.PosseEventDialog = View<PosseEvent>();
+		hud.PosseEventDialog.GlowAnimationPrefab = new GameObject("Glow").AddComponent<UISprite>().gameObject;
+		hud.PosseEventDialog.StaticPanel.gameObject.AddComponent<Camera>();
+		hud.TopmostContainer = new GameObject("Topmost");
+		hud.TopmostContainerCamera = hud.TopmostContainer.AddComponent<Camera>();
+		foreach (FieldInfo atlas in typeof(TownHUD).GetFields())
+		{
+			if (atlas.FieldType == typeof(UIAtlas))
+				atlas.SetValue(hud, new GameObject(atlas.Name).AddComponent<UIAtlas>());
+		}
+		hud.clickableSaloonDrawTimer = new GameObject("DrawTimer").AddComponent<Clickable>();
+		PosseEventObjectiveView objective = View<PosseEventObjectiveView>();
+		// The first tier's view (its reward card needs the saloon's card prefab).
+		typeof(PosseEventObjectiveView).GetField("tier", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(objective, 1);
+		int packs = Packs(gm.playerModel, DeckName.TrainPackGR1);
+		Handle(objective, "OnClaimReward");
+		Assert.Equal(packs + 1, Packs(gm.playerModel, DeckName.TrainPackGR1));
+		Assert.True(posseEvent.IsRewardClaimedForTier(1));
+		// The same tier claimed a second time.
+		Handle(objective, "OnClaimReward");
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_EVENT_CANNOT_REWARD"), Notice(hud));
+		Assert.Equal(packs + 1, Packs(gm.playerModel, DeckName.TrainPackGR1));
+
+		PosseLeaderboardList board = View<PosseLeaderboardList>();
+		board.LeaderboardLinePrefab = View<HighScoreLine>().gameObject;
+		board.LoadingPrefab = View<PosseLoading>().gameObject;
+		board.HighScoreContainer.AddComponent<UIScrollView>();
+		board.enabled = true;
+		board.GetPosseLeaderboard(info.GetLeaderboardId());
+		Assert.True(RunUntil(() => board.HighScoreContainer.GetComponentsInChildren<HighScoreLine>().Length == 1));
+		HighScoreLine line = board.HighScoreContainer.GetComponentInChildren<HighScoreLine>();
+		Assert.Equal("Rangers", line.nickname.text);
+		Assert.Equal(posse.Id, line.id);
+		Assert.Equal(Helpers.FormatNumber(points), line.score.text);
+	}
+	[Fact]
+	public void HighScoresListPlayersByScoreAndMarkRankChanges()
+	{
+		((System.Collections.IDictionary)typeof(RankCache).GetField("caches", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		GameManager gm = StartGame("Doc");
+		string docId = gm.playerModel.HashedId;
+		gm.playerModel.SetScore(500);
+		SaveGame(gm);
+		gm = StartGame("Wyatt");
+		gm.playerModel.SetScore(100);
+		SaveGame(gm);
+		TownHUD hud = CreateTown();
+		HighScoreList list = View<HighScoreList>();
+		list.highScoreLinePrefab = View<HighScoreLine>().gameObject;
+		list.highScoreContainer.AddComponent<UIScrollView>();
+		list.highScoreContainer.AddComponent<UIPanel>();
+		list.enabled = true;
+		hud.highScoreList = list;
+		FrameLoop.Run(2);
+		Func<HighScoreLine[]> rows = delegate
+		{
+			HighScoreLine[] lines = list.highScoreContainer.GetComponentsInChildren<HighScoreLine>();
+			Array.Sort(lines, (a, b) => a.RankAsNumber.CompareTo(b.RankAsNumber));
+			return lines;
+		};
+		list.Open();
+		Assert.True(RunUntil(() => gm.HighScoresFriends != null && gm.HighScoresFriends.Scores.Count > 0 && rows().Length == 2));
+		Assert.Equal(new[] { "Doc", "Wyatt" }, Array.ConvertAll(rows(), r => r.nickname.text));
+		Assert.False(rows()[1].visitButton.activeSelf);
+		Assert.True(rows()[0].NewEntrySprite.gameObject.activeSelf);
+
+		Handle(list, "OnClickTab3");
+		Assert.Equal(new[] { "Wyatt" }, Array.ConvertAll(rows(), r => r.nickname.text));
+		// Friends need a Facebook login, which the stand-in never gives.
+		list.OnFBConnect(null, null);
+		Assert.True(list.facebookContainer.activeSelf);
+		Handle(list, "OnClickTab1");
+
+		// After the refresh time the ranks of the next list are kept, and the one after is
+		// marked against them.
+		for (int i = 1; i <= 2; i++)
+		{
+			if (i == 2)
+				gm.playerModel.SetScore(900);
+			gm.playerModel.Created = gm.playerModel.Created.AddSeconds(gm.gameEconomyData.RankCacheRefreshTime + 1);
+			BaseModel.HighScores old = gm.HighScores;
+			gm.GetHighScoreList();
+			Assert.True(RunUntil(() => gm.HighScores != old));
+		}
+		Assert.Equal(new[] { "Wyatt", "Doc" }, Array.ConvertAll(rows(), r => r.nickname.text));
+		Assert.True(rows()[0].PositiveDirectionSprite.gameObject.activeSelf);
+		Assert.Equal("1", rows()[0].DirectionScore.text);
+		Assert.True(rows()[1].NegativeDirectionSprite.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AnInviteeClaimsItsRewardAndTheInviterIsPaidForIt()
+	{
+		GameManager gm = StartGame("Doc");
+		string docId = gm.playerModel.HashedId;
+		SaveGame(gm);
+		gm = StartGame("Ike");
+		TownHUD hud = CreateTown();
+		// The Facebook stand-in gives no invite link, so the invite is set as the link would.
+		SetInviterCommand invited = new SetInviterCommand(gm.playerModel);
+		invited.HashedId = docId;
+		invited.FacebookId = "fb-doc";
+		invited.RewardId = "invite1";
+		gm.modelManager.ExecuteCommand(invited);
+		hud.FBInviteDialog = View<FBInviteDialog>();
+		hud.FBInviteDialog.enabled = true;
+		FrameLoop.Run(2);
+		hud.FBInviteDialog.Open();
+		Assert.Equal("10", hud.FBInviteDialog.InviteAmount.text);
+		Assert.True(hud.FBInviteDialog.YesNoButtons.activeSelf);
+		// Claiming needs a Facebook login, which the stand-in refuses: nothing is paid.
+		int diamonds = gm.playerModel.Diamonds.Value;
+		hud.FBInviteDialog.OnOkClick(null, null);
+		hud.FBInviteDialog.OnInviteClick(null, null);
+		Assert.Equal(diamonds, gm.playerModel.Diamonds.Value);
+		Assert.False(gm.playerModel.Inviter.Rewarded);
+
+		ClaimInviteeRewardCommand claim = new ClaimInviteeRewardCommand(gm.playerModel);
+		claim.FacebookId = "fb-ike";
+		claim.RewardId = gm.playerModel.Inviter.RewardId;
+		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(claim)).GetModelResult());
+		Assert.Equal(diamonds + 10, gm.playerModel.Diamonds.Value);
+		Assert.NotEqual(DrillModelResult.OK, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(claim)).GetModelResult());
+		Assert.Equal(diamonds + 10, gm.playerModel.Diamonds.Value);
+
+		gm = Resume(gm, "Doc", docId);
+		Assert.True(RunUntil(() => gm.playerModel.InviteResponses.Count == 1));
+		Assert.Equal("Ike", gm.playerModel.InviteResponses[0].Name);
+		hud = CreateTown();
+		hud.FBInvitationReward = View<FBInvitationReward>();
+		hud.FBInvitationReward.enabled = true;
+		FrameLoop.Run(2);
+		hud.FBInvitationReward.Open();
+		Assert.Equal("1", hud.FBInvitationReward.friendsLabel.text);
+		Assert.Equal("20", hud.FBInvitationReward.diamondsLabel.text);
+		diamonds = gm.playerModel.Diamonds.Value;
+		Handle(hud.FBInvitationReward, "OnClickOK");
+		Assert.Equal(diamonds + 20, gm.playerModel.Diamonds.Value);
+		Assert.Empty(gm.playerModel.GetUnclaimedInvitations());
+	}
+
+}
+
+/// <summary>
+/// The social jobs' local parts, offline: the daily event and its train.
+/// </summary>
+public class SocialOfflineJobsTests : GameTest
+{
+	/// <summary>
+	/// Sets the player's clock (its creation time, the life time kept) to the given UTC time.
+	/// </summary>
+	protected void SetClock(DateTime utc)
+	{
+		gm.playerModel.Created = utc.AddMilliseconds(-gm.playerModel.LifeTime);
+	}
+
+	protected PosseEvent CreateEventDialog(TownView townView)
+	{
+		TownRailroad railroad = SocialJobsTests.View<TownRailroad>();
+		TrainView train = SocialJobsTests.View<TrainView>();
+		railroad.TrainEnginePrefab = train.gameObject;
+		railroad.TrainCarPrefabs = new[] { new GameObject("CowCar"), new GameObject("HorseCar") };
+		townView.townRailroad = railroad;
+		townView.SetModel(gm.playerModel.Town);
+		townView.cameraController = AddDisabled<CameraController>("Camera");
+		AddDisabled<MapManager>("MapManager");
+		SetProperty(null, typeof(MapManager), "instance", GameObject.Find("MapManager").GetComponent<MapManager>());
+		new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
+		NewEventNotification badge = AddDisabled<NewEventNotification>("EventNotification");
+		typeof(NewEventNotification).GetField("amount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(badge, badge.gameObject.AddComponent<UILabel>());
+		typeof(TownHUD).GetField("eventNotification", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(townView.hud, badge);
+		FrameLoop.Run(2);
+		return SocialJobsTests.View<PosseEvent>();
+	}
+
+	[Fact]
+	public void TheDailyEventStartsItsTrainAndSendsItForTheTrainPack()
+	{
+		TownView townView;
+		TownHUD hud = CreateTown(out townView);
+		PosseEvent dialog = CreateEventDialog(townView);
+		DailyEventModel dailyEvent = gm.playerModel.DailyEventModel;
+		gm.playerModel.Tutorial.EventsIntroduced = true;
+
+		// Five minutes before the next posse event the daily event can't start.
+		SetClock(new DateTime(2026, 12, 13, 23, 55, 0, DateTimeKind.Utc));
+		SocialJobsTests.Handle(dialog, "OnStartEvent");
+		Assert.False(dailyEvent.Running);
+		Assert.Contains(Helpers.FormatTime2ofDHMS(TimeSpan.FromMinutes(5)), hud.labelNotification.text);
+		Assert.Null(townView.townRailroad.GetComponentInChildren<TrainView>(true));
+
+		SetClock(new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc));
+		SocialJobsTests.Handle(dialog, "OnStartEvent");
+		Assert.True(dailyEvent.Running);
+		Assert.Equal(RaidSiteType.GoldRush, dailyEvent.RaidSiteType);
+		DailyEventRewardLevelData level = gm.gameEconomyData.GetDailyEventRewardData(dailyEvent.RaidSiteType).GetLevelData(dailyEvent.EventLevel);
+		TrainView train = townView.townRailroad.GetComponentInChildren<TrainView>(true);
+		Assert.NotNull(train);
+		Assert.Equal(level.CowWagons + level.HorseWagons, ((List<GameObject>)typeof(TrainView).GetField("cars", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(train)).Count);
+
+		dailyEvent.AddLivestock(LivestockType.Cow, level.CowWagons * level.CowAmountPerWagon);
+		dailyEvent.AddLivestock(LivestockType.Horse, level.HorseWagons * level.HorseAmountPerWagon);
+		int packs = SocialJobsTests.Packs(gm.playerModel, level.DeckName);
+		// The dialog's OnOpen (which builds the whole tab) keeps the event model.
+		typeof(PosseEvent).GetField("dailyEventModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, dailyEvent);
+		SocialJobsTests.Handle(dialog, "OnSendTrain");
+		Assert.False(dailyEvent.Running);
+		Assert.Equal(packs + 1, SocialJobsTests.Packs(gm.playerModel, level.DeckName));
+		Assert.True(townView.townRailroad.IsTrainDeparting());
+	}
+
+	[Fact]
+	public void PosseFeaturesAreRefusedWhileSocialIsOffline()
+	{
+		TownView townView;
+		TownHUD hud = CreateTown(out townView);
+		PosseEvent dialog = CreateEventDialog(townView);
+		hud.posseManagement = SocialJobsTests.View<PosseManagement>();
+		Assert.False(gm.GroupManager.SocialEnabled);
+		SocialJobsTests.Handle(hud, "OnClickPosseManagement");
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSES_OFFLINE"), hud.labelNotification.text);
+		Assert.False(hud.posseManagement.isOpen);
+
+		hud.labelNotification.text = string.Empty;
+		SocialJobsTests.Handle(dialog, "OnClickTab2");
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSES_OFFLINE"), hud.labelNotification.text);
+		Assert.Equal(0, dialog.CurrentTab);
+
+		// A posse member's half-filled train can't be sent while its points can't reach the posse.
+		SetClock(new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc));
+		SocialJobsTests.Handle(dialog, "OnStartEvent");
+		DailyEventModel dailyEvent = gm.playerModel.DailyEventModel;
+		dailyEvent.AddLivestock(LivestockType.Cow, 1);
+		gm.playerModel.SetPosseId("posse1");
+		typeof(PosseEvent).GetField("dailyEventModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, dailyEvent);
+		SocialJobsTests.Handle(dialog, "OnSendTrain");
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSES_OFFLINE_CANT_SEND"), hud.labelNotification.text);
+		Assert.True(dailyEvent.Running);
+		Assert.Equal(1, dailyEvent.GetLivestock(LivestockType.Cow));
+	}
+
+	/// <summary>
+	/// A posse led by the player, held by the player's own model manager, joined by the given
+	/// members (all level 12, ids "m1", "m2"...).
+	/// </summary>
+	private PosseModel CreatePosse(int members)
+	{
+		gm.playerModel.HashedId = "leader";
+		PosseModel posse = new PosseModel("posse1");
+		gm.modelManager.AddGroupModel(posse);
+		PosseMemberInfo leader = new PosseMemberInfo(gm.playerModel);
+		leader.Role = PosseMemberRole.Leader;
+		leader.State = PosseMemberState.Normal;
+		Assert.Equal(0, posse.CreatePosse("leader", "We ride at dawn", PosseJoinType.Open, 30, "Rangers", leader, 10, "LOC_POSSE_JOIN_NOTIFICATION", 1));
+		for (int i = 1; i <= members; i++)
+			Assert.Equal(0, posse.JoinPosse("m" + i, "m" + i, "Member" + i, 12, "LOC_POSSE_JOIN_NOTIFICATION", 1));
+		return posse;
+	}
+
+	[Fact]
+	public void EachRoleMayDoOnlyWhatItsRankAllows()
+	{
+		PosseModel posse = CreatePosse(4);
+		Assert.Equal(0, posse.ModifyPosseMember("leader", PosseMemberRole.CoLeader, "m1", "", 2));
+		Assert.Equal(0, posse.ModifyPosseMember("leader", PosseMemberRole.Deputy, "m2", "", 2));
+		// A deputy promotes a member up to deputy, not further, and can't touch a co-leader.
+		Assert.Equal(-1, posse.ModifyPosseMember("m2", PosseMemberRole.CoLeader, "m3", "", 3));
+		Assert.Equal(-1, posse.ModifyPosseMember("m2", PosseMemberRole.Member, "m1", "", 3));
+		Assert.Equal(0, posse.ModifyPosseMember("m2", PosseMemberRole.Deputy, "m3", "", 3));
+		// Only leaders and co-leaders edit the posse.
+		Assert.Equal(-1, posse.ModifyPosse(gm.modelManager, "m2", "Deputies rule", PosseJoinType.Request, 30, null, 10, "", 4));
+		Assert.Equal(0, posse.ModifyPosse(gm.modelManager, "m1", "Co-leaders rule", PosseJoinType.Request, 30, null, 10, "", 4));
+		Assert.Equal(PosseJoinType.Request, posse.JoinType);
+		// A plain member can't let a requester in; a deputy can.
+		Assert.Equal(0, posse.JoinPosse("m5", "m5", "Member5", 12, "", 5));
+		Assert.Equal(-1, posse.AcceptRequestToJoin("m4", "m5", "", 6));
+		Assert.Equal(0, posse.AcceptRequestToJoin("m3", "m5", "", 6));
+		Assert.True(posse.IsPosseMember("m5"));
+		// Nobody removes a higher rank, and the leader leaves only when alone.
+		Assert.Equal(-1, posse.LeavePosse("m1", "leader", "", 7));
+		Assert.Equal(-1, posse.LeavePosse("leader", "leader", "", 7));
+		// Handing over the lead makes the old leader a co-leader.
+		Assert.Equal(0, posse.ModifyPosseMember("leader", PosseMemberRole.Leader, "m1", "", 8));
+		Assert.True(posse.IsPosseLeader("m1"));
+		Assert.Equal(PosseMemberRole.CoLeader, posse.GetRoleInPosse("leader"));
+	}
+
+	[Fact]
+	public void PossePointsReachObjectiveTiersThatAreClaimedOnce()
+	{
+		PosseEventRewardData rewards = gm.gameEconomyData.PosseEventRewardData;
+		Assert.Equal(new[] { 0, 1, 1, 2, 3 }, Array.ConvertAll(new[] { 99, 100, 299, 300, 5000 }, p => rewards.GetObjectiveTierByPoints("GoldObjective", p)));
+
+		PosseModel posse = CreatePosse(1);
+		gm.playerModel.SetPosseId(posse.Id);
+		Assert.Equal(-2, posse.AddPoints(50, "leader", 2, ""));
+		SetClock(new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc));
+		posse.Created = new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc).AddMilliseconds(-posse.LifeTime);
+		gm.modelManager.ExecuteCommand(new StartPosseEventCommand());
+		PosseEventModel posseEvent = gm.playerModel.CurrentPosseEventModel;
+		Assert.Equal(0, posse.StartPosseEvent(posseEvent.Name));
+		Assert.Equal(0, posse.AddPoints(250, "leader", 3, ""));
+		Assert.Equal(0, posse.AddPoints(100, "m1", 3, ""));
+		Assert.Equal(350, posse.GetPosseEventPoints(posseEvent.Name));
+		Assert.Equal(250, posse.GetMember("leader").LatestPosseEventPoints);
+		Assert.Equal(2, rewards.GetObjectiveTierByPoints("GoldObjective", posse.GetPosseEventPoints(posseEvent.Name)));
+
+		int packs = SocialJobsTests.Packs(gm.playerModel, DeckName.TrainPackGR2);
+		posseEvent.Participated = true;
+		Assert.Equal(DrillModelResult.OK, posseEvent.ClaimReward(2));
+		Assert.Equal(DrillModelResult.Error, posseEvent.ClaimReward(2));
+		Assert.Equal(DrillModelResult.NotEnoughPoints, posseEvent.ClaimReward(3));
+		Assert.Equal(packs + 1, SocialJobsTests.Packs(gm.playerModel, DeckName.TrainPackGR2));
+	}
+
+	private static BaseModel.JsonCommand Json(GroupCommandBase command)
+	{
+		return new BaseModel.JsonCommand { Command = GameManager.MessageSerializer.SerializeObject(command), Type = command.GetType().ToString() };
+	}
+
+	[Fact]
+	public void GroupCommandsAreSentOnceAndAppliedAlikeOnEveryMembersClient()
+	{
+		PosseModel posse = CreatePosse(0);
+		posse.JoinType = PosseJoinType.Invite;
+		gm.playerModel.SetPosseId(posse.Id);
+		DrillModelManager invitee = new DrillModelManager(gm.gameEconomyData, new DefaultServerService());
+		invitee.SetPlayer(new PlayerModel());
+		invitee.Player.HashedId = "m1";
+		invitee.AddGroupModel(GameManager.MessageSerializer.DeserializeObject<PosseModel>(GameManager.MessageSerializer.SerializeObject(posse)));
+		int messages = posse.ChatMessages.Count;
+
+		AddMemberToPosseCommand invite = new AddMemberToPosseCommand { SenderId = "leader", GroupId = posse.Id, JoinerId = "m1", JoinerName = "Doc", JoinerLevel = 12, Notification = "LOC_POSSE_JOIN_REQUESTED_NOTIFICATION" };
+		AcceptPosseInviteCommand accept = new AcceptPosseInviteCommand { SenderId = "m1", GroupId = posse.Id, Notification = "LOC_POSSE_JOINED" };
+		PosseChatCommand chat = new PosseChatCommand { SenderId = "m1", GroupId = posse.Id };
+		chat.Message = new ChatMessage { PosseId = posse.Id, SenderId = "m1", SenderName = "Doc", Message = "Howdy", SendTime = 5 };
+		// Sending only forwards a command, and only in the sender's own name.
+		RequestGroupCommand request = new RequestGroupCommand { Command = Json(chat) };
+		Assert.Equal(DrillModelResult.NotSender, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(request)).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)invitee.ExecuteCommand(request)).GetModelResult());
+		Assert.Equal(messages, posse.ChatMessages.Count);
+
+		// The server hands each command back to every client, which applies it to its copy.
+		foreach (BaseModel.JsonCommand json in new[] { Json(invite), Json(accept), Json(chat) })
+		{
+			foreach (DrillModelManager client in new[] { gm.modelManager, invitee })
+				client.DeserializeGroupCommand(json.Type, json.Command).Execute(client);
+		}
+		PosseModel copy = (PosseModel)invitee.GetGroupModel(posse.Id);
+		Assert.True(posse.IsPosseMember("m1"));
+		Assert.Equal(GameManager.MessageSerializer.SerializeObject(posse.PosseMembers), GameManager.MessageSerializer.SerializeObject(copy.PosseMembers));
+		Assert.Equal(GameManager.MessageSerializer.SerializeObject(posse.ChatMessages), GameManager.MessageSerializer.SerializeObject(copy.ChatMessages));
+		Assert.Single(posse.ChatMessages.FindAll(m => m.Message == "Howdy"));
+		Assert.Equal(1, posse.GetUnreadChatAmount("leader", 0));
+	}
+}
