@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// The asset jobs (bundles from the CDN or the resources, HD atlases and fonts, localization

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using WestModel;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// First-commit views driven frame by frame on the engine stand-in, without a scene: a popup, the
@@ -15,12 +16,8 @@ public class ClientViewTests : GameTest
 	{
 		TownView townView;
 		TownHUD hud = CreateTown(out townView);
-		GameObject popup = new GameObject("Confirmation");
-		hud.confirmation = popup.AddComponent<Confirmation>();
-		hud.confirmation.panel = popup.AddComponent<UIPanel>();
-		Clickable ok = AddButton("OK", popup);
-		hud.confirmation.clickableOK = ok;
-		FrameLoop.Run(15);
+		Clickable ok = AddConfirmation(hud);
+		GameObject popup = hud.confirmation.gameObject;
 		Assert.False(popup.activeSelf);
 
 		hud.CreateDialog("Rename", "Rename the player?", delegate(GUIEventTarget target, string eventType) {
@@ -79,34 +76,17 @@ public class ClientViewTests : GameTest
 		Assert.Null(GameObject.Find("DeployAnim"));
 	}
 
-	private InputDialog CreateNamePrompt(TownHUD hud, out Clickable ok)
-	{
-		GameObject dialog = new GameObject("InputDialog");
-		hud.inputDialog = dialog.AddComponent<InputDialog>();
-		hud.inputDialog.topicTitle = new GameObject("Title").AddComponent<UILabel>();
-		hud.inputDialog.labelInfo = new GameObject("Info").AddComponent<UILabel>();
-		hud.inputDialog.inputText = new GameObject("Text").AddComponent<UILabel>();
-		ok = AddButton("OK", dialog);
-		hud.inputDialog.clickableOK = ok;
-		hud.inputDialog.clickableCancel = AddButton("Cancel", dialog);
-		FrameLoop.Run(15);
-		hud.PromptPlayerName();
-		FrameLoop.Run(15);
-		return hud.inputDialog;
-	}
-
 	[Fact]
 	public void InputDialogHandsEnteredNameToSetNameCommand()
 	{
 		TownView townView;
 		TownHUD hud = CreateTown(out townView);
-		Clickable ok;
-		InputDialog dialog = CreateNamePrompt(hud, out ok);
+		InputDialog dialog = CreateNamePrompt(hud);
 		Assert.True(dialog.isOpen);
 		Assert.Equal(gm.playerModel.Name, dialog.inputText.text);
 
 		dialog.inputText.text = "  Calamity  ";
-		Click(ok);
+		Click(dialog.clickableOK);
 
 		Assert.Equal("Calamity", gm.playerModel.Name);
 		Assert.False(dialog.isOpen);
@@ -117,12 +97,11 @@ public class ClientViewTests : GameTest
 	{
 		TownView townView;
 		TownHUD hud = CreateTown(out townView);
-		Clickable ok;
-		InputDialog dialog = CreateNamePrompt(hud, out ok);
+		InputDialog dialog = CreateNamePrompt(hud);
 		string name = gm.playerModel.Name;
 
 		dialog.inputText.text = "   ";
-		Click(ok);
+		Click(dialog.clickableOK);
 
 		Assert.Equal(name, gm.playerModel.Name);
 		Assert.True(dialog.isOpen);

@@ -1,8 +1,8 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Scene;
 
 // The engine stand-in's state is static, and the model reaches GameManager.instance: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,10 +22,7 @@ public abstract class GameTest : IDisposable
 		FrameLoop.Reset();
 		dataPath = Path.Combine(Path.GetTempPath(), "WestTests", Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("WEST_DATA_PATH", dataPath);
-		GameObject loadingObject = new GameObject("Loading");
-		loadingObject.AddComponent<Loading>().doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
-		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-		gm = new GameObject("GameManager").AddComponent<GameManager>();
+		gm = CreateStartupScene();
 		gm.ForceOffline = true;
 		FrameLoop.Run(5);
 	}
@@ -38,40 +35,11 @@ public abstract class GameTest : IDisposable
 			Directory.Delete(dataPath, true);
 	}
 
-	protected static void SetProperty(object target, Type type, string name, object value)
-	{
-		type.GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	protected static T AddDisabled<T>(string name) where T : MonoBehaviour
-	{
-		T component = new GameObject(name).AddComponent<T>();
-		component.enabled = false;
-		return component;
-	}
-
-	protected static Clickable AddButton(string name, GameObject parent)
-	{
-		Clickable button = new GameObject(name).AddComponent<Clickable>();
-		button.transform.parent = parent.transform;
-		return button;
-	}
-
-	/// <summary>
-	/// Presses and releases a button the way NGUI does: the press takes the GUI target, the click fires.
-	/// </summary>
-	protected static void Click(Clickable button)
-	{
-		button.gameObject.SendMessage("OnPress", true);
-		button.gameObject.SendMessage("OnClick");
-		button.gameObject.SendMessage("OnPress", false);
-	}
-
 	/// <summary>
 	/// The town scene's roots that the views reach: TownManager with its TownView and a TownHUD that
 	/// shows notifications. None of them runs its own Start.
 	/// </summary>
-	protected TownHUD CreateTown(out TownView townView)
+	internal static TownHUD CreateTown(out TownView townView)
 	{
 		TownManager townManager = AddDisabled<TownManager>("TownManager");
 		townView = AddDisabled<TownView>("TownView");
@@ -82,5 +50,16 @@ public abstract class GameTest : IDisposable
 		SetProperty(null, typeof(TownManager), "instance", townManager);
 		SetProperty(townView, typeof(TownView), "hud", hud);
 		return hud;
+	}
+
+	/// <summary>
+	/// The HUD's prompt for the player's name, open.
+	/// </summary>
+	protected static InputDialog CreateNamePrompt(TownHUD hud)
+	{
+		hud.inputDialog = StartedView<InputDialog>();
+		hud.PromptPlayerName();
+		FrameLoop.Run(15);
+		return hud.inputDialog;
 	}
 }

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using WestModel;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// Map, raid and battle jobs from the game's start: exploring, loot, scouting, attacking,
@@ -11,44 +11,6 @@ using Xunit;
 /// </summary>
 public class MapRaidJobsTests : GameTest
 {
-	private static void SetField(object target, string name, object value)
-	{
-		target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	/// <summary>
-	/// Gives a scene object the children and prefabs its inspector fields (public or
-	/// [SerializeField]) would hold: a plain object for each empty GameObject field, a disabled
-	/// component, filled two levels down, for each empty component field.
-	/// </summary>
-	private static T Fill<T>(T target, params string[] names) where T : Component
-	{
-		Fill(target, 2, names);
-		return target;
-	}
-
-	private static void Fill(Component target, int depth, string[] names)
-	{
-		foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
-		{
-			if ((!field.IsPublic && !field.IsDefined(typeof(SerializeField))) || field.GetValue(target) != null || (names.Length > 0 && Array.IndexOf(names, field.Name) < 0))
-				continue;
-			if (field.FieldType == typeof(GameObject))
-				field.SetValue(target, new GameObject(field.Name));
-			else if (field.FieldType == typeof(Transform))
-				field.SetValue(target, new GameObject(field.Name).transform);
-			else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-			{
-				Component child = new GameObject(field.Name).AddComponent(field.FieldType);
-				if (child is Behaviour)
-					((Behaviour)child).enabled = false;
-				field.SetValue(target, child);
-				if (depth > 0)
-					Fill(child, depth - 1, new string[0]);
-			}
-		}
-	}
-
 	/// <summary>
 	/// Every HUD part the map toggle and the raid screens reach, with the battle log's day bar.
 	/// </summary>
@@ -72,7 +34,8 @@ public class MapRaidJobsTests : GameTest
 		hud = CreateTown(out townView);
 		new GameObject("AudioManager").AddComponent<AudioManager>();
 		SetProperty(null, typeof(TutorialLogic), "instance", AddDisabled<TutorialLogic>("TutorialLogic"));
-		Fill(TownManager.instance, "cameraController").cameraController.gameObject.AddComponent<Camera>();
+		TownManager.instance.cameraController = Fill(AddDisabled<CameraController>("cameraController"), depth: 1);
+		TownManager.instance.cameraController.gameObject.AddComponent<Camera>();
 		TownManager.instance.townView.SetModel(gm.townModel);
 		// What TownHUD.Start keeps.
 		SetField(hud, "playerModel", gm.playerModel);
@@ -130,7 +93,7 @@ public class MapRaidJobsTests : GameTest
 		TownHUD hud;
 		MapView mapView = CreateMap(out hud);
 		FillHUD(hud);
-		MapScoutMenu scoutMenu = Fill(hud.mapScoutMenu.AddComponent<MapScoutMenu>());
+		MapScoutMenu scoutMenu = Fill(hud.mapScoutMenu.AddComponent<MapScoutMenu>(), partsShared: true);
 		hud.MapTileMenuRailroad.AddComponent<Clickable>();
 		hud.MapTileMenuRailroad.AddComponent<MapTileMenuRailroad>();
 		gm.ToggleMap();
@@ -160,7 +123,7 @@ public class MapRaidJobsTests : GameTest
 		map.CreateRailroad();
 		MapTile node = map.MapTiles.Find(t => t.RailroadType == MapRailroadType.Railroad && !t.Opened && map.Railroad.CanConnectRailroad(t.GetX(), t.GetY()));
 		MapTileView nodeView = mapView.GetMapTileView(node.GetX(), node.GetY());
-		Clickable marker = ((MapTileMenuRailroad)typeof(MapTileView).GetField("mapTileMenuRailroad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nodeView)).GetComponent<Clickable>();
+		Clickable marker = (GetField<MapTileMenuRailroad>(nodeView, "mapTileMenuRailroad")).GetComponent<Clickable>();
 		int steel = gm.gameEconomyData.RailroadCostData.GetCostData(map.Railroad.GetDistanceFromRoot(node.GetX(), node.GetY())).CostSteel;
 		Click(marker);
 		Assert.Equal(LocalizationManager.GetText("LOC_MAP_RAILROAD_CONNECT"), scoutMenu.title.text);
@@ -176,7 +139,7 @@ public class MapRaidJobsTests : GameTest
 		Assert.Equal(0, player.Steel.Value);
 	}
 
-	private void AddTroops(CardName name, int count)
+	internal static void AddTroops(GameManager gm, CardName name, int count)
 	{
 		for (int i = 0; i < count; i++)
 			Assert.Equal(DrillModelResult.OK, gm.playerModel.Troops.AddCard(CardData.GetId(name, CardRank.Rank1), CardSource.Start));
@@ -184,9 +147,9 @@ public class MapRaidJobsTests : GameTest
 
 	/// <summary>
 	/// What MapTileView.StartAttack does once the attack is confirmed: pay, then load the target
-	/// in attack mode.
+	/// in the given mode.
 	/// </summary>
-	private void AttackFarm(int x, int y)
+	internal static void Attack(GameManager gm, int x, int y, BaseModel.VisitMode mode)
 	{
 		MapTile tile = gm.playerModel.Map.GetTile(x, y);
 		AttackCommand attack = new AttackCommand(gm.playerModel.Map);
@@ -196,35 +159,38 @@ public class MapRaidJobsTests : GameTest
 		DrillModelResult result = DrillModelResult.Cancelled;
 		gm.ExecuteConsumeCurrencyCommand(attack, r => result = r);
 		Assert.Equal(DrillModelResult.OK, result);
-		gm.LoadVisitModel(BaseModel.VisitMode.PVE, new GridPosition(x, y));
+		gm.LoadVisitModel(mode, new GridPosition(x, y));
 	}
 
 	/// <summary>
 	/// What TownView.OnDeployAnimComplete sends when a troop lands.
 	/// </summary>
-	private DrillModelResult Deploy(CardName name, GridPosition position)
+	internal static DrillModelResult Deploy(GameManager gm, CardName name, GridPosition position)
 	{
 		DeployTroopsCommand command = new DeployTroopsCommand(gm.townModel);
 		command.CardId = CardData.GetId(name, CardRank.Rank1);
 		command.GridPosition = position;
 		command.Attacker = true;
-		return (gm.modelManager.ExecuteCommand(command) as DrillModelCommandRespond).GetModelResult();
+		return Execute(gm.modelManager, command);
+	}
+
+	/// <summary>
+	/// Runs frames while the condition holds (a battle or its replay), for as long as one may last.
+	/// </summary>
+	internal static void RunWhile(Func<bool> condition)
+	{
+		for (int frames = 0; condition() && frames < 30 * 300; frames++)
+			FrameLoop.Step();
+		Assert.False(condition());
 	}
 
 	/// <summary>
 	/// The battle runs frame by frame until the town reports the raid complete.
 	/// </summary>
-	private int RunBattle(float deltaTime = 1f / 30f)
+	private void RunBattle()
 	{
 		TownModel town = gm.townModel;
-		int frames = 0;
-		while (town.InRaid && frames < 30 * 300)
-		{
-			FrameLoop.Step(deltaTime);
-			frames++;
-		}
-		Assert.False(town.InRaid);
-		return frames;
+		RunWhile(() => town.InRaid);
 	}
 
 	/// <summary>
@@ -232,10 +198,10 @@ public class MapRaidJobsTests : GameTest
 	/// </summary>
 	private RaidResultData WinFarm()
 	{
-		AddTroops(CardName.Gunslinger, 6);
-		AttackFarm(16, 16);
+		AddTroops(gm, CardName.Gunslinger, 6);
+		Attack(gm, 16, 16, BaseModel.VisitMode.PVE);
 		for (int i = 0; i < 6; i++)
-			Assert.Equal(DrillModelResult.OK, Deploy(CardName.Gunslinger, new GridPosition(1, 1 + i)));
+			Assert.Equal(DrillModelResult.OK, Deploy(gm, CardName.Gunslinger, new GridPosition(1, 1 + i)));
 		RunBattle();
 		gm.ReturnFromVisit();
 		return gm.playerModel.RaidResultData;
@@ -253,7 +219,7 @@ public class MapRaidJobsTests : GameTest
 		Assert.Equal(coins, gm.playerModel.Coins.Value);
 		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
 
-		AddTroops(CardName.Gunslinger, 1);
+		AddTroops(gm, CardName.Gunslinger, 1);
 		farm.ClickMenuHandler(null, "click");
 
 		Assert.Equal(BaseModel.VisitMode.PVE, gm.modelManager.VisitMode);
@@ -288,10 +254,11 @@ public class MapRaidJobsTests : GameTest
 		FrameLoop.Step();
 		hud.deployTroopsAnim.AddComponent<DeployAnim>();
 		hud.clickIndicator.AddComponent<ClickIndicator>().lifeTime = 1f;
-		TownView townView = Fill(TownManager.instance.townView, "cameraController");
+		TownView townView = TownManager.instance.townView;
+		townView.cameraController = Fill(AddDisabled<CameraController>("cameraController"), depth: 1);
 		townView.cameraController.gameObject.AddComponent<Camera>();
-		AddTroops(CardName.Gunslinger, 6);
-		AttackFarm(16, 16);
+		AddTroops(gm, CardName.Gunslinger, 6);
+		Attack(gm, 16, 16, BaseModel.VisitMode.PVE);
 		TownModel town = gm.townModel;
 		TroopsModel troops = gm.playerModel.Troops;
 		RaidLogic raid = gm.modelManager.RaidLogic;
@@ -321,15 +288,15 @@ public class MapRaidJobsTests : GameTest
 		rally.GridPosition = new GridPosition(10, 10);
 		rally.AbilityType = BattleAbilityType.Rally;
 		rally.AbilityLevel = gm.playerModel.GetBattleAbility(BattleAbilityType.Rally).LevelData.Level;
-		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(rally) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, rally));
 		Assert.NotNull(town.GetActiveBattleAbility(BattleAbilityType.Rally));
 		Assert.Equal(0, raid.GetBattleAbilityAmountLeft(BattleAbilityType.Rally));
 		// No rally left: the second is refused (the HUD says LOC_NO_MOVE_COMMANDS).
-		Assert.Equal(DrillModelResult.NotEnoughPoints, (gm.modelManager.ExecuteCommand(rally) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.NotEnoughPoints, Execute(gm.modelManager, rally));
 
 		FrameLoop.Run(30 * 5);
 		VerifyRaidCommand verify = new VerifyRaidCommand(town);
-		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(verify) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, verify));
 		Assert.Equal(6, verify.NumAttackers);
 		Assert.NotEqual(0, verify.HpSum);
 
@@ -433,14 +400,14 @@ public class MapRaidJobsTests : GameTest
 		Fill(hud.CardReward.RecruitCardPrefab.AddComponent<RecruitCard>());
 		hud.CardReward.RecruitCardPrefab.AddComponent<Clickable>();
 		FrameLoop.Run(15);
-		AddTroops(CardName.Gunslinger, 6);
-		AttackFarm(16, 16);
+		AddTroops(gm, CardName.Gunslinger, 6);
+		Attack(gm, 16, 16, BaseModel.VisitMode.PVE);
 		int coins = gm.playerModel.Coins.Value;
 		// What TownHUD.Start keeps for the raid.
 		SetField(hud, "townModel", gm.townModel);
 		SetProperty(hud, typeof(TownHUD), "attacking", true);
 		for (int i = 0; i < 6; i++)
-			Deploy(CardName.Gunslinger, new GridPosition(1, 1 + i));
+			Deploy(gm, CardName.Gunslinger, new GridPosition(1, 1 + i));
 		RunBattle();
 
 		// The raid's end: the result screen over the raided town.
@@ -463,7 +430,7 @@ public class MapRaidJobsTests : GameTest
 		int cards = gm.playerModel.Troops.Cards.Count;
 		Click(hud.raidResult.VictoryPanel.OkButton);
 		Assert.True(hud.CardReward.isOpen);
-		List<RecruitCard> offered = new List<RecruitCard>((List<RecruitCard>)typeof(CardReward).GetField("cards", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud.CardReward));
+		List<RecruitCard> offered = new List<RecruitCard>(GetField<List<RecruitCard>>(hud.CardReward, "cards"));
 		Assert.Equal(hud.CardReward.DrawCount, offered.Count);
 		FrameLoop.Run(15);
 		Click(offered[0].GetComponent<Clickable>());
@@ -514,19 +481,19 @@ public class MapRaidJobsTests : GameTest
 	/// </summary>
 	private TownModel RaidOpponent(PlayerModel opponent, int troops = 6)
 	{
-		AddTroops(CardName.Gunslinger, troops);
+		AddTroops(gm, CardName.Gunslinger, troops);
 		MapTile tile = gm.playerModel.Map.GetTile(16, 16);
 		AttackCommand attack = new AttackCommand(gm.playerModel.Map);
 		attack.X = 16;
 		attack.Y = 16;
 		attack.CostCoins = tile.GetAttackCost();
-		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(attack) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, attack));
 		gm.modelManager.StartVisit(BaseModel.VisitMode.PVP, GameManager.MessageSerializer.SerializeObject(opponent));
 		TownModel town = gm.townModel;
 		FrameLoop.Run(10, 0.1f);
 		DeploymentArea area = town.DeploymentAreas[0];
 		for (int i = 0; i < troops; i++)
-			Assert.Equal(DrillModelResult.OK, Deploy(CardName.Gunslinger, new GridPosition(area.Position.x, area.Position.y + area.Size.y / 2 + i)));
+			Assert.Equal(DrillModelResult.OK, Deploy(gm, CardName.Gunslinger, new GridPosition(area.Position.x, area.Position.y + area.Size.y / 2 + i)));
 		if (troops == 6)
 			RunBattle();
 		return town;
@@ -540,7 +507,7 @@ public class MapRaidJobsTests : GameTest
 	private long[] VerifySums(TownModel town)
 	{
 		VerifyRaidCommand verify = new VerifyRaidCommand(town);
-		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(verify) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, verify));
 		return Sums(verify);
 	}
 
@@ -588,11 +555,6 @@ public class MapRaidJobsTests : GameTest
 		hud.replayComplete.OnCloseClick(null, "click");
 		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);
 		Assert.Same(gm.playerModel.Town, gm.townModel);
-	}
-
-	private static void Handle(Component view, string handler)
-	{
-		view.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { null, "click" });
 	}
 
 	[Fact]
@@ -664,7 +626,7 @@ public class MapRaidJobsTests : GameTest
 		// The farm's outlaws can't be revenged.
 		RevengeCommand wrong = new RevengeCommand();
 		wrong.RevengeIndex = player.RaidResults.IndexOf(retaken);
-		Assert.Equal(DrillModelResult.Error, (gm.modelManager.ExecuteCommand(wrong) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.Error, Execute(gm.modelManager, wrong));
 		Assert.False(player.IsRevenging);
 
 		// Revenge targets the attacker; its town comes from the server, unreachable offline.
@@ -726,13 +688,6 @@ public class MapRaidJobsTests : GameTest
 /// </summary>
 public class MapRaidOnlineJobsTests : OnlineGameTest
 {
-	private static void RunWhile(Func<bool> condition)
-	{
-		for (int frames = 0; condition() && frames < 30 * 300; frames++)
-			FrameLoop.Step();
-		Assert.False(condition());
-	}
-
 	[Fact]
 	public void AttackOpponentFromServerAfterLockAndWatchTheReplay()
 	{
@@ -740,8 +695,8 @@ public class MapRaidOnlineJobsTests : OnlineGameTest
 		GameManager defender = StartGame("Wyatt");
 		string wyatt = defender.playerModel.HashedId;
 		defender.playerModel.LifeTime = 24 * 3600 * 1000L;
-		defender.modelManager.Save(BaseModel.SaveType.Player);
-		Assert.True(RunUntil(() => Request(SignalRClient.instance, "LoadPlayer", wyatt, null).Contains("\"LifeTime\":86400000")));
+		SaveGame(defender);
+		Assert.Contains("\"LifeTime\":86400000", Request(SignalRClient.instance, "LoadPlayer", wyatt, null));
 		GameManager gm = StartGame("Doc");
 		MapModel map = gm.playerModel.Map;
 		MapTile tile = map.GetTile(16, 16);
@@ -763,7 +718,7 @@ public class MapRaidOnlineJobsTests : OnlineGameTest
 		ResetOpponentCommand reset = new ResetOpponentCommand(map);
 		reset.X = 16;
 		reset.Y = 16;
-		Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(reset) as DrillModelCommandRespond).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, reset));
 		Assert.Null(tile.PlayerOpponent);
 		gm.CheckPlayerOpponents();
 		Assert.True(RunUntil(() => tile.PlayerOpponent != null));
@@ -779,29 +734,15 @@ public class MapRaidOnlineJobsTests : OnlineGameTest
 		Assert.True(RunUntil(() => respond != null));
 		gm.ReleaseLock();
 		Assert.Equal(BaseModel.LockRespond.LockStatus.Locked, respond.Status);
-		for (int i = 0; i < 6; i++)
-			gm.playerModel.Troops.AddCard(CardData.GetId(CardName.Gunslinger, CardRank.Rank1), CardSource.Start);
-		AttackCommand attack = new AttackCommand(map);
-		attack.X = 16;
-		attack.Y = 16;
-		attack.CostCoins = tile.GetAttackCost();
-		DrillModelResult result = DrillModelResult.Cancelled;
-		gm.ExecuteConsumeCurrencyCommand(attack, r => result = r);
-		Assert.Equal(DrillModelResult.OK, result);
-		gm.LoadVisitModel(BaseModel.VisitMode.PVP, new GridPosition(16, 16));
+		MapRaidJobsTests.AddTroops(gm, CardName.Gunslinger, 6);
+		MapRaidJobsTests.Attack(gm, 16, 16, BaseModel.VisitMode.PVP);
 		Assert.True(RunUntil(() => gm.modelManager.VisitMode == BaseModel.VisitMode.PVP));
 		TownModel town = gm.townModel;
 		Assert.Equal(wyatt, town.Player.HashedId);
 		DeploymentArea area = town.DeploymentAreas[0];
 		for (int i = 0; i < 6; i++)
-		{
-			DeployTroopsCommand deploy = new DeployTroopsCommand(town);
-			deploy.CardId = CardData.GetId(CardName.Gunslinger, CardRank.Rank1);
-			deploy.GridPosition = new GridPosition(area.Position.x, area.Position.y + area.Size.y / 2 + i);
-			deploy.Attacker = true;
-			Assert.Equal(DrillModelResult.OK, (gm.modelManager.ExecuteCommand(deploy) as DrillModelCommandRespond).GetModelResult());
-		}
-		RunWhile(() => town.InRaid);
+			Assert.Equal(DrillModelResult.OK, MapRaidJobsTests.Deploy(gm, CardName.Gunslinger, new GridPosition(area.Position.x, area.Position.y + area.Size.y / 2 + i)));
+		MapRaidJobsTests.RunWhile(() => town.InRaid);
 		gm.ReturnFromVisit();
 		RaidResultData raid = gm.playerModel.RaidResultData;
 		Assert.True(raid.AttackerWon);
@@ -812,7 +753,7 @@ public class MapRaidOnlineJobsTests : OnlineGameTest
 		Assert.True(RunUntil(() => gm.modelManager.VisitMode == BaseModel.VisitMode.Replay));
 		TownModel replayed = gm.townModel;
 		replayed.SetDeploymentArea();
-		RunWhile(() => !gm.modelManager.ReplayLogic.EndStarted);
+		MapRaidJobsTests.RunWhile(() => !gm.modelManager.ReplayLogic.EndStarted);
 		Assert.True(replayed.IsTargetDestroyed());
 		gm.ReturnFromReplay();
 		Assert.Equal(BaseModel.VisitMode.None, gm.modelManager.VisitMode);

@@ -10,6 +10,7 @@ using UnityEngine;
 using WestModel;
 using WestServer;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// The game online against the game server stand-in, started here on a free loopback port. Players
@@ -72,12 +73,37 @@ public abstract class OnlineGameTest : IDisposable
 		Environment.SetEnvironmentVariable("WEST_DATA_PATH", Path.Combine(dataPath, name));
 		DrillPlayerPrefs.DeleteKey("SignalRUserId");
 		BuildConfiguration.Active.ServerHostPort = hostPort;
-		new GameObject("Loading").AddComponent<Loading>().doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
-		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-		GameManager gm = new GameObject("GameManager").AddComponent<GameManager>();
+		GameManager gm = CreateStartupScene();
 		Assert.True(RunUntil(() => gm.playerModel != null && SignalRClient.instance.userId != null && gm.playerModel.HashedId == SignalRClient.instance.userId), name + " did not log in");
 		gm.playerModel.Level = 12;
-		typeof(PlayerModel).GetProperty("Name").SetValue(gm.playerModel, name);
+		SetProperty(gm.playerModel, typeof(PlayerModel), "Name", name);
+		return gm;
+	}
+
+	/// <summary>
+	/// Saves the player here and on the server, as when leaving the game.
+	/// </summary>
+	protected static void SaveGame(GameManager gm)
+	{
+		gm.SavePlayer();
+		gm.modelManager.Save(SaveType.Player);
+		// Answered after the save on the same connection.
+		Request(SignalRClient.instance, "GetUserPosses", gm.playerModel.HashedId, null);
+	}
+
+	/// <summary>
+	/// A player coming back to the game with the user id of its first start, after the current
+	/// one has quit.
+	/// </summary>
+	protected GameManager Resume(GameManager current, string name, string userId)
+	{
+		SaveGame(current);
+		FrameLoop.Reset();
+		Environment.SetEnvironmentVariable("WEST_DATA_PATH", Path.Combine(dataPath, name));
+		DrillPlayerPrefs.SetString("SignalRUserId", userId);
+		GameManager gm = CreateStartupScene();
+		Assert.True(RunUntil(() => gm.playerModel != null && SignalRClient.instance.Connected && gm.playerModel.HashedId == userId
+			&& (string.IsNullOrEmpty(gm.playerModel.GetPosseId()) || gm.playerModel.GetPosseModelMaybeIn() != null)), name + " did not come back");
 		return gm;
 	}
 

@@ -3,6 +3,7 @@ using System.IO;
 using BaseModel;
 using WestModel;
 using Xunit;
+using static Scene;
 
 public class PlayerModelTests
 {
@@ -19,11 +20,6 @@ public class PlayerModelTests
 		player.HashedId = "player-1";
 		dmm.SetPlayer(player);
 		return dmm;
-	}
-
-	static DrillModelResult Execute(DrillModelManager dmm, ModelCommand command)
-	{
-		return ((DrillModelCommandRespond)dmm.ExecuteCommand(command)).GetModelResult();
 	}
 
 	// A building the courthouse allows one more of, that costs something and takes time to build.

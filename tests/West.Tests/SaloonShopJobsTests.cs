@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using WestModel;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// The saloon, card, shop and progression jobs, each from the view's handler (or the call it makes)
@@ -11,46 +11,6 @@ using Xunit;
 /// </summary>
 public class SaloonShopJobsTests : GameTest
 {
-	/// <summary>
-	/// Gives every empty scene field of a view (objects, widgets, child views, lists) a plain object
-	/// of its own; the child views stay disabled. The view itself starts.
-	/// </summary>
-	protected static T AddView<T>(string name) where T : MonoBehaviour
-	{
-		T view = Fill(new GameObject(name).AddComponent<T>());
-		FrameLoop.Run(15);
-		return view;
-	}
-
-	protected static T Fill<T>(T view) where T : MonoBehaviour
-	{
-		foreach (FieldInfo field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
-		{
-			if (!field.IsPublic && !field.IsDefined(typeof(SerializeField)) || field.GetValue(view) != null)
-				continue;
-			if (field.FieldType == typeof(GameObject))
-				field.SetValue(view, new GameObject(field.Name));
-			else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
-				field.SetValue(view, Activator.CreateInstance(field.FieldType));
-			else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-			{
-				Component part = new GameObject(field.Name).AddComponent(field.FieldType == typeof(GUIEventTarget) ? typeof(Clickable) : field.FieldType);
-				if (part is MonoBehaviour && field.FieldType.Assembly == typeof(GameManager).Assembly)
-					((MonoBehaviour)part).enabled = false;
-				field.SetValue(view, part);
-			}
-		}
-		return view;
-	}
-
-	/// <summary>
-	/// Calls a view's (protected) click handler as its button would.
-	/// </summary>
-	protected static void Handle(object view, string handler, GUIEventTarget target = null)
-	{
-		view.GetType().GetMethod(handler, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { target, "click" });
-	}
-
 	/// <summary>
 	/// Lets the saloon's card animations (which need the scene's deck prefabs) end.
 	/// </summary>
@@ -80,11 +40,6 @@ public class SaloonShopJobsTests : GameTest
 		gm.modelManager.ExecuteCommand(command);
 	}
 
-	protected DrillModelResult Execute(BaseModel.ModelCommand command)
-	{
-		return ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(command)).GetModelResult();
-	}
-
 	protected static RecruitCard CardOf(string cardId)
 	{
 		RecruitCard card = new GameObject("Card " + cardId).AddComponent<RecruitCard>();
@@ -97,7 +52,7 @@ public class SaloonShopJobsTests : GameTest
 	public void RecruitAtSaloon()
 	{
 		TownHUD hud = CreateTownWithTutorial();
-		RecruitChoose saloon = AddView<RecruitChoose>("RecruitChoose");
+		RecruitChoose saloon = StartedView<RecruitChoose>();
 		saloon.gameObject.SetActive(true);
 		FinishTutorial();
 		PlayerModel player = gm.playerModel;
@@ -154,22 +109,12 @@ public class SaloonShopJobsTests : GameTest
 		// The share captures the drawn cards on screen; the Facebook stand-in shares nothing.
 		RecruitCard drawn = CardOf(recruit.Cards[0]);
 		drawn.CardCorners = new GameObject[] { drawn.gameObject };
-		typeof(RecruitChoose).GetField("drawnCards", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(saloon, new List<RecruitCard> { drawn });
+		SetField(saloon, "drawnCards", new List<RecruitCard> { drawn });
 		saloon.Logo = new Texture2D(4, 4);
 		Handle(saloon, "OnClickShare");
 		FrameLoop.Run(3);
 		Assert.Contains(AnalyticsManager.instance.Events, e => e.StartsWith("card_draw_shared"));
 		Assert.True(saloon.ShareButton.activeSelf);
-	}
-
-	protected Clickable AddConfirmation(TownHUD hud)
-	{
-		GameObject popup = new GameObject("Confirmation");
-		hud.confirmation = popup.AddComponent<Confirmation>();
-		hud.confirmation.panel = popup.AddComponent<UIPanel>();
-		hud.confirmation.clickableOK = AddButton("OK", popup);
-		FrameLoop.Run(15);
-		return (Clickable)hud.confirmation.clickableOK;
 	}
 
 	protected static TroopCardItem ItemOf(string cardId)
@@ -183,10 +128,10 @@ public class SaloonShopJobsTests : GameTest
 	public void CardCollection()
 	{
 		TownHUD hud = CreateTownWithTutorial();
-		hud.troopManagement = AddView<TroopManagement>("TroopManagement");
-		hud.cardInfo = AddView<CardInfo>("CardInfo");
-		hud.cardInfo.CardImagePrefab = hud.RecruitCardPrefab = AddView<RecruitCard>("CardImage").gameObject;
-		hud.cardInfo.StatisticPrefab = AddView<CardStatistic>("Statistic").gameObject;
+		hud.troopManagement = StartedView<TroopManagement>();
+		hud.cardInfo = StartedView<CardInfo>();
+		hud.cardInfo.CardImagePrefab = hud.RecruitCardPrefab = StartedView<RecruitCard>().gameObject;
+		hud.cardInfo.StatisticPrefab = StartedView<CardStatistic>().gameObject;
 		Clickable ok = AddConfirmation(hud);
 		PlayerModel player = gm.playerModel;
 		TroopsModel troops = player.Troops;
@@ -231,7 +176,7 @@ public class SaloonShopJobsTests : GameTest
 		Assert.Equal(DrillModelResult.OK, gm.UseTownCard(gm.gameEconomyData.GetCardData(william)));
 		Assert.Equal(0, troops.GetCardAmount(william));
 		Assert.Equal(coins + 500, player.Coins.Value);
-		UseCard useCard = AddView<UseCard>("UseCard");
+		UseCard useCard = StartedView<UseCard>();
 		useCard.Open(gm.gameEconomyData.GetCardData(goody));
 		Handle(useCard, "OnUseClicked");
 		Assert.Equal(0, troops.GetCardAmount(goody));
@@ -243,9 +188,9 @@ public class SaloonShopJobsTests : GameTest
 	{
 		TownHUD hud = CreateTownWithTutorial();
 		FinishTutorial();
-		hud.diamondShop = AddView<DiamondShop>("DiamondShop");
+		hud.diamondShop = StartedView<DiamondShop>();
 		hud.diamondShop.ContentPanel.scrollView = hud.diamondShop.ContentPanel.gameObject.AddComponent<UIScrollView>();
-		hud.SpecialOfferScript = AddView<SpecialOffer>("SpecialOffer");
+		hud.SpecialOfferScript = StartedView<SpecialOffer>();
 		PlayerModel player = gm.playerModel;
 		player.Diamonds.Value = 1000;
 		// The starter bundle's card is offered from saloon level 2.
@@ -255,20 +200,20 @@ public class SaloonShopJobsTests : GameTest
 		Handle(hud, "OnClickSpecialOffer");
 		Assert.True(hud.diamondShop.isOpen);
 		Assert.Equal(1, gm.SpecialOfferHudClicked);
-		ShopCardDiamond bundle = AddView<ShopCardDiamond>("Bundle");
+		ShopCardDiamond bundle = StartedView<ShopCardDiamond>();
 		Handle(hud.diamondShop, "OnClickDiamondCard", bundle.gameObject.AddComponent<Clickable>());
 		Assert.Equal(LocalizationManager.GetText("LOC_IAP_DISABLED"), hud.labelNotification.text);
 		Assert.Empty(gm.IAPManager.purchases);
 		Assert.Equal(1000, player.Diamonds.Value);
 
-		ShopCardBooster extraDraw = AddView<ShopCardBooster>("ExtraDraw");
+		ShopCardBooster extraDraw = StartedView<ShopCardBooster>();
 		extraDraw.SetType(BoosterType.ExtraDraw);
 		Handle(hud.diamondShop, "OnClickBoosterCard", extraDraw.gameObject.AddComponent<Clickable>());
 		Assert.True(player.HasBooster(BoosterType.ExtraDraw));
 		Assert.Equal(1000 - gm.gameEconomyData.GetBoosterData(BoosterType.ExtraDraw).Price, player.Diamonds.Value);
 
-		BoosterAds ads = AddView<BoosterAds>("BoosterAds");
-		ads.SilverPack = AddView<BoosterAd>("SilverPackAd").gameObject;
+		BoosterAds ads = StartedView<BoosterAds>();
+		ads.SilverPack = StartedView<BoosterAd>().gameObject;
 		ads.Open(BoosterType.SilverPack);
 		Handle(ads, "OnClickBuy");
 		Assert.True(player.HasBooster(BoosterType.SilverPack));
@@ -287,9 +232,9 @@ public class SaloonShopJobsTests : GameTest
 	public void AchievementsClaimCompleted()
 	{
 		TownHUD hud = CreateTownWithTutorial();
-		hud.Achievements = AddView<Achievements>("Achievements");
+		hud.Achievements = StartedView<Achievements>();
 		hud.Achievements.ScrollView = hud.Achievements.gameObject.AddComponent<UIScrollView>();
-		AchievementItem row = AddView<AchievementItem>("AchievementItem");
+		AchievementItem row = StartedView<AchievementItem>();
 		row.ClickableClaim = row.gameObject.AddComponent<Clickable>();
 		hud.Achievements.ItemPrefab = row.gameObject;
 		PlayerModel player = gm.playerModel;
@@ -341,11 +286,11 @@ public class SaloonShopJobsTests : GameTest
 		TownHUD hud = CreateTownWithTutorial();
 		ShipNewsIssue();
 		SetProperty(null, typeof(AssetBundleLoader), "Instance", AddDisabled<AssetBundleLoader>("AssetBundleLoader"));
-		hud.News = AddView<UINews>("News");
-		hud.NewsItem = AddView<UINewsItem>("NewsItem");
-		hud.NewsItem.RightColumnPrefab = AddView<NewsRightColumnItem>("RightColumn").gameObject;
+		hud.News = StartedView<UINews>();
+		hud.NewsItem = StartedView<UINewsItem>();
+		hud.NewsItem.RightColumnPrefab = StartedView<NewsRightColumnItem>().gameObject;
 		hud.NewsItem.ContentPanel.scrollView = hud.NewsItem.gameObject.AddComponent<UIScrollView>();
-		NewsIndicator indicator = AddView<NewsIndicator>("NewsIndicator");
+		NewsIndicator indicator = StartedView<NewsIndicator>();
 		PlayerModel player = gm.playerModel;
 		int diamonds = player.Diamonds.Value;
 		hud.StartCoroutine(hud.LoadNewsPaper());
@@ -373,8 +318,8 @@ public class SaloonShopJobsTests : GameTest
 	public void SettingsSoundMusicLanguageCredits()
 	{
 		TownHUD hud = CreateTownWithTutorial();
-		hud.settingsMenu = AddView<SettingsMenu>("SettingsMenu");
-		hud.settingsMenu.Credits = AddView<Credits>("Credits");
+		hud.settingsMenu = StartedView<SettingsMenu>();
+		hud.settingsMenu.Credits = StartedView<Credits>();
 		hud.settingsMenu.Credits.prefab = hud.settingsMenu.Credits.prefabTitle = new GameObject("Line", typeof(UILabel));
 		// The town scene's TownManager listens to the settings from its Start.
 		gm.Settings.OnSettingsChange = (SettingsChange)Delegate.CreateDelegate(typeof(SettingsChange), TownManager.instance, "OnSettingsChangeHandler");
@@ -411,7 +356,7 @@ public class SaloonShopJobsTests : GameTest
 	private static void Continue(TutorialDialog dialog)
 	{
 		FrameLoop.Run(30);
-		typeof(TutorialDialog).GetMethod("OnClickContinue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, "click" });
+		Handle(dialog, "OnClickContinue");
 		FrameLoop.Run(20);
 	}
 
@@ -424,7 +369,7 @@ public class SaloonShopJobsTests : GameTest
 		hud = Fill(CreateTown(out townView));
 		Fill(hud.recruitChoose).BoosterTweener = new GameObject("BoosterTweener").AddComponent<TweenScale>();
 		hud.gameObject.tag = "HUD";
-		hud.tutorialDialog = AddView<TutorialDialog>("TutorialDialog");
+		hud.tutorialDialog = StartedView<TutorialDialog>();
 		hud.tutorialDialog.characterController = null;
 		new GameObject("AudioManager").AddComponent<AudioManager>();
 		townView.SetModel(gm.playerModel.Town);
@@ -468,17 +413,15 @@ public class SaloonShopJobsTests : GameTest
 		Assert.Equal(9, player.Tutorial.Step);
 
 		// The name prompt of the MapAfterBattle step.
-		hud.inputDialog = AddView<InputDialog>("InputDialog");
-		hud.PromptPlayerName();
-		FrameLoop.Run(15);
+		CreateNamePrompt(hud);
 		string name = player.Name;
 		hud.inputDialog.inputText.text = "Big SHIT posse";
-		Click((Clickable)hud.inputDialog.clickableOK);
+		Click(hud.inputDialog.clickableOK);
 		Assert.Equal(LocalizationManager.GetText("LOC_INAPPROPRIATE_NAME"), hud.labelNotification.text);
 		Assert.Equal(name, player.Name);
 		Assert.True(hud.inputDialog.isOpen);
 		hud.inputDialog.inputText.text = "Calamity Jane";
-		Click((Clickable)hud.inputDialog.clickableOK);
+		Click(hud.inputDialog.clickableOK);
 		Assert.Equal("Calamity Jane", player.Name);
 	}
 
@@ -529,13 +472,13 @@ public class SaloonShopJobsTests : GameTest
 		player.Goods.Value = notorious.CombineCostGoods - 1;
 		CombineCardsCommand poor = new CombineCardsCommand(troops);
 		poor.CardId = veteran;
-		Assert.Equal(DrillModelResult.NotEnoughCurrency, Execute(poor));
+		Assert.Equal(DrillModelResult.NotEnoughCurrency, Execute(gm.modelManager, poor));
 		Assert.Equal(notorious.CombineCount + 1, troops.GetCardAmount(veteran));
 
 		player.Goods.Value = notorious.CombineCostGoods;
 		CombineCardsCommand merge = new CombineCardsCommand(troops);
 		merge.CardId = veteran;
-		Assert.Equal(DrillModelResult.OK, Execute(merge));
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, merge));
 		Assert.Equal(1, troops.GetCardAmount(veteran));
 		Assert.Equal(1, troops.GetCardAmount(notorious.Id));
 		Assert.Equal(0, player.Coins.Value);
@@ -548,7 +491,7 @@ public class SaloonShopJobsTests : GameTest
 			troops.AddCard(refused[i], CardSource.Start);
 			CombineCardsCommand command = new CombineCardsCommand(troops);
 			command.CardId = refused[i];
-			Assert.Equal(results[i], Execute(command));
+			Assert.Equal(results[i], Execute(gm.modelManager, command));
 			Assert.Equal(1, troops.GetCardAmount(refused[i]));
 		}
 	}
@@ -568,9 +511,9 @@ public class SaloonShopJobsTests : GameTest
 		{
 			RecruitCommand pick = new RecruitCommand(recruit);
 			pick.CardId = recruit.Cards[0];
-			Assert.Equal(DrillModelResult.OK, Execute(pick));
+			Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, pick));
 		}
-		Assert.Equal(DrillModelResult.OK, Execute(new EndDrawCommand(recruit)));
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, new EndDrawCommand(recruit)));
 		Assert.Equal(hands, cards.GetProgressStep());
 		Assert.Equal(hands * 100f / cards.GetProgressTarget(), cards.GetProgress());
 		Assert.Equal(1, packs.GetProgressStep());
@@ -591,14 +534,14 @@ public class SaloonShopJobsTests : GameTest
 		TownHUD hud;
 		TutorialLogic tutorial = CreateTutorial(4, out hud);
 		PlayerModel player = gm.playerModel;
-		typeof(TutorialBase).GetMethod("CompleteStep").Invoke(tutorial, new object[] { false });
+		Call(tutorial, "CompleteStep", false);
 		Assert.Equal(5, player.GetTutorialStep());
 		Assert.False(tutorial.Running);
 
 		SetTutorialStepCommand last = new SetTutorialStepCommand(player.Tutorial);
 		last.Step = 20;
 		gm.modelManager.ExecuteCommand(last);
-		typeof(TutorialBase).GetMethod("CompleteStep").Invoke(tutorial, new object[] { false });
+		Call(tutorial, "CompleteStep", false);
 		Assert.Equal(-1, player.GetTutorialStep());
 		Assert.False(tutorial.Running);
 		Assert.True(tutorial.Allow("shop"));

@@ -10,6 +10,7 @@ using UnityEngine;
 using WestModel;
 using WestServer;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// The connection, posses, leaderboards, locks and replays against the game server stand-in.
@@ -65,7 +66,7 @@ public class ServerConnectionTests : OnlineGameTest
 		join.Notification = "LOC_POSSE_JOIN_NOTIFICATION";
 		RequestJoinToGroupCommand request = new RequestJoinToGroupCommand();
 		request.Command = join;
-		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)joiner.modelManager.ExecuteCommand(request)).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(joiner.modelManager, request));
 		Assert.True(RunUntil(() => player.GetPosseModelActuallyIn() != null));
 		Assert.Equal(posseId, player.GetPosseId());
 		Assert.True(player.GetPosseModelActuallyIn().IsPosseMember(leaderId));
@@ -115,8 +116,9 @@ public class ServerConnectionTests : OnlineGameTest
 	[Fact]
 	public void LockingAnOpponentAlreadyLockedIsRefused()
 	{
-		string defenderId = StartGame("Wyatt").playerModel.HashedId;
-		Assert.True(RunUntil(() => Request(SignalRClient.instance, "LoadPlayer", defenderId, null) != null));
+		GameManager defender = StartGame("Wyatt");
+		string defenderId = defender.playerModel.HashedId;
+		SaveGame(defender);
 
 		Assert.Equal(LockRespond.LockStatus.Locked, LockPlayer(StartGame("Doc"), defenderId).Status);
 		Assert.Equal(LockRespond.LockStatus.AlreadyLocked, LockPlayer(StartGame("Ike"), defenderId).Status);

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using BaseModel;
 using UnityEngine;
 using WestModel;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// Posse, event and social jobs from the game's start against the server stand-in, through the
@@ -14,68 +14,13 @@ using Xunit;
 public class SocialJobsTests : OnlineGameTest
 {
 	/// <summary>
-	/// Gives each empty field of a view an object of its own under the view (a button for a GUI
-	/// target); the project's other behaviours among them stay disabled.
-	/// </summary>
-	internal static T Fill<T>(T view) where T : MonoBehaviour
-	{
-		foreach (FieldInfo field in view.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-		{
-			if (field.GetValue(view) != null)
-				continue;
-			GameObject part = null;
-			if (field.FieldType.IsArray)
-				field.SetValue(view, Array.CreateInstance(field.FieldType.GetElementType(), 0));
-			else if (field.FieldType == typeof(GameObject))
-				part = new GameObject(field.Name);
-			else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-			{
-				Component component = new GameObject(field.Name).AddComponent(field.FieldType == typeof(GUIEventTarget) ? typeof(Clickable) : field.FieldType);
-				if (component is MonoBehaviour && !(component is GUIEventTarget) && field.FieldType.Assembly == typeof(GameManager).Assembly)
-					((MonoBehaviour)component).enabled = false;
-				field.SetValue(view, component);
-				part = component.gameObject;
-			}
-			if (part == null)
-				continue;
-			part.transform.parent = view.transform;
-			if (field.FieldType == typeof(GameObject))
-				field.SetValue(view, part);
-		}
-		return view;
-	}
-
-	internal static T View<T>() where T : MonoBehaviour
-	{
-		T view = new GameObject(typeof(T).Name).AddComponent<T>();
-		view.enabled = false;
-		return Fill(view);
-	}
-
-	/// <summary>
-	/// Calls a view's (protected) button handler as its button would.
-	/// </summary>
-	internal static void Handle(object view, string handler, GUIEventTarget target = null)
-	{
-		view.GetType().GetMethod(handler, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { target, "click" });
-	}
-
-	/// <summary>
 	/// The town scene's HUD (none of it running Start) with posse management and its windows, and
 	/// a confirmation popup.
 	/// </summary>
 	protected static TownHUD CreateTown()
 	{
-		TownManager townManager = new GameObject("TownManager").AddComponent<TownManager>();
-		townManager.enabled = false;
-		TownView townView = new GameObject("TownView").AddComponent<TownView>();
-		townView.enabled = false;
-		TownHUD hud = new GameObject("HUD").AddComponent<TownHUD>();
-		hud.enabled = false;
-		hud.labelNotification = new GameObject("Notification").AddComponent<UILabel>();
-		townManager.townView = townView;
-		typeof(TownManager).GetProperty("instance").SetValue(null, townManager);
-		typeof(TownView).GetProperty("hud").SetValue(townView, hud);
+		TownView townView;
+		TownHUD hud = GameTest.CreateTown(out townView);
 		hud.confirmation = View<Confirmation>();
 		PosseManagement posses = View<PosseManagement>();
 		posses.ContentPanel.scrollView = posses.ContentPanel.gameObject.AddComponent<UIScrollView>();
@@ -99,37 +44,7 @@ public class SocialJobsTests : OnlineGameTest
 
 	protected static T Window<T>(TownHUD hud) where T : PosseWindow
 	{
-		return typeof(PosseManagement).GetField("currentWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hud.posseManagement) as T;
-	}
-
-	/// <summary>
-	/// Saves the player here and on the server, as when leaving the game.
-	/// </summary>
-	protected static void SaveGame(GameManager gm)
-	{
-		gm.SavePlayer();
-		gm.modelManager.Save(SaveType.Player);
-		// Answered after the save on the same connection.
-		Request(SignalRClient.instance, "GetUserPosses", gm.playerModel.HashedId, null);
-	}
-
-	/// <summary>
-	/// A player coming back to the game with the user id of its first start, after the current
-	/// one has quit.
-	/// </summary>
-	protected GameManager Resume(GameManager current, string name, string userId)
-	{
-		SaveGame(current);
-		string folder = Path.Combine(Path.GetDirectoryName(Environment.GetEnvironmentVariable("WEST_DATA_PATH")), name);
-		FrameLoop.Reset();
-		Environment.SetEnvironmentVariable("WEST_DATA_PATH", folder);
-		DrillPlayerPrefs.SetString("SignalRUserId", userId);
-		new GameObject("Loading").AddComponent<Loading>().doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
-		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-		GameManager gm = new GameObject("GameManager").AddComponent<GameManager>();
-		Assert.True(RunUntil(() => gm.playerModel != null && SignalRClient.instance.Connected && gm.playerModel.HashedId == userId
-			&& (string.IsNullOrEmpty(gm.playerModel.GetPosseId()) || gm.playerModel.GetPosseModelMaybeIn() != null)), name + " did not come back");
-		return gm;
+		return GetField<PosseWindow>(hud.posseManagement, "currentWindow") as T;
 	}
 
 	protected static PosseModel CreatePosse(GameManager gm, string name, PosseJoinType joinType)
@@ -161,10 +76,7 @@ public class SocialJobsTests : OnlineGameTest
 	{
 		Assert.True(hud.confirmation.isOpen);
 		FrameLoop.Run(15);
-		GUIEventTarget ok = hud.confirmation.clickableOK;
-		ok.gameObject.SendMessage("OnPress", true);
-		ok.gameObject.SendMessage("OnClick");
-		ok.gameObject.SendMessage("OnPress", false);
+		Click(hud.confirmation.clickableOK);
 	}
 
 	/// <summary>
@@ -376,7 +288,7 @@ public class SocialJobsTests : OnlineGameTest
 		posse.Created = new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc).AddMilliseconds(-posse.LifeTime);
 		PosseEventInfo info = gm.gameEconomyData.PosseEventData.GetCurrentEvent(posse.TimeStamp);
 		// The town's load starts the posse event running now.
-		typeof(TownManager).GetProperty("Loaded").SetValue(TownManager.instance, true);
+		SetProperty(TownManager.instance, typeof(TownManager), "Loaded", true);
 		FrameLoop.Step();
 		Assert.True(RunUntil(() => posse.LatestPosseEventName == info.Name));
 		PosseEventModel posseEvent = gm.playerModel.CurrentPosseEventModel;
@@ -390,7 +302,7 @@ public class SocialJobsTests : OnlineGameTest
 		Assert.True(posseEvent.StartPopupShown);
 
 		DailyEventModel dailyEvent = gm.playerModel.DailyEventModel;
-		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(new StartDailyEventCommand(dailyEvent))).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, new StartDailyEventCommand(dailyEvent)));
 		DailyEventRewardLevelData level = gm.gameEconomyData.GetDailyEventRewardData(dailyEvent.RaidSiteType).GetLevelData(dailyEvent.EventLevel);
 		dailyEvent.AddLivestock(LivestockType.Cow, level.CowWagons * level.CowAmountPerWagon);
 		dailyEvent.AddLivestock(LivestockType.Horse, level.HorseWagons * level.HorseAmountPerWagon);
@@ -402,9 +314,8 @@ public class SocialJobsTests : OnlineGameTest
 		Assert.True(RunUntil(() => posse.GetPosseEventPoints(info.Name) == points));
 		Assert.Equal(points, posse.GetMember(gm.playerModel.HashedId).LatestPosseEventPoints);
 
-		MapManager map = new GameObject("MapManager").AddComponent<MapManager>();
-		map.enabled = false;
-		typeof(MapManager).GetProperty("instance").SetValue(null, map);
+		MapManager map = AddDisabled<MapManager>("MapManager");
+		SetProperty(null, typeof(MapManager), "instance", map);
 		map.hud = hud;
 		hud.PosseEventDialog = View<PosseEvent>();
 		hud.PosseEventDialog.GlowAnimationPrefab = new GameObject("Glow").AddComponent<UISprite>().gameObject;
@@ -419,7 +330,7 @@ public class SocialJobsTests : OnlineGameTest
 		hud.clickableSaloonDrawTimer = new GameObject("DrawTimer").AddComponent<Clickable>();
 		PosseEventObjectiveView objective = View<PosseEventObjectiveView>();
 		// The first tier's view (its reward card needs the saloon's card prefab).
-		typeof(PosseEventObjectiveView).GetField("tier", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(objective, 1);
+		SetField(objective, "tier", 1);
 		int packs = Packs(gm.playerModel, DeckName.TrainPackGR1);
 		Handle(objective, "OnClaimReward");
 		Assert.Equal(packs + 1, Packs(gm.playerModel, DeckName.TrainPackGR1));
@@ -526,9 +437,9 @@ public class SocialJobsTests : OnlineGameTest
 		ClaimInviteeRewardCommand claim = new ClaimInviteeRewardCommand(gm.playerModel);
 		claim.FacebookId = "fb-ike";
 		claim.RewardId = gm.playerModel.Inviter.RewardId;
-		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(claim)).GetModelResult());
+		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, claim));
 		Assert.Equal(diamonds + 10, gm.playerModel.Diamonds.Value);
-		Assert.NotEqual(DrillModelResult.OK, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(claim)).GetModelResult());
+		Assert.NotEqual(DrillModelResult.OK, Execute(gm.modelManager, claim));
 		Assert.Equal(diamonds + 10, gm.playerModel.Diamonds.Value);
 
 		gm = Resume(gm, "Doc", docId);
@@ -564,21 +475,20 @@ public class SocialOfflineJobsTests : GameTest
 
 	protected PosseEvent CreateEventDialog(TownView townView)
 	{
-		TownRailroad railroad = SocialJobsTests.View<TownRailroad>();
-		TrainView train = SocialJobsTests.View<TrainView>();
+		TownRailroad railroad = View<TownRailroad>();
+		TrainView train = View<TrainView>();
 		railroad.TrainEnginePrefab = train.gameObject;
 		railroad.TrainCarPrefabs = new[] { new GameObject("CowCar"), new GameObject("HorseCar") };
 		townView.townRailroad = railroad;
 		townView.SetModel(gm.playerModel.Town);
 		townView.cameraController = AddDisabled<CameraController>("Camera");
-		AddDisabled<MapManager>("MapManager");
-		SetProperty(null, typeof(MapManager), "instance", GameObject.Find("MapManager").GetComponent<MapManager>());
+		SetProperty(null, typeof(MapManager), "instance", AddDisabled<MapManager>("MapManager"));
 		new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
 		NewEventNotification badge = AddDisabled<NewEventNotification>("EventNotification");
-		typeof(NewEventNotification).GetField("amount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(badge, badge.gameObject.AddComponent<UILabel>());
-		typeof(TownHUD).GetField("eventNotification", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(townView.hud, badge);
+		SetField(badge, "amount", badge.gameObject.AddComponent<UILabel>());
+		SetField(townView.hud, "eventNotification", badge);
 		FrameLoop.Run(2);
-		return SocialJobsTests.View<PosseEvent>();
+		return View<PosseEvent>();
 	}
 
 	[Fact]
@@ -592,26 +502,26 @@ public class SocialOfflineJobsTests : GameTest
 
 		// Five minutes before the next posse event the daily event can't start.
 		SetClock(new DateTime(2026, 12, 13, 23, 55, 0, DateTimeKind.Utc));
-		SocialJobsTests.Handle(dialog, "OnStartEvent");
+		Handle(dialog, "OnStartEvent");
 		Assert.False(dailyEvent.Running);
 		Assert.Contains(Helpers.FormatTime2ofDHMS(TimeSpan.FromMinutes(5)), hud.labelNotification.text);
 		Assert.Null(townView.townRailroad.GetComponentInChildren<TrainView>(true));
 
 		SetClock(new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc));
-		SocialJobsTests.Handle(dialog, "OnStartEvent");
+		Handle(dialog, "OnStartEvent");
 		Assert.True(dailyEvent.Running);
 		Assert.Equal(RaidSiteType.GoldRush, dailyEvent.RaidSiteType);
 		DailyEventRewardLevelData level = gm.gameEconomyData.GetDailyEventRewardData(dailyEvent.RaidSiteType).GetLevelData(dailyEvent.EventLevel);
 		TrainView train = townView.townRailroad.GetComponentInChildren<TrainView>(true);
 		Assert.NotNull(train);
-		Assert.Equal(level.CowWagons + level.HorseWagons, ((List<GameObject>)typeof(TrainView).GetField("cars", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(train)).Count);
+		Assert.Equal(level.CowWagons + level.HorseWagons, GetField<List<GameObject>>(train, "cars").Count);
 
 		dailyEvent.AddLivestock(LivestockType.Cow, level.CowWagons * level.CowAmountPerWagon);
 		dailyEvent.AddLivestock(LivestockType.Horse, level.HorseWagons * level.HorseAmountPerWagon);
 		int packs = SocialJobsTests.Packs(gm.playerModel, level.DeckName);
 		// The dialog's OnOpen (which builds the whole tab) keeps the event model.
-		typeof(PosseEvent).GetField("dailyEventModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, dailyEvent);
-		SocialJobsTests.Handle(dialog, "OnSendTrain");
+		SetField(dialog, "dailyEventModel", dailyEvent);
+		Handle(dialog, "OnSendTrain");
 		Assert.False(dailyEvent.Running);
 		Assert.Equal(packs + 1, SocialJobsTests.Packs(gm.playerModel, level.DeckName));
 		Assert.True(townView.townRailroad.IsTrainDeparting());
@@ -623,25 +533,25 @@ public class SocialOfflineJobsTests : GameTest
 		TownView townView;
 		TownHUD hud = CreateTown(out townView);
 		PosseEvent dialog = CreateEventDialog(townView);
-		hud.posseManagement = SocialJobsTests.View<PosseManagement>();
+		hud.posseManagement = View<PosseManagement>();
 		Assert.False(gm.GroupManager.SocialEnabled);
-		SocialJobsTests.Handle(hud, "OnClickPosseManagement");
+		Handle(hud, "OnClickPosseManagement");
 		Assert.Equal(LocalizationManager.GetText("LOC_POSSES_OFFLINE"), hud.labelNotification.text);
 		Assert.False(hud.posseManagement.isOpen);
 
 		hud.labelNotification.text = string.Empty;
-		SocialJobsTests.Handle(dialog, "OnClickTab2");
+		Handle(dialog, "OnClickTab2");
 		Assert.Equal(LocalizationManager.GetText("LOC_POSSES_OFFLINE"), hud.labelNotification.text);
 		Assert.Equal(0, dialog.CurrentTab);
 
 		// A posse member's half-filled train can't be sent while its points can't reach the posse.
 		SetClock(new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc));
-		SocialJobsTests.Handle(dialog, "OnStartEvent");
+		Handle(dialog, "OnStartEvent");
 		DailyEventModel dailyEvent = gm.playerModel.DailyEventModel;
 		dailyEvent.AddLivestock(LivestockType.Cow, 1);
 		gm.playerModel.SetPosseId("posse1");
-		typeof(PosseEvent).GetField("dailyEventModel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dialog, dailyEvent);
-		SocialJobsTests.Handle(dialog, "OnSendTrain");
+		SetField(dialog, "dailyEventModel", dailyEvent);
+		Handle(dialog, "OnSendTrain");
 		Assert.Equal(LocalizationManager.GetText("LOC_POSSES_OFFLINE_CANT_SEND"), hud.labelNotification.text);
 		Assert.True(dailyEvent.Running);
 		Assert.Equal(1, dailyEvent.GetLivestock(LivestockType.Cow));
@@ -744,8 +654,8 @@ public class SocialOfflineJobsTests : GameTest
 		chat.Message = new ChatMessage { PosseId = posse.Id, SenderId = "m1", SenderName = "Doc", Message = "Howdy", SendTime = 5 };
 		// Sending only forwards a command, and only in the sender's own name.
 		RequestGroupCommand request = new RequestGroupCommand { Command = Json(chat) };
-		Assert.Equal(DrillModelResult.NotSender, ((DrillModelCommandRespond)gm.modelManager.ExecuteCommand(request)).GetModelResult());
-		Assert.Equal(DrillModelResult.OK, ((DrillModelCommandRespond)invitee.ExecuteCommand(request)).GetModelResult());
+		Assert.Equal(DrillModelResult.NotSender, Execute(gm.modelManager, request));
+		Assert.Equal(DrillModelResult.OK, Execute(invitee, request));
 		Assert.Equal(messages, posse.ChatMessages.Count);
 
 		// The server hands each command back to every client, which applies it to its copy.

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using WestModel;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// Starts the game the way the Startup example does and drives GameManager's own flows.

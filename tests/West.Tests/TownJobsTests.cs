@@ -1,8 +1,8 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using WestModel;
 using Xunit;
+using static Scene;
 
 /// <summary>
 /// The town jobs (build, upgrade, collect, speed up, rearrange, vegetation, guards, Fort abilities)
@@ -34,32 +34,10 @@ public class TownJobsTests : GameTest
 		return view;
 	}
 
-	private static void SetField(object target, string name, object value)
-	{
-		target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-	}
-
-	private static void Call(object target, string method, params object[] args)
-	{
-		target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
-	}
-
 	private void AssertNotified(string key)
 	{
 		Assert.True(hud.labelNotification.gameObject.activeSelf);
 		Assert.Equal(LocalizationManager.GetText(key), hud.labelNotification.text);
-	}
-
-	private Clickable CreateConfirmation()
-	{
-		GameObject popup = new GameObject("Confirmation");
-		hud.confirmation = popup.AddComponent<Confirmation>();
-		hud.confirmation.panel = popup.AddComponent<UIPanel>();
-		Clickable ok = AddButton("OK", popup);
-		hud.confirmation.clickableOK = ok;
-		hud.confirmation.clickableCancel = AddButton("Cancel", popup);
-		FrameLoop.Run(15);
-		return ok;
 	}
 
 	/// <summary>
@@ -67,7 +45,7 @@ public class TownJobsTests : GameTest
 	/// </summary>
 	private GridPosition FreeSpot(BuildingModel building)
 	{
-		return (GridPosition)typeof(TownView).GetMethod("FindFreePosition", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TownManager.instance.townView, new object[] { new GridPosition(4, 4), building.Data.GridSize });
+		return (GridPosition)Call(TownManager.instance.townView, "FindFreePosition", new GridPosition(4, 4), building.Data.GridSize);
 	}
 
 	private BuildingModel Building(BuildingType type)
@@ -95,7 +73,7 @@ public class TownJobsTests : GameTest
 		int buildings = player.Town.Buildings.Count;
 		player.Coins.Value = 50;
 
-		Call(shop, "OnClickBuildingCard", cardButton, "click");
+		Handle(shop, "OnClickBuildingCard", cardButton);
 		AssertNotified("LOC_NOT_ENOUGH_CURRENCY_TO_BUY");
 		Assert.Equal(buildings, player.Town.Buildings.Count);
 		Assert.Equal(50, player.Coins.Value);
@@ -109,13 +87,13 @@ public class TownJobsTests : GameTest
 		BuildingView previewView = View(preview);
 		previewView.gridPosition = new GridPosition(Building(BuildingType.Courthouse).GridPosition);
 		SetProperty(townView, typeof(TownView), "selectedBuilding", previewView);
-		Call(townView, "OnPlaceBuilding", null, "click");
+		Handle(townView, "OnPlaceBuilding");
 		AssertNotified("LOC_UNABLE_TO_PLACE_BUILDING");
 		Assert.Equal(buildings, player.Town.Buildings.Count);
 
 		previewView.gridPosition = FreeSpot(preview);
 		int goods = player.Goods.Value, xp = player.Xp;
-		Call(townView, "OnPlaceBuilding", null, "click");
+		Handle(townView, "OnPlaceBuilding");
 		BuildingModel farm = Building(BuildingType.Farm);
 		Assert.True(farm.IsBuilding());
 		Assert.Equal(previewView.gridPosition.x, farm.GridPosition.x);
@@ -138,14 +116,14 @@ public class TownJobsTests : GameTest
 		SetField(info, "buildingView", View(saloon));
 		int coins = player.Coins.Value, diamonds = player.Diamonds.Value;
 
-		Call(info, "OnPayTime", null, "click");
+		Handle(info, "OnPayTime");
 		AssertNotified("LOC_ALREADY_MAX_AMOUNT_BUILDING_UPGRADE");
 		Assert.Equal(1, saloon.Level);
 		Assert.False(saloon.IsBuilding());
 		Assert.Equal(coins, player.Coins.Value);
 
 		SetField(info, "buildingView", View(courthouse));
-		Call(info, "OnPayDiamonds", null, "click");
+		Handle(info, "OnPayDiamonds");
 		Assert.Equal(2, courthouse.Level);
 		Assert.Equal(coins, player.Coins.Value);
 		GameEconomyData data = gm.gameEconomyData;
@@ -153,7 +131,7 @@ public class TownJobsTests : GameTest
 		Assert.Equal(diamonds - price, player.Diamonds.Value);
 
 		SetField(info, "buildingView", View(saloon));
-		Call(info, "OnPayTime", null, "click");
+		Handle(info, "OnPayTime");
 		Assert.True(saloon.IsBuilding());
 		Assert.Equal(2, saloon.BuildLevel);
 		Assert.Equal(coins - saloon.GetBuildCostCoins(2), player.Coins.Value);
@@ -184,7 +162,7 @@ public class TownJobsTests : GameTest
 	public void DiamondsFinishBuildCooldownAndHealing()
 	{
 		StartTown();
-		CreateConfirmation();
+		AddConfirmation(hud);
 		BuildingModel farm = player.Town.SpawnBuilding(BuildingType.Farm, 1, new GridPosition(2, 2));
 		Assert.Equal(DrillModelResult.OK, farm.StartBuild(1));
 		BuildingMenu menu = AddDisabled<BuildingMenu>("BuildingMenu");
@@ -192,13 +170,13 @@ public class TownJobsTests : GameTest
 		int cost = farm.GetFinishCost();
 		player.Diamonds.Value = cost - 1;
 
-		Call(menu, "OnClickFinishBuilding", null, "click");
+		Handle(menu, "OnClickFinishBuilding");
 		Assert.True(hud.confirmation.isOpen);
 		Assert.True(farm.IsBuilding());
 		Assert.Equal(cost - 1, player.Diamonds.Value);
 
 		player.Diamonds.Value = 100;
-		Call(menu, "OnClickFinishBuilding", null, "click");
+		Handle(menu, "OnClickFinishBuilding");
 		Assert.True(farm.Completed);
 		Assert.Equal(100 - cost, player.Diamonds.Value);
 
@@ -207,7 +185,7 @@ public class TownJobsTests : GameTest
 		recruit.EndDraw();
 		int cooldownCost = recruit.GetFinishCost();
 		Assert.True(cooldownCost > 0);
-		Call(AddDisabled<RecruitChoose>("RecruitChoose"), "OnClickStandard", null, "click");
+		Handle(AddDisabled<RecruitChoose>("RecruitChoose"), "OnClickStandard");
 		Assert.Equal(0L, recruit.CooldownTime);
 		Assert.Equal(100 - cost - cooldownCost, player.Diamonds.Value);
 
@@ -259,7 +237,7 @@ public class TownJobsTests : GameTest
 		BuildingOrientation orientation = fort.Orientation;
 		BuildingMenu menu = AddDisabled<BuildingMenu>("BuildingMenu");
 		menu.building = view;
-		Call(menu, "OnClickFlipBuilding", null, "click");
+		Handle(menu, "OnClickFlipBuilding");
 		Assert.NotEqual(orientation, fort.Orientation);
 
 		// A layout that no longer fits: the town load takes the misplaced building off the grid.
@@ -317,13 +295,13 @@ public class TownJobsTests : GameTest
 
 		// ConvertResources' OK on the selected vegetation.
 		SetProperty(townView, typeof(TownView), "selectedVegetation", view);
-		Call(townView, "OnRemoveVegetation", null, "click");
+		Handle(townView, "OnRemoveVegetation");
 		Assert.True(tree.Removing);
 		Assert.Null(townView.selectedVegetation);
 		Assert.Equal(costBefore - tree.Cost, cost.Value);
 
 		SetProperty(townView, typeof(TownView), "selectedVegetation", view);
-		Call(townView, "OnRemoveVegetation", null, "click");
+		Handle(townView, "OnRemoveVegetation");
 		AssertNotified("LOC_ALREADY_REMOVING");
 		Assert.Equal(costBefore - tree.Cost, cost.Value);
 
@@ -351,13 +329,13 @@ public class TownJobsTests : GameTest
 		GuardTrainedIndicator indicator = AddDisabled<GuardTrainedIndicator>("GuardTrained");
 		indicator.Building = trainedView;
 
-		Call(indicator, "OnClick", null, "click");
+		Handle(indicator, "OnClick");
 		Assert.True(townView.IsMovingGuard());
-		Call(indicator, "OnClick", null, "click");
+		Handle(indicator, "OnClick");
 		AssertNotified("LOC_PLACE_GUARD_FIRST");
 		Assert.Same(trained, townView.guardMoveSource);
 
-		Call(emptyView, "OnClickSetGuard", null, "click");
+		Handle(emptyView, "OnClickSetGuard");
 		Assert.Same(sheriff, empty.Guard);
 		Assert.Null(trained.Guard);
 		Assert.False(townView.IsMovingGuard());
@@ -365,7 +343,7 @@ public class TownJobsTests : GameTest
 		// A new guard for the emptied post, from its guard placement.
 		townView.isPlacingGuard = true;
 		SetProperty(townView, typeof(TownView), "guardNewType", CharacterType.Sheriff);
-		Call(trainedView, "OnClickPlaceGuard", null, "click");
+		Handle(trainedView, "OnClickPlaceGuard");
 		Assert.Equal(CharacterType.Sheriff, trained.Guard.Type);
 		Assert.NotSame(sheriff, trained.Guard);
 
@@ -374,7 +352,7 @@ public class TownJobsTests : GameTest
 		SetField(info, "buildingView", emptyView);
 		RaiseCourthouse(2);
 		player.Coins.Value = player.Goods.Value = 1000;
-		Call(info, "OnPayTime", null, "click");
+		Handle(info, "OnPayTime");
 		Assert.True(empty.IsBuilding());
 		Assert.Equal(1000 - empty.GetBuildCostCoins(2), player.Coins.Value);
 		FrameLoop.Run(empty.Data.GetLevelData(2).BuildTime + 1, 1f);
@@ -391,7 +369,7 @@ public class TownJobsTests : GameTest
 		BattleAbilityModel deployment = player.GetBattleAbility(BattleAbilityType.Deployment);
 		int coins = player.Coins.Value;
 
-		Call(info, "OnUpgrade", null, "click");
+		Handle(info, "OnUpgrade");
 		Assert.Equal(1, deployment.Level);
 		Assert.False(deployment.IsUpgrading);
 		Assert.Equal(coins, player.Coins.Value);
@@ -399,21 +377,21 @@ public class TownJobsTests : GameTest
 		RaiseCourthouse(2);
 		Assert.Equal(DrillModelResult.OK, Building(BuildingType.Fort).InstantBuild(2));
 		player.Coins.Value = player.Goods.Value = 1000;
-		Call(info, "OnUpgrade", null, "click");
+		Handle(info, "OnUpgrade");
 		Assert.True(deployment.IsUpgrading);
 		Assert.Equal(1000 - deployment.UpgradeCostCoins, player.Coins.Value);
 
 		FortAbilityCard card = AddDisabled<FortAbilityCard>("FortAbilityCard");
 		SetField(card, "abilityModel", deployment);
 		int diamonds = player.Diamonds.Value, hurry = deployment.GetFinishCost();
-		Call(card, "OnClickHurry", null, "click");
+		Handle(card, "OnClickHurry");
 		Assert.Equal(2, deployment.Level);
 		Assert.Equal(diamonds - hurry, player.Diamonds.Value);
 
 		BattleAbilityModel rally = player.GetBattleAbility(BattleAbilityType.Rally);
 		SetField(info, "abilityType", BattleAbilityType.Rally);
 		int instant = rally.InstantUpgradeCostInDiamonds();
-		Call(info, "OnInstantUpgrade", null, "click");
+		Handle(info, "OnInstantUpgrade");
 		Assert.Equal(2, rally.Level);
 		Assert.Equal(diamonds - hurry - instant, player.Diamonds.Value);
 	}
