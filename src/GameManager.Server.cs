@@ -211,7 +211,8 @@ public partial class GameManager
 	private string CreateMissionPlayer(MapTile tile)
 	{
 		PVEMission mission = gameEconomyData.GetPVEMission(tile.MissionId);
-		RaidSiteModule layout = LoadLayout("Missions/" + mission.Id);
+		string missionText = Resources.Load<TextAsset>("Missions/" + mission.Id).text;
+		RaidSiteModule layout = MessageSerializer.DeserializeObject<RaidSiteModule>(missionText);
 		List<RaidSiteModule> parts = new List<RaidSiteModule>();
 		parts.Add(layout);
 		for (int i = 0; tile.RaidSiteInfo != null && tile.RaidSiteInfo.ModuleIds != null && i < tile.RaidSiteInfo.ModuleIds.Count; i++)
@@ -231,7 +232,7 @@ public partial class GameManager
 		town.SetGridSize(layout.Width, layout.Height);
 		town.RaidSiteModuleObjects = mission.RaidSiteModuleObjects;
 		// The mission's deployment areas; modules have none.
-		town.DeploymentAreas = JObject.Parse(Resources.Load<TextAsset>("Missions/" + mission.Id).text)["DeploymentAreas"].ToObject<List<DeploymentArea>>();
+		town.DeploymentAreas = JObject.Parse(missionText)["DeploymentAreas"].ToObject<List<DeploymentArea>>();
 		town.SpawnPoints = new List<SpawnPoint>();
 		town.BlockerObjects = new List<BlockerObject>();
 		town.CustomObjects = new List<CustomObject>();
