@@ -275,12 +275,12 @@ public partial class GameManager
 			BuildingModel building = town.Buildings[i];
 			if (!building.CanBeMoved)
 				continue;
-			building.StartReposition();
 			RepoBuilding repo = new RepoBuilding();
 			repo.Type = building.Type;
 			repo.Level = building.Level;
 			repo.ModelId = building.ModelId;
 			RepositionBuildings.Add(repo);
+			building.StartReposition();
 		}
 		if (RepositionBuildings.Count == 0)
 			return;

@@ -115,6 +115,9 @@ public class AssetJobsTests : GameTest, IDisposable
 	private AssetBundleLoader StartBundleLoader(bool useBundles)
 	{
 		SetProperty(gm, typeof(GameManager), "ActiveBuildConfiguration", new BuildConfiguration { UseBundles = useBundles });
+		// In place of the Startup scene's loader, which started with the build's own configuration.
+		UnityEngine.Object.DestroyImmediate(AssetBundleLoader.Instance.gameObject);
+		SetProperty(null, typeof(AssetBundleLoader), "Instance", null);
 		AssetBundleLoader loader = new GameObject("AssetBundleLoader").AddComponent<AssetBundleLoader>();
 		FrameLoop.Step();
 		return loader;

@@ -20,8 +20,6 @@ public class MapRaidJobsTests : GameTest
 		BattleLogSliderBar bar = Fill(hud.battleLogSlider.sliderBarPrefab.AddComponent<BattleLogSliderBar>());
 		Fill(bar.SliderItemPrefab.AddComponent<BattleLogItem>()).enabled = false;
 		hud.battleLogSlider.scrollView.gameObject.AddComponent<UIPanel>();
-		foreach (GameObject prefab in new[] { hud.collectCoinsAnim, hud.collectGoodsAnim, hud.CollectSteelAnim, hud.collectDiamondsAnim, hud.collectTimeAnim, hud.collectStarAnim })
-			Fill(prefab.AddComponent<CollectAnim>()).enabled = false;
 	}
 
 	/// <summary>
@@ -32,11 +30,9 @@ public class MapRaidJobsTests : GameTest
 	{
 		TownView townView;
 		hud = CreateTown(out townView);
-		new GameObject("AudioManager").AddComponent<AudioManager>();
 		SetProperty(null, typeof(TutorialLogic), "instance", AddDisabled<TutorialLogic>("TutorialLogic"));
 		TownManager.instance.cameraController = Fill(AddDisabled<CameraController>("cameraController"), depth: 1);
 		TownManager.instance.cameraController.gameObject.AddComponent<Camera>();
-		TownManager.instance.townView.SetModel(gm.townModel);
 		// What TownHUD.Start keeps.
 		SetField(hud, "playerModel", gm.playerModel);
 		SetField(hud, "townModel", gm.townModel);

@@ -23,9 +23,8 @@ public class SaloonShopJobsTests : GameTest
 	protected TownHUD CreateTownWithTutorial()
 	{
 		TownView townView;
-		TownHUD hud = Fill(CreateTown(out townView));
+		TownHUD hud = CreateTown(out townView);
 		new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
-		new GameObject("AudioManager").AddComponent<AudioManager>();
 		FrameLoop.Step();
 		return hud;
 	}
@@ -366,14 +365,10 @@ public class SaloonShopJobsTests : GameTest
 	protected TutorialLogic CreateTutorial(int step, out TownHUD hud)
 	{
 		TownView townView;
-		hud = Fill(CreateTown(out townView));
+		hud = CreateTown(out townView);
 		Fill(hud.recruitChoose).BoosterTweener = new GameObject("BoosterTweener").AddComponent<TweenScale>();
-		hud.gameObject.tag = "HUD";
 		hud.tutorialDialog = StartedView<TutorialDialog>();
 		hud.tutorialDialog.characterController = null;
-		new GameObject("AudioManager").AddComponent<AudioManager>();
-		townView.SetModel(gm.playerModel.Town);
-		townView.cameraController = Fill(AddDisabled<CameraController>("Camera"));
 		TutorialLogic tutorial = new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
 		FrameLoop.Step();
 		tutorial.Initialize(TownManager.instance);

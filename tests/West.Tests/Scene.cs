@@ -56,13 +56,15 @@ internal static class Scene
 	}
 
 	/// <summary>
-	/// The Startup scene's objects: Loading with its doors camera, LocalizationManager, and the
-	/// GameManager that starts the game.
+	/// The Startup scene's objects as the start program makes them: Loading with its doors camera,
+	/// LocalizationManager, FrameRateLogic, AssetBundleLoader and the GameManager that starts the game.
 	/// </summary>
 	internal static GameManager CreateStartupScene()
 	{
 		new GameObject("Loading").AddComponent<Loading>().doorsCamera = new GameObject("DoorsCamera").AddComponent<Camera>();
 		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+		new GameObject("FrameRateLogic").AddComponent<FrameRateLogic>();
+		new GameObject("AssetBundleLoader").AddComponent<AssetBundleLoader>();
 		return new GameObject("GameManager").AddComponent<GameManager>();
 	}
 
@@ -131,6 +133,18 @@ internal static class Scene
 				part.transform.parent = target.transform;
 		}
 		return target;
+	}
+
+	/// <summary>
+	/// What a prefab holds: its view, disabled, its fields filled.
+	/// </summary>
+	internal static T Prefab<T>(GameObject prefab) where T : MonoBehaviour
+	{
+		prefab.SetActive(false);
+		T view = Fill(prefab.AddComponent<T>());
+		view.enabled = false;
+		prefab.SetActive(true);
+		return view;
 	}
 
 	/// <summary>

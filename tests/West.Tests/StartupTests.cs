@@ -10,13 +10,14 @@ using static Scene;
 public class StartupTests : GameTest
 {
 	/// <summary>
-	/// The town scene's part that ExecuteConsumeCurrencyCommand reaches: TownManager, TownView and
-	/// a TownHUD holding the buy-resources question. Only the question runs its Start.
+	/// The town scene, with a tutorial that is not running, and a TownHUD holding the buy-resources
+	/// question that ExecuteConsumeCurrencyCommand reaches.
 	/// </summary>
 	private BuyResources CreateHUD(out Clickable yes, out Clickable no)
 	{
 		TownView townView;
 		TownHUD hud = CreateTown(out townView);
+		SetProperty(null, typeof(TutorialLogic), "instance", AddDisabled<TutorialLogic>("TutorialLogic"));
 		GameObject question = new GameObject("BuyResources");
 		BuyResources buyResources = question.AddComponent<BuyResources>();
 		buyResources.diamondLabel = new GameObject("DiamondLabel").AddComponent<UILabel>();

@@ -20,8 +20,6 @@ public class TownJobsTests : GameTest
 	{
 		TownView townView;
 		hud = CreateTown(out townView);
-		townView.SetModel(gm.townModel);
-		SetProperty(TownManager.instance, typeof(TownManager), "playerModel", gm.playerModel);
 		SetProperty(null, typeof(TutorialLogic), "instance", AddDisabled<TutorialLogic>("TutorialLogic"));
 		player = gm.playerModel;
 	}
@@ -253,10 +251,11 @@ public class TownJobsTests : GameTest
 		hud.RepositionMenu.prefab = item.gameObject;
 		FrameLoop.Run(15);
 		fort.GridPosition = new GridPosition(courthouse.GridPosition);
-		SetProperty(TownManager.instance, typeof(TownManager), "Loaded", true);
+		Call(gm, "LoadTownScene");
 		FrameLoop.Step();
 		Assert.True(gm.RepositionInProgress);
 		BuildingModel parked = player.Town.Buildings.Models.Find(b => b.RepositionInProgress);
+		Assert.True(hud.RepositionMenu.isOpen);
 
 		GridPosition misplaced = new GridPosition(parked.OldPosition);
 		hud.RepositionMenu.OnSaveClick(null, "click");

@@ -57,7 +57,10 @@ namespace UnityEngine
 				if (type.IsInstanceOfType(go)) found.Add(go);
 				foreach (Component c in go.m_Components) if (type.IsInstanceOfType(c)) found.Add(c);
 			}
-			return found.ToArray();
+			// As the engine does: an array of the asked type, so that `as T[]` holds.
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
 		}
 
 		public static Object Instantiate(Object original) { return Clone(original, null, null); }
