@@ -224,8 +224,6 @@ public partial class GameManager
 
 		PlayerModel defender = new PlayerModel();
 		new DrillModelManager(gameEconomyData).SetPlayer(defender);
-		// Not in a tutorial, so the town spawns its mission characters.
-		defender.Tutorial.Step = -1;
 		TownModel town = defender.Town;
 		town.Buildings.Clear();
 		town.Vegetations.Clear();
@@ -267,6 +265,8 @@ public partial class GameManager
 				town.CustomObjects.AddRange(part.CustomObjects);
 		}
 
+		// Not in a tutorial, so the town spawns its mission characters once it runs, not while laid out.
+		defender.Tutorial.Step = -1;
 		JObject player = JObject.Parse(MessageSerializer.SerializeObject(defender));
 		player["Name"] = mission.Name;
 		player["Level"] = mission.Level;

@@ -236,6 +236,26 @@ public class MapRaidJobsTests : GameTest
 	}
 
 	[Fact]
+	public void AttackOnProspectorLoadsItsMissionTown()
+	{
+		MapModel map = gm.playerModel.Map;
+		MapTile hidden = map.AvailableTiles.Find(t => t != null && t.TileType == MapTileType.Prospector);
+		List<MapTile> revealed;
+		Assert.Equal(DrillModelResult.OK, map.Reveal(hidden.GetX(), hidden.GetY(), out revealed));
+		MapTile prospector = map.GetTile(hidden.GetX(), hidden.GetY());
+		TownHUD hud;
+		MapTileView view = CreateMapTile(prospector.GetX(), prospector.GetY(), out hud);
+		AddTroops(gm, CardName.Gunslinger, 1);
+		view.ClickMenuHandler(null, "click");
+
+		Assert.Equal(BaseModel.VisitMode.PVE, gm.modelManager.VisitMode);
+		Assert.Equal("1P_RT_Riverside", prospector.MissionId);
+		Assert.Contains(gm.townModel.Buildings.Models, b => b.Type == BuildingType.ProspectorsCabin);
+		Assert.True(gm.townModel.InRaid);
+		Assert.Equal(MapTileType.Prospector, gm.LastAttackTargetType);
+	}
+
+	[Fact]
 	public void FightDeploysRalliesAndEndsInVictory()
 	{
 		TownHUD hud;
