@@ -169,9 +169,10 @@ public class OnlineServerService : IServerServiceV1, IServerServiceHacks
 	}
 
 	/// <summary>
-	/// Fetches a posse from the server and loads it.
+	/// Fetches a posse from the server and loads it. When the command it is fetched for left the
+	/// player out (a refused join, a removal), the command runs on it for its notices and it goes.
 	/// </summary>
-	public void LoadGroup(string groupId)
+	public void LoadGroup(string groupId, GroupCommandBase command = null)
 	{
 		groupsLoading++;
 		client.RequestCommand("GetGroupModel", groupId, null, delegate(string json)
@@ -184,7 +185,12 @@ public class OnlineServerService : IServerServiceV1, IServerServiceHacks
 				return;
 			}
 			PosseModel posse = AddGroup(json);
-			if (PosseChanged != null)
+			if (command != null && posse.Id != Manager.Player.GetPosseId())
+			{
+				command.Execute(Manager);
+				Manager.RemoveGroup(posse.Id);
+			}
+			else if (PosseChanged != null)
 				PosseChanged(posse, "PosseModification", Manager.Player.HashedId);
 		});
 	}
@@ -222,7 +228,7 @@ public class OnlineServerService : IServerServiceV1, IServerServiceHacks
 		PosseModel posse = Manager.GetGroupModel(command.GroupId) as PosseModel;
 		if (posse == null)
 		{
-			LoadGroup(command.GroupId);
+			LoadGroup(command.GroupId, command);
 			return;
 		}
 		command.Execute(Manager);

@@ -436,7 +436,7 @@ public class PosseInfoView : PosseWindow
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN", 4);
             if (TownManager.instance.townView.hud.posseManagement.isOpen)
             {
-                TownManager.instance.townView.hud.posseManagement.OpenPosseInfo(posse);
+                TownManager.instance.townView.hud.posseManagement.OpenPosseInfo(PosseInfo);
             }
         }
         Debug.Log("Posse join request requested");
@@ -465,7 +465,7 @@ public class PosseInfoView : PosseWindow
             TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN", 4);
             if (TownManager.instance.townView.hud.posseManagement.isOpen)
             {
-                TownManager.instance.townView.hud.posseManagement.OpenPosseInfo(posse);
+                TownManager.instance.townView.hud.posseManagement.OpenPosseInfo(PosseInfo);
             }
         }
         Debug.Log("Posse join requested");

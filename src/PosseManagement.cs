@@ -214,7 +214,7 @@ public class PosseManagement : PopupController
 				if((string)args == GameManager.instance.playerModel.HashedId)
 				{
 					TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN", 4f);
-					this.OpenPosseInfo(GameManager.instance.playerModel.GetPosseModelMaybeIn());
+					this.OpenPosseInfo((WestModel.PosseModel)model);
 				}
 			}
 			break;
@@ -225,7 +225,7 @@ public class PosseManagement : PopupController
 				if((string)args == GameManager.instance.playerModel.HashedId)
 				{
 					TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN_LEVEL", 4f);
-					this.OpenPosseInfo(GameManager.instance.playerModel.GetPosseModelMaybeIn());
+					this.OpenPosseInfo((WestModel.PosseModel)model);
 				}
 			}
 			break;
@@ -256,7 +256,7 @@ public class PosseManagement : PopupController
 				if((string)args == GameManager.instance.playerModel.HashedId)
 				{
 					TownManager.instance.townView.hud.SetNotification("LOC_POSSE_UNABLE_JOIN_BANNED", 4f);
-					this.OpenPosseInfo(GameManager.instance.playerModel.GetPosseModelMaybeIn());
+					this.OpenPosseInfo((WestModel.PosseModel)model);
 				}
 			}
 			break;
@@ -287,7 +287,7 @@ public class PosseManagement : PopupController
 				if((string)args == GameManager.instance.playerModel.HashedId)
 				{
 					TownManager.instance.townView.hud.SetNotification("LOC_POSSE_FULL", 4f);
-					this.OpenPosseInfo(GameManager.instance.playerModel.GetPosseModelMaybeIn());
+					this.OpenPosseInfo((WestModel.PosseModel)model);
 				}
 			}
 			break;

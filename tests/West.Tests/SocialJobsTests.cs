@@ -199,6 +199,26 @@ public class SocialJobsTests : OnlineGameTest
 	}
 
 	[Fact]
+	public void ARequestRefusedByTheLevelRuleIsToldAndALaterOneIsPending()
+	{
+		string posseId = CreatePosse(StartGame("Wyatt"), "Rangers", PosseJoinType.Request).Id;
+		GameManager gm = StartGame("Doc");
+		gm.playerModel.Level = 9;
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		hud.posseManagement.OpenPosseInfo(GameManager.MessageSerializer.DeserializeObject<PosseModel>(Request(SignalRClient.instance, "GetGroupModel", posseId, null)));
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Assert.True(RunUntil(() => Notice(hud) == LocalizationManager.GetText("LOC_POSSE_UNABLE_JOIN_LEVEL")));
+		Assert.Equal(posseId, Window<PosseInfoView>(hud).PosseInfo.Id);
+		Assert.Null(gm.modelManager.GetGroupModel(posseId));
+
+		gm.playerModel.Level = 12;
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null && gm.playerModel.GetPosseId() == posseId));
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_CANCEL_REQUEST"), Window<PosseInfoView>(hud).LeaveJoin.text);
+	}
+
+	[Fact]
 	public void TheLeaderPromotesAndBansAMemberAndInvitesAnother()
 	{
 		GameManager gm = StartGame("Ike");
