@@ -94,7 +94,9 @@ namespace WestServer
 						CreateGroup(connection, a[0], a[1]);
 						break;
 					case "SaveGroupModel":
-						groups.AddGroupModel(serializer.DeserializeObject<PosseModel>(a[1]));
+						// A posse gone (its last member left) stays gone.
+						if (groups.GetGroupModel(a[0]) != null)
+							groups.AddGroupModel(serializer.DeserializeObject<PosseModel>(a[1]));
 						break;
 					case "SaveLeaderboardEntry":
 						SaveLeaderboardEntry(a[0], serializer.DeserializeObject<LeaderboardEntry>(a[1]));
@@ -411,13 +413,12 @@ namespace WestServer
 				return;
 			groups.AddGroupModel(new PosseModel(groupId));
 			ApplyGroupCommand(jsonCommand, connection.UserId);
-			if (((PosseModel)groups.GetGroupModel(groupId)).PosseMembers == null)
-				groups.RemoveGroup(groupId);
 		}
 
 		/// <summary>
 		/// Stamps the command with the posse's clock, applies it to the server's copy and sends it
-		/// to every member, before and after, and to the players named.
+		/// to every member, before and after, and to the players named. A posse left without
+		/// members (not made, or its last member gone) is gone.
 		/// </summary>
 		private void ApplyGroupCommand(string json, params string[] alsoTo)
 		{
@@ -435,6 +436,8 @@ namespace WestServer
 			AddMembers(posse, to);
 			command.Execute(groups);
 			AddMembers(posse, to);
+			if (posse.GetMemberAmount() == 0)
+				groups.RemoveGroup(posse.Id);
 
 			string message = serializer.SerializeObject(jsonCommand);
 			for (int i = 0; i < to.Count; i++)

@@ -219,6 +219,20 @@ public class SocialJobsTests : OnlineGameTest
 	}
 
 	[Fact]
+	public void TheLeaderAloneDisbandsThePosse()
+	{
+		GameManager gm = StartGame("Wyatt");
+		CreatePosse(gm, "Dust Devils", PosseJoinType.Open);
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_DISBAND"), Window<PosseInfoView>(hud).LeaveJoin.text);
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Confirm(hud);
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelMaybeIn() == null));
+		Assert.Empty(GameManager.MessageSerializer.DeserializeObject<List<PosseModel>>(Request(SignalRClient.instance, "SearchPosses", "Dust", null)));
+	}
+
+	[Fact]
 	public void TheLeaderPromotesAndBansAMemberAndInvitesAnother()
 	{
 		GameManager gm = StartGame("Ike");
