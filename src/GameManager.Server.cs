@@ -472,7 +472,7 @@ public partial class GameManager
 
 	/// <summary>
 	/// The posses whose name holds the keyword; they are kept in PosseSearchResult and shown in
-	/// the search window if posse management is open.
+	/// the search window if posse management is open on its search tab.
 	/// </summary>
 	public void SearchPosses(string keyword)
 	{
@@ -486,7 +486,7 @@ public partial class GameManager
 			}
 			PosseSearchResult = MessageSerializer.DeserializeObject<List<PosseModel>>(json);
 			TownHUD hud = GetHUD();
-			if (hud != null && hud.posseManagement != null && hud.posseManagement.isOpen)
+			if (hud != null && hud.posseManagement != null && hud.posseManagement.isOpen && hud.posseManagement.CurrentTab == 1)
 				hud.posseManagement.OpenPosseSearch(PosseSearchResult);
 		});
 	}

@@ -133,8 +133,16 @@ public class SocialJobsTests : OnlineGameTest
 		GameManager gm = StartGame("Doc");
 		TownHUD hud = CreateTown();
 		hud.posseManagement.Open();
+		// The opening search fills the search tab and leaves the create form open.
+		Assert.True(RunUntil(() => gm.PosseSearchResult != null));
+		FrameLoop.Run(5);
+		Assert.NotNull(Window<PosseCreate>(hud));
 		Handle(hud.posseManagement, "OnClickRight");
 		PosseSearch search = Window<PosseSearch>(hud);
+		// The tab's window starts as the prefab's copy would, from the answer kept.
+		search.enabled = true;
+		FrameLoop.Run(2);
+		Assert.Contains(search.GetComponentsInChildren<PosseSearchLine>(true), r => r.PosseID == posseId);
 		search.SearchText.value = "  rANg ";
 		Handle(search, "OnClickSearch");
 		Assert.True(RunUntil(() => Window<PosseSearch>(hud) != null && gm.PosseSearchKeyword == "rANg"));
