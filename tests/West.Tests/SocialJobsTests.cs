@@ -109,11 +109,13 @@ public class SocialJobsTests : OnlineGameTest
 
 		form.PosseName.value = "Rangers";
 		Handle(form, "OnClickJoinTypeIncrease");
+		Handle(form, "OnClickJoinLevelIncrease");
 		Handle(form, "OnClickCreate");
 		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelActuallyIn() != null));
 		PosseModel posse = gm.playerModel.GetPosseModelActuallyIn();
 		Assert.Equal("Rangers", posse.PosseName);
 		Assert.Equal(PosseJoinType.Request, posse.JoinType);
+		Assert.Equal(11, posse.MinLevelRequired);
 		Assert.True(posse.IsPosseLeader(gm.playerModel.HashedId));
 		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null));
 
