@@ -224,8 +224,6 @@ public partial class GameManager
 
 		PlayerModel defender = new PlayerModel();
 		new DrillModelManager(gameEconomyData).SetPlayer(defender);
-		// Not in a tutorial, so the town spawns its mission characters.
-		defender.Tutorial.Step = -1;
 		TownModel town = defender.Town;
 		town.Buildings.Clear();
 		town.Vegetations.Clear();
@@ -267,6 +265,8 @@ public partial class GameManager
 				town.CustomObjects.AddRange(part.CustomObjects);
 		}
 
+		// Not in a tutorial, so the town spawns its mission characters once it runs, not while laid out.
+		defender.Tutorial.Step = -1;
 		JObject player = JObject.Parse(MessageSerializer.SerializeObject(defender));
 		player["Name"] = mission.Name;
 		player["Level"] = mission.Level;
@@ -472,7 +472,7 @@ public partial class GameManager
 
 	/// <summary>
 	/// The posses whose name holds the keyword; they are kept in PosseSearchResult and shown in
-	/// the search window if posse management is open.
+	/// the search window if posse management is open on its search tab.
 	/// </summary>
 	public void SearchPosses(string keyword)
 	{
@@ -486,7 +486,7 @@ public partial class GameManager
 			}
 			PosseSearchResult = MessageSerializer.DeserializeObject<List<PosseModel>>(json);
 			TownHUD hud = GetHUD();
-			if (hud != null && hud.posseManagement != null && hud.posseManagement.isOpen)
+			if (hud != null && hud.posseManagement != null && hud.posseManagement.isOpen && hud.posseManagement.CurrentTab == 1)
 				hud.posseManagement.OpenPosseSearch(PosseSearchResult);
 		});
 	}

@@ -109,11 +109,13 @@ public class SocialJobsTests : OnlineGameTest
 
 		form.PosseName.value = "Rangers";
 		Handle(form, "OnClickJoinTypeIncrease");
+		Handle(form, "OnClickJoinLevelIncrease");
 		Handle(form, "OnClickCreate");
 		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelActuallyIn() != null));
 		PosseModel posse = gm.playerModel.GetPosseModelActuallyIn();
 		Assert.Equal("Rangers", posse.PosseName);
 		Assert.Equal(PosseJoinType.Request, posse.JoinType);
+		Assert.Equal(11, posse.MinLevelRequired);
 		Assert.True(posse.IsPosseLeader(gm.playerModel.HashedId));
 		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null));
 
@@ -133,8 +135,16 @@ public class SocialJobsTests : OnlineGameTest
 		GameManager gm = StartGame("Doc");
 		TownHUD hud = CreateTown();
 		hud.posseManagement.Open();
+		// The opening search fills the search tab and leaves the create form open.
+		Assert.True(RunUntil(() => gm.PosseSearchResult != null));
+		FrameLoop.Run(5);
+		Assert.NotNull(Window<PosseCreate>(hud));
 		Handle(hud.posseManagement, "OnClickRight");
 		PosseSearch search = Window<PosseSearch>(hud);
+		// The tab's window starts as the prefab's copy would, from the answer kept.
+		search.enabled = true;
+		FrameLoop.Run(2);
+		Assert.Contains(search.GetComponentsInChildren<PosseSearchLine>(true), r => r.PosseID == posseId);
 		search.SearchText.value = "  rANg ";
 		Handle(search, "OnClickSearch");
 		Assert.True(RunUntil(() => Window<PosseSearch>(hud) != null && gm.PosseSearchKeyword == "rANg"));
@@ -196,6 +206,40 @@ public class SocialJobsTests : OnlineGameTest
 		Confirm(hud);
 		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelMaybeIn() == null));
 		Assert.False(GameManager.MessageSerializer.DeserializeObject<PosseModel>(Request(SignalRClient.instance, "GetGroupModel", posseId, null)).IsPosseMember(docId));
+	}
+
+	[Fact]
+	public void ARequestRefusedByTheLevelRuleIsToldAndALaterOneIsPending()
+	{
+		string posseId = CreatePosse(StartGame("Wyatt"), "Rangers", PosseJoinType.Request).Id;
+		GameManager gm = StartGame("Doc");
+		gm.playerModel.Level = 9;
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		hud.posseManagement.OpenPosseInfo(GameManager.MessageSerializer.DeserializeObject<PosseModel>(Request(SignalRClient.instance, "GetGroupModel", posseId, null)));
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Assert.True(RunUntil(() => Notice(hud) == LocalizationManager.GetText("LOC_POSSE_UNABLE_JOIN_LEVEL")));
+		Assert.Equal(posseId, Window<PosseInfoView>(hud).PosseInfo.Id);
+		Assert.Null(gm.modelManager.GetGroupModel(posseId));
+
+		gm.playerModel.Level = 12;
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Assert.True(RunUntil(() => Window<PosseInfoView>(hud) != null && gm.playerModel.GetPosseId() == posseId));
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_CANCEL_REQUEST"), Window<PosseInfoView>(hud).LeaveJoin.text);
+	}
+
+	[Fact]
+	public void TheLeaderAloneDisbandsThePosse()
+	{
+		GameManager gm = StartGame("Wyatt");
+		CreatePosse(gm, "Dust Devils", PosseJoinType.Open);
+		TownHUD hud = CreateTown();
+		hud.posseManagement.Open();
+		Assert.Equal(LocalizationManager.GetText("LOC_POSSE_DISBAND"), Window<PosseInfoView>(hud).LeaveJoin.text);
+		Handle(Window<PosseInfoView>(hud), "OnClickLeaveJoin");
+		Confirm(hud);
+		Assert.True(RunUntil(() => gm.playerModel.GetPosseModelMaybeIn() == null));
+		Assert.Empty(GameManager.MessageSerializer.DeserializeObject<List<PosseModel>>(Request(SignalRClient.instance, "SearchPosses", "Dust", null)));
 	}
 
 	[Fact]
