@@ -52,8 +52,8 @@ public partial class GameManager
 	public string PosseSearchKeyword { get; protected set; }
 
 	/// <summary>
-	/// Set when the player confirms the server's disconnect message: the connection is left and
-	/// the game goes on offline.
+	/// Set when the player confirms the server's disconnect message: the model ends the session
+	/// (saving the player on the server), the connection is left and the game goes on offline.
 	/// </summary>
 	public bool disconnectFromServer
 	{
@@ -64,6 +64,7 @@ public partial class GameManager
 			ForceOffline = true;
 			if (onlineService != null)
 			{
+				Execute(new TickModelCommand(false, true));
 				SignalRClient.instance.Disconnect();
 				modelManager.ServerService = new DefaultServerService();
 			}

@@ -214,15 +214,20 @@ public partial class GameManager : MonoBehaviour
 		File.WriteAllText(PlayerSavePath, MessageSerializer.SerializeObject(playerModel));
 	}
 
+	/// <summary>
+	/// Leaving the game saves the player here and, through the model, on the server.
+	/// </summary>
 	void OnApplicationPause(bool paused)
 	{
-		if (paused)
-			SavePlayer();
+		if (!paused)
+			return;
+		SavePlayer();
+		Execute(new TickModelCommand(true, false));
 	}
 
 	void OnApplicationQuit()
 	{
-		SavePlayer();
+		OnApplicationPause(true);
 	}
 
 	/// <summary>

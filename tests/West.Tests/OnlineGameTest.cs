@@ -85,8 +85,7 @@ public abstract class OnlineGameTest : IDisposable
 	/// </summary>
 	protected static void SaveGame(GameManager gm)
 	{
-		gm.SavePlayer();
-		gm.modelManager.Save(SaveType.Player);
+		gm.gameObject.SendMessage("OnApplicationQuit");
 		// Answered after the save on the same connection.
 		Request(SignalRClient.instance, "GetUserPosses", gm.playerModel.HashedId, null);
 	}

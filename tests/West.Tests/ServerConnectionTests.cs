@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using BaseModel;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using WestModel;
 using WestServer;
@@ -32,6 +33,20 @@ public class ServerConnectionTests : OnlineGameTest
 		Assert.True(RunUntil(() => client.Connected && server.Reconnects == 1));
 		Assert.Equal("connected", statuses[statuses.Count - 1]);
 		Assert.False(client.ShouldShowIndicator);
+	}
+
+	[Fact]
+	public void ThePlayerReachesTheServerWhenTheGamePausesAndWhenItLeavesTheServer()
+	{
+		GameManager gm = StartGame("Wyatt");
+		string id = gm.playerModel.HashedId;
+		gm.gameObject.SendMessage("OnApplicationPause", true);
+		Assert.Equal("Wyatt", (string)JObject.Parse(Request(SignalRClient.instance, "LoadPlayer", id, null))["Name"]);
+
+		SetProperty(gm.playerModel, typeof(PlayerModel), "Name", "Earp");
+		gm.disconnectFromServer = true;
+		StartGame("Doc");
+		Assert.Equal("Earp", (string)JObject.Parse(Request(SignalRClient.instance, "LoadPlayer", id, null))["Name"]);
 	}
 
 	[Fact]
