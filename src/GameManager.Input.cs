@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Input arbitration between the GUI and the world, the open-menu list, the tutorial click bus and
-/// the screen orientation.
+/// Input arbitration between the GUI and the world, the open-menu list, the tutorial click bus,
+/// the screen orientation and the notice to an online player who gives no input.
 /// </summary>
 public partial class GameManager
 {
@@ -20,6 +20,12 @@ public partial class GameManager
 	private GUIEventTarget guiTarget;
 	private List<GUIController> openMenus = new List<GUIController>();
 	private ScreenOrientation orientation = ScreenOrientation.Unknown;
+
+	/// <summary>
+	/// Seconds without input after which an online player is told the game leaves the server.
+	/// </summary>
+	private const float InactivitySeconds = 600f;
+	private float lastInputTime;
 
 	/// <summary>
 	/// True while a GUI widget holds the press.
@@ -58,12 +64,19 @@ public partial class GameManager
 
 	/// <summary>
 	/// A world action ends the frame after its release, so the views still see it in the release
-	/// frame.
+	/// frame. An online player without input for InactivitySeconds gets the HUD's inactivity notice.
 	/// </summary>
 	private void UpdateInput()
 	{
 		if (worldAction && !Input.GetMouseButton(0) && !Input.GetMouseButtonUp(0))
 			worldAction = false;
+		if (Input.GetMouseButton(0) || ForceOffline || onlineService == null)
+			lastInputTime = Time.unscaledTime;
+		else if (Time.unscaledTime - lastInputTime >= InactivitySeconds && GetHUD() != null)
+		{
+			lastInputTime = Time.unscaledTime;
+			GetHUD().ShowInactivityDisconnect();
+		}
 	}
 
 	/// <summary>

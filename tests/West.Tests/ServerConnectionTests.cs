@@ -50,6 +50,26 @@ public class ServerConnectionTests : OnlineGameTest
 	}
 
 	[Fact]
+	public void AnOnlinePlayerWithoutInputIsToldAndItsOKLeavesTheServer()
+	{
+		GameManager gm = StartGame("Wyatt");
+		TownView townView;
+		TownHUD hud = GameTest.CreateTown(out townView);
+		Clickable ok = AddConfirmation(hud);
+		hud.inactivityMessage = hud.confirmation;
+		FrameLoop.Step(580f);
+		FrameLoop.Run(15);
+		Assert.False(hud.inactivityMessage.isOpen);
+
+		FrameLoop.Step(20f);
+		FrameLoop.Run(15);
+		Assert.True(hud.inactivityMessage.isOpen);
+		Click(ok);
+		Assert.True(gm.ForceOffline);
+		Assert.True(RunUntil(() => !SignalRClient.instance.Connected));
+	}
+
+	[Fact]
 	public void APosseCreatedByOnePlayerIsFoundAndJoinedByAnother()
 	{
 		GameManager leader = StartGame("Wyatt");
