@@ -407,7 +407,10 @@ public class AssetBundleLoader : MonoBehaviour {
 			bundles = null;
 	}
 	
-	public IEnumerator DownloadBundles()
+	/// <summary>
+	/// Downloads and validates the mandatory bundles, or the optional ones.
+	/// </summary>
+	public IEnumerator DownloadBundles(bool mandatory)
 	{
 		if (bundles == null)
 		{
@@ -448,6 +451,8 @@ public class AssetBundleLoader : MonoBehaviour {
 		
 		for (int i = 0; i < bundles.Count; i++)
 		{
+			if (bundles[i].Mandatory != mandatory)
+				continue;
 			AnalyticsManager.instance.CreateEvent("Level:DownloadingBundle");
 
 			bundles [i].StartDownload ();

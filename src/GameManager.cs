@@ -119,32 +119,37 @@ public partial class GameManager : MonoBehaviour
 			instance = null;
 	}
 
-	IEnumerator Start()
+	void Start()
 	{
 		DrillLog.Log("Build " + BuildConfigurationManager.Instance.VersionNumber + " (" + BuildConfigurationManager.Instance.BuildId + "), branch " + ActiveBuildConfiguration.Branch + ", server " + ActiveBuildConfiguration.ServerHostPort);
 
 		LoadEconomyData();
 		StartModel();
 		if (ActiveBuildConfiguration.UseBundles && AssetBundleLoader.Instance != null)
-			yield return StartCoroutine(DownloadAssetBundles(AssetBundleLoader.Instance));
-		LoadTownScene();
+			StartCoroutine(DownloadAssetBundles(AssetBundleLoader.Instance));
+		else
+			LoadTownScene();
 	}
 
 	/// <summary>
-	/// Fetches the manifest, downloads the bundles (the mandatory ones first) and loads them. A
-	/// manifest or mandatory bundle that fails stops here, with the loader's error logged.
+	/// Fetches the manifest, downloads the mandatory bundles, loads them and the town scene; the
+	/// optional bundles follow in the background and are loaded once all are in. A manifest or
+	/// mandatory bundle that fails stops here, with the loader's error logged.
 	/// </summary>
 	private IEnumerator DownloadAssetBundles(AssetBundleLoader loader)
 	{
 		yield return StartCoroutine(loader.LoadManifest());
 		if (loader.GetError() == null)
-			yield return StartCoroutine(loader.DownloadBundles());
+			yield return StartCoroutine(loader.DownloadBundles(true));
 		string error = loader.GetError();
 		if (error != null)
 		{
 			Debug.LogError("Asset bundles failed: " + error);
 			yield break;
 		}
+		loader.LoadBundles();
+		LoadTownScene();
+		yield return StartCoroutine(loader.DownloadBundles(false));
 		loader.LoadBundles();
 	}
 

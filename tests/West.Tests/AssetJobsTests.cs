@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -121,29 +120,24 @@ public class AssetJobsTests : GameTest, IDisposable
 	}
 
 	/// <summary>
-	/// What GameManager's start does with bundles on: the manifest, the downloads, then loading them.
+	/// GameManager's start again with bundles on and the economy data as the test has set it, the
+	/// town scene not yet requested.
 	/// </summary>
-	private IEnumerator LoadAssets(AssetBundleLoader loader)
+	private void StartGame()
 	{
-		return (IEnumerator)typeof(GameManager).GetMethod("DownloadAssetBundles", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(gm, new object[] { loader });
+		Resources.Register("GameEconomyData", Text("GameEconomyData", GameManager.MessageSerializer.SerializeObject(gm.gameEconomyData)));
+		SetProperty(null, typeof(Application), "loadedLevelName", string.Empty);
+		Call(gm, "Start");
 	}
 
-	private static void RunUntilDone(MonoBehaviour owner, IEnumerator routine)
+	private static void RunUntil(Func<bool> condition)
 	{
-		bool done = false;
-		owner.StartCoroutine(Then(routine, () => done = true));
-		for (int i = 0; !done && i < 3000; i++)
+		for (int i = 0; !condition() && i < 3000; i++)
 		{
 			FrameLoop.Step();
 			Thread.Sleep(2);
 		}
-		Assert.True(done, "timed out");
-	}
-
-	private static IEnumerator Then(IEnumerator routine, Action done)
-	{
-		yield return routine;
-		done();
+		Assert.True(condition(), "timed out");
 	}
 
 	private static TextAsset Text(string name, string text)
@@ -187,17 +181,21 @@ public class AssetJobsTests : GameTest, IDisposable
 		hires.Hash = "0000";
 		Publish("1.0", gold, hires);
 
-		RunUntilDone(loader, LoadAssets(loader));
+		StartGame();
+		RunUntil(() => loader.GetError() != null);
+		FrameLoop.Run(5);
 
 		Assert.Contains("failed validation", loader.GetError());
 		Assert.Equal(new[] { "west10", "hires.bundle" }, requests);
 		Assert.False(loader.BundlesLoaded);
+		Assert.Equal(string.Empty, Application.loadedLevelName);
 		Assert.False(File.Exists(Path.Combine(BundleCacheFolder, "old.bundle")));
 		Assert.False(File.Exists(Path.Combine(BundleCacheFolder, "hires.bundle")));
 
 		hires.Hash = goodHash;
 		Publish("1.1", gold, hires);
-		RunUntilDone(loader, LoadAssets(loader));
+		StartGame();
+		RunUntil(() => Application.loadedLevelName == "Town" && loader.IsAllCached(false));
 
 		Assert.Null(loader.GetError());
 		Assert.Equal(new[] { "west11", "hires.bundle", "gold.bundle" }, requests);
@@ -217,19 +215,36 @@ public class AssetJobsTests : GameTest, IDisposable
 		Publish("2.0");
 		File.WriteAllText(Path.Combine(cdnFolder, "west20"), "{ not a manifest");
 
-		RunUntilDone(loader, LoadAssets(loader));
+		StartGame();
+		RunUntil(() => loader.GetError() != null);
 
 		Assert.Equal("Asset bundle manifest is corrupted.", loader.GetError());
 		Assert.Equal(string.Empty, DrillPlayerPrefs.GetString("LatestAssetBundleManifest", string.Empty));
 		Assert.Equal(new[] { "west20" }, requests);
 
 		gm.gameEconomyData.CDNBaseUrl = "http://127.0.0.1:1";
-		RunUntilDone(loader, LoadAssets(loader));
+		StartGame();
+		RunUntil(() => loader.GetError() != null);
 
 		Assert.NotNull(loader.GetError());
 		Assert.NotEqual("Asset bundle manifest is corrupted.", loader.GetError());
 		Assert.Equal(new[] { "west20" }, requests);
 		Assert.False(loader.BundlesLoaded);
+	}
+
+	[Fact]
+	public void TheTownSceneLoadsOnceTheMandatoryBundlesAreInWhileAMissingOptionalOneIsRetried()
+	{
+		StartCdn();
+		AssetBundleLoader loader = StartBundleLoader(true);
+		AssetBundleManifestEntry gold = Bundle("gold.bundle", AssetBundleContentType.GoldRushResources, false, "goldrush/", "{}");
+		File.Delete(Path.Combine(cdnFolder, "gold.bundle"));
+		Publish("3.0", gold, Bundle("hires.bundle", AssetBundleContentType.HiresResources, true, "hires/", "{\"hires/saloon/level1.txt\":\"Saloon HD\"}"));
+
+		StartGame();
+		RunUntil(() => Application.loadedLevelName == "Town");
+
+		Assert.Equal("Saloon HD", ((TextAsset)AssetBundleLoader.LoadResource("Saloon/Level1")).text);
 	}
 
 	[Fact]
