@@ -496,7 +496,7 @@ public class RecruitChoose : GUIController
 		WestModel.RecruitModel recruit = GameManager.instance.playerModel.Recruit;
 		
 		// Boosters can be bought only before the first draw of a basic deck.
-		if (recruit.CurrentInstantDeckType == WestModel.DeckName.Basic && recruit.CurrentDrawCount == 1 && !DeckOpened)
+		if (recruit.CurrentInstantDeckType == WestModel.DeckName.None && recruit.CurrentDrawCount == 1 && !DeckOpened)
 		{
 			BoosterBG.spriteName = BoosterEnabledBG;
 			// The glint shows only while at least one of extra card and extra draw can still be
@@ -606,7 +606,7 @@ public class RecruitChoose : GUIController
 		{
 			RarityBadge.SetActive(false);
 			ShowOpenRewardPack();
-		} else if (recruit.CurrentInstantDeckType == WestModel.DeckName.Basic 
+		} else if (recruit.CurrentInstantDeckType == WestModel.DeckName.None 
 			&& recruit.CurrentDrawCount == 1 
 			&& !DeckOpened || (recruit.CurrentDrawCount == 1 && GameManager.instance.playerModel.Tutorial.InPremium && TutorialLogic.instance.Running))
 		{
@@ -1066,7 +1066,7 @@ public class RecruitChoose : GUIController
 		{
 			// On basic draws the regular deck type sets the number of hands. Instant packs use
 			// their own type.
-			int drawh = GetDrawHands(recruit.CurrentInstantDeckType == WestModel.DeckName.Basic ? recruit.CurrentDeckType : recruit.CurrentInstantDeckType);
+			int drawh = GetDrawHands(recruit.CurrentInstantDeckType == WestModel.DeckName.None ? recruit.CurrentDeckType : recruit.CurrentInstantDeckType);
 			// A bought extra card adds one hand to the displayed total.
 			drawh = recruit.ExtraCardBought ? drawh+1 : drawh;
 			// The current count is capped at the total, so the label never reads above it, for
@@ -1083,7 +1083,7 @@ public class RecruitChoose : GUIController
 		List<string> cardIds;
 		
 		// Basic draws use the regular card list. Instant packs have their own list.
-		if (GameManager.instance.playerModel.Recruit.CurrentInstantDeckType == WestModel.DeckName.Basic)
+		if (GameManager.instance.playerModel.Recruit.CurrentInstantDeckType == WestModel.DeckName.None)
 		{
 			cardIds = GameManager.instance.playerModel.Recruit.Cards;
 		}
@@ -1250,7 +1250,7 @@ public class RecruitChoose : GUIController
 		ClearDrawnCardHolders();
 		drawnCardPlaceHolders = new List<GameObject>();
 		
-		for (int i = 0; i < GetDrawHands(recruit.CurrentInstantDeckType == WestModel.DeckName.Basic ? recruit.CurrentDeckType : recruit.CurrentInstantDeckType ); i++)
+		for (int i = 0; i < GetDrawHands(recruit.CurrentInstantDeckType == WestModel.DeckName.None ? recruit.CurrentDeckType : recruit.CurrentInstantDeckType ); i++)
 		{
 			GameObject cardPlaceholder = Helpers.InstantiateToParent(DrawCardHolderPrefab, CardContainer);
 			cardPlaceholder.layer = LayerMask.NameToLayer("GUI3D");
@@ -1671,7 +1671,7 @@ public class RecruitChoose : GUIController
 	protected bool CanOpenRewardPack()
 	{
 		WestModel.RecruitModel model = GameManager.instance.playerModel.Recruit;
-		if (model.RewardPackOpen && model.CurrentInstantDeckType != WestModel.DeckName.Basic && model.CurrentDrawCount == 1 && !DeckOpened)
+		if (model.RewardPackOpen && model.CurrentInstantDeckType != WestModel.DeckName.None && model.CurrentDrawCount == 1 && !DeckOpened)
 		{
 			return true; 
 		}
@@ -2051,7 +2051,7 @@ public class RecruitChoose : GUIController
 		// There is no banner on instant packs once the player already has an extra draw or an
 		// extra card.
 		if ((player.HasBooster(WestModel.BoosterType.ExtraDraw) || player.Recruit.ExtraCardBought)
-			&& player.Recruit.CurrentInstantDeckType != WestModel.DeckName.Basic)
+			&& player.Recruit.CurrentInstantDeckType != WestModel.DeckName.None)
 			return false;
 		
 			
@@ -2159,17 +2159,17 @@ public class RecruitChoose : GUIController
 			if(!bannerCreated)
 			{
 				WestModel.BoosterType normalBooster = WestModel.BoosterType.None;
-				if (!player.HasBooster(WestModel.BoosterType.ExtraDraw) && player.Recruit.CurrentInstantDeckType == WestModel.DeckName.Basic)
+				if (!player.HasBooster(WestModel.BoosterType.ExtraDraw) && player.Recruit.CurrentInstantDeckType == WestModel.DeckName.None)
 				{
 					normalBooster = WestModel.BoosterType.ExtraDraw;	
 				}
 				else
-					if (!player.HasBooster(WestModel.BoosterType.ExtraCard) && player.Recruit.CurrentInstantDeckType == WestModel.DeckName.Basic)
+					if (!player.HasBooster(WestModel.BoosterType.ExtraCard) && player.Recruit.CurrentInstantDeckType == WestModel.DeckName.None)
 					{
 						normalBooster = WestModel.BoosterType.ExtraCard;	
 					}
 				else
-					if (!player.HasBooster(WestModel.BoosterType.SilverPack) && player.Recruit.CurrentInstantDeckType == WestModel.DeckName.Basic)
+					if (!player.HasBooster(WestModel.BoosterType.SilverPack) && player.Recruit.CurrentInstantDeckType == WestModel.DeckName.None)
 					{
 						normalBooster = WestModel.BoosterType.SilverPack;	
 					}
@@ -2809,7 +2809,7 @@ public class RecruitChoose : GUIController
 		
 		// This is the same gate as SetBoosters. Outside it a notification is shown instead of the
 		// ads screen.
-		if (recruit.CurrentInstantDeckType == WestModel.DeckName.Basic && recruit.CurrentDrawCount == 1 && !DeckOpened)
+		if (recruit.CurrentInstantDeckType == WestModel.DeckName.None && recruit.CurrentDrawCount == 1 && !DeckOpened)
 		BoosterAdsUI.Open(WestModel.BoosterType.ExtraDraw);
 		else
 			hud.SetNotification("LOC_BOOSTERS_NOT_AVAILABLE", 4.0f);
@@ -2822,7 +2822,7 @@ public class RecruitChoose : GUIController
 		WestModel.RecruitModel recruit = GameManager.instance.playerModel.Recruit;
 		TownHUD hud = TownManager.instance.townView.hud;
 		
-		if (recruit.CurrentInstantDeckType == WestModel.DeckName.Basic && recruit.CurrentDrawCount == 1 && !DeckOpened)
+		if (recruit.CurrentInstantDeckType == WestModel.DeckName.None && recruit.CurrentDrawCount == 1 && !DeckOpened)
 		BoosterAdsUI.Open(WestModel.BoosterType.ExtraCard);
 		else
 			hud.SetNotification("LOC_BOOSTERS_NOT_AVAILABLE", 4.0f);
@@ -2836,7 +2836,7 @@ public class RecruitChoose : GUIController
 		WestModel.RecruitModel recruit = GameManager.instance.playerModel.Recruit;
 		TownHUD hud = TownManager.instance.townView.hud;
 		
-		if (recruit.CurrentInstantDeckType == WestModel.DeckName.Basic && recruit.CurrentDrawCount == 1 && !DeckOpened)
+		if (recruit.CurrentInstantDeckType == WestModel.DeckName.None && recruit.CurrentDrawCount == 1 && !DeckOpened)
 		BoosterAdsUI.Open(WestModel.BoosterType.SilverPack);
 		else
 			hud.SetNotification("LOC_BOOSTERS_NOT_AVAILABLE", 4.0f);
@@ -2895,7 +2895,7 @@ public class RecruitChoose : GUIController
 			// This runs after the recruit command succeeded. As long as the draw count has not
 			// passed the number of hands, another draw follows. Otherwise the hand is finished and
 			// the summary or ad stage is shown.
-			if (GetDrawHands(player.Recruit.CurrentInstantDeckType == WestModel.DeckName.Basic ? player.Recruit.CurrentDeckType : player.Recruit.CurrentInstantDeckType) >= player.Recruit.CurrentDrawCount)
+			if (GetDrawHands(player.Recruit.CurrentInstantDeckType == WestModel.DeckName.None ? player.Recruit.CurrentDeckType : player.Recruit.CurrentInstantDeckType) >= player.Recruit.CurrentDrawCount)
 			{
 				currentDrawStage = DrawStage.None;
 				CardsTurned = false;
@@ -2929,7 +2929,7 @@ public class RecruitChoose : GUIController
 	    // The cooldown starts only once the draw count has passed the number of hands. If an extra
 	    // card was bought, it must also have been drawn. Until then the draw stays open when the
 	    // screen closes.
-	    if (recruit.CurrentDrawCount > GetDrawHands(recruit.CurrentInstantDeckType == WestModel.DeckName.Basic ? recruit.CurrentDeckType : recruit.CurrentInstantDeckType))
+	    if (recruit.CurrentDrawCount > GetDrawHands(recruit.CurrentInstantDeckType == WestModel.DeckName.None ? recruit.CurrentDeckType : recruit.CurrentInstantDeckType))
 		{
 			if (!recruit.ExtraCardBought || (recruit.ExtraCardBought && recruit.ExtraCardDrawn))
 			{
@@ -2938,7 +2938,7 @@ public class RecruitChoose : GUIController
 				// flow, and only if the app has not been rated before. It is shown after the
 				// cooldown command, and HasRatedApp is set first so the prompt cannot appear
 				// twice.
-				if(recruit.CurrentInstantDeckType == WestModel.DeckName.Basic && recruit.CurrentDeckType == WestModel.DeckName.Silver && !instance.HasRatedApp)
+				if(recruit.CurrentInstantDeckType == WestModel.DeckName.None && recruit.CurrentDeckType == WestModel.DeckName.Silver && !instance.HasRatedApp)
 				{
 				hasSeenPopUp = true;
 				}

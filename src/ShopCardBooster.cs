@@ -100,7 +100,7 @@ public class ShopCardBooster : MonoBehaviour
 		// Counts the hands of the instant deck when one is set, otherwise the regular deck, and
 		// compares them with the draw count.
 		return (hudRecruitChoose
-				.GetDrawHands((recruitModel.CurrentInstantDeckType == DeckName.Undefined
+				.GetDrawHands((recruitModel.CurrentInstantDeckType == DeckName.None
 				? recruitModel.CurrentDeckType : recruitModel.CurrentInstantDeckType))
 				>= recruitModel.CurrentDrawCount);
 	}

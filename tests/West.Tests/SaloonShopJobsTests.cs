@@ -52,13 +52,22 @@ public class SaloonShopJobsTests : GameTest
 	public void RecruitAtSaloon()
 	{
 		TownHUD hud = CreateTownWithTutorial();
-		RecruitChoose saloon = StartedView<RecruitChoose>();
-		saloon.gameObject.SetActive(true);
+		RecruitChoose saloon = hud.recruitChoose = StartedView<RecruitChoose>();
+		GameObject box = View<CardBox>().gameObject;
+		foreach (DeckName deck in Enum.GetValues(typeof(DeckName)))
+			saloon.DeckPrefabs.Add(new DeckPrefab { DeckName = deck, Prefab = box });
+		saloon.DeckIdleAnim = saloon.DeckReadyAnim = new AnimationClip();
+		saloon.RecruitCardPrefab = StartedView<RecruitCard>().gameObject;
+		saloon.RecruitCardPrefab.AddComponent<Clickable>();
 		FinishTutorial();
 		PlayerModel player = gm.playerModel;
 		RecruitModel recruit = player.Recruit;
 		player.Coins.Value = 2000;
 		int diamonds = player.Diamonds.Value;
+
+		Handle(hud, "OnClickSaloonDrawTimer");
+		Assert.True(saloon.DeckSilverHolder.activeSelf);
+		Assert.False(saloon.TopContainer.activeSelf);
 
 		Handle(saloon, "OnClickPremium");
 		Assert.Equal(LocalizationManager.GetText("LOC_DECK_NOT_AVAILABLE"), hud.labelNotification.text);
@@ -66,9 +75,13 @@ public class SaloonShopJobsTests : GameTest
 		Assert.Equal(DeckName.None, recruit.CurrentInstantDeckType);
 
 		Handle(saloon, "OnClickStandard");
-		Settle(saloon);
+		FrameLoop.Run(20);
 		Assert.True(saloon.DeckOpened);
 		int hands = saloon.GetDrawHands(DeckName.Basic);
+		Assert.Equal(recruit.Cards.Count, GetField<List<RecruitCard>>(saloon, "drawCards").Count);
+		// The new player's first hand, dealt in the tutorial, comes with the extra card.
+		Assert.Equal(LocalizationManager.GetText("LOC_TM_DRAWCOUNT", 1, hands + 1), saloon.DrawCount.text);
+		Settle(saloon);
 		for (int hand = 1; hand <= hands; hand++)
 		{
 			Assert.Equal(hand, recruit.CurrentDrawCount);
