@@ -254,7 +254,7 @@ public class TroopManagement : GUIController
     }
 
     /// <summary>
-    /// Rebuilds the whole grid for a tab. Tab 0 shows cowboys. Tab 1 shows everything else, and
+    /// Rebuilds the whole grid for a tab. Tab 0 shows the town cards. Tab 1 shows everything else, and
     /// hides Wranglers and Bigfoot until the player owns one.
     /// </summary>
     public void CreateCards(int tabIndex)
@@ -287,14 +287,14 @@ public class TroopManagement : GUIController
 
 			if(CurrentTab == 0)
 			{
-				if(cardData.CharacterType == CharacterType.Cowboy)
+				if(cardData.CharacterType == CharacterType.None)
 				{
 					cardDataList.Add (cardData);
 				}
 			}
             else if(CurrentTab == 1)
             {
-                if(cardData.CharacterType != CharacterType.Cowboy)
+                if(cardData.CharacterType != CharacterType.None)
                 {
                     if(wrangler || cardData.CharacterType != CharacterType.Wrangler)
                     {
@@ -383,7 +383,7 @@ public class TroopManagement : GUIController
                 {
                     titleGO.SetTitle(card.Name);
                 }
-                else if (card.CharacterType == CharacterType.Cowboy)
+                else if (card.CharacterType == CharacterType.None)
                 {
                     titleGO.SetTitle(LocalizationManager.GetText("LOC_CARD_NEW_CARD"));
                 }
@@ -451,9 +451,9 @@ public class TroopManagement : GUIController
         teaserGO.transform.localPosition = teaserPos;
         TroopCardTeaser ctl = teaserGO.GetComponent<TroopCardTeaser>();
         
-        if(card.CharacterType == CharacterType.Cowboy)
+        if(card.CharacterType == CharacterType.None)
         {
-            // Cowboy teasers always use the rank 1 artwork. Other kinds use the art of their own
+            // Town card teasers always use the rank 1 artwork. Other kinds use the art of their own
             // rank.
             ctl.SetImage(Helpers.GetLargeSpriteName(WestModel.CardData.GetId(card.Name, 1))); 
 		}
@@ -465,7 +465,7 @@ public class TroopManagement : GUIController
         
         if(tease)
         {
-            if(card.CharacterType == CharacterType.Cowboy)
+            if(card.CharacterType == CharacterType.None)
             {
                 ctl.SetTitle(LocalizationManager.GetText("LOC_CARD_UNLOCK_CARD", card.SaloonLevelUnlock));
             }

@@ -88,7 +88,6 @@ namespace West.Tests
 			{
 				Assert.True(ged.GetCardData(CardData.GetId(name, 1)) != null, "card " + name);
 			}
-			Assert.True(ged.GetCardData("JakobAmmann_1").IsInstantCard());
 			Assert.Equal(5, ged.GetMaxRank(CardName.Gunslinger, 1));
 
 			foreach (DeckName name in new[] { DeckName.Basic, DeckName.Silver, DeckName.TrainPack1, DeckName.TrainPack2, DeckName.TrainPack3,

@@ -183,10 +183,19 @@ public class SaloonShopJobsTests : GameTest
 		string goody = CardData.GetId(CardName.MrGoodyGoods, 1);
 		troops.AddCard(william, CardSource.Start);
 		troops.AddCard(goody, CardSource.Start);
+		hud.troopManagement.CardPrefab = View<TroopCardItem>().gameObject;
+		hud.troopManagement.TitlePrefab = View<TroopCardTitle>().gameObject;
+		hud.troopManagement.TeaserPrefab = View<TroopCardTeaser>().gameObject;
+		hud.troopManagement.TableObject.AddComponent<MeshRenderer>();
+		hud.troopManagement.CardContainer.gameObject.AddComponent<UIPanel>();
+		hud.troopManagement.RecruitPrefab = hud.RecruitCardPrefab;
+		Handle(hud, "OnClickTownCardManagement");
+		List<TroopCardItem> grid = GetField<List<TroopCardItem>>(hud.troopManagement, "troopCardItems");
+		Assert.Equal(new[] { goody, william }, grid.FindAll(item => item.gameObject.activeSelf).ConvertAll(item => item.CardId));
 		coins = player.Coins.Value;
 		goods = player.Goods.Value;
-		// The card info's use button then opens the map, which needs its scene: the call it makes.
-		Assert.Equal(DrillModelResult.OK, gm.UseTownCard(gm.gameEconomyData.GetCardData(william)));
+		Handle(grid.Find(item => item.CardId == william), "OnInfoClick");
+		hud.cardInfo.OnClickableUseInstant(null, "click");
 		Assert.Equal(0, troops.GetCardAmount(william));
 		Assert.Equal(coins + 500, player.Coins.Value);
 		UseCard useCard = StartedView<UseCard>();
