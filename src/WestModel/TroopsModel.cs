@@ -96,9 +96,9 @@ namespace WestModel
                     continue;
                 
                 int amount = GetAvailableCardAmount(cardId);
-                int combineCount = cardData.CombineCount;
                 int saloonLevelUnlock = int.MaxValue;
                 CardData combinedCardData = GetCombinedCard(cardData);
+                int combineCount = ReferenceEquals(combinedCardData, null) ? 0 : combinedCardData.CombineCount;
                 if (!ReferenceEquals(combinedCardData, null))
                     saloonLevelUnlock = combinedCardData.SaloonLevelUnlock;
 
@@ -134,9 +134,9 @@ namespace WestModel
                     continue;
 
                 int amount = GetAvailableCardAmount(cardId);
-                int combineCount = cardData.CombineCount;
                 int saloonLevelUnlock = int.MaxValue;
                 CardData combinedCardData = GetCombinedCard(cardData);
+                int combineCount = ReferenceEquals(combinedCardData, null) ? 0 : combinedCardData.CombineCount;
                 if (!ReferenceEquals(combinedCardData, null))
                     saloonLevelUnlock = combinedCardData.SaloonLevelUnlock;
 
@@ -480,8 +480,6 @@ namespace WestModel
 
             int available = GetAvailableCardAmount(cardId);
 
-            // CombineCount is read from the resulting higher-rank card. The town and battle
-            // counters above read it from the source card.
             if (available < combinedCardData.CombineCount)
                 return DrillModelResult.NotEnoughCards;
 

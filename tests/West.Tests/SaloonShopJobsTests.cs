@@ -152,6 +152,7 @@ public class SaloonShopJobsTests : GameTest
 		// A Gunrank1 merge would start the merge warning intro; the Tin Man has none.
 		string rank1 = CardData.GetId(CardName.TinMan, 1);
 		string rank2 = CardData.GetId(CardName.TinMan, 2);
+		int mergeable = troops.GetCombineCardBattleAmount();
 		troops.AddCard(rank1, CardSource.Start);
 		int coins = player.Coins.Value, goods = player.Goods.Value;
 
@@ -163,6 +164,7 @@ public class SaloonShopJobsTests : GameTest
 
 		troops.AddCard(rank1, CardSource.Start);
 		troops.AddCard(rank1, CardSource.Start);
+		Assert.Equal(mergeable + 1, troops.GetCombineCardBattleAmount());
 		hud.cardInfo.OnClickableCombineFake(null, "click");
 		hud.cardInfo.OnClickableCombine(null, "click");
 		CardData merged = gm.gameEconomyData.GetCardData(rank2);
@@ -486,27 +488,29 @@ public class SaloonShopJobsTests : GameTest
 	{
 		PlayerModel player = gm.playerModel;
 		TroopsModel troops = player.Troops;
-		string veteran = CardData.GetId(CardName.Gunslinger, 2);
-		CardData notorious = gm.gameEconomyData.GetCardData(CardData.GetId(CardName.Gunslinger, 3));
-		for (int i = 0; i < notorious.CombineCount + 1; i++)
+		string veteran = CardData.GetId(CardName.Gunslinger, 4);
+		CardData legendary = gm.gameEconomyData.GetCardData(CardData.GetId(CardName.Gunslinger, 5));
+		int mergeable = troops.GetCombineCardBattleAmount();
+		for (int i = 0; i < legendary.CombineCount + 1; i++)
 			troops.AddCard(veteran, CardSource.Start);
-		player.Coins.Value = notorious.CombineCostCoins;
-		player.Goods.Value = notorious.CombineCostGoods - 1;
+		Assert.Equal(mergeable + 1, troops.GetCombineCardBattleAmount());
+		player.Coins.Value = legendary.CombineCostCoins;
+		player.Goods.Value = legendary.CombineCostGoods - 1;
 		CombineCardsCommand poor = new CombineCardsCommand(troops);
 		poor.CardId = veteran;
 		Assert.Equal(DrillModelResult.NotEnoughCurrency, Execute(gm.modelManager, poor));
-		Assert.Equal(notorious.CombineCount + 1, troops.GetCardAmount(veteran));
+		Assert.Equal(legendary.CombineCount + 1, troops.GetCardAmount(veteran));
 
-		player.Goods.Value = notorious.CombineCostGoods;
+		player.Goods.Value = legendary.CombineCostGoods;
 		CombineCardsCommand merge = new CombineCardsCommand(troops);
 		merge.CardId = veteran;
 		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, merge));
 		Assert.Equal(1, troops.GetCardAmount(veteran));
-		Assert.Equal(1, troops.GetCardAmount(notorious.Id));
+		Assert.Equal(1, troops.GetCardAmount(legendary.Id));
 		Assert.Equal(0, player.Coins.Value);
 		Assert.Equal(0, player.Goods.Value);
 
-		string[] refused = { CardData.GetId(CardName.Gunslinger, 5), CardData.GetId(CardName.Shaman, 1) };
+		string[] refused = { CardData.GetId(CardName.TinMan, 5), CardData.GetId(CardName.Shaman, 1) };
 		DrillModelResult[] results = { DrillModelResult.InvalidType, DrillModelResult.SaloonLevelTooLow };
 		for (int i = 0; i < refused.Length; i++)
 		{
