@@ -164,6 +164,8 @@ namespace WestModel
 			Recruit = Create(new RecruitModel());
 			Map = Create(new MapModel());
 			Tutorial = Create(new TutorialModel());
+			// Step 0 is the tutorial table's empty entry: a new player begins at the first step.
+			Tutorial.Step = 1;
 			DailyEventModel = Create(new DailyEventModel());
 			// The starting town's saloon is already built, so its first hand is dealt as a finished
 			// saloon deals it.

@@ -398,6 +398,7 @@ public class SaloonShopJobsTests : GameTest
 		new GameObject("AudioManager").AddComponent<AudioManager>();
 		townView.SetModel(gm.playerModel.Town);
 		townView.cameraController = Fill(AddDisabled<CameraController>("Camera"));
+		townView.cameraController.gameObject.AddComponent<Camera>();
 		TutorialLogic tutorial = new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
 		FrameLoop.Step();
 		tutorial.Initialize(TownManager.instance);
@@ -552,6 +553,19 @@ public class SaloonShopJobsTests : GameTest
 		player.Troops.AddCard(william, CardSource.Start);
 		Assert.Equal(DrillModelResult.OK, gm.UseTownCard(gm.gameEconomyData.GetCardData(william)));
 		Assert.Equal(1, townCards.GetProgressStep());
+	}
+
+	[Fact]
+	public void NewPlayersTownLoadStartsTheTutorial()
+	{
+		TownHUD hud;
+		TutorialLogic tutorial = CreateTutorial(gm.playerModel.GetTutorialStep(), out hud);
+		// The town scene's TownManager builds the town from its Start; the town's views are left out.
+		TownManager.instance.loadTown = false;
+		TownManager.instance.StartCoroutine((System.Collections.IEnumerator)Call(TownManager.instance, "CreateTown"));
+		FrameLoop.Run(10);
+		Assert.True(tutorial.Running);
+		Assert.Equal(1, gm.playerModel.GetTutorialStep());
 	}
 
 	[Fact]
