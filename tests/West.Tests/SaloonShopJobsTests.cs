@@ -51,13 +51,22 @@ public class SaloonShopJobsTests : GameTest
 	public void RecruitAtSaloon()
 	{
 		TownHUD hud = CreateTownWithTutorial();
-		RecruitChoose saloon = StartedView<RecruitChoose>();
-		saloon.gameObject.SetActive(true);
+		RecruitChoose saloon = hud.recruitChoose = StartedView<RecruitChoose>();
+		GameObject box = View<CardBox>().gameObject;
+		foreach (DeckName deck in Enum.GetValues(typeof(DeckName)))
+			saloon.DeckPrefabs.Add(new DeckPrefab { DeckName = deck, Prefab = box });
+		saloon.DeckIdleAnim = saloon.DeckReadyAnim = new AnimationClip();
+		saloon.RecruitCardPrefab = StartedView<RecruitCard>().gameObject;
+		saloon.RecruitCardPrefab.AddComponent<Clickable>();
 		FinishTutorial();
 		PlayerModel player = gm.playerModel;
 		RecruitModel recruit = player.Recruit;
 		player.Coins.Value = 2000;
 		int diamonds = player.Diamonds.Value;
+
+		Handle(hud, "OnClickSaloonDrawTimer");
+		Assert.True(saloon.DeckSilverHolder.activeSelf);
+		Assert.False(saloon.TopContainer.activeSelf);
 
 		Handle(saloon, "OnClickPremium");
 		Assert.Equal(LocalizationManager.GetText("LOC_DECK_NOT_AVAILABLE"), hud.labelNotification.text);
@@ -65,9 +74,13 @@ public class SaloonShopJobsTests : GameTest
 		Assert.Equal(DeckName.None, recruit.CurrentInstantDeckType);
 
 		Handle(saloon, "OnClickStandard");
-		Settle(saloon);
+		FrameLoop.Run(20);
 		Assert.True(saloon.DeckOpened);
 		int hands = saloon.GetDrawHands(DeckName.Basic);
+		Assert.Equal(recruit.Cards.Count, GetField<List<RecruitCard>>(saloon, "drawCards").Count);
+		// The new player's first hand, dealt in the tutorial, comes with the extra card.
+		Assert.Equal(LocalizationManager.GetText("LOC_TM_DRAWCOUNT", 1, hands + 1), saloon.DrawCount.text);
+		Settle(saloon);
 		for (int hand = 1; hand <= hands; hand++)
 		{
 			Assert.Equal(hand, recruit.CurrentDrawCount);
@@ -138,6 +151,7 @@ public class SaloonShopJobsTests : GameTest
 		// A Gunrank1 merge would start the merge warning intro; the Tin Man has none.
 		string rank1 = CardData.GetId(CardName.TinMan, 1);
 		string rank2 = CardData.GetId(CardName.TinMan, 2);
+		int mergeable = troops.GetCombineCardBattleAmount();
 		troops.AddCard(rank1, CardSource.Start);
 		int coins = player.Coins.Value, goods = player.Goods.Value;
 
@@ -149,6 +163,7 @@ public class SaloonShopJobsTests : GameTest
 
 		troops.AddCard(rank1, CardSource.Start);
 		troops.AddCard(rank1, CardSource.Start);
+		Assert.Equal(mergeable + 1, troops.GetCombineCardBattleAmount());
 		hud.cardInfo.OnClickableCombineFake(null, "click");
 		hud.cardInfo.OnClickableCombine(null, "click");
 		CardData merged = gm.gameEconomyData.GetCardData(rank2);
@@ -169,10 +184,19 @@ public class SaloonShopJobsTests : GameTest
 		string goody = CardData.GetId(CardName.MrGoodyGoods, 1);
 		troops.AddCard(william, CardSource.Start);
 		troops.AddCard(goody, CardSource.Start);
+		hud.troopManagement.CardPrefab = View<TroopCardItem>().gameObject;
+		hud.troopManagement.TitlePrefab = View<TroopCardTitle>().gameObject;
+		hud.troopManagement.TeaserPrefab = View<TroopCardTeaser>().gameObject;
+		hud.troopManagement.TableObject.AddComponent<MeshRenderer>();
+		hud.troopManagement.CardContainer.gameObject.AddComponent<UIPanel>();
+		hud.troopManagement.RecruitPrefab = hud.RecruitCardPrefab;
+		Handle(hud, "OnClickTownCardManagement");
+		List<TroopCardItem> grid = GetField<List<TroopCardItem>>(hud.troopManagement, "troopCardItems");
+		Assert.Equal(new[] { goody, william }, grid.FindAll(item => item.gameObject.activeSelf).ConvertAll(item => item.CardId));
 		coins = player.Coins.Value;
 		goods = player.Goods.Value;
-		// The card info's use button then opens the map, which needs its scene: the call it makes.
-		Assert.Equal(DrillModelResult.OK, gm.UseTownCard(gm.gameEconomyData.GetCardData(william)));
+		Handle(grid.Find(item => item.CardId == william), "OnInfoClick");
+		hud.cardInfo.OnClickableUseInstant(null, "click");
 		Assert.Equal(0, troops.GetCardAmount(william));
 		Assert.Equal(coins + 500, player.Coins.Value);
 		UseCard useCard = StartedView<UseCard>();
@@ -459,27 +483,29 @@ public class SaloonShopJobsTests : GameTest
 	{
 		PlayerModel player = gm.playerModel;
 		TroopsModel troops = player.Troops;
-		string veteran = CardData.GetId(CardName.Gunslinger, 2);
-		CardData notorious = gm.gameEconomyData.GetCardData(CardData.GetId(CardName.Gunslinger, 3));
-		for (int i = 0; i < notorious.CombineCount + 1; i++)
+		string veteran = CardData.GetId(CardName.Gunslinger, 4);
+		CardData legendary = gm.gameEconomyData.GetCardData(CardData.GetId(CardName.Gunslinger, 5));
+		int mergeable = troops.GetCombineCardBattleAmount();
+		for (int i = 0; i < legendary.CombineCount + 1; i++)
 			troops.AddCard(veteran, CardSource.Start);
-		player.Coins.Value = notorious.CombineCostCoins;
-		player.Goods.Value = notorious.CombineCostGoods - 1;
+		Assert.Equal(mergeable + 1, troops.GetCombineCardBattleAmount());
+		player.Coins.Value = legendary.CombineCostCoins;
+		player.Goods.Value = legendary.CombineCostGoods - 1;
 		CombineCardsCommand poor = new CombineCardsCommand(troops);
 		poor.CardId = veteran;
 		Assert.Equal(DrillModelResult.NotEnoughCurrency, Execute(gm.modelManager, poor));
-		Assert.Equal(notorious.CombineCount + 1, troops.GetCardAmount(veteran));
+		Assert.Equal(legendary.CombineCount + 1, troops.GetCardAmount(veteran));
 
-		player.Goods.Value = notorious.CombineCostGoods;
+		player.Goods.Value = legendary.CombineCostGoods;
 		CombineCardsCommand merge = new CombineCardsCommand(troops);
 		merge.CardId = veteran;
 		Assert.Equal(DrillModelResult.OK, Execute(gm.modelManager, merge));
 		Assert.Equal(1, troops.GetCardAmount(veteran));
-		Assert.Equal(1, troops.GetCardAmount(notorious.Id));
+		Assert.Equal(1, troops.GetCardAmount(legendary.Id));
 		Assert.Equal(0, player.Coins.Value);
 		Assert.Equal(0, player.Goods.Value);
 
-		string[] refused = { CardData.GetId(CardName.Gunslinger, 5), CardData.GetId(CardName.Shaman, 1) };
+		string[] refused = { CardData.GetId(CardName.TinMan, 5), CardData.GetId(CardName.Shaman, 1) };
 		DrillModelResult[] results = { DrillModelResult.InvalidType, DrillModelResult.SaloonLevelTooLow };
 		for (int i = 0; i < refused.Length; i++)
 		{
@@ -521,6 +547,15 @@ public class SaloonShopJobsTests : GameTest
 		player.Troops.AddCard(william, CardSource.Start);
 		Assert.Equal(DrillModelResult.OK, gm.UseTownCard(gm.gameEconomyData.GetCardData(william)));
 		Assert.Equal(1, townCards.GetProgressStep());
+	}
+
+	[Fact]
+	public void NewPlayersTownLoadStartsTheTutorial()
+	{
+		TownView townView;
+		CreateTown(out townView);
+		Assert.True(TutorialLogic.instance.Running);
+		Assert.Equal(1, gm.playerModel.GetTutorialStep());
 	}
 
 	[Fact]
