@@ -180,9 +180,6 @@ namespace WestModel
 			if (IsRewardClaimedForTier(tier)) {
 				return DrillModelResult.Error;
 			}
-			// The tier is marked claimed before the points check, so a non-participant or
-			// under-target claim still uses up the tier with no reward.
-			SetRewardClaimedForTier(tier);
 			if (!Participated) {
 				return DrillModelResult.OK;
 			}
@@ -191,6 +188,7 @@ namespace WestModel
 			if (points < objective.Target) {
 				return DrillModelResult.NotEnoughPoints;
 			}
+			SetRewardClaimedForTier(tier);
 			var card = GetCardRewardForTier(objective.Tier);
 			Manager.Player.Recruit.AddRewardPack(objective.RewardPack, card);
 			Debug.Log("Rewarded for posse event: tier " + tier + ", posse points " + points + ", deck " + objective.RewardPack + ", card " + card);

@@ -629,6 +629,10 @@ public class SocialOfflineJobsTests : GameTest
 		Assert.Equal(DrillModelResult.Error, posseEvent.ClaimReward(2));
 		Assert.Equal(DrillModelResult.NotEnoughPoints, posseEvent.ClaimReward(3));
 		Assert.Equal(packs + 1, SocialJobsTests.Packs(gm.playerModel, DeckName.TrainPackGR2));
+		// A tier refused for too few points pays once the posse reaches it.
+		Assert.Equal(0, posse.AddPoints(5000, "leader", 4, ""));
+		Assert.Equal(DrillModelResult.OK, posseEvent.ClaimReward(3));
+		Assert.True(posseEvent.IsRewardClaimedForTier(3));
 	}
 
 	private static BaseModel.JsonCommand Json(GroupCommandBase command)
