@@ -36,21 +36,26 @@ public class HighScoreLine : MonoBehaviour
 	public int RankAsNumber { get; protected set; }
 	public UIGrid PlayerInfo;
 	
+	private Color nicknameColor, rankColor, scoreColor;
+	
+	private void Awake()
+	{
+		nicknameColor = nickname.color;
+		rankColor = rank.color;
+		scoreColor = score.color;
+	}
+	
 	/// <summary>
-	/// Player row setup. Highlight colors are only ever set, never reset, so a pooled row reused
-	/// for another player keeps them.
+	/// Player row setup.
 	/// </summary>
 	public void SetValues( int level, int rank, int score, string name, string id, PopupController menu, bool hideDivider, bool isCurrentPlayer, bool hideImage, bool friendList, string posseName, string newbText = "" )
     {		
 		this.rank.text = rank + ".";
 		RankAsNumber = rank;
 		
-		if( isCurrentPlayer )
-		{
-			nickname.color = highlight;
-			this.rank.color = highlight;
-			this.score.color = highlight;
-		}
+		nickname.color = isCurrentPlayer ? highlight : nicknameColor;
+		this.rank.color = isCurrentPlayer ? highlight : rankColor;
+		this.score.color = isCurrentPlayer ? highlight : scoreColor;
 		
 		nickname.text = name;
 		playerName = name;
@@ -131,12 +136,9 @@ public class HighScoreLine : MonoBehaviour
 		
 		this.rank.text = rank + ".";
 		
-		if( isCurrentPlayer )
-		{
-			nickname.color = highlight;
-			this.rank.color = highlight;
-			this.score.color = highlight;
-		}
+		nickname.color = isCurrentPlayer ? highlight : nicknameColor;
+		this.rank.color = isCurrentPlayer ? highlight : rankColor;
+		this.score.color = isCurrentPlayer ? highlight : scoreColor;
 		
 		nickname.text = name;
 		this.playerName = name;

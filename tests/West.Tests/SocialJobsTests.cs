@@ -405,6 +405,9 @@ public class SocialJobsTests : OnlineGameTest
 		Assert.True(rows()[0].PositiveDirectionSprite.gameObject.activeSelf);
 		Assert.Equal("1", rows()[0].DirectionScore.text);
 		Assert.True(rows()[1].NegativeDirectionSprite.gameObject.activeSelf);
+		// Only the player's own row is highlighted, whichever pooled row showed it before.
+		Assert.Equal(rows()[0].highlight, rows()[0].nickname.color);
+		Assert.NotEqual(rows()[1].highlight, rows()[1].nickname.color);
 	}
 
 	[Fact]
