@@ -345,9 +345,8 @@ public class RaidUnitButtons : MonoBehaviour
 	        int unitsInLine = remaining >= max ? max : replacements;
 	        ClickSafeZones[i].width = (int)buttonSpacingH*unitsInLine+((unitsInLine == 0) ? 0 : SafeZoneOverflow*2);
 	        ClickSafeZones[i].height = (int)buttonSpacingV+SafeZoneOverflow;
-	        // Rows stack by buttonSpacingV, but this adds to the zone's current y, so every call
-	        // moves the zones further rather than setting them to a fixed row position.
-	        ClickSafeZones[i].transform.localPosition = new Vector3(ClickSafeZones[i].transform.localPosition.x, (buttonSpacingV*i) + ClickSafeZones[i].transform.localPosition.y);
+	        // Rows stack by buttonSpacingV.
+	        ClickSafeZones[i].transform.localPosition = new Vector3(ClickSafeZones[i].transform.localPosition.x, buttonSpacingV*i);
 	    }
 	}
 	

@@ -246,7 +246,8 @@ public class MapRaidJobsTests : GameTest
 		buttons.raidUnitButtonPrefab.AddComponent<Clickable>();
 		Fill(buttons.raidActionButtonPrefab.AddComponent<RaidActionButton>());
 		buttons.raidActionButtonPrefab.AddComponent<Clickable>();
-		buttons.ClickSafeZones = new List<UIWidget>();
+		buttons.ClickSafeZones = new List<UIWidget> { new GameObject("Row1").AddComponent<UIWidget>(), new GameObject("Row2").AddComponent<UIWidget>() };
+		buttons.buttonSpacingV = 100;
 		buttons.pointsCircle = new TutorialCircle[0];
 		buttons.buttonAmountH = buttons.buttonAmountV = 4;
 		// The troop row's Start makes its ability buttons.
@@ -280,6 +281,8 @@ public class MapRaidJobsTests : GameTest
 		townView.PlayerBattleAction(new GridPosition(2, 10), Vector2.zero);
 		townView.PlayerBattleAction(new GridPosition(2, 14), Vector2.zero);
 		Assert.Equal(CharacterType.None, buttons.GetSelected());
+		// Laid out again as the row empties, the second row's tap guard stays on its row.
+		Assert.Equal(100f, buttons.ClickSafeZones[1].transform.localPosition.y);
 		FrameLoop.Run(60);
 		Assert.Equal(6, town.Characters.Models.FindAll(c => c.Attacker).Count);
 		Assert.Equal(0, troops.GetAvailableTroopAmount(CardData.GetId(CardName.Gunslinger, CardRank.Rank1)));
