@@ -245,11 +245,10 @@ public class BuildingInfo : PopupController {
                 nextMapData = gameMan.gameEconomyData.MapData.GetMapLevelData(level+1);
             }
 
-            // When upgrading, the value already includes the next level's areas and the gain shows
-            // only those. With 7 now and 5 at the next level, the value is 12 and the gain is +5.
-            // This differs from the other rows, where the value is the current one.
+            // When upgrading, the gain shows the next level's areas, e.g. 7 now and 5 at the next
+            // level give "7 (+5)".
             if(nextMapData != null) {
-                statistics.Add(new Statistic{title = LocalizationManager.GetText("LOC_STATS_MAP_AREAS"), icon = string.Empty, value = (totalMapAreas + nextMapData.FarmTotal+nextMapData.ProspectorTotal+nextMapData.SaloonTotal+nextMapData.PlayerOpponent+nextMapData.DeadOrAlive).ToString(), gainValue = nextMapData.FarmTotal+nextMapData.ProspectorTotal+nextMapData.SaloonTotal+nextMapData.PlayerOpponent+nextMapData.DeadOrAlive == 0 ? string.Empty : Helpers.FormatGainNumber(nextMapData.FarmTotal+nextMapData.ProspectorTotal+nextMapData.SaloonTotal+nextMapData.PlayerOpponent+nextMapData.DeadOrAlive)});
+                statistics.Add(new Statistic{title = LocalizationManager.GetText("LOC_STATS_MAP_AREAS"), icon = string.Empty, value = totalMapAreas.ToString(), gainValue = nextMapData.FarmTotal+nextMapData.ProspectorTotal+nextMapData.SaloonTotal+nextMapData.PlayerOpponent+nextMapData.DeadOrAlive == 0 ? string.Empty : Helpers.FormatGainNumber(nextMapData.FarmTotal+nextMapData.ProspectorTotal+nextMapData.SaloonTotal+nextMapData.PlayerOpponent+nextMapData.DeadOrAlive)});
             } else {
                 statistics.Add(new Statistic{title = LocalizationManager.GetText("LOC_STATS_MAP_AREAS"), icon = string.Empty, value = totalMapAreas.ToString(), gainValue = string.Empty});
             }

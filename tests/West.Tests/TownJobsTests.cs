@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using WestModel;
 using Xunit;
@@ -135,6 +136,18 @@ public class TownJobsTests : GameTest
 		Assert.True(saloon.IsBuilding());
 		Assert.Equal(2, saloon.BuildLevel);
 		Assert.Equal(coins - saloon.GetBuildCostCoins(2), player.Coins.Value);
+	}
+
+	[Fact]
+	public void PonyExpressUpgradeShowsTheMapAreasItOpensNowAndTheNextLevelsGain()
+	{
+		StartTown();
+		// The rows the upgrade popup lists for the level 1 Pony Express.
+		List<Statistic> rows = AddDisabled<BuildingInfo>("BuildingInfo").GetBuildingStatistics(BuildingType.PonyExpress, Building(BuildingType.PonyExpress).Level, true);
+		Statistic areas = rows.Find(s => s.title == LocalizationManager.GetText("LOC_STATS_MAP_AREAS"));
+		// Map level 1 opens 2 farms, a prospector and an opponent; level 2 adds 6 more.
+		Assert.Equal("4", areas.value);
+		Assert.Equal("+6", areas.gainValue);
 	}
 
 	[Fact]
