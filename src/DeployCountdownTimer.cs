@@ -44,17 +44,15 @@ public class DeployCountdownTimer : MonoBehaviour
                     // Partial seconds round up, so 2001 ms shows "3" and exactly 2000 ms shows
                     // "2".
                     this.Seconds.text = "" + (int)((timeLeftInMillis / 1000) + ((milliSecs > 0) ? 1 : 0));
-                    // Clamp01 turns any remainder of 1 ms or more into 1, so alpha only falls
-                    // below 1 when the remainder is under 1 ms.
-                    this.Seconds.alpha = Mathf.Clamp01((milliSecs == 0 ? 1 : milliSecs));
+                    // Each second fades out over its milliseconds.
+                    this.Seconds.alpha = Mathf.Clamp01((milliSecs == 0 ? 1 : milliSecs / 1000f));
                 } else {
                     this.Header.gameObject.SetActive(false);
                     this.Seconds.text = "GO!";
                     this.timeout = true;
                 }
             } else {
-                // timeLeftInMillis is now negative, and the division is between integers, so alpha
-                // is 1 until the fade time has fully passed and then drops straight to 0.
+                // timeLeftInMillis is now negative, so alpha falls from 1 to 0 over the fade time.
                 this.Seconds.alpha = Mathf.Clamp01((this.FadeDelayInMillis - Mathf.Abs(timeLeftInMillis)) / this.FadeDelayInMillis);
                 // After the fade time is up, the timer turns itself off and hides the label.
                 // Nothing in this class resets timeout, so later StartTimer calls keep running in

@@ -277,13 +277,17 @@ public class MapRaidJobsTests : GameTest
 		Assert.Empty(town.Characters.Models.FindAll(c => c.Attacker));
 
 		// Taps inside it send the cards flying, five a tap; the last card empties the row. Each
-		// card lands as a troop.
+		// card lands as a troop. The HUD's deploy countdown runs, as in the scene.
+		hud.deployCountdownTimer.enabled = true;
 		townView.PlayerBattleAction(new GridPosition(2, 10), Vector2.zero);
 		townView.PlayerBattleAction(new GridPosition(2, 14), Vector2.zero);
 		Assert.Equal(CharacterType.None, buttons.GetSelected());
 		// Laid out again as the row empties, the second row's tap guard stays on its row.
 		Assert.Equal(100f, buttons.ClickSafeZones[1].transform.localPosition.y);
 		FrameLoop.Run(60);
+		// The first deploy started the countdown, whose seconds fade as they pass.
+		Assert.Equal("2", hud.deployCountdownTimer.Seconds.text);
+		Assert.InRange(hud.deployCountdownTimer.Seconds.alpha, 0f, 0.9f);
 		Assert.Equal(6, town.Characters.Models.FindAll(c => c.Attacker).Count);
 		Assert.Equal(0, troops.GetAvailableTroopAmount(CardData.GetId(CardName.Gunslinger, CardRank.Rank1)));
 
