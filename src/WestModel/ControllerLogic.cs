@@ -125,9 +125,7 @@ namespace WestModel
 			// random position around random town object
 			for (int i = 0, l = 16; i < l; i++)
 			{
-				// Random.Next(n) excludes n, so with the argument Count - 1 the last object in the
-				// list is never picked.
-				int ri = character.Random.Next(objects.Count - 1);
+				int ri = character.Random.Next(objects.Count);
 				TownObjectModel o = objects[ri];
 				GridPosition p = character.Town.FindTownMovementPosition(o.GridPosition);
 				

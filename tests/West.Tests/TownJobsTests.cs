@@ -151,6 +151,29 @@ public class TownJobsTests : GameTest
 	}
 
 	[Fact]
+	public void SaloonGirlsAlsoWanderToTheTownsLastObject()
+	{
+		// Past the tutorial, the town's characters (set up as its first tick does) bring the
+		// saloon girls.
+		gm.playerModel.Tutorial.Step = -1;
+		TownModel town = gm.playerModel.Town;
+		town.SetupCharacters();
+		List<TownObjectModel> objects = new List<TownObjectModel>(town.Buildings.Models.FindAll(b => b.CanBeAttacked));
+		objects.AddRange(town.Vegetations.Models);
+		List<GridPosition> targets = new List<GridPosition>();
+		for (int i = 0; i < 300; i++)
+		{
+			FrameLoop.Step(1f);
+			foreach (CharacterModel girl in town.Characters.Models.FindAll(c => c.Type == CharacterType.Girl))
+				targets.Add(GetField<GridPosition>(girl.CharacterController.Logic, "lastRandomPosition"));
+		}
+		// A wander spot is a move cell (2x2 town cells) at or around its object's; some spots
+		// are next to the last object alone.
+		Func<GridPosition, TownObjectModel, bool> near = (p, o) => Math.Abs((int)p.x / 2 - (int)o.GridPosition.x / 2) <= 1 && Math.Abs((int)p.y / 2 - (int)o.GridPosition.y / 2) <= 1;
+		Assert.Contains(targets, p => p != null && objects.FindAll(o => near(p, o)).Count == 1 && near(p, objects[objects.Count - 1]));
+	}
+
+	[Fact]
 	public void BuildingCollectsWhatItProduced()
 	{
 		StartTown();
