@@ -449,6 +449,9 @@ public class SocialJobsTests : OnlineGameTest
 		Assert.True(rows()[0].PositiveDirectionSprite.gameObject.activeSelf);
 		Assert.Equal("1", rows()[0].DirectionScore.text);
 		Assert.True(rows()[1].NegativeDirectionSprite.gameObject.activeSelf);
+		// Only the player's own row is highlighted, whichever pooled row showed it before.
+		Assert.Equal(rows()[0].highlight, rows()[0].nickname.color);
+		Assert.NotEqual(rows()[1].highlight, rows()[1].nickname.color);
 	}
 
 	[Fact]
@@ -672,6 +675,10 @@ public class SocialOfflineJobsTests : GameTest
 		Assert.Equal(DrillModelResult.Error, posseEvent.ClaimReward(2));
 		Assert.Equal(DrillModelResult.NotEnoughPoints, posseEvent.ClaimReward(3));
 		Assert.Equal(packs + 1, SocialJobsTests.Packs(gm.playerModel, DeckName.TrainPackGR2));
+		// A tier refused for too few points pays once the posse reaches it.
+		Assert.Equal(0, posse.AddPoints(5000, "leader", 4, ""));
+		Assert.Equal(DrillModelResult.OK, posseEvent.ClaimReward(3));
+		Assert.True(posseEvent.IsRewardClaimedForTier(3));
 	}
 
 	private static BaseModel.JsonCommand Json(GroupCommandBase command)
