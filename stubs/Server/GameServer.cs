@@ -68,7 +68,14 @@ namespace WestServer
 		{
 			keepAlive.Dispose();
 			DropConnections();
-			listener.Close();
+			try
+			{
+				listener.Close();
+			}
+			catch (ObjectDisposedException)
+			{
+				// The listener's cleanup writes to a response whose socket the drop has closed.
+			}
 		}
 
 		/// <summary>

@@ -527,7 +527,6 @@ public class SocialOfflineJobsTests : GameTest
 		railroad.TrainEnginePrefab = train.gameObject;
 		railroad.TrainCarPrefabs = new[] { new GameObject("CowCar"), new GameObject("HorseCar") };
 		townView.townRailroad = railroad;
-		townView.cameraController = AddDisabled<CameraController>("Camera");
 		SetProperty(null, typeof(MapManager), "instance", AddDisabled<MapManager>("MapManager"));
 		new GameObject("TutorialLogic").AddComponent<TutorialLogic>();
 		NewEventNotification badge = AddDisabled<NewEventNotification>("EventNotification");
