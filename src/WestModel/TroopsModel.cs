@@ -96,11 +96,14 @@ namespace WestModel
                     continue;
                 
                 int amount = GetAvailableCardAmount(cardId);
+                int combineCount = 0;
                 int saloonLevelUnlock = int.MaxValue;
                 CardData combinedCardData = GetCombinedCard(cardData);
-                int combineCount = ReferenceEquals(combinedCardData, null) ? 0 : combinedCardData.CombineCount;
                 if (!ReferenceEquals(combinedCardData, null))
+                {
+                    combineCount = combinedCardData.CombineCount;
                     saloonLevelUnlock = combinedCardData.SaloonLevelUnlock;
+                }
 
                 // combineCount > 0 excludes cards with no merge rule. When there is no higher
                 // rank, the unlock level is int.MaxValue, so the card is never counted.
@@ -134,11 +137,14 @@ namespace WestModel
                     continue;
 
                 int amount = GetAvailableCardAmount(cardId);
+                int combineCount = 0;
                 int saloonLevelUnlock = int.MaxValue;
                 CardData combinedCardData = GetCombinedCard(cardData);
-                int combineCount = ReferenceEquals(combinedCardData, null) ? 0 : combinedCardData.CombineCount;
                 if (!ReferenceEquals(combinedCardData, null))
+                {
+                    combineCount = combinedCardData.CombineCount;
                     saloonLevelUnlock = combinedCardData.SaloonLevelUnlock;
+                }
 
                 if (amount >= combineCount
                     && combineCount > 0
