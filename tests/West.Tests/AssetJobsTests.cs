@@ -133,16 +133,6 @@ public class AssetJobsTests : GameTest, IDisposable
 		Call(gm, "Start");
 	}
 
-	private static void RunUntil(Func<bool> condition)
-	{
-		for (int i = 0; !condition() && i < 3000; i++)
-		{
-			FrameLoop.Step();
-			Thread.Sleep(2);
-		}
-		Assert.True(condition(), "timed out");
-	}
-
 	private static TextAsset Text(string name, string text)
 	{
 		TextAsset asset = new TextAsset(text);
@@ -185,7 +175,7 @@ public class AssetJobsTests : GameTest, IDisposable
 		Publish("1.0", gold, hires);
 
 		StartGame();
-		RunUntil(() => loader.GetError() != null);
+		Assert.True(RunUntil(() => loader.GetError() != null), "timed out");
 		FrameLoop.Run(5);
 
 		Assert.Contains("failed validation", loader.GetError());
@@ -198,7 +188,7 @@ public class AssetJobsTests : GameTest, IDisposable
 		hires.Hash = goodHash;
 		Publish("1.1", gold, hires);
 		StartGame();
-		RunUntil(() => Application.loadedLevelName == "Town" && loader.IsAllCached(false));
+		Assert.True(RunUntil(() => Application.loadedLevelName == "Town" && loader.IsAllCached(false)), "timed out");
 
 		Assert.Null(loader.GetError());
 		Assert.Equal(new[] { "west11", "hires.bundle", "gold.bundle" }, requests);
@@ -219,7 +209,7 @@ public class AssetJobsTests : GameTest, IDisposable
 		File.WriteAllText(Path.Combine(cdnFolder, "west20"), "{ not a manifest");
 
 		StartGame();
-		RunUntil(() => loader.GetError() != null);
+		Assert.True(RunUntil(() => loader.GetError() != null), "timed out");
 
 		Assert.Equal("Asset bundle manifest is corrupted.", loader.GetError());
 		Assert.Equal(string.Empty, DrillPlayerPrefs.GetString("LatestAssetBundleManifest", string.Empty));
@@ -227,7 +217,7 @@ public class AssetJobsTests : GameTest, IDisposable
 
 		gm.gameEconomyData.CDNBaseUrl = "http://127.0.0.1:1";
 		StartGame();
-		RunUntil(() => loader.GetError() != null);
+		Assert.True(RunUntil(() => loader.GetError() != null), "timed out");
 
 		Assert.NotNull(loader.GetError());
 		Assert.NotEqual("Asset bundle manifest is corrupted.", loader.GetError());
@@ -245,7 +235,7 @@ public class AssetJobsTests : GameTest, IDisposable
 		Publish("3.0", gold, Bundle("hires.bundle", AssetBundleContentType.HiresResources, true, "hires/", "{\"hires/saloon/level1.txt\":\"Saloon HD\"}"));
 
 		StartGame();
-		RunUntil(() => Application.loadedLevelName == "Town");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "Town"), "timed out");
 
 		Assert.Equal("Saloon HD", ((TextAsset)AssetBundleLoader.LoadResource("Saloon/Level1")).text);
 	}

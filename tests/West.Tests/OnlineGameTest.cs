@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using BaseModel;
 using UnityEngine;
 using WestModel;
@@ -47,20 +45,6 @@ public abstract class OnlineGameTest : IDisposable
 		Environment.SetEnvironmentVariable("WEST_DATA_PATH", null);
 		if (Directory.Exists(dataPath))
 			Directory.Delete(dataPath, true);
-	}
-
-	/// <summary>
-	/// Runs frames until the condition holds or the time is up.
-	/// </summary>
-	protected static bool RunUntil(Func<bool> condition, int millis = 15000)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!condition() && watch.ElapsedMilliseconds < millis)
-		{
-			FrameLoop.Step();
-			Thread.Sleep(10);
-		}
-		return condition();
 	}
 
 	/// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using WestModel;
 
@@ -35,6 +37,20 @@ internal static class Scene
 	internal static DrillModelResult Execute(DrillModelManager manager, BaseModel.ModelCommand command)
 	{
 		return ((DrillModelCommandRespond)manager.ExecuteCommand(command)).GetModelResult();
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds or the time is up.
+	/// </summary>
+	internal static bool RunUntil(Func<bool> condition, int millis = 15000)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!condition() && watch.ElapsedMilliseconds < millis)
+		{
+			FrameLoop.Step();
+			Thread.Sleep(10);
+		}
+		return condition();
 	}
 
 	/// <summary>
