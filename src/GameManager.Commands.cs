@@ -270,10 +270,8 @@ public partial class GameManager
 		TownModel town = playerModel.Town;
 		for (int i = 0; i < town.Buildings.Count; i++)
 		{
-			if (town.HasBuildingsPlacedCorrectly())
-				break;
 			BuildingModel building = town.Buildings[i];
-			if (!building.CanBeMoved)
+			if (!building.CanBeMoved || !building.CanBeSelected || town.CanPlace(building))
 				continue;
 			RepoBuilding repo = new RepoBuilding();
 			repo.Type = building.Type;
@@ -305,14 +303,22 @@ public partial class GameManager
 	}
 
 	/// <summary>
-	/// The view of a building of this type and level that still waits for a place.
+	/// The view of a building of this type and level that still waits for a place, put on the free
+	/// cell nearest the camera's centre and shown there.
 	/// </summary>
 	public BuildingView GetRepositionBuilding(BuildingType type, int level)
 	{
 		RepoBuilding repo = RepositionBuildings.Find(r => r.Type == type && r.Level == level && r.NewPosition == null);
 		if (repo == null || TownManager.instance == null)
 			return null;
-		return TownManager.instance.townView.buildings.Find(b => b.model.ModelId == repo.ModelId);
+		TownView townView = TownManager.instance.townView;
+		BuildingView view = townView.buildings.Find(b => b.model.ModelId == repo.ModelId);
+		if (view == null)
+			return null;
+		townView.SetRepobuilding(view);
+		townView.MoveBuilding(view);
+		view.CreateVisualization();
+		return view;
 	}
 
 	/// <summary>

@@ -1844,7 +1844,7 @@ namespace WestModel
 			return true;
 		}
 		
-		protected bool CanPlace(BuildingModel building)
+		public bool CanPlace(BuildingModel building)
 		{	
 			var position = building.GridPosition;
 			

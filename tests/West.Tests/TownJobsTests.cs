@@ -274,7 +274,7 @@ public class TownJobsTests : GameTest
 		Handle(menu, "OnClickFlipBuilding");
 		Assert.NotEqual(orientation, fort.Orientation);
 
-		// A layout that no longer fits: the town load takes the misplaced building off the grid.
+		// A layout that no longer fits: the town load takes the misplaced building, and only it, off the grid.
 		GameObject menuObject = new GameObject("RepositionMenu");
 		hud.RepositionMenu = menuObject.AddComponent<RepositionMenu>();
 		hud.RepositionMenu.itemContainer = new GameObject("Items").AddComponent<UIScrollView>();
@@ -286,11 +286,13 @@ public class TownJobsTests : GameTest
 		item.ClickablePlace = item.gameObject.AddComponent<Clickable>();
 		hud.RepositionMenu.prefab = item.gameObject;
 		FrameLoop.Run(15);
-		fort.GridPosition = new GridPosition(courthouse.GridPosition);
+		BuildingModel parked = Building(BuildingType.Saloon);
+		Assert.True(player.Town.Buildings.Models.IndexOf(parked) > 0);
+		parked.GridPosition = new GridPosition(Building(BuildingType.Camp).GridPosition);
 		Call(gm, "LoadTownScene");
 		FrameLoop.Step();
 		Assert.True(gm.RepositionInProgress);
-		BuildingModel parked = player.Town.Buildings.Models.Find(b => b.RepositionInProgress);
+		Assert.Equal(new List<BuildingModel> { parked }, player.Town.Buildings.Models.FindAll(b => b.RepositionInProgress));
 		Assert.True(hud.RepositionMenu.isOpen);
 
 		GridPosition misplaced = new GridPosition(parked.OldPosition);
@@ -306,7 +308,12 @@ public class TownJobsTests : GameTest
 		Call(gm, "StartRepositionTown");
 		Assert.True(parked.RepositionInProgress);
 
-		BuildingView parkedView = View(parked);
+		// The item's tap shows the building on free ground; the player drags it on and drops it.
+		townView = TownManager.instance.townView;
+		BuildingView parkedView = townView.buildings.Find(b => b.model == parked);
+		Click(hud.RepositionMenu.itemContainer.GetComponentInChildren<RepositionItem>().ClickablePlace);
+		Assert.Same(parkedView, townView.selectedBuilding);
+		Assert.True(parkedView.visualObject.activeSelf);
 		parkedView.gridPosition = FreeSpot(parked);
 		Assert.True(townView.MoveBuilding(parkedView));
 		hud.RepositionMenu.OnSaveClick(null, "click");
@@ -314,6 +321,7 @@ public class TownJobsTests : GameTest
 		Assert.False(parked.RepositionInProgress);
 		Assert.Equal(parkedView.gridPosition.y, parked.GridPosition.y);
 		Assert.True(player.Town.HasBuildingsPlacedCorrectly());
+		Assert.True(parkedView.visualObject.activeSelf);
 	}
 
 	[Fact]
