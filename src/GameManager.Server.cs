@@ -488,7 +488,7 @@ public partial class GameManager
 			PosseSearchResult = MessageSerializer.DeserializeObject<List<PosseModel>>(json);
 			TownHUD hud = GetHUD();
 			if (hud != null && hud.posseManagement != null && hud.posseManagement.isOpen && hud.posseManagement.CurrentTab == 1)
-				hud.posseManagement.OpenPosseSearch(PosseSearchResult);
+				hud.posseManagement.OpenPosseSearch();
 		});
 	}
 

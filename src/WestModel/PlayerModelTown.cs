@@ -340,7 +340,7 @@ namespace WestModel
 				}
 				if (product.CardName != CardName.None)
 				{
-					Recruit.GetCardReward(CardData.GetId(product.CardName, product.CardRank), true, CardSource.Bought);
+					Troops.AddBoughtCard(CardData.GetId(product.CardName, product.CardRank));
 				}
 			}
 

@@ -148,7 +148,9 @@ public class SocialJobsTests : OnlineGameTest
 		search.SearchText.value = "  rANg ";
 		Handle(search, "OnClickSearch");
 		Assert.True(RunUntil(() => Window<PosseSearch>(hud) != null && gm.PosseSearchKeyword == "rANg"));
-		PosseSearchLine row = Array.Find(Window<PosseSearch>(hud).GetComponentsInChildren<PosseSearchLine>(true), r => r.PosseID == posseId);
+		Window<PosseSearch>(hud).enabled = true;
+		FrameLoop.Run(2);
+		PosseSearchLine row = Assert.Single(Window<PosseSearch>(hud).GetComponentsInChildren<PosseSearchLine>(true), r => r.PosseID == posseId);
 		Assert.Equal("Rangers", row.PosseName.text);
 		Assert.Equal("1/" + gm.gameEconomyData.MaxMembersInPosse, row.MemberAmount.text);
 

@@ -140,10 +140,12 @@ public class StartupTests : GameTest
 	{
 		int diamonds = gm.playerModel.Diamonds.Value;
 		gm.IAPManager.PayNextPurchaseForTest();
-		gm.IAPManager.PurchaseProduct("diamonds_small", 0);
+		gm.IAPManager.PurchaseProduct("starter_bundle", 0);
 		gm.CheckPurchaseStatus();
 
 		Assert.True(gm.IAPManager.purchases[0].Completed);
 		Assert.True(gm.playerModel.Diamonds.Value > diamonds);
+		TroopCard card = Assert.Single(gm.playerModel.Troops.Cards, c => c.CardSource == CardSource.Bought);
+		Assert.Equal(CardData.GetId(CardName.Ranger, 2), card.CardData.Id);
 	}
 }
