@@ -74,6 +74,7 @@ public class BattleLogPopup : GUIController
 	private ScreenOrientation openOrientation;
 	private Vector3 iconScale;
 	private System.Action stateChangeCallback;
+	private Vector3? resourceGridPosition;
 	
 	public void OrientationChange(ScreenOrientation changed, object args)
 	{
@@ -368,9 +369,17 @@ public class BattleLogPopup : GUIController
 	{
 		WestModel.PlayerModel player = GameManager.instance.playerModel;
 		
+		if (!resourceGridPosition.HasValue)
+		{
+			resourceGridPosition = ResourceGrid.transform.localPosition;
+		}
+		
 		if (data.DefenderLostSteel > 0 && player.IsCurrencyUnlocked(WestModel.CurrencyType.Steel))
 		{
 			LostSteel.text = (data.DefenderLostSteel > 0 ? "-" : string.Empty) + data.DefenderLostSteel;
+			SteelSprite.gameObject.SetActive(true);
+			ResourceGrid.repositionNow = true;
+			ResourceGrid.transform.localPosition = resourceGridPosition.Value;
 		}
 		else
 		{
