@@ -64,6 +64,7 @@ public class BattleLogSliderBar : MonoBehaviour {
 				this.Bar.width = this.Bar.minWidth;
 				Width = this.Bar.width;
 			} else {
+				this.Bar.width = curwidth;
 				Width = curwidth;
 			}
 		}
@@ -95,10 +96,11 @@ public class BattleLogSliderBar : MonoBehaviour {
 				this.items.Add (item);
 			}
 			//recalculate the width of bars if the last is closer than 50 to the open postion
+			int rightPadding = RightPadding;
 			if (lastItemWidth != 0 && ((lastItemWidth + (RightPadding) + BattleLogSlider.TweenLength) > BattleLogSlider.ScaleAreaSize)) {
-				RightPadding += BattleLogSlider.ScaleAreaSize - lastItemWidth +  RightPadding + BattleLogSlider.TweenLength;
+				rightPadding += BattleLogSlider.ScaleAreaSize - lastItemWidth +  RightPadding + BattleLogSlider.TweenLength;
 			}
-			this.Bar.width = barWidth + RightPadding;
+			this.Bar.width = barWidth + rightPadding;
 			Width = this.Bar.width;
 		}
 		this.SetCollider ();
@@ -119,8 +121,8 @@ public class BattleLogSliderBar : MonoBehaviour {
 			if (boxcollider != null) {
 				boxcollider.size = new Vector3 (Width,boxcollider.size.y,boxcollider.size.z);
 				// The centre is offset by half the width so the collider grows to the right from
-				// the bar's origin; each call adds to the existing centre.
-				boxcollider.center = new Vector3 (boxcollider.center.x + Width / 2,boxcollider.center.y,boxcollider.center.z);
+				// the bar's origin.
+				boxcollider.center = new Vector3 (Width / 2,boxcollider.center.y,boxcollider.center.z);
 			}
 		}
 	}
