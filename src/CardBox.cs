@@ -18,14 +18,18 @@ public class CardBox : MonoBehaviour {
 	public void SetType(WestModel.DeckName name, bool sepia) {
 		DeckName = name;
 		
-		// The renderer materials in use are stored first so that a later non-sepia call can
-		// restore them.
+		// The renderer materials in use are stored before switching to sepia so that a later
+		// non-sepia call can restore them.
 		if (sepia) {
-			originalBox = BoxRenderer.material;
+			if (!isSepia) {
+				originalBox = BoxRenderer.material;
+				originalRibbon = RibbonRenderer.material;
+			}
 			BoxRenderer.material = SepiaBoxMaterial;
-			originalRibbon = RibbonRenderer.material;
 			RibbonRenderer.material = SepiaRibbonMaterial;			
+			isSepia = true;
 		} else {
+			isSepia = false;
 			// Nothing is stored until sepia has been applied once, so the current materials are
 			// left alone.
 			if (originalBox != null) {
@@ -40,6 +44,7 @@ public class CardBox : MonoBehaviour {
 	
 	private Material originalBox;
 	private Material originalRibbon;
+	private bool isSepia;
 	
 	public void StopAnimation() {
 		Animation.Stop();
