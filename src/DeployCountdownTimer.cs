@@ -22,6 +22,9 @@ public class DeployCountdownTimer : MonoBehaviour
     {
         this.Seconds.color = this.Color;
         this.townModel = townModel;
+        this.timeout = false;
+        this.Header.gameObject.SetActive(true);
+        this.Seconds.gameObject.SetActive(true);
         this.Enabled = true;
         this.gameObject.SetActive(true);
         // Rounds down here, but Update rounds up; at 2500 ms this shows "2" for the first frame
@@ -55,8 +58,7 @@ public class DeployCountdownTimer : MonoBehaviour
                 // timeLeftInMillis is now negative, so alpha falls from 1 to 0 over the fade time.
                 this.Seconds.alpha = Mathf.Clamp01((this.FadeDelayInMillis - Mathf.Abs(timeLeftInMillis)) / this.FadeDelayInMillis);
                 // After the fade time is up, the timer turns itself off and hides the label.
-                // Nothing in this class resets timeout, so later StartTimer calls keep running in
-                // this fade branch.
+                // StartTimer resets timeout and shows the labels again for the next countdown.
                 if (this.FadeDelayInMillis - Mathf.Abs(timeLeftInMillis) < 0) {
                     this.Enabled = false;
                     this.Seconds.gameObject.SetActive(false);
