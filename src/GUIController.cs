@@ -21,6 +21,7 @@ public class GUIController : MonoBehaviour
     protected UIPanel[] panels;
     protected GUIEventHandler onFadeHandler;
     protected GUIController parent;
+    private bool overlayCounted;
 
     public virtual void Open(bool playDefaultSound = true, GUIController parent = null, bool fade = true)
     {
@@ -55,7 +56,10 @@ public class GUIController : MonoBehaviour
             AudioManager.PlayEffect(AudioManager.instance.AdditionalInfoAppear);
 
         if (TutorialLogic.instance != null)
+        {
             TutorialLogic.instance.UIOverlays++;
+            this.overlayCounted = true;
+        }
 
         this.OnOpenComplete();
     }
@@ -111,8 +115,9 @@ public class GUIController : MonoBehaviour
         if (AudioManager.instance != null && playDefaultSound)
             AudioManager.PlayEffect(AudioManager.instance.AdditionalInfoDisappear);
 
-        if (TutorialLogic.instance != null)
+        if (TutorialLogic.instance != null && this.overlayCounted)
             TutorialLogic.instance.UIOverlays--;
+        this.overlayCounted = false;
 
         this.isOpen = false;
         this.OnCloseComplete();
