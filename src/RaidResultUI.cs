@@ -39,6 +39,9 @@ public class RaidResultUI : GUIController
 
   private ResultPanel resultPanel;
 
+  private List<GameObject> spawnedCards = new List<GameObject>();
+  private Dictionary<ResultPanel, int> appliedHeightTrim = new Dictionary<ResultPanel, int>();
+
   public void Open(TownHUD hud, bool inTown)
   {
     this.inTown = inTown;
@@ -108,6 +111,7 @@ public class RaidResultUI : GUIController
     resultPanel.goodsPerHour.text = string.Empty;
     resultPanel.coinsPerHour.text = string.Empty;
     resultPanel.score.text = "0";
+    resultPanel.eventEndingIn.gameObject.SetActive(false);
     
     if (raidResultData.Target == WestModel.MapTileType.RaidSite && playerModel.DailyEventModel != null)
     {
@@ -139,10 +143,18 @@ public class RaidResultUI : GUIController
     startx = Math.Min(injuredUnitTypes.Count, (float)MaxPerRow) * xOffset / 2 - xOffset / 2;
     float y = CardYStart;
 
+    foreach (GameObject oldCard in spawnedCards)
+    {
+      if (oldCard != null)
+        Destroy(oldCard);
+    }
+    spawnedCards.Clear();
+
     for (var index = 0; index < injuredUnitTypes.Count; index++)
     {
       WestModel.CharacterType cType = injuredUnitTypes[index];
       GameObject card = Helpers.InstantiateToParent(this.characterCardPrefab, this.resultPanel.characterCardHolder);
+      spawnedCards.Add(card);
       Vector3 position = card.transform.localPosition;
       // Wraps to a new row after MaxPerRow cards. x counts cards in the current row, not pixels.
       if (x >= MaxPerRow)
@@ -162,8 +174,13 @@ public class RaidResultUI : GUIController
 
     // The background is sized for two rows of cards and then changes by the actual row count. With
     // yOffset 40: 0 rows shrinks it by 80, 1 row by 40, 2 rows leaves it unchanged and 3 rows
-    // grows it by 40. The height is edited in place, so every OnOpen applies the change again.
-    resultPanel.BackGroundSprite.height -= (backGroundTrim - (rows * (int)yOffset));
+    // grows it by 40. The change from the previous open is undone first, so it is applied once.
+    int previousTrim;
+    if (appliedHeightTrim.TryGetValue(resultPanel, out previousTrim))
+      resultPanel.BackGroundSprite.height += previousTrim;
+    int heightTrim = backGroundTrim - (rows * (int)yOffset);
+    resultPanel.BackGroundSprite.height -= heightTrim;
+    appliedHeightTrim[resultPanel] = heightTrim;
 
     if (raidResultData.GetInjuredTroopAmount() > 0)
       resultPanel.usedTroops.text = LocalizationManager.GetText("LOC_RAIDRESULT_INJUREDTROOPS");
