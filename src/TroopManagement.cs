@@ -493,6 +493,10 @@ public class TroopManagement : GUIController
             for (int i = 0; i < troopCardItems.Count; i++)
             {
                 TroopCardItem item = troopCardItems[i];
+                if (TutorialArrow != null && TutorialArrow.transform.IsChildOf(item.transform))
+                {
+                    TutorialArrow.transform.parent = transform;
+                }
                 Object.Destroy(item.gameObject);
             }
 
