@@ -42,9 +42,10 @@ public class Tutorial3dController : MonoBehaviour
 		{
 			// Slides the character off screen, then deactivates it only after the tween has had
 			// time to finish.
-			TweenPosition.Begin(this.currentCharacter.gameObject, this.entryDuration, this.currentCharacterData.HiddenPosition);
+			GameObject character = this.currentCharacter;
+			TweenPosition.Begin(character.gameObject, this.entryDuration, this.currentCharacterData.HiddenPosition);
 			yield return new WaitForSeconds(this.entryDuration);
-			this.currentCharacter.SetActive(false);
+			character.SetActive(false);
 		}
 		yield break;
 	}
