@@ -329,6 +329,7 @@ namespace WestModel
 		{
 			Debug.Log( "Building " + Type + " to level " + targetLevel );
 			BuildLevel = targetLevel;
+			BuildTime = BuildDuration;
 			NotifyChange( "build" );
 			return DrillModelResult.OK;
 		}
@@ -394,8 +395,11 @@ namespace WestModel
 			// The boosts are set relative to base level values, so the result is multiplier times
 			// the current value.
 			this.SetHPBoost(hitpointNerf - this.LevelData.HitPoints);
-			int dpsNerf = (int)((float)this.Weapon.DamagePerSecond * multiplier);
-			this.Weapon.SetBoost(dpsNerf - this.LevelData.DamagePerSecond);
+			if( this.Weapon != null )
+			{
+				int dpsNerf = (int)((float)this.Weapon.DamagePerSecond * multiplier);
+				this.Weapon.SetBoost(dpsNerf - this.LevelData.DamagePerSecond);
+			}
 		}
 
 		public void SetDpsEffect( int dps, int duration )
