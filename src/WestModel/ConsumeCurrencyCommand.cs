@@ -103,7 +103,7 @@ namespace WestModel
                 }
 
                 // Make sure total diamond cost fits in the current wallet
-                if (diamondConversionCost + finishCost + finishCostAbility > dd.Value)
+                if (CostDiamonds + diamondConversionCost + finishCost + finishCostAbility > dd.Value)
                 {
                     return DrillModelResult.NotEnoughCurrency;
                 }
