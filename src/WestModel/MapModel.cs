@@ -153,9 +153,12 @@ namespace WestModel
             {
                 MapLevelData mapData = Manager.GameEconomyData.MapData.GetMapLevelData(GetPonyExpressLevel());
                 // The step size is the shortest enabled respawn interval in milliseconds; a zero
-                // interval makes this zero, which is why each branch below checks for zero before
-                // using its timer.
-                long tickMax = Math.Min(Math.Min(mapData.RespawnFarm, mapData.RespawnProspector), mapData.RespawnPlayerOpponent) * 1000L;
+                // interval is disabled and skipped here, and each branch below checks for zero
+                // before using its timer.
+                long tickMax = long.MaxValue;
+                if (mapData.RespawnFarm != 0) tickMax = Math.Min(tickMax, mapData.RespawnFarm * 1000L);
+                if (mapData.RespawnProspector != 0) tickMax = Math.Min(tickMax, mapData.RespawnProspector * 1000L);
+                if (mapData.RespawnPlayerOpponent != 0) tickMax = Math.Min(tickMax, mapData.RespawnPlayerOpponent * 1000L);
 
                 // Catch-up time is capped at the longest respawn-times-retake product, so a long
                 // absence replays at most that much simulated time instead of looping over the
@@ -1388,7 +1391,7 @@ namespace WestModel
                 MapTile mapTile = null;
 
                 // Fills the current level's quota of farms, then prospectors, then opponents. Once
-                // the quota is full, mapTile stays null and null is added.
+                // the quota is full, mapTile stays null and no tile is added for this point.
                 if (farmIndex < data.FarmTotal)
                 {
                     mapTile = new MapTile(MapTileType.Farm, 0, RevealGroupId, point.X, point.Y, this, point.Distance, currentLevel);
@@ -1405,8 +1408,11 @@ namespace WestModel
                     opponentIndex++;
                 }
 
-                AvailableTiles.Add(mapTile);
-                newTiles.Add(mapTile);
+                if (mapTile != null)
+                {
+                    AvailableTiles.Add(mapTile);
+                    newTiles.Add(mapTile);
+                }
 
                 point = GetSpawnPoint();
                 opened++;

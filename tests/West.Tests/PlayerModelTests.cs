@@ -192,6 +192,9 @@ public class PlayerModelTests
 		command.GridPosition = new GridPosition(2, 2);
 		Assert.Equal(DrillModelResult.OK, Execute(dmm, command));
 		dmm.Tick(1000);
+		// A Pony Express at its top level opens the rest of the map as the player loads.
+		BuildingModel ponyExpress = player.Town.GetBuilding(BuildingType.PonyExpress);
+		ponyExpress.Level = ponyExpress.Data.MaxLevel;
 
 		string json = dmm.GetMessageSerializer().SerializeObject(player);
 		DrillModelManager loadedManager = new DrillModelManager(dmm.GameEconomyData);
@@ -213,5 +216,7 @@ public class PlayerModelTests
 		Assert.Equal(player.Name, loaded.Name);
 		Assert.Equal(player.LifeTime, loaded.LifeTime);
 		Assert.Same(loaded, loaded.Town.Player);
+		Assert.NotEmpty(loaded.Map.AvailableTiles);
+		Assert.DoesNotContain(null, loaded.Map.AvailableTiles);
 	}
 }
