@@ -39,19 +39,19 @@ namespace WestModel
             }
 
             // Get rid of old types
-            if (player.BoughtBoosters.Contains(BoosterType.SilverPackBundle))
+            if (player.BoughtBoosters?.Contains(BoosterType.SilverPackBundle) == true)
                 player.BoughtBoosters.Remove(BoosterType.SilverPackBundle);
 
-            if (player.BoughtBoosters.Contains(BoosterType.StarterBundle))
+            if (player.BoughtBoosters?.Contains(BoosterType.StarterBundle) == true)
                 player.BoughtBoosters.Remove(BoosterType.StarterBundle);
 
-            if (player.BoughtBoosters.Contains(BoosterType.StarterBundle2))
+            if (player.BoughtBoosters?.Contains(BoosterType.StarterBundle2) == true)
                 player.BoughtBoosters.Remove(BoosterType.StarterBundle2);
 
-            if (player.BoughtBoosters.Contains(BoosterType.TrickOrTreatBundle))
+            if (player.BoughtBoosters?.Contains(BoosterType.TrickOrTreatBundle) == true)
                 player.BoughtBoosters.Remove(BoosterType.TrickOrTreatBundle);
 
-            if (player.BoughtBoosters.Contains(BoosterType.XmasBundle))
+            if (player.BoughtBoosters?.Contains(BoosterType.XmasBundle) == true)
                 player.BoughtBoosters.Remove(BoosterType.XmasBundle);
 
             return base.Migrate(player, manager);
