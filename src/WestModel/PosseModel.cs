@@ -303,6 +303,12 @@ namespace WestModel
                 return -1;
             }
             
+            if (newMember.State != PosseMemberState.PendingRequest) {
+                
+                Posse.NotifyChange("ErrorJoin", senderId);
+                return -1;
+            }
+            
             if (newMember.State != PosseMemberState.Normal) {
                 newMember.PreviousState = newMember.State;
             }
@@ -342,6 +348,12 @@ namespace WestModel
                 Posse.NotifyChange("ErrorBan", senderId);
                 return -1;
                 
+            }
+            
+            if (sender.State != PosseMemberState.Normal) {
+                
+                Posse.NotifyChange("ErrorBan", senderId);
+                return -1;
             }
             
             PosseMemberInfo banned = Posse.GetMember(bannedId);
@@ -425,6 +437,12 @@ namespace WestModel
             if (Posse.HasSpace() == false) {
                 
                 Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                return -1;
+            }
+            
+            if (member.State != PosseMemberState.PendingInvite) {
+                
+                Posse.NotifyChange("ErrorJoinAccept", senderId);
                 return -1;
             }
             
