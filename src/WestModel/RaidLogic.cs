@@ -120,6 +120,7 @@ namespace WestModel
 		{
 			this.Manager.Debug.Log ("RaidLogic.StartRaid");
 			this.actionNumber = 0;
+			this.deployedTroops = false;
 			this.battleActions = new List<BattleAction>();
 			this.attackTargetStartStateJson = dictionaryJSON;
 			this.attackTargetStartTickTime = deltaTime;
