@@ -897,19 +897,19 @@ namespace WestModel
 				{
 					// finalDraw holds only for the last card of the last allowed hand, which is
 					// the only point where target-value steering and the guaranteed card can act.
-					list.Add(this.DrawCards(DrawDeckType.Common, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName)[0]);
+					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Common, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
 				}
 				else if (num2 < deckData.CommonCards + deckData.RareCards)
 				{
-					list.Add(this.DrawCards(DrawDeckType.Rare, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName)[0]);
+					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Rare, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
 				}
 				else if (num2 < deckData.CommonCards + deckData.RareCards + deckData.EpicCards)
 				{
-					list.Add(this.DrawCards(DrawDeckType.Epic, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName)[0]);
+					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Epic, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
 				}
 				else if (num2 < deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards)
 				{
-					list.Add(this.DrawCards(DrawDeckType.Legendary, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName)[0]);
+					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Legendary, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
 				}
 			}
 			// Steering always puts the adjusted card in the last slot. This swaps it with a random
@@ -926,6 +926,14 @@ namespace WestModel
 				}
 			}
 			this.HasUnseenCards = true;
+		}
+
+		private void AddFirstDrawn(List<string> hand, List<string> drawn)
+		{
+			if (drawn.Count > 0)
+			{
+				hand.Add(drawn[0]);
+			}
 		}
 
 		private int GetRarity(RecruitCard card, DrawDeckType type)
@@ -1165,7 +1173,12 @@ namespace WestModel
 					Debug.LogWarning("No available " + type + " cards lvl:" + building.Level);
 					// The recursive common draw passes a target value of zero, so this replacement
 					// card is never steered toward the deck target.
-					string text2 = this.DrawCards(DrawDeckType.Common, 1, k == drawCount - 1 && finalDraw, currentCards, drawnCards, 0, deckName)[0];
+					List<string> list4 = this.DrawCards(DrawDeckType.Common, 1, k == drawCount - 1 && finalDraw, currentCards, drawnCards, 0, deckName);
+					if (list4.Count == 0)
+					{
+						return list;
+					}
+					string text2 = list4[0];
 					list.Add(text2);
 					drawnCards.Add(text2);
 					continue;
