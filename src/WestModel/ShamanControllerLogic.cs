@@ -60,13 +60,15 @@ namespace WestModel
 			// While walking toward a target that is still out of range, the target is re-picked at
 			// most once per second. Otherwise the timer resets.
 			if (controller.Moving &&
-				moveUpdate > moveUpdateTime * 1000 &&
 				controller.AttackTarget != null && Distance(controller.AttackTarget.GridPosition, character.GridPosition) > AttackRange)
 			{
-				moveUpdate = 0;
-				
-				if (UpdateTarget())
-					return;
+				if (moveUpdate > moveUpdateTime * 1000)
+				{
+					moveUpdate = 0;
+					
+					if (UpdateTarget())
+						return;
+				}
 			}
 			else
 			{
