@@ -1848,7 +1848,7 @@ namespace WestModel
 		{	
 			var position = building.GridPosition;
 			
-			if (position.x < 2 && position.x >= this.GridWidth - 2 && position.y < 2 && position.y >= this.GridHeight - 2)
+			if (position.x < 2 || position.x >= this.GridWidth - 2 || position.y < 2 || position.y >= this.GridHeight - 2)
 			{
 				return false;
 			}
