@@ -228,7 +228,9 @@ namespace WestModel {
 			}
 
 			// max attack positions are reached, so use best attack position (with least number of units attacking)
-			attackGrid[bestAttackX, bestAttackY] += 1; // mark it's used
+			if (attackGrid[bestAttackX, bestAttackY] < 0xff) {
+				attackGrid[bestAttackX, bestAttackY] += 1; // mark it's used
+			}
 			var result = new GridPosition(bestAttackX*0.5f, bestAttackY*0.5f);
 			return result;
 		}
