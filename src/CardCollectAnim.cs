@@ -50,9 +50,7 @@ public class CardCollectAnim : MonoBehaviour
 		if (cardData != null && cardData.IsInstantCard() && cardData.EffectType == WestModel.CardEffectType.GiveCurrency) {
 			int amount = cardData.GetEffectParamInt("amount");
 
-			// crossfade is set before the amount check, so an amount of zero or an unknown type
-			// leaves targetSprite null and Update then fails on it.
-			crossfade = true;
+			// crossfade is set after the amount check, only once a target sprite has been chosen.
 
 			if (amount > 0) {
 				string currency = cardData.EffectParams["type"];
@@ -94,6 +92,7 @@ public class CardCollectAnim : MonoBehaviour
 					currencyType = CurrencyType.Steel;
 				}
 			}
+			crossfade = targetSprite != null;
 		} else {
 			float height = Screen.height / Helpers.GetPixelRatio();
 			// width - width/2 is the horizontal centre; -height places the target at the bottom of
