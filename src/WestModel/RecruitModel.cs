@@ -324,8 +324,8 @@ namespace WestModel
 			int drawHands = this.GameEconomyData.GetDeckData(deckName, this.GetSaloonLevel()).DrawHands;
 			if (this.Player.HasBooster(BoosterType.ExtraDraw))
 			{
-				int num = drawHands;
-				return num + this.GameEconomyData.GetBoosterData(BoosterType.ExtraDraw).EffectAmount;
+				int baseHands = drawHands;
+				return baseHands + this.GameEconomyData.GetBoosterData(BoosterType.ExtraDraw).EffectAmount;
 			}
 			return drawHands;
 		}
@@ -344,11 +344,11 @@ namespace WestModel
 
 		public DrillModelResult Recruit(string cardId)
 		{
-			List<string> list;
+			List<string> hand;
 			DeckName deckName;
 			if (this.CurrentInstantDeckType == DeckName.None)
 			{
-				list = this.Cards;
+				hand = this.Cards;
 				deckName = this.CurrentDeckType;
 				// A regular deck cannot be drawn from while cooling down, but only before its
 				// first pick. Hands already under way continue.
@@ -359,7 +359,7 @@ namespace WestModel
 			}
 			else
 			{
-				list = this.InstantDeckCards;
+				hand = this.InstantDeckCards;
 				deckName = this.CurrentInstantDeckType;
 			}
 			// Blocks drawing beyond GetDrawHands unless an extra card was bought. Once that extra
@@ -372,7 +372,7 @@ namespace WestModel
 			// hand.
 			if (cardId != null)
 			{
-				if (!list.Contains(cardId))
+				if (!hand.Contains(cardId))
 				{
 					return DrillModelResult.InvalidType;
 				}
@@ -435,7 +435,7 @@ namespace WestModel
 			}
 			// Clearing the hand and then dealing again advances CurrentDrawCount, which is how the
 			// hand limit above is reached.
-			list.Clear();
+			hand.Clear();
 			this.HasUnseenCards = false;
 			if (this.ExtraCardBought)
 			{
@@ -599,15 +599,15 @@ namespace WestModel
 
 		public int DrawnCount(List<string> cards, string cardId)
 		{
-			int num = 0;
+			int count = 0;
 			for (int i = 0; i < cards.Count; i++)
 			{
 				if (cards[i] == cardId)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 
 		public DrillModelResult GetCardReward(string cardId, bool DiamondsAsBought, CardSource cardSource)
@@ -624,38 +624,38 @@ namespace WestModel
 				{
 					if (cardData.EffectType == CardEffectType.GiveCurrency)
 					{
-						int effectParamInt = cardData.GetEffectParamInt("amount");
-						if (effectParamInt > 0)
+						int amount = cardData.GetEffectParamInt("amount");
+						if (amount > 0)
 						{
 							// Assumes a currency card with a positive amount always carries a
 							// "type" parameter. An unrecognised type grants nothing.
-							string effectParamString = cardData.EffectParams["type"];
-							this.AddInstantCardReward(effectParamString, effectParamInt, DiamondsAsBought);
+							string currencyType = cardData.EffectParams["type"];
+							this.AddInstantCardReward(currencyType, amount, DiamondsAsBought);
 						}
 					}
 					else if (cardData.EffectType == CardEffectType.RecruitCooldownBoost)
 					{
-						int effectParamInt2 = cardData.GetEffectParamInt("boost");
-						if (effectParamInt2 > 0)
+						int boostSeconds = cardData.GetEffectParamInt("boost");
+						if (boostSeconds > 0)
 						{
 							// The boost parameter is in seconds and is converted to milliseconds;
 							// a boost of 60 takes 60000 off the cooldown. It does nothing when no
 							// cooldown is running.
-							this.BoostCooldown(effectParamInt2 * 1000);
+							this.BoostCooldown(boostSeconds * 1000);
 						}
 					}
 					this.Player.Blackboard.IncreaseCounter("Counter.Cards.Collected", 1);
 					this.Player.Blackboard.IncreaseCounter("Counter.MysteryPacks.Collected", 1);
 					if (Manager.Analytics != null)
 					{
-						Dictionary<string, string> dictionary = new Dictionary<string, string>();
-						dictionary.Add("card_name", cardData.Name.ToString());
-						dictionary.Add("card_rank", cardData.Rank.ToString());
-						dictionary.Add("card_troop_count", this.Player.Troops.Cards.Count.ToString());
-						dictionary.Add("card_housing_space", this.Player.GetHousingSpace().ToString());
-						dictionary.Add("card_source", cardSource.ToString());
-						dictionary.Add("player_xp_level", this.Player.Level.ToString());
-						Manager.Analytics.CreateEvent("carddraw", dictionary);
+						Dictionary<string, string> eventParams = new Dictionary<string, string>();
+						eventParams.Add("card_name", cardData.Name.ToString());
+						eventParams.Add("card_rank", cardData.Rank.ToString());
+						eventParams.Add("card_troop_count", this.Player.Troops.Cards.Count.ToString());
+						eventParams.Add("card_housing_space", this.Player.GetHousingSpace().ToString());
+						eventParams.Add("card_source", cardSource.ToString());
+						eventParams.Add("player_xp_level", this.Player.Level.ToString());
+						Manager.Analytics.CreateEvent("carddraw", eventParams);
 					}
 				}
 				else
@@ -707,27 +707,27 @@ namespace WestModel
 
 		private void AddInstantCardReward(string instantEffectType, int amount, bool DiamondsAsBought)
 		{
-			string text = instantEffectType;
-			if (text == null)
+			string currencyType = instantEffectType;
+			if (currencyType == null)
 			{
 				return;
 			}
-			if (text == "Coins")
+			if (currencyType == "Coins")
 			{
 				this.Player.Coins.Add(amount, false, true);
 				return;
 			}
-			if (text == "Goods")
+			if (currencyType == "Goods")
 			{
 				this.Player.Goods.Add(amount, false, true);
 				return;
 			}
-			if (text == "Steel")
+			if (currencyType == "Steel")
 			{
 				this.Player.Steel.Add(amount, false, true);
 				return;
 			}
-			if (text == "Diamonds")
+			if (currencyType == "Diamonds")
 			{
 				if (DiamondsAsBought)
 				{
@@ -769,12 +769,12 @@ namespace WestModel
 			// adding more hands.
 			if (this.Player.GetTutorialStep() >= 0 && !this.TutorialCardDrawnAmman)
 			{
-				string text = CardData.GetId(CardName.JakobAmmann, 1);
-				this.Cards.Add(text);
-				text = CardData.GetId(CardName.MrGoodyGoods, 1);
-				this.Cards.Add(text);
-				text = CardData.GetId(CardName.WealthyWilliam, 1);
-				this.Cards.Add(text);
+				string cardId = CardData.GetId(CardName.JakobAmmann, 1);
+				this.Cards.Add(cardId);
+				cardId = CardData.GetId(CardName.MrGoodyGoods, 1);
+				this.Cards.Add(cardId);
+				cardId = CardData.GetId(CardName.WealthyWilliam, 1);
+				this.Cards.Add(cardId);
 				this.TutorialCardDrawnAmman = true;
 				this.ExtraCardBought = true;
 				this.ExtraCardDrawn = true;
@@ -783,12 +783,12 @@ namespace WestModel
 			}
 			if (this.Player.GetTutorialStep() >= 0 && !this.TutorialCardDrawnSlinger)
 			{
-				string text2 = CardData.GetId(CardName.Gunslinger, 1);
-				this.Cards.Add(text2);
-				text2 = CardData.GetId(CardName.MrGoodyGoods, 1);
-				this.Cards.Add(text2);
-				text2 = CardData.GetId(CardName.WealthyWilliam, 1);
-				this.Cards.Add(text2);
+				string cardId = CardData.GetId(CardName.Gunslinger, 1);
+				this.Cards.Add(cardId);
+				cardId = CardData.GetId(CardName.MrGoodyGoods, 1);
+				this.Cards.Add(cardId);
+				cardId = CardData.GetId(CardName.WealthyWilliam, 1);
+				this.Cards.Add(cardId);
 				this.TutorialCardDrawnSlinger = true;
 				this.ExtraCardBought = true;
 				this.ExtraCardDrawn = true;
@@ -801,58 +801,58 @@ namespace WestModel
 			{
 				if (this.CurrentDrawCount == 1)
 				{
-					string text3 = CardData.GetId(CardName.Gunslinger, 3);
-					this.InstantDeckCards.Add(text3);
-					text3 = CardData.GetId(CardName.Gunslinger, 1);
-					this.InstantDeckCards.Add(text3);
-					text3 = CardData.GetId(CardName.TinMan, 1);
-					this.InstantDeckCards.Add(text3);
+					string cardId = CardData.GetId(CardName.Gunslinger, 3);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.Gunslinger, 1);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.TinMan, 1);
+					this.InstantDeckCards.Add(cardId);
 					if (this.Player.HasBooster(BoosterType.ExtraCard))
 					{
-						text3 = CardData.GetId(CardName.WealthyWilliam, 2);
-						this.InstantDeckCards.Add(text3);
+						cardId = CardData.GetId(CardName.WealthyWilliam, 2);
+						this.InstantDeckCards.Add(cardId);
 					}
 				}
 				else if (this.CurrentDrawCount == 2)
 				{
-					string text4 = CardData.GetId(CardName.MrGoodyGoods, 3);
-					this.InstantDeckCards.Add(text4);
-					text4 = CardData.GetId(CardName.WealthyWilliam, 3);
-					this.InstantDeckCards.Add(text4);
-					text4 = CardData.GetId(CardName.Gunslinger, 2);
-					this.InstantDeckCards.Add(text4);
+					string cardId = CardData.GetId(CardName.MrGoodyGoods, 3);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.WealthyWilliam, 3);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.Gunslinger, 2);
+					this.InstantDeckCards.Add(cardId);
 					if (this.Player.HasBooster(BoosterType.ExtraCard))
 					{
-						text4 = CardData.GetId(CardName.TinMan, 1);
-						this.InstantDeckCards.Add(text4);
+						cardId = CardData.GetId(CardName.TinMan, 1);
+						this.InstantDeckCards.Add(cardId);
 					}
 				}
 				else if (this.CurrentDrawCount == 3)
 				{
-					string text5 = CardData.GetId(CardName.GatlingGun, 1);
-					this.InstantDeckCards.Add(text5);
-					text5 = CardData.GetId(CardName.WealthyWilliam, 2);
-					this.InstantDeckCards.Add(text5);
-					text5 = CardData.GetId(CardName.Gunslinger, 2);
-					this.InstantDeckCards.Add(text5);
+					string cardId = CardData.GetId(CardName.GatlingGun, 1);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.WealthyWilliam, 2);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.Gunslinger, 2);
+					this.InstantDeckCards.Add(cardId);
 					if (this.Player.HasBooster(BoosterType.ExtraCard))
 					{
-						text5 = CardData.GetId(CardName.Gunslinger, 1);
-						this.InstantDeckCards.Add(text5);
+						cardId = CardData.GetId(CardName.Gunslinger, 1);
+						this.InstantDeckCards.Add(cardId);
 					}
 				}
 				else
 				{
-					string text6 = CardData.GetId(CardName.Gunslinger, 3);
-					this.InstantDeckCards.Add(text6);
-					text6 = CardData.GetId(CardName.WealthyWilliam, 3);
-					this.InstantDeckCards.Add(text6);
-					text6 = CardData.GetId(CardName.TinMan, 1);
-					this.InstantDeckCards.Add(text6);
+					string cardId = CardData.GetId(CardName.Gunslinger, 3);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.WealthyWilliam, 3);
+					this.InstantDeckCards.Add(cardId);
+					cardId = CardData.GetId(CardName.TinMan, 1);
+					this.InstantDeckCards.Add(cardId);
 					if (this.Player.HasBooster(BoosterType.ExtraCard))
 					{
-						text6 = CardData.GetId(CardName.TinMan, 1);
-						this.InstantDeckCards.Add(text6);
+						cardId = CardData.GetId(CardName.TinMan, 1);
+						this.InstantDeckCards.Add(cardId);
 					}
 				}
 				this.ExtraCardBought = true;
@@ -860,69 +860,69 @@ namespace WestModel
 				Debug.Log("Draw count:" + this.CurrentDrawCount + " draws" + this.GetDrawHands(this.CurrentInstantDeckType));
 				return;
 			}
-			List<string> list;
-			List<string> list2;
+			List<string> hand;
+			List<string> drawn;
 			DeckName deckName;
 			if (this.CurrentInstantDeckType == DeckName.None)
 			{
-				list = this.Cards;
+				hand = this.Cards;
 				if (this.DrawnCards == null)
 				{
 					this.DrawnCards = new List<string>();
 				}
-				list2 = this.DrawnCards;
+				drawn = this.DrawnCards;
 				deckName = this.CurrentDeckType;
 			}
 			else
 			{
-				list = this.InstantDeckCards;
+				hand = this.InstantDeckCards;
 				if (this.DrawnInstantDeckCards == null)
 				{
 					this.DrawnInstantDeckCards = new List<string>();
 				}
-				list2 = this.DrawnInstantDeckCards;
+				drawn = this.DrawnInstantDeckCards;
 				deckName = this.CurrentInstantDeckType;
 			}
 			int drawHands = this.GetDrawHands(deckName);
 			DeckData deckData = this.GameEconomyData.GetDeckData(deckName, this.GetSaloonLevel());
 			// Hand size is the deck's CardsPerHand plus the ExtraCard booster amount while that
 			// booster is active.
-			int num = deckData.CardsPerHand + ((!this.Player.HasBooster(BoosterType.ExtraCard)) ? 0 : this.GameEconomyData.GetBoosterData(BoosterType.ExtraCard).EffectAmount);
-			for (int i = 0; i < num; i++)
+			int handSize = deckData.CardsPerHand + ((!this.Player.HasBooster(BoosterType.ExtraCard)) ? 0 : this.GameEconomyData.GetBoosterData(BoosterType.ExtraCard).EffectAmount);
+			for (int i = 0; i < handSize; i++)
 			{
 				// Rolls into the summed rarity weights. For example, with weights 60/30/9/1, a
 				// roll of 95 gives Epic, because 95 is at least 60+30 and less than 60+30+9.
-				int num2 = (int)((float)(deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards) * this.Random.Next());
-				if (num2 < deckData.CommonCards)
+				int roll = (int)((float)(deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards) * this.Random.Next());
+				if (roll < deckData.CommonCards)
 				{
 					// finalDraw holds only for the last card of the last allowed hand, which is
 					// the only point where target-value steering and the guaranteed card can act.
-					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Common, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
+					this.AddFirstDrawn(hand, this.DrawCards(DrawDeckType.Common, 1, i == handSize - 1 && drawHands == this.CurrentDrawCount, hand, drawn, deckData.TargetValue, deckName));
 				}
-				else if (num2 < deckData.CommonCards + deckData.RareCards)
+				else if (roll < deckData.CommonCards + deckData.RareCards)
 				{
-					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Rare, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
+					this.AddFirstDrawn(hand, this.DrawCards(DrawDeckType.Rare, 1, i == handSize - 1 && drawHands == this.CurrentDrawCount, hand, drawn, deckData.TargetValue, deckName));
 				}
-				else if (num2 < deckData.CommonCards + deckData.RareCards + deckData.EpicCards)
+				else if (roll < deckData.CommonCards + deckData.RareCards + deckData.EpicCards)
 				{
-					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Epic, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
+					this.AddFirstDrawn(hand, this.DrawCards(DrawDeckType.Epic, 1, i == handSize - 1 && drawHands == this.CurrentDrawCount, hand, drawn, deckData.TargetValue, deckName));
 				}
-				else if (num2 < deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards)
+				else if (roll < deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards)
 				{
-					this.AddFirstDrawn(list, this.DrawCards(DrawDeckType.Legendary, 1, i == num - 1 && drawHands == this.CurrentDrawCount, list, list2, deckData.TargetValue, deckName));
+					this.AddFirstDrawn(hand, this.DrawCards(DrawDeckType.Legendary, 1, i == handSize - 1 && drawHands == this.CurrentDrawCount, hand, drawn, deckData.TargetValue, deckName));
 				}
 			}
 			// Steering always puts the adjusted card in the last slot. This swaps it with a random
 			// earlier slot so its position does not reveal it.
 			if (deckData.TargetValue > 0)
 			{
-				int num3 = (int)((float)list.Count * this.Random.Next());
-				int index = list.Count - 1;
-				if (num3 < index)
+				int slot = (int)((float)hand.Count * this.Random.Next());
+				int index = hand.Count - 1;
+				if (slot < index)
 				{
-					string value = list[index];
-					list[index] = list[num3];
-					list[num3] = value;
+					string value = hand[index];
+					hand[index] = hand[slot];
+					hand[slot] = value;
 				}
 			}
 			this.HasUnseenCards = true;
@@ -980,11 +980,11 @@ namespace WestModel
 			this.GuaranteedCardId = null;
 			// The reward draw passes no deck name and no target value, so deck exclusions and
 			// target steering do not apply.
-			List<string> list = this.DrawCards(type, drawCount, true, null, null, 0, DeckName.None);
+			List<string> rewards = this.DrawCards(type, drawCount, true, null, null, 0, DeckName.None);
 			this.GuaranteedCardId = guaranteedCardId;
-			if (list != null && list.Count == drawCount)
+			if (rewards != null && rewards.Count == drawCount)
 			{
-				this.CardRewards = list;
+				this.CardRewards = rewards;
 				return DrillModelResult.OK;
 			}
 			return DrillModelResult.Error;
@@ -1008,13 +1008,13 @@ namespace WestModel
 
 		protected List<string> DrawCards(DrawDeckType type, int drawCount, bool finalDraw, List<string> currentCards = null, List<string> drawnCards = null, int deckTargetValue = 0, DeckName deckName = DeckName.None)
 		{
-			List<string> list = new List<string>();
+			List<string> result = new List<string>();
 			BuildingModel building = this.Player.Town.GetBuilding(BuildingType.Saloon);
 			if (building == null)
 			{
-				return list;
+				return result;
 			}
-			List<RecruitCard> list2 = new List<RecruitCard>();
+			List<RecruitCard> pool = new List<RecruitCard>();
 			for (int i = 0; i < this.GameEconomyData.CardData.Count; i++)
 			{
 				CardData cardData = this.GameEconomyData.CardData[i];
@@ -1052,7 +1052,7 @@ namespace WestModel
 				}
 				if (type != DrawDeckType.Ad || cardData.AdDeck != 0)
 				{
-					list2.Add(new RecruitCard(cardData));
+					pool.Add(new RecruitCard(cardData));
 				}
 			}
 			if (currentCards == null)
@@ -1067,180 +1067,180 @@ namespace WestModel
 				}
 				drawnCards = new List<string>();
 			}
-			int num = 0;
+			int drawnValue = 0;
 			for (int j = 0; j < drawnCards.Count; j++)
 			{
-				num += this.GameEconomyData.GetCardData(drawnCards[j]).CardValue;
+				drawnValue += this.GameEconomyData.GetCardData(drawnCards[j]).CardValue;
 			}
 			for (int k = 0; k < drawCount; k++)
 			{
-				string text = null;
+				string steeredCardId = null;
 				// Only the last card of the final hand in a deck with a target value may be
 				// steered toward the target; every other draw is purely weighted.
 				if (deckTargetValue > 0 && finalDraw && k == drawCount - 1)
 				{
-					int remainingValue = deckTargetValue - num;
+					int remainingValue = deckTargetValue - drawnValue;
 					if (remainingValue > 0)
 					{
-						List<RecruitCard> list3 = new List<RecruitCard>();
-						for (int l = 0; l < list2.Count; l++)
+						List<RecruitCard> candidates = new List<RecruitCard>();
+						for (int l = 0; l < pool.Count; l++)
 						{
 							// Prefers non-instant cards whose value alone exceeds what is still
 							// missing, so one card can close the gap.
-							if (!list2[l].CardData.IsInstantCard() && list2[l].CardData.CardValue > remainingValue)
+							if (!pool[l].CardData.IsInstantCard() && pool[l].CardData.CardValue > remainingValue)
 							{
-								list3.Add(list2[l]);
+								candidates.Add(pool[l]);
 							}
 						}
 						// No single card is large enough, so it falls back to the highest-valued
 						// non-instant cards, keeping only those tied for the top value.
-						if (list3.Count == 0)
+						if (candidates.Count == 0)
 						{
-							for (int m = 0; m < list2.Count; m++)
+							for (int m = 0; m < pool.Count; m++)
 							{
-								if (!list2[m].CardData.IsInstantCard())
+								if (!pool[m].CardData.IsInstantCard())
 								{
-									list3.Add(list2[m]);
+									candidates.Add(pool[m]);
 								}
 							}
-							if (list3.Count > 0)
+							if (candidates.Count > 0)
 							{
-								list3.CoctailSort(delegate(RecruitCard a, RecruitCard b)
+								candidates.CoctailSort(delegate(RecruitCard a, RecruitCard b)
 								{
 									return b.CardData.CardValue - a.CardData.CardValue;
 								});
-								int cardValue = list3[0].CardData.CardValue;
+								int cardValue = candidates[0].CardData.CardValue;
 								int count;
-								for (count = 1; count < list3.Count && list3[count].CardData.CardValue == cardValue; count++)
+								for (count = 1; count < candidates.Count && candidates[count].CardData.CardValue == cardValue; count++)
 								{
 								}
 								Debug.Log("Not enough high ranking cards got " + count + " with value " + cardValue);
-								list3 = list3.GetRange(0, count);
+								candidates = candidates.GetRange(0, count);
 							}
 							else
 							{
 								Debug.Log("Card filtering failed, no cards available.");
 							}
 						}
-						if (list3.Count > 0)
+						if (candidates.Count > 0)
 						{
 							// Orders candidates by distance above the shortfall, so the card that
 							// overshoots the target value by the least comes first.
-							list3.CoctailSort((RecruitCard a, RecruitCard b) => a.CardData.CardValue - remainingValue - (b.CardData.CardValue - remainingValue));
-							int cardValue2 = list3[0].CardData.CardValue;
-							int num2;
-							for (num2 = 1; num2 < list3.Count && list3[num2].CardData.CardValue == cardValue2; num2++)
+							candidates.CoctailSort((RecruitCard a, RecruitCard b) => a.CardData.CardValue - remainingValue - (b.CardData.CardValue - remainingValue));
+							int closestValue = candidates[0].CardData.CardValue;
+							int tiedCount;
+							for (tiedCount = 1; tiedCount < candidates.Count && candidates[tiedCount].CardData.CardValue == closestValue; tiedCount++)
 							{
 							}
 							// Picks uniformly among the leading cards that share the lowest value,
 							// then moves it to the front so it is tried first in the scan below.
-							int index = (int)((float)num2 * this.Random.Next());
-							RecruitCard value = list3[0];
-							list3[0] = list3[index];
-							list3[index] = value;
-							for (int n = 0; n < list3.Count; n++)
+							int index = (int)((float)tiedCount * this.Random.Next());
+							RecruitCard value = candidates[0];
+							candidates[0] = candidates[index];
+							candidates[index] = value;
+							for (int n = 0; n < candidates.Count; n++)
 							{
 								// A fallback card is taken only if the current hand holds fewer
 								// than two copies of it, so the forced draw never adds a third
 								// copy.
-								if (this.DrawnCount(currentCards, list3[n].CardId) < 2)
+								if (this.DrawnCount(currentCards, candidates[n].CardId) < 2)
 								{
-									text = list3[n].CardId;
+									steeredCardId = candidates[n].CardId;
 									break;
 								}
 							}
 						}
 					}
 				}
-				int num3 = 0;
-				for (int num4 = 0; num4 < list2.Count; num4++)
+				int totalWeight = 0;
+				for (int poolIndex = 0; poolIndex < pool.Count; poolIndex++)
 				{
-					RecruitCard recruitCard = list2[num4];
+					RecruitCard recruitCard = pool[poolIndex];
 					// Weight of a card is its rarity weight for this draw type minus how many
 					// copies were already drawn from this deck, so repeats become less likely.
-					num3 += this.GetRarity(recruitCard, type);
-					num3 -= this.DrawnCount(drawnCards, recruitCard.CardId);
+					totalWeight += this.GetRarity(recruitCard, type);
+					totalWeight -= this.DrawnCount(drawnCards, recruitCard.CardId);
 				}
 				// With no positive weight left, a common card is drawn instead; a common draw with
 				// no weight gives up and returns a hand shorter than drawCount.
-				if (num3 <= 0)
+				if (totalWeight <= 0)
 				{
 					if (type == DrawDeckType.Common)
 					{
 						Debug.LogError("No available common cards lvl:" + building.Level);
-						return list;
+						return result;
 					}
 					Debug.LogWarning("No available " + type + " cards lvl:" + building.Level);
 					// The recursive common draw passes a target value of zero, so this replacement
 					// card is never steered toward the deck target.
-					List<string> list4 = this.DrawCards(DrawDeckType.Common, 1, k == drawCount - 1 && finalDraw, currentCards, drawnCards, 0, deckName);
-					if (list4.Count == 0)
+					List<string> commonDraw = this.DrawCards(DrawDeckType.Common, 1, k == drawCount - 1 && finalDraw, currentCards, drawnCards, 0, deckName);
+					if (commonDraw.Count == 0)
 					{
-						return list;
+						return result;
 					}
-					string text2 = list4[0];
-					list.Add(text2);
-					drawnCards.Add(text2);
+					string commonCardId = commonDraw[0];
+					result.Add(commonCardId);
+					drawnCards.Add(commonCardId);
 					continue;
 				}
-				int num5 = (int)((float)num3 * this.Random.Next());
-				int num6 = -1;
+				int roll = (int)((float)totalWeight * this.Random.Next());
+				int skippedIndex = -1;
 				// When a card already appears twice in the current hand, its weight is removed
 				// from the total and the roll is redone. Only the last such card found is skipped
 				// in the scan below.
-				if (deckTargetValue > 0 && list2.Count > 1)
+				if (deckTargetValue > 0 && pool.Count > 1)
 				{
-					for (int num7 = 0; num7 < list2.Count; num7++)
+					for (int poolIndex = 0; poolIndex < pool.Count; poolIndex++)
 					{
-						RecruitCard recruitCard2 = list2[num7];
-						if (this.DrawnCount(currentCards, recruitCard2.CardId) >= 2)
+						RecruitCard recruitCard = pool[poolIndex];
+						if (this.DrawnCount(currentCards, recruitCard.CardId) >= 2)
 						{
-							num6 = num7;
-							num3 -= this.GetRarity(recruitCard2, type);
-							num3 += this.DrawnCount(drawnCards, recruitCard2.CardId);
-							Debug.Log("Already had two of same, removed " + recruitCard2.CardId);
-							num5 = (int)((float)num3 * this.Random.Next());
+							skippedIndex = poolIndex;
+							totalWeight -= this.GetRarity(recruitCard, type);
+							totalWeight += this.DrawnCount(drawnCards, recruitCard.CardId);
+							Debug.Log("Already had two of same, removed " + recruitCard.CardId);
+							roll = (int)((float)totalWeight * this.Random.Next());
 						}
 					}
 				}
-				num3 = 0;
-				for (int num8 = 0; num8 < list2.Count; num8++)
+				totalWeight = 0;
+				for (int poolIndex = 0; poolIndex < pool.Count; poolIndex++)
 				{
-					RecruitCard recruitCard3 = list2[num8];
-					if (num6 != -1 && num8 == num6)
+					RecruitCard recruitCard = pool[poolIndex];
+					if (skippedIndex != -1 && poolIndex == skippedIndex)
 					{
 						continue;
 					}
-					num3 += this.GetRarity(recruitCard3, type);
-					num3 -= this.DrawnCount(drawnCards, recruitCard3.CardId);
-					if (num5 < num3)
+					totalWeight += this.GetRarity(recruitCard, type);
+					totalWeight -= this.DrawnCount(drawnCards, recruitCard.CardId);
+					if (roll < totalWeight)
 					{
 						// The steered card replaces the rolled one only while the rolled card
 						// would still leave the running value below the target. The running total
 						// does not add the steered card's value.
-						if (text != null && num + recruitCard3.CardData.CardValue < deckTargetValue)
+						if (steeredCardId != null && drawnValue + recruitCard.CardData.CardValue < deckTargetValue)
 						{
-							Debug.Log("CardDraw instead of " + recruitCard3.CardId);
-							Debug.Log("CardDraw selected " + text + " to reach deck target value");
-							list.Add(text);
-							drawnCards.Add(text);
+							Debug.Log("CardDraw instead of " + recruitCard.CardId);
+							Debug.Log("CardDraw selected " + steeredCardId + " to reach deck target value");
+							result.Add(steeredCardId);
+							drawnCards.Add(steeredCardId);
 						}
 						else
 						{
-							list.Add(recruitCard3.CardId);
-							drawnCards.Add(recruitCard3.CardId);
-							num += recruitCard3.CardData.CardValue;
+							result.Add(recruitCard.CardId);
+							drawnCards.Add(recruitCard.CardId);
+							drawnValue += recruitCard.CardData.CardValue;
 						}
 						break;
 					}
 				}
 			}
 			// A guaranteed card is cleared once it turns up naturally. Otherwise, on the final
-			// draw, it overwrites a random slot; this picks an index from list.Count, so an empty
+			// draw, it overwrites a random slot; this picks an index from result.Count, so an empty
 			// list reaches Random.Next with zero.
 			if (this.GuaranteedCardId != null)
 			{
-				if (list.Contains(this.GuaranteedCardId))
+				if (result.Contains(this.GuaranteedCardId))
 				{
 					Debug.Log("Guaranteed card in hand");
 					this.GuaranteedCardId = null;
@@ -1248,11 +1248,11 @@ namespace WestModel
 				if (finalDraw && this.GuaranteedCardId != null)
 				{
 					Debug.Log("Guaranteed card forced in to hand");
-					int index2 = this.Random.Next(list.Count);
-					list[index2] = this.GuaranteedCardId;
+					int slot = this.Random.Next(result.Count);
+					result[slot] = this.GuaranteedCardId;
 				}
 			}
-			return list;
+			return result;
 		}
 
 		public void SetHasUnseenCards(bool hasUnseenCards)
