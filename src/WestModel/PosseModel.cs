@@ -207,19 +207,18 @@ namespace WestModel
             String notificationMessage, 
             long ModificationTime) {
             
-            var Posse = this;
-            PosseMemberInfo leader = Posse.GetMember(senderId);
+            PosseMemberInfo leader = GetMember(senderId);
             
             if (leader == null) {
                 
-                Posse.NotifyChange("ErrorModify", senderId);
+                NotifyChange("ErrorModify", senderId);
                 return -1;
                 
             } 
             
             if (leader.Role != PosseMemberRole.Leader && leader.Role != PosseMemberRole.CoLeader) {
                 
-                Posse.NotifyChange("ErrorModify", senderId);
+                NotifyChange("ErrorModify", senderId);
                 return -1;
             }
             
@@ -237,14 +236,14 @@ namespace WestModel
             
             if (levelRequired < 10 || levelRequired > manager.GameEconomyData.PlayerLevelData.Count) {
                 
-                Posse.NotifyChange("ErrorModify", senderId);
+                NotifyChange("ErrorModify", senderId);
                 return -1;
             }
             
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             
             PosseMemberInfo member = GetMember(senderId);
             
@@ -253,16 +252,16 @@ namespace WestModel
             notification.SenderName = member.Name;
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
 
-            Posse.NotifyChange("ChatMessage", member.MemberId);
+            NotifyChange("ChatMessage", member.MemberId);
             
-            Posse.Description = description;
-            Posse.JoinType = joinType;
-            Posse.MaxMembers = maxMembers;
-            Posse.MinLevelRequired = levelRequired;
+            Description = description;
+            JoinType = joinType;
+            MaxMembers = maxMembers;
+            MinLevelRequired = levelRequired;
             
-            Posse.NotifyChange("PosseModification", senderId);
+            NotifyChange("PosseModification", senderId);
             return 0;
         }
         
@@ -272,12 +271,11 @@ namespace WestModel
             String notificationMessage, 
             long ModificationTime) {
             
-            var Posse = this;
-            PosseMemberInfo leader = Posse.GetMember(senderId);
+            PosseMemberInfo leader = GetMember(senderId);
             
             if (leader == null) {
                 
-                Posse.NotifyChange("ErrorJoin", senderId);
+                NotifyChange("ErrorJoin", senderId);
                 return -1;
             } 
             
@@ -285,27 +283,27 @@ namespace WestModel
                 && leader.Role != PosseMemberRole.CoLeader 
                 && leader.Role != PosseMemberRole.Deputy) {
                 
-                Posse.NotifyChange("ErrorJoin", senderId);
+                NotifyChange("ErrorJoin", senderId);
                 return -1;
             }
             
-            if (Posse.HasSpace() == false) {
+            if (HasSpace() == false) {
                 
-                Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                NotifyChange("ErrorJoinNoSpace", senderId);
                 return -1;
             }
             
-            PosseMemberInfo newMember = Posse.GetMember(joinerId);
+            PosseMemberInfo newMember = GetMember(joinerId);
             
             if (newMember == null) {
                 
-                Posse.NotifyChange("ErrorJoin", senderId);
+                NotifyChange("ErrorJoin", senderId);
                 return -1;
             }
             
             if (newMember.State != PosseMemberState.PendingRequest) {
                 
-                Posse.NotifyChange("ErrorJoin", senderId);
+                NotifyChange("ErrorJoin", senderId);
                 return -1;
             }
             
@@ -315,58 +313,57 @@ namespace WestModel
             
             newMember.State = PosseMemberState.Normal;
             
-            newMember.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+            newMember.JoinTimeStamp = GetJoinTimeStamp(ModificationTime);
             
-            Posse.NotifyChange("PosseJoinAccepted", senderId);
+            NotifyChange("PosseJoinAccepted", senderId);
             
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             notification.Role = newMember.Role;
             notification.SenderId = newMember.MemberId;
             notification.SenderName = newMember.Name;
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
             
-            Posse.NotifyChange("ChatMessage", newMember.MemberId);
+            NotifyChange("ChatMessage", newMember.MemberId);
             
             RemoveInboxNotification(joinerId, InboxMessageType.Request);
             
-            Posse.NotifyChange("InboxMessage", senderId);
+            NotifyChange("InboxMessage", senderId);
             return 0;
         }
         
         public int BanPosseMember (String senderId, String bannedId, String notificationMessage, long ModificationTime) {
             
-            var Posse = this;
-            PosseMemberInfo sender = Posse.GetMember(senderId);
+            PosseMemberInfo sender = GetMember(senderId);
             
             if (sender == null) {
                 
-                Posse.NotifyChange("ErrorBan", senderId);
+                NotifyChange("ErrorBan", senderId);
                 return -1;
                 
             }
             
             if (sender.State != PosseMemberState.Normal) {
                 
-                Posse.NotifyChange("ErrorBan", senderId);
+                NotifyChange("ErrorBan", senderId);
                 return -1;
             }
             
-            PosseMemberInfo banned = Posse.GetMember(bannedId);
+            PosseMemberInfo banned = GetMember(bannedId);
             
             if (banned == null) {
                 
-                Posse.NotifyChange("ErrorBan", senderId);
+                NotifyChange("ErrorBan", senderId);
                 return -1;
             } 
             
-            if (!Posse.HasPermission(sender.Role, banned.Role) || sender == banned) {         
+            if (!HasPermission(sender.Role, banned.Role) || sender == banned) {         
              
-                Posse.NotifyChange("ErrorBan", senderId);
+                NotifyChange("ErrorBan", senderId);
                 return -1;
             }
             
@@ -376,23 +373,23 @@ namespace WestModel
             
             banned.State = PosseMemberState.Banned;
             
-            Posse.NotifyChange("PosseBanned", senderId);
+            NotifyChange("PosseBanned", senderId);
             
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             
-            var sendingMember = Posse.GetMember(senderId);
+            var sendingMember = GetMember(senderId);
             
             notification.Role = banned.Role;
             notification.SenderId = banned.MemberId;
             notification.SenderName = banned.Name;
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
             
-            Posse.NotifyChange("ChatMessage", sendingMember.MemberId);
+            NotifyChange("ChatMessage", sendingMember.MemberId);
             return 0;
         }
         
@@ -423,26 +420,24 @@ namespace WestModel
         
         public int AcceptInviteToJoin (String senderId, String notificationMessage, long ModificationTime) {
             
-            var Posse = this;
-            
-            PosseMemberInfo member = Posse.GetMember(senderId);
+            PosseMemberInfo member = GetMember(senderId);
             
             if (member == null) {
                 
-                Posse.NotifyChange("ErrorJoinAccept", senderId);
+                NotifyChange("ErrorJoinAccept", senderId);
                 return -1;
                 
             }
             
-            if (Posse.HasSpace() == false) {
+            if (HasSpace() == false) {
                 
-                Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                NotifyChange("ErrorJoinNoSpace", senderId);
                 return -1;
             }
             
             if (member.State != PosseMemberState.PendingInvite) {
                 
-                Posse.NotifyChange("ErrorJoinAccept", senderId);
+                NotifyChange("ErrorJoinAccept", senderId);
                 return -1;
             }
             
@@ -452,58 +447,56 @@ namespace WestModel
             
             member.State = PosseMemberState.Normal;
             
-            member.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+            member.JoinTimeStamp = GetJoinTimeStamp(ModificationTime);
             
-            Posse.NotifyChange("PosseInviteAccepted", senderId);
+            NotifyChange("PosseInviteAccepted", senderId);
             
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             notification.Role = member.Role;
             notification.SenderId = member.MemberId;
             notification.SenderName = member.Name;
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
             
-            Posse.NotifyChange("ChatMessage", member.MemberId);
+            NotifyChange("ChatMessage", member.MemberId);
             
             RemoveInboxNotification(senderId, InboxMessageType.Invite);
 
-            Posse.NotifyChange("InboxMessage", senderId);
+            NotifyChange("InboxMessage", senderId);
             return 0;
         }
         
         public int ModifyPosseMember (String senderId, PosseMemberRole role, String memberId, String notificationMessage, long ModificationTime) {
             
-            var Posse = this;
-            
-            PosseMemberInfo sender = Posse.GetMember(senderId);
+            PosseMemberInfo sender = GetMember(senderId);
             
             if (sender == null) {
                 
-                Posse.NotifyChange("ErrorModifyMember", senderId);
+                NotifyChange("ErrorModifyMember", senderId);
                 return -1;
             }
             
-            PosseMemberInfo member = Posse.GetMember(memberId);
+            PosseMemberInfo member = GetMember(memberId);
             
             if (member == null) {
                 
-                Posse.NotifyChange("ErrorModifyMember", senderId);
+                NotifyChange("ErrorModifyMember", senderId);
                 return -1;
             }
             
-            if (!Posse.HasPermission(sender.Role, member.Role)) {
+            if (!HasPermission(sender.Role, member.Role)) {
                 
-                Posse.NotifyChange("ErrorModifyMember", senderId);
+                NotifyChange("ErrorModifyMember", senderId);
                 return -1;
             }
             
-            if (!Posse.HasPermission(sender.Role, role)) {
+            if (!HasPermission(sender.Role, role)) {
                 
-                Posse.NotifyChange("ErrorModifyMember", senderId);
+                NotifyChange("ErrorModifyMember", senderId);
                 return -1;
             }
             
@@ -514,7 +507,7 @@ namespace WestModel
             
             if (member.Role == role) {
                 
-                Posse.NotifyChange("PosseMemberModification", senderId);
+                NotifyChange("PosseMemberModification", senderId);
                 return 0;
             }
             
@@ -523,30 +516,28 @@ namespace WestModel
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             notification.Role = sender.Role;
             notification.SenderId = sender.MemberId;
             notification.SenderName = sender.Name;
             notification.MessageValue = member.Name;
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
             
-            Posse.NotifyChange("ChatMessage", senderId);
+            NotifyChange("ChatMessage", senderId);
             
-            Posse.NotifyChange("PosseMemberModification", senderId);
+            NotifyChange("PosseMemberModification", senderId);
             return 0;
         }
         
         public int ModifyPosseMemberLevel (String senderId, int level, String notificationMessage, long ModificationTime) {
             
-            var Posse = this;
-            
-            PosseMemberInfo member = Posse.GetMember(senderId);
+            PosseMemberInfo member = GetMember(senderId);
             
             if (member == null) {
                 
-                Posse.NotifyChange("ErrorModifyMember", senderId);
+                NotifyChange("ErrorModifyMember", senderId);
                 return -1;
             }
             
@@ -555,18 +546,18 @@ namespace WestModel
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             notification.Role = member.Role;
             notification.SenderId = member.MemberId;
             notification.SenderName = member.Name;
             notification.MessageValue = member.Level.ToString();
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
             
-            Posse.NotifyChange("ChatMessage", senderId);
+            NotifyChange("ChatMessage", senderId);
             
-            Posse.NotifyChange("PosseMemberLevel", senderId);
+            NotifyChange("PosseMemberLevel", senderId);
             return 0;
         }
 
@@ -632,43 +623,41 @@ namespace WestModel
         
         public int AddChat (String senderId, ChatMessage message) {
             
-            var Posse = this;
-            PosseMemberInfo sender = Posse.GetMember(senderId);
+            PosseMemberInfo sender = GetMember(senderId);
             
             if (sender == null || sender.State != PosseMemberState.Normal) {
                 
-                Posse.NotifyChange("ErrorChat", senderId);
+                NotifyChange("ErrorChat", senderId);
                 return -1;
                 
             }
             
-            Posse.AddChatMessage(message);
-            Posse.NotifyChange("ChatMessage", senderId);
+            AddChatMessage(message);
+            NotifyChange("ChatMessage", senderId);
             return 0;
         }
         
 
         public int AddInboxChat (String senderId, InboxMessage message) {
 
-            var Posse = this;
-            PosseMemberInfo sender = Posse.GetMember (senderId);
+            PosseMemberInfo sender = GetMember (senderId);
 
             if (sender == null || sender.State != PosseMemberState.Normal) {
 
-                Posse.NotifyChange ("ErrorInbox", senderId);
+                NotifyChange ("ErrorInbox", senderId);
                 return -1;
 
             }
 
             if (sender.Role != PosseMemberRole.Leader && sender.Role != PosseMemberRole.CoLeader) {
 
-                Posse.NotifyChange ("ErrorInbox", senderId);
+                NotifyChange ("ErrorInbox", senderId);
                 return -1;
 
             }
 
-            Posse.InboxMessages.Add(message);
-            Posse.NotifyChange("InboxMessage", senderId);
+            InboxMessages.Add(message);
+            NotifyChange("InboxMessage", senderId);
             
             return 0;
         }
