@@ -664,40 +664,39 @@ namespace WestModel
         
         public int LeavePosse (String senderId, String leaverId, String notificationMessage, long ModificationTime ) {
             
-            PosseModel Posse = this;
-            PosseMemberInfo sender = Posse.GetMember(senderId);
+            PosseMemberInfo sender = GetMember(senderId);
             
             if (sender == null) {
                 
-                Posse.NotifyChange("ErrorLeave", senderId);
+                NotifyChange("ErrorLeave", senderId);
                 return -1;
             }
             
-            PosseMemberInfo leaver = Posse.GetMember(leaverId);
+            PosseMemberInfo leaver = GetMember(leaverId);
             
             if (leaver == null) {
                 
-                Posse.NotifyChange("ErrorLeave", senderId);
+                NotifyChange("ErrorLeave", senderId);
                 return -1;
             }
             
             if (sender.MemberId == leaver.MemberId) {
                 
-                if (sender.Role == PosseMemberRole.Leader && Posse.GetActiveMembers() != 1) {
+                if (sender.Role == PosseMemberRole.Leader && GetActiveMembers() != 1) {
                     
-                    Posse.NotifyChange("ErrorLeave", senderId);
+                    NotifyChange("ErrorLeave", senderId);
                     return -1;
                 }
             }
-            else if (leaver.Role != PosseMemberRole.None && !Posse.HasPermission(sender.Role, leaver.Role)) {
+            else if (leaver.Role != PosseMemberRole.None && !HasPermission(sender.Role, leaver.Role)) {
                 
-                Posse.NotifyChange("ErrorLeave", senderId);
+                NotifyChange("ErrorLeave", senderId);
                 return -1;
             }
             
             if (leaver.State == PosseMemberState.PendingInvite) {
                 
-                Posse.RemoveInboxNotification(leaver.MemberId, InboxMessageType.Invite);
+                RemoveInboxNotification(leaver.MemberId, InboxMessageType.Invite);
                 NotifyChange("InboxMessage", senderId);
                 
                 if (leaver.MemberId == senderId) {
@@ -705,15 +704,15 @@ namespace WestModel
                     ChatMessage notification = new ChatMessage();
                     notification.IsNotification = true;
                     notification.Message = "LOC_POSSE_INVITE_REJECTED";
-                    notification.PosseId = Posse.Id;
+                    notification.PosseId = Id;
                     notification.Role = leaver.Role;
                     notification.SenderId = leaver.MemberId;
                     notification.SenderName = leaver.Name;
                     notification.SendTime = ModificationTime;
                     
-                    Posse.AddChatMessage(notification);
+                    AddChatMessage(notification);
                     
-                    Posse.NotifyChange("ChatMessage", leaver.MemberId);
+                    NotifyChange("ChatMessage", leaver.MemberId);
                 }
                 
             } 
@@ -728,23 +727,23 @@ namespace WestModel
                 ChatMessage notification = new ChatMessage();
                 notification.IsNotification = true;
                 notification.Message = notificationMessage;
-                notification.PosseId = Posse.Id;
+                notification.PosseId = Id;
                 
                 notification.Role = leaver.Role;
                 notification.SenderId = leaver.MemberId;
                 notification.SenderName = leaver.Name;
                 notification.SendTime = ModificationTime;
                 
-                Posse.AddChatMessage(notification);
+                AddChatMessage(notification);
                 
-                Posse.NotifyChange("ChatMessage", leaver.MemberId);
+                NotifyChange("ChatMessage", leaver.MemberId);
             }
             
             int memberDelete = -1;
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].MemberId == leaver.MemberId) {
+                if (PosseMembers[i].MemberId == leaver.MemberId) {
                     
                     memberDelete = i;
                     break;
@@ -753,19 +752,18 @@ namespace WestModel
             
             if (memberDelete != -1) {
                 
-                Posse.PosseMembers.RemoveAt(memberDelete);
+                PosseMembers.RemoveAt(memberDelete);
             }
             
-            Posse.NotifyChange("PosseMemberLeft", senderId);
+            NotifyChange("PosseMemberLeft", senderId);
             return 0;
         }
         
         public int JoinPosse (String senderId, String joinerId, String joinerName, int joinerLevel, String notificationMessage, long ModificationTime) {
             
-            PosseModel Posse = this;
-            PosseMemberInfo existingMember = Posse.GetMember(joinerId);
+            PosseMemberInfo existingMember = GetMember(joinerId);
             
-            PosseMemberInfo sender = Posse.GetMember(senderId);
+            PosseMemberInfo sender = GetMember(senderId);
             
             PosseMemberState state = PosseMemberState.None;
             
@@ -773,21 +771,21 @@ namespace WestModel
                 
                 if (existingMember.State == PosseMemberState.Banned) {
                     
-                    Posse.NotifyChange("ErrorJoinBanned", senderId);
+                    NotifyChange("ErrorJoinBanned", senderId);
                     return -1;
                 }
                 
-                Posse.NotifyChange("ErrorJoin", senderId);
+                NotifyChange("ErrorJoin", senderId);
                 return -1;
             }
             
-            if (Posse.JoinType == PosseJoinType.Open) {
+            if (JoinType == PosseJoinType.Open) {
                 
                 if (senderId != joinerId) {
                     
                     if (sender == null || sender.Role == PosseMemberRole.Member) {
                         
-                        Posse.NotifyChange("ErrorJoin", senderId);
+                        NotifyChange("ErrorJoin", senderId);
                         return -1;
                     }
                     
@@ -800,46 +798,46 @@ namespace WestModel
                 }
             }
             
-            else if (Posse.JoinType == PosseJoinType.Invite) {
+            else if (JoinType == PosseJoinType.Invite) {
                 
                 if (sender == null || sender.Role == PosseMemberRole.Member) {
                     
-                    Posse.NotifyChange("ErrorJoin", senderId);
+                    NotifyChange("ErrorJoin", senderId);
                     return -1;
                 }
                 
                 state = PosseMemberState.PendingInvite;
             }
             
-            else if (Posse.JoinType == PosseJoinType.Request) {
+            else if (JoinType == PosseJoinType.Request) {
                 
                 if (senderId != joinerId) {
                     
-                    Posse.NotifyChange("ErrorJoin", senderId);
+                    NotifyChange("ErrorJoin", senderId);
                     return -1;
                 }
                 
                 state = PosseMemberState.PendingRequest;
             }
             
-            if (joinerLevel < Posse.MinLevelRequired) {
+            if (joinerLevel < MinLevelRequired) {
                 
                 if (joinerId == senderId) {
 
-                    Posse.NotifyChange("ErrorJoinLevel", senderId);
+                    NotifyChange("ErrorJoinLevel", senderId);
                     
                 }
                 
                 else {
                     
-                    Posse.NotifyChange("ErrorJoinLevelInvite", new KeyValuePair<string, string>(senderId, joinerId));
+                    NotifyChange("ErrorJoinLevelInvite", new KeyValuePair<string, string>(senderId, joinerId));
                 }
                 return -1;
             }
             
-            if (Posse.HasSpace() == false) {
+            if (HasSpace() == false) {
                 
-                Posse.NotifyChange("ErrorJoinNoSpace", senderId);
+                NotifyChange("ErrorJoinNoSpace", senderId);
                 return -1;
             }
             
@@ -854,35 +852,35 @@ namespace WestModel
             
             if (newMember.State == PosseMemberState.Normal) {
                 
-                newMember.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
+                newMember.JoinTimeStamp = GetJoinTimeStamp(ModificationTime);
             }
             
-            Posse.PosseMembers.Add(newMember);
+            PosseMembers.Add(newMember);
             
             if (newMember.State == PosseMemberState.Normal) {
                 
                 ChatMessage notification = new ChatMessage();
                 notification.IsNotification = true;
                 notification.Message = notificationMessage;
-                notification.PosseId = Posse.Id;
+                notification.PosseId = Id;
                 
                 notification.Role = newMember.Role;
                 notification.SenderId = newMember.MemberId;
                 notification.SenderName = newMember.Name;
                 notification.SendTime = ModificationTime;
                 
-                Posse.AddChatMessage(notification);
+                AddChatMessage(notification);
                 
-                Posse.NotifyChange("ChatMessage", newMember.MemberId);
+                NotifyChange("ChatMessage", newMember.MemberId);
                 
-                Posse.NotifyChange("PosseMemberJoined", senderId);
+                NotifyChange("PosseMemberJoined", senderId);
             }
             
             if (newMember.State == PosseMemberState.PendingRequest) {
                 
                 InboxMessage request = new InboxMessage();
                 request.Message = "LOC_POSSE_JOIN_REQUESTED_NOTIFICATION";
-                request.PosseId = Posse.Id;
+                request.PosseId = Id;
                 request.Role = PosseMemberRole.None;
                 request.SenderId = newMember.MemberId;
                 request.SenderLevel = newMember.Level;
@@ -890,9 +888,9 @@ namespace WestModel
                 request.SendTime = ModificationTime;
                 request.type = InboxMessageType.Request;
                 
-                Posse.InboxMessages.Add(request);
-                Posse.NotifyChange("InboxMessage", newMember.MemberId);
-                Posse.NotifyChange("PosseMemberRequested", senderId);
+                InboxMessages.Add(request);
+                NotifyChange("InboxMessage", newMember.MemberId);
+                NotifyChange("PosseMemberRequested", senderId);
                 
             }
             
@@ -900,20 +898,20 @@ namespace WestModel
                 
                 InboxMessage request = new InboxMessage();
                 request.Message = "LOC_POSSE_JOIN_INVITE_NOTIFICATION";
-                request.PosseId = Posse.Id;
+                request.PosseId = Id;
                 
                 request.Role = sender.Role;
                 request.SenderId = sender.MemberId;
                 request.SenderLevel = sender.Level;
                 request.SenderName = sender.Name;
                 request.TargetId = newMember.MemberId;
-                request.TargerName = Posse.PosseName;
+                request.TargerName = PosseName;
                 request.SendTime = ModificationTime + 1;
                 request.type = InboxMessageType.Invite;
                 
-                Posse.InboxMessages.Add(request);
-                Posse.NotifyChange("InboxMessage", newMember.MemberId);
-                Posse.NotifyChange("PosseMemberInvited", senderId);
+                InboxMessages.Add(request);
+                NotifyChange("InboxMessage", newMember.MemberId);
+                NotifyChange("PosseMemberInvited", senderId);
             }
             
             return 0;
@@ -930,92 +928,88 @@ namespace WestModel
             String notificationMessage, 
             long ModificationTime) {
             
-            PosseModel Posse = this;
-            
             if (joinType == PosseJoinType.None) {
                 
-                Posse.NotifyChange("ErrorCreate", senderId);
+                NotifyChange("ErrorCreate", senderId);
                 return -1;
             }
             
             if (leader.MemberId != senderId) {
                 
-                Posse.NotifyChange("ErrorCreate", senderId);
+                NotifyChange("ErrorCreate", senderId);
                 return -1;
             }
             
             if (leader.Role != PosseMemberRole.Leader) {
                 
-                Posse.NotifyChange("ErrorCreate", senderId);
+                NotifyChange("ErrorCreate", senderId);
                 return -1;
             }
             
             if (description.Length < 3 || description.Length > 350) {
                 
-                Posse.NotifyChange("ErrorCreate", senderId);
+                NotifyChange("ErrorCreate", senderId);
                 return -1;
             }
             
             if (posseName.Length > 13 || posseName.Length < 3) {
                 
-                Posse.NotifyChange("ErrorCreate", senderId);
+                NotifyChange("ErrorCreate", senderId);
                 return -1;
             }
             
             if (levelRequired < 10 || levelRequired > 60) {
                 
-                Posse.NotifyChange("ErrorCreate", senderId);
+                NotifyChange("ErrorCreate", senderId);
                 return -1;
             }
 
-            Posse.ChatMessages = new List<ChatMessage>();
-            Posse.InboxMessages = new List<InboxMessage>();
-            Posse.PosseEventPoints = new Dictionary<String, int>();
+            ChatMessages = new List<ChatMessage>();
+            InboxMessages = new List<InboxMessage>();
+            PosseEventPoints = new Dictionary<String, int>();
             
             ChatMessage notification = new ChatMessage();
             notification.IsNotification = true;
             notification.Message = notificationMessage;
-            notification.PosseId = Posse.Id;
+            notification.PosseId = Id;
             
             notification.Role = leader.Role;
             notification.SenderId = leader.MemberId;
             notification.SenderName = leader.Name;
             notification.SendTime = ModificationTime;
             
-            Posse.AddChatMessage(notification);
+            AddChatMessage(notification);
 
-            Posse.NotifyChange("ChatMessage", leader.MemberId);
+            NotifyChange("ChatMessage", leader.MemberId);
             
-            Posse.Description = description;
-            Posse.JoinType = joinType;
-            Posse.MaxMembers = maxMembers;
-            Posse.PosseName = posseName;
-            Posse.MinLevelRequired = levelRequired;
-            Posse.PosseMembers = new List<PosseMemberInfo>();
+            Description = description;
+            JoinType = joinType;
+            MaxMembers = maxMembers;
+            PosseName = posseName;
+            MinLevelRequired = levelRequired;
+            PosseMembers = new List<PosseMemberInfo>();
             
-            leader.JoinTimeStamp = Posse.GetJoinTimeStamp(ModificationTime);
-            Posse.PosseMembers.Add(leader);
+            leader.JoinTimeStamp = GetJoinTimeStamp(ModificationTime);
+            PosseMembers.Add(leader);
 
-            Posse.NotifyChange("PosseCreated", senderId);
+            NotifyChange("PosseCreated", senderId);
             
             return 0;
         }
         
         public bool IsPosseLeader (string memberId) {
             
-            PosseModel Posse = this;
-            
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return false;
                 
             }
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].MemberId == memberId) {
+                if (PosseMembers[i].MemberId == memberId) {
                     
-                    if (Posse.PosseMembers[i].Role == PosseMemberRole.Leader) {
+                    if (PosseMembers[i].Role == PosseMemberRole.Leader) {
                         
                         return true;
                     }
@@ -1027,17 +1021,16 @@ namespace WestModel
         
         public int GetActiveMembers () {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return 0;
             }
             
             int amount = 0;
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].State != PosseMemberState.Banned) {
+                if (PosseMembers[i].State != PosseMemberState.Banned) {
                     
                     amount++;
                 }
@@ -1048,17 +1041,16 @@ namespace WestModel
         
         public PosseMemberRole GetRoleInPosse (string memberId) {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return PosseMemberRole.None;
             }
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].MemberId == memberId) {
+                if (PosseMembers[i].MemberId == memberId) {
                     
-                    return Posse.PosseMembers[i].Role;
+                    return PosseMembers[i].Role;
                 }
             }
             
@@ -1067,27 +1059,24 @@ namespace WestModel
         
         public bool HasSpace () {
             
-            PosseModel Posse = this;
-            
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return false;
             }
             
-            return Posse.NumMembers < Posse.MaxMembers;
+            return NumMembers < MaxMembers;
         }
         
         public bool IsPosseMember (string memberId) {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return false;
             }
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].MemberId == memberId && Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                if (PosseMembers[i].MemberId == memberId && PosseMembers[i].State == PosseMemberState.Normal) {
                     return true;
                 }
             }
@@ -1097,17 +1086,15 @@ namespace WestModel
         
         public bool IsPosseInitiate (string memberId) {
             
-            PosseModel Posse = this;
-            
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return false;
                 
             }
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].MemberId == memberId && Posse.PosseMembers[i].State != PosseMemberState.Normal) {
+                if (PosseMembers[i].MemberId == memberId && PosseMembers[i].State != PosseMemberState.Normal) {
                     
                     return true;
                 }
@@ -1118,22 +1105,21 @@ namespace WestModel
         
         public int GetMemberAmount (bool includePending = false) {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return 0;
             }
             
             if (includePending) {
                 
-                return Posse.PosseMembers.Count;
+                return PosseMembers.Count;
             }
             
             int amount = 0;
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                if (PosseMembers[i].State == PosseMemberState.Normal) {
                     
                     amount++;
                 }
@@ -1144,17 +1130,16 @@ namespace WestModel
         
         public PosseMemberInfo GetMember(String id) {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return null;
             }
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].MemberId == id) {
+                if (PosseMembers[i].MemberId == id) {
                     
-                    return Posse.PosseMembers[i];
+                    return PosseMembers[i];
                 }
             }
             
@@ -1170,8 +1155,7 @@ namespace WestModel
         
         public int GetAveragePlayerLevel () {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return 0;
             }
@@ -1179,12 +1163,12 @@ namespace WestModel
             int averageLvl = 0;
             int count = 0;
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                if (PosseMembers[i].State == PosseMemberState.Normal) {
                     
                     count++;
-                    averageLvl += Posse.PosseMembers[i].Level;
+                    averageLvl += PosseMembers[i].Level;
                 }
             }
             
@@ -1193,19 +1177,18 @@ namespace WestModel
 
         public int GetTopPlayerLevel () {
             
-            PosseModel Posse = this;
-            if (Posse.PosseMembers == null) {
+            if (PosseMembers == null) {
                 
                 return 0;
             }
             
             int topLvl = 0;
             
-            for (int i = 0; i < Posse.PosseMembers.Count; i++) {
+            for (int i = 0; i < PosseMembers.Count; i++) {
                 
-                if (Posse.PosseMembers[i].State == PosseMemberState.Normal) {
+                if (PosseMembers[i].State == PosseMemberState.Normal) {
                     
-                    topLvl = Math.Max (Posse.PosseMembers[i].Level, topLvl);
+                    topLvl = Math.Max (PosseMembers[i].Level, topLvl);
                     
                 }
             }
