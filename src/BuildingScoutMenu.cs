@@ -95,7 +95,7 @@ public class BuildingScoutMenu : GUIController
             {
                 // This offset centres the first row. For example, with 3 cards and spacing 100,
                 // the offset is 100, so the cards sit at -100, 0 and 100.
-                float num = buttonSpacingH * ((float)troopTypesInCamp.Count / 2f) - buttonSpacingH / 2f;
+                float rowOffset = buttonSpacingH * ((float)troopTypesInCamp.Count / 2f) - buttonSpacingH / 2f;
                 unitContainer.SetActive(true);
                 for (int i = 0; i < troopTypesInCamp.Count; i++)
                 {
@@ -103,7 +103,7 @@ public class BuildingScoutMenu : GUIController
                     int troopAmountInCamp = instance.modelManager.VisitManager.Player.Troops.GetTroopAmountInCamp(troopCard.CardId, building.model.BuildingId);
                     GameObject gameObject = Helpers.InstantiateToParent(scoutCardPrefab, unitContainer);
                     Vector3 localPosition = gameObject.transform.localPosition;
-                    localPosition.x -= num;
+                    localPosition.x -= rowOffset;
                     localPosition.x += buttonSpacingH * unitCards.Count;
                     // Wraps after every itemAmount cards. With itemAmount 4, card 5 has row 1 and
                     // moves back 4 spacings and down one. Rows are centred on the total count, not

@@ -34,8 +34,8 @@ public class ReplayTimer : MonoBehaviour
 		{
 			// Remaining time is the raid length minus time elapsed since replay start, e.g. 180000
 			// - 30000 = 150000.
-			long num = GameManager.instance.modelManager.ReplayData.RaidEndTickTime - GameManager.instance.modelManager.ReplayData.RaidStartTickTime;
-			long time = num - (GameManager.instance.modelManager.Time - GameManager.instance.modelManager.ReplayLogic.StartTime);
+			long raidLength = GameManager.instance.modelManager.ReplayData.RaidEndTickTime - GameManager.instance.modelManager.ReplayData.RaidStartTickTime;
+			long time = raidLength - (GameManager.instance.modelManager.Time - GameManager.instance.modelManager.ReplayLogic.StartTime);
 			this.ReplayTimerSeconds.text = Helpers.FormatTimeS(time);
 			this.ReplayTimerMinutes.text = Helpers.FormatTimeM(time);
 		}

@@ -871,7 +871,7 @@ namespace WestModel
 		{
 			if(type == BattleAbilityType.Rally)
 			{
-				bool flag = false;
+				bool rallyMoved = false;
 				
 				for(int i=0; i < this.ActiveBattleAbilities.Count; ++i)
 				{
@@ -881,12 +881,12 @@ namespace WestModel
 						ability.ActivationTime = commandStart;
 						ability.Target = target;
 						ability.Duration = duration;
-						flag = true;
+						rallyMoved = true;
 						break;
 					}
 				}
 				
-				if(!flag)
+				if(!rallyMoved)
 				{
 					this.ActiveBattleAbilities.Add( new ActiveBattleAbility()
 					{
