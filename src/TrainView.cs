@@ -123,45 +123,45 @@ public class TrainView : WagonView
 		{
 			return 0;
 		}
-		int num = -1;
-		int num2 = 0;
-		int num3 = 0;
+		int carIndex = -1;
+		int horseWagons = 0;
+		int cowWagons = 0;
 		for (int i = 0; i < this.cars.Count; i++)
 		{
 			if (this.cars[i] == car)
 			{
-				num = i;
+				carIndex = i;
 				break;
 			}
 			// Counts only the same-type wagons ahead of this car, giving its position within its
 			// own type.
-			num3 += ((this.carTypes[i] != LivestockType.Cow) ? 0 : 1);
-			num2 += ((this.carTypes[i] != LivestockType.Horse) ? 0 : 1);
+			cowWagons += ((this.carTypes[i] != LivestockType.Cow) ? 0 : 1);
+			horseWagons += ((this.carTypes[i] != LivestockType.Horse) ? 0 : 1);
 		}
-		if (num == -1)
+		if (carIndex == -1)
 		{
 			return 0;
 		}
-		int livestock = dailyEventModel.GetLivestock(this.carTypes[num]);
-		int num4 = (this.carTypes[num] != LivestockType.Cow) ? num2 : num3;
-		int num5 = (this.carTypes[num] != LivestockType.Cow) ? levelData.HorseAmountPerWagon : levelData.CowAmountPerWagon;
-		if (num5 == 0)
+		int livestock = dailyEventModel.GetLivestock(this.carTypes[carIndex]);
+		int wagonsAhead = (this.carTypes[carIndex] != LivestockType.Cow) ? horseWagons : cowWagons;
+		int amountPerWagon = (this.carTypes[carIndex] != LivestockType.Cow) ? levelData.HorseAmountPerWagon : levelData.CowAmountPerWagon;
+		if (amountPerWagon == 0)
 		{
 			return 0;
 		}
-		// num6 is the number of completely full wagons of this type.
-		int num6 = livestock / num5;
-		if (num6 > num4)
+		// fullWagons is the number of completely full wagons of this type.
+		int fullWagons = livestock / amountPerWagon;
+		if (fullWagons > wagonsAhead)
 		{
 			return 100;
 		}
-		if (num6 < num4)
+		if (fullWagons < wagonsAhead)
 		{
 			return 0;
 		}
 		// The remainder as a percentage of one wagon, with integer division truncating, so 7 of 10
 		// gives 70.
-		return (livestock - num6 * num5) * 100 / num5;
+		return (livestock - fullWagons * amountPerWagon) * 100 / amountPerWagon;
 	}
 
 	public void AddCattle(GameObject go)
@@ -188,12 +188,12 @@ public class TrainView : WagonView
 			this.cattle.Clear();
 			this.cattle = null;
 		}
-		TrainCarPropFactory[] componentsInChildren = base.GetComponentsInChildren<TrainCarPropFactory>();
-		if (componentsInChildren != null)
+		TrainCarPropFactory[] propFactories = base.GetComponentsInChildren<TrainCarPropFactory>();
+		if (propFactories != null)
 		{
-			for (int j = 0; j < componentsInChildren.Length; j++)
+			for (int j = 0; j < propFactories.Length; j++)
 			{
-				componentsInChildren[j].Start();
+				propFactories[j].Start();
 			}
 		}
 	}
@@ -243,7 +243,7 @@ public class TrainView : WagonView
 		AnimatorStateInfo currentAnimatorStateInfo = this.animator.GetCurrentAnimatorStateInfo(0);
 		// Keeps only the fractional part of the animation time, so the puff phase repeats every
 		// loop.
-		float num = (float)(currentAnimatorStateInfo.normalizedTime - Math.Truncate(currentAnimatorStateInfo.normalizedTime));
+		float phase = (float)(currentAnimatorStateInfo.normalizedTime - Math.Truncate(currentAnimatorStateInfo.normalizedTime));
 		this.ParticlesDrive.emissionRate = this.emissionRateDrive * this.velocity;
 		this.ParticlesIdle.emissionRate = this.emissionRateIdle * Mathf.Pow(Mathf.Max(1f - this.velocity, 0f), 5f);
 		// While the whistle is running, the steam rates set when it started are left alone.
@@ -251,11 +251,11 @@ public class TrainView : WagonView
 		{
 			// Steam pulses with the wheel cycle: the factor is 1 at phase 0.18 and 0.68 and drops
 			// to 0 a quarter cycle away from those, all scaled by velocity.
-			float num2 = this.velocity * (1f - Mathf.Abs(Mathf.Sin((num - 0.18f) * 2f * 3.14159274f)));
+			float steamFactor = this.velocity * (1f - Mathf.Abs(Mathf.Sin((phase - 0.18f) * 2f * 3.14159274f)));
 			if (this.trainMoving)
 			{
-				this.ParticlesSteam1.emissionRate = this.emissionRateSteam1 * num2;
-				this.ParticlesSteam2.emissionRate = this.emissionRateSteam2 * num2;
+				this.ParticlesSteam1.emissionRate = this.emissionRateSteam1 * steamFactor;
+				this.ParticlesSteam2.emissionRate = this.emissionRateSteam2 * steamFactor;
 			}
 			else
 			{
@@ -282,9 +282,9 @@ public class TrainView : WagonView
 		if (this.EnableTestCamera)
 		{
 			TownManager.instance.townView.cameraController.enabled = false;
-			Camera component = TownManager.instance.townView.cameraController.GetComponent<Camera>();
-			component.transform.position = base.transform.position + this.TestCameraOffset;
-			component.transform.LookAt(base.transform);
+			Camera testCamera = TownManager.instance.townView.cameraController.GetComponent<Camera>();
+			testCamera.transform.position = base.transform.position + this.TestCameraOffset;
+			testCamera.transform.LookAt(base.transform);
 		}
 	}
 
