@@ -101,12 +101,12 @@ public class CharacterView : ViewObject<CharacterModel>
 			guard = true;
 		}
 		CreateVisualization();
-		MeshRenderer[] componentsInChildren = visualObject.GetComponentsInChildren<MeshRenderer>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		MeshRenderer[] meshRenderers = visualObject.GetComponentsInChildren<MeshRenderer>();
+		for (int i = 0; i < meshRenderers.Length; i++)
 		{
-			if (componentsInChildren[i].gameObject.name.Contains("shadow"))
+			if (meshRenderers[i].gameObject.name.Contains("shadow"))
 			{
-				shadowTransform = componentsInChildren[i].transform;
+				shadowTransform = meshRenderers[i].transform;
 				originalShadowDepth = shadowTransform.localPosition.y;
 			}
 		}
@@ -121,8 +121,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			// In PVP and PVE modes, defending units use the PVP destroyed prefab. GfxLevel is
 			// clamped to at least 1 for both prefab lookups.
-			bool flag = !model.Attacker && (GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.PVP || GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.ScoutPVP || GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.PVE || GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.ScoutPVE);
-			CreateDestroyedVisualisation((!flag) ? visualizationData.GetLevelDestroyedPrefab(Mathf.Max(model.LevelData.GfxLevel, 1)) : visualizationData.GetLevelDestroyedPVPPrefab(Mathf.Max(model.LevelData.GfxLevel, 1)));
+			bool pvpDefender = !model.Attacker && (GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.PVP || GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.ScoutPVP || GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.PVE || GameManager.instance.modelManager.VisitMode == BaseModel.VisitMode.ScoutPVE);
+			CreateDestroyedVisualisation((!pvpDefender) ? visualizationData.GetLevelDestroyedPrefab(Mathf.Max(model.LevelData.GfxLevel, 1)) : visualizationData.GetLevelDestroyedPVPPrefab(Mathf.Max(model.LevelData.GfxLevel, 1)));
 		}
 	}
 
@@ -137,17 +137,17 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			if (visualizationData.projectilePrefab != null)
 			{
-				GameObject gameObject = Helpers.InstantiateToParent(visualizationData.projectilePrefab, base.transform.parent.gameObject);
-				projectile = gameObject.GetComponent<ProjectileView>();
+				GameObject projectileObject = Helpers.InstantiateToParent(visualizationData.projectilePrefab, base.transform.parent.gameObject);
+				projectile = projectileObject.GetComponent<ProjectileView>();
 				projectile.SetCharacter(this, visualizationData);
 			}
 			if (visualizationData.bulletTracePrefab != null)
 			{
-				GameObject gameObject2 = Helpers.InstantiateToParent(visualizationData.bulletTracePrefab, animatedSprite.gameObject);
+				GameObject bulletTraceObject = Helpers.InstantiateToParent(visualizationData.bulletTracePrefab, animatedSprite.gameObject);
 				// Dividing by the sprite's x scale cancels it out, so the trace keeps its prefab
 				// size.
-				gameObject2.transform.localScale /= animatedSprite.transform.localScale.x;
-				bulletTraceView = gameObject2.GetComponent<BulletTraceView>();
+				bulletTraceObject.transform.localScale /= animatedSprite.transform.localScale.x;
+				bulletTraceView = bulletTraceObject.GetComponent<BulletTraceView>();
 				bulletTraceView.SetCharacter(this);
 			}
 		}
@@ -181,8 +181,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		animatedSprite = visualObject.GetComponentInChildren<tk2dAnimatedSprite>();
 		if (model.Type == CharacterType.Shaman && !model.Attacker && model.Manager.VisitMode == BaseModel.VisitMode.None)
 		{
-			Transform transform = visualObject.transform.Find("effect_shaman_healring");
-			UnityEngine.Object.Destroy(transform.gameObject);
+			Transform healRing = visualObject.transform.Find("effect_shaman_healring");
+			UnityEngine.Object.Destroy(healRing.gameObject);
 		}
 		if (collisionBox != null && model.Type == CharacterType.Bigfoot)
 		{
@@ -191,15 +191,15 @@ public class CharacterView : ViewObject<CharacterModel>
 		}
 		if (visualizationData.hitParticles != null && (model.Manager.VisitMode != BaseModel.VisitMode.None || GameManager.instance.playerModel.GetTutorialStep() != -1))
 		{
-			GameObject gameObject = Helpers.InstantiateToParent(visualizationData.hitParticles.gameObject, visualObject);
+			GameObject hitParticleObject = Helpers.InstantiateToParent(visualizationData.hitParticles.gameObject, visualObject);
 			// This reads collisionBox without a null check, although the Bigfoot branch above does
 			// check it. The hit particle sits at the box centre, raised by half the mean
 			// horizontal extent and pulled toward the camera by the full mean extent.
 			Bounds bounds = collisionBox.bounds;
-			float num = (bounds.extents.z + bounds.extents.x) * 0.5f;
-			Vector3 position = bounds.center + new Vector3(0f, num * 0.5f, (0f - num) * 1f);
-			gameObject.transform.position = position;
-			hitParticles = gameObject.GetComponent<ParticleSystem>();
+			float meanExtent = (bounds.extents.z + bounds.extents.x) * 0.5f;
+			Vector3 position = bounds.center + new Vector3(0f, meanExtent * 0.5f, (0f - meanExtent) * 1f);
+			hitParticleObject.transform.position = position;
+			hitParticles = hitParticleObject.GetComponent<ParticleSystem>();
 		}
 	}
 
@@ -323,8 +323,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		}
 		if (model.CharacterController.HealingQueuePosition == 0 && model.IsHealing && recoveryEffect == null)
 		{
-			GameObject gameObject = Helpers.InstantiateToParent(recoveryEffectPrefab, visualObject);
-			recoveryEffect = gameObject.GetComponent<RecoveryEffect>();
+			GameObject recoveryObject = Helpers.InstantiateToParent(recoveryEffectPrefab, visualObject);
+			recoveryEffect = recoveryObject.GetComponent<RecoveryEffect>();
 		}
 		// This resets once per frame, so PlayHitEffect emits at most one particle a frame however
 		// many hits arrive.
@@ -382,11 +382,11 @@ public class CharacterView : ViewObject<CharacterModel>
 		}
 		// Step length for this frame: MoveSpeed scaled by SlowEffect as a percentage, so 30 gives
 		// 70% speed, 100 stops movement and above 100 walks backwards.
-		float num = model.Data.MoveSpeed * (1f - (float)model.SlowEffect / 100f) * Time.deltaTime;
+		float step = model.Data.MoveSpeed * (1f - (float)model.SlowEffect / 100f) * Time.deltaTime;
 		// The path is walked from its last entry down to index 0. When the remaining distance to
 		// the current node is under one step plus 0.01, the node counts as reached without
 		// snapping; at index 0 this brings pathIndex to -1 and ends the move.
-		if (moveDistance - num < 0.01f)
+		if (moveDistance - step < 0.01f)
 		{
 			pathIndex--;
 			if (!moving)
@@ -398,7 +398,7 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			// moveDirection is a unit vector in grid units that GetAngle refreshes each frame, so
 			// the step is converted to local space with town.gridScale.
-			base.transform.localPosition += moveDirection * num * town.gridScale;
+			base.transform.localPosition += moveDirection * step * town.gridScale;
 		}
 	}
 
@@ -422,8 +422,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			// With no slow effect the factor is 0, so ClipFps is set to 0. With SlowEffect 50 the
 			// factor is 0.5 and fps becomes clip fps / 0.75, so a 12 fps clip plays at 16.
-			float num = ((model.SlowEffect != 0) ? (1f - (float)model.SlowEffect / 100f) : 0f);
-			animatedSprite.ClipFps = ((num != 0f) ? (animatedSprite.CurrentClip.fps / ((1f + num) * 0.5f)) : 0f);
+			float speedFactor = ((model.SlowEffect != 0) ? (1f - (float)model.SlowEffect / 100f) : 0f);
+			animatedSprite.ClipFps = ((speedFactor != 0f) ? (animatedSprite.CurrentClip.fps / ((1f + speedFactor) * 0.5f)) : 0f);
 		}
 	}
 
@@ -545,8 +545,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			return base.transform.localPosition;
 		}
-		TownView component = TownManager.instance.townView;
-		return component.transform.worldToLocalMatrix.MultiplyPoint(base.transform.position);
+		TownView townView = TownManager.instance.townView;
+		return townView.transform.worldToLocalMatrix.MultiplyPoint(base.transform.position);
 	}
 
 	protected void UpdateAttacking()
@@ -890,15 +890,15 @@ public class CharacterView : ViewObject<CharacterModel>
 			if (eventType == "fire" && projectile != null)
 			{
 				UpdateAttackTarget();
-				float num = 0.6f;
+				float windUpTime = 0.6f;
 				// The projectile has to land when the weapon's damage hits. It launches
 				// flyDuration before DamageDelay (given in ms), and the wind-up anim starts 0.6 s
 				// before that; both are clamped at 0. For example, a DamageDelay of 1500 with
 				// flyDuration 0.5 launches at 1.0 s and starts the anim at 0.4 s.
-				float num2 = Mathf.Max((float)weapon.DamageDelay * 0.001f - projectile.flyDuration, 0f);
-				float time = Mathf.Max(num2 - num, 0f);
+				float launchDelay = Mathf.Max((float)weapon.DamageDelay * 0.001f - projectile.flyDuration, 0f);
+				float time = Mathf.Max(launchDelay - windUpTime, 0f);
 				Invoke("PlayLaunchAnim", time);
-				Invoke("LaunchProjectile", num2);
+				Invoke("LaunchProjectile", launchDelay);
 			}
 			return;
 		}
@@ -941,10 +941,10 @@ public class CharacterView : ViewObject<CharacterModel>
 		}
 		if (eventType == "fire" && model.Type != CharacterType.TinMan && model.Type != CharacterType.Bigfoot)
 		{
-			float num3 = (float)weapon.DamageDelay / 1000f;
+			float damageDelay = (float)weapon.DamageDelay / 1000f;
 			// Effects start at a random point up to 0.1 s before the damage delay, so that
 			// shooters firing together don't all sound in sync.
-			float delay = UnityEngine.Random.Range(num3 - 0.1f, num3);
+			float delay = UnityEngine.Random.Range(damageDelay - 0.1f, damageDelay);
 			StartCoroutine(PlayFireEffects(Mathf.Max(0f, delay)));
 			if (model.Type == CharacterType.GatlingGun)
 			{
@@ -1026,8 +1026,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			for (int i = 0; i < pathMarkers.Count; i++)
 			{
-				GameObject obj = pathMarkers[i];
-				UnityEngine.Object.Destroy(obj);
+				GameObject marker = pathMarkers[i];
+				UnityEngine.Object.Destroy(marker);
 			}
 		}
 		pathMarkers = new List<GameObject>();
@@ -1036,9 +1036,9 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			GridPosition position = path[j];
 			town.GetGroundPosition(position, ref ground);
-			GameObject gameObject = Helpers.InstantiateToParent(debugMarker, base.transform.parent.gameObject);
-			gameObject.transform.localPosition = ground;
-			pathMarkers.Add(gameObject);
+			GameObject marker = Helpers.InstantiateToParent(debugMarker, base.transform.parent.gameObject);
+			marker.transform.localPosition = ground;
+			pathMarkers.Add(marker);
 		}
 	}
 
