@@ -31,8 +31,8 @@ public class SaloonUpgradeComplete : UpgradeComplete
 		{
 			for (int i = 0; i < this.saloonCards.Count; i++)
 			{
-				GameObject gameObject = ReparentObject(this.saloonCards[i].gameObject);
-				CollectTweenAnim collectTweenAnim = gameObject.AddComponent<CollectTweenAnim>();
+				GameObject cardObject = ReparentObject(this.saloonCards[i].gameObject);
+				CollectTweenAnim collectTweenAnim = cardObject.AddComponent<CollectTweenAnim>();
 				collectTweenAnim.Delay = 0.1f + (float)i * 0.1f;
 				collectTweenAnim.Target = this.CardAnimationTarget;
 				collectTweenAnim.TweenTarget = this.CardAnimationTweenTarget;
@@ -103,10 +103,10 @@ public class SaloonUpgradeComplete : UpgradeComplete
 
 	private SaloonCardSmall AddCard(string cardID)
 	{
-		GameObject gameObject = Helpers.InstantiateToParent(this.UnlockedItemPrefab, this.UnlockedItemContainer);
-		SaloonCardSmall component = gameObject.GetComponent<SaloonCardSmall>();
-		component.SetType(cardID, Helpers.GetMediumSpriteName(cardID), false);
-		return component;
+		GameObject cardObject = Helpers.InstantiateToParent(this.UnlockedItemPrefab, this.UnlockedItemContainer);
+		SaloonCardSmall card = cardObject.GetComponent<SaloonCardSmall>();
+		card.SetType(cardID, Helpers.GetMediumSpriteName(cardID), false);
+		return card;
 	}
 
 	protected override void UpdateLayout(bool portrait)
@@ -115,37 +115,37 @@ public class SaloonUpgradeComplete : UpgradeComplete
 		{
 			// Rows needed for the portrait limit, at least one; with a limit of 4, 9 cards give 3
 			// rows.
-			int num = Math.Max((this.saloonCards.Count - 1) / this.MaxItemsPerRowInPortrait + 1, 1);
+			int rows = Math.Max((this.saloonCards.Count - 1) / this.MaxItemsPerRowInPortrait + 1, 1);
 			// Exactly one card over the limit stays on one widened row instead of wrapping.
 			if (this.saloonCards.Count == this.MaxItemsPerRowInPortrait + 1)
 			{
-				num = 1;
+				rows = 1;
 				this.SetWidth(1);
 			}
 			else
 			{
 				this.SetWidth(0);
 			}
-			int num2 = this.saloonCards.Count;
-			for (int i = 0; i < num; i++)
+			int cardsLeft = this.saloonCards.Count;
+			for (int i = 0; i < rows; i++)
 			{
-				int num3 = this.saloonCards.Count - num2;
+				int rowStart = this.saloonCards.Count - cardsLeft;
 				// Cards left are split across rows left, front rows taking the remainder: 9 cards
 				// in 3 rows give 3, 3, 3 and 7 give 3, 2, 2.
-				int num4 = Math.Min((num2 - 1) / (num - i) + 1, num2);
-				num2 -= num4;
-				for (int j = 0; j < num4; j++)
+				int rowCards = Math.Min((cardsLeft - 1) / (rows - i) + 1, cardsLeft);
+				cardsLeft -= rowCards;
+				for (int j = 0; j < rowCards; j++)
 				{
-					SaloonCardSmall saloonCardSmall = this.saloonCards[num3 + j];
-					Vector3 vector = saloonCardSmall.gameObject.transform.localPosition;
+					SaloonCardSmall saloonCardSmall = this.saloonCards[rowStart + j];
+					Vector3 position = saloonCardSmall.gameObject.transform.localPosition;
 					// Centers each row around x = 0; three cards at spacing 100 sit at -100, 0 and
 					// 100.
-					vector.x = (float)j * this.UnlockedItemSpacing - (float)(num4 - 1) * this.UnlockedItemSpacing * 0.5f;
-					vector.y = (float)(-(float)i) * this.UnlockedItemVerticalSpacing;
-					saloonCardSmall.gameObject.transform.localPosition = vector;
+					position.x = (float)j * this.UnlockedItemSpacing - (float)(rowCards - 1) * this.UnlockedItemSpacing * 0.5f;
+					position.y = (float)(-(float)i) * this.UnlockedItemVerticalSpacing;
+					saloonCardSmall.gameObject.transform.localPosition = position;
 				}
 			}
-			this.SetHeight(num - 1, this.UnlockedItemVerticalSpacing);
+			this.SetHeight(rows - 1, this.UnlockedItemVerticalSpacing);
 		}
 		else
 		{
@@ -153,10 +153,10 @@ public class SaloonUpgradeComplete : UpgradeComplete
 			for (int k = 0; k < this.saloonCards.Count; k++)
 			{
 				SaloonCardSmall saloonCardSmall2 = this.saloonCards[k];
-				Vector3 vector2 = saloonCardSmall2.gameObject.transform.localPosition;
-				vector2.x = (float)k * this.UnlockedItemSpacing - (float)(count - 1) * this.UnlockedItemSpacing * 0.5f;
-				vector2.y = 0f;
-				saloonCardSmall2.gameObject.transform.localPosition = vector2;
+				Vector3 position = saloonCardSmall2.gameObject.transform.localPosition;
+				position.x = (float)k * this.UnlockedItemSpacing - (float)(count - 1) * this.UnlockedItemSpacing * 0.5f;
+				position.y = 0f;
+				saloonCardSmall2.gameObject.transform.localPosition = position;
 			}
 			this.SetHeight(0, 0f);
 			// Landscape keeps one row and widens one step per card beyond ExpandAfterInLandscape.
@@ -166,44 +166,44 @@ public class SaloonUpgradeComplete : UpgradeComplete
 
 	private List<CardData> GetUnlockedCards(int level)
 	{
-		int level2 = 0;
+		int courthouseLevel = 0;
 		BuildingModel building = GameManager.instance.playerModel.Town.GetBuilding(BuildingType.Courthouse);
 		if (building != null)
 		{
-			level2 = building.Level;
+			courthouseLevel = building.Level;
 		}
 		GameEconomyData gameEconomyData = GameManager.instance.gameEconomyData;
-		List<CardData> list = new List<CardData>();
+		List<CardData> unlockedCards = new List<CardData>();
 		for (int i = 0; i < gameEconomyData.CardData.Count; i++)
 		{
 			CardData cardData = gameEconomyData.CardData[i];
 			// Wrangler and Bigfoot cards count only once the courthouse reaches the show level;
 			// with no courthouse its level counts as 0.
-			if ((cardData.CharacterType != CharacterType.Wrangler && cardData.CharacterType != CharacterType.Bigfoot) || level2 >= BuildingInfo.WranglerCourthouseShowLevel)
+			if ((cardData.CharacterType != CharacterType.Wrangler && cardData.CharacterType != CharacterType.Bigfoot) || courthouseLevel >= BuildingInfo.WranglerCourthouseShowLevel)
 			{
 				if (cardData.SaloonLevelUnlock == level)
 				{
-					list.Add(cardData);
+					unlockedCards.Add(cardData);
 				}
 			}
 		}
-		return list;
+		return unlockedCards;
 	}
 
 	private void SetHighlightedItem(CardData cardData)
 	{
-		GameObject gameObject = Helpers.InstantiateToParent(this.HighlightItemPrefab, this.HighlightContainer);
-		RecruitCard component = gameObject.GetComponent<RecruitCard>();
-		component.SetType(cardData.Id, 1);
-		component.SetDepth(3);
-		component.DisableFX();
-		component.SetBackface(false);
-		component.characterSprite.gameObject.SetActive(true);
-		component.FrontFaceRoot.SetActive(true);
-		component.infoHolder.SetActive(false);
+		GameObject highlightObject = Helpers.InstantiateToParent(this.HighlightItemPrefab, this.HighlightContainer);
+		RecruitCard highlightCard = highlightObject.GetComponent<RecruitCard>();
+		highlightCard.SetType(cardData.Id, 1);
+		highlightCard.SetDepth(3);
+		highlightCard.DisableFX();
+		highlightCard.SetBackface(false);
+		highlightCard.characterSprite.gameObject.SetActive(true);
+		highlightCard.FrontFaceRoot.SetActive(true);
+		highlightCard.infoHolder.SetActive(false);
 		// Highlighted card is shown at half scale with its front face and no info panel.
-		component.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
-		this.highlightInstance = component.gameObject;
+		highlightCard.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+		this.highlightInstance = highlightCard.gameObject;
 		this.HighlightLabel.text = Helpers.GetLocalizedCardDescription(cardData);
 	}
 }
