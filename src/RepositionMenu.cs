@@ -91,20 +91,20 @@ public class RepositionMenu : PopupController
 		{
 			if (GameManager.instance.playerModel.Town.HasBuildingsPlacedCorrectly())
 			{
-				List<int> list = new List<int>();
-				List<GridPosition> list2 = new List<GridPosition>();
+				List<int> buildingIds = new List<int>();
+				List<GridPosition> newPositions = new List<GridPosition>();
 				for (int i = 0; i < GameManager.instance.RepositionBuildings.Count; i++)
 				{
 					RepoBuilding repoBuilding = GameManager.instance.RepositionBuildings[i];
 					// BuildingIds and NewPositions are parallel lists; index i of one pairs with
 					// index i of the other.
-					list.Add(repoBuilding.ModelId);
-					list2.Add(repoBuilding.NewPosition);
+					buildingIds.Add(repoBuilding.ModelId);
+					newPositions.Add(repoBuilding.NewPosition);
 				}
 				RepositionTownCommand drillModelCommand = new RepositionTownCommand(GameManager.instance.playerModel.Town)
 				{
-					BuildingIds = list,
-					NewPositions = list2
+					BuildingIds = buildingIds,
+					NewPositions = newPositions
 				};
 				DrillModelCommandRespond drillModelCommandRespond = GameManager.instance.modelManager.ExecuteCommand(drillModelCommand) as DrillModelCommandRespond;
 				DrillModelResult modelResult = drillModelCommandRespond.GetModelResult();
@@ -138,34 +138,34 @@ public class RepositionMenu : PopupController
 		// Sorting by type then level puts equal pairs next to each other, which the grouping loop
 		// below relies on.
 		GameManager.instance.RepositionBuildings.Sort((RepoBuilding a, RepoBuilding b) => {
-			int num = a.Type.CompareTo(b.Type);
-			if (num == 0)
+			int comparison = a.Type.CompareTo(b.Type);
+			if (comparison == 0)
 			{
 				return a.Level.CompareTo(b.Level);
 			}
-			return num;
+			return comparison;
 		});
-		int num2 = 0;
+		int buildingLevel = 0;
 		BuildingType buildingType = BuildingType.None;
-		int num3 = 0;
+		int itemIndex = 0;
 		this.items = new List<RepositionItem>();
 		for (int i = 0; i < GameManager.instance.RepositionBuildings.Count; i++)
 		{
 			RepoBuilding repoBuilding = GameManager.instance.RepositionBuildings[i];
 			// A new item starts whenever type or level differs from the previous entry, so each
 			// run of equal buildings yields one item.
-			if (repoBuilding.Type != buildingType || repoBuilding.Level != num2)
+			if (repoBuilding.Type != buildingType || repoBuilding.Level != buildingLevel)
 			{
 				buildingType = repoBuilding.Type;
-				num2 = repoBuilding.Level;
-				GameObject gameObject = Helpers.InstantiateToParent(this.prefab, this.itemContainer.gameObject);
-				Vector3 vector = gameObject.transform.localPosition;
+				buildingLevel = repoBuilding.Level;
+				GameObject itemObject = Helpers.InstantiateToParent(this.prefab, this.itemContainer.gameObject);
+				Vector3 position = itemObject.transform.localPosition;
 				// Items are laid out left to right, itemWidth apart; the third item sits at 2 *
 				// itemWidth.
-				vector.x += (float)(this.itemWidth * num3);
-				gameObject.transform.localPosition = vector;
-				RepositionItem component = gameObject.GetComponent<RepositionItem>();
-				this.items.Add(component);
+				position.x += (float)(this.itemWidth * itemIndex);
+				itemObject.transform.localPosition = position;
+				RepositionItem item = itemObject.GetComponent<RepositionItem>();
+				this.items.Add(item);
 				string spriteName = string.Empty;
 				// Guard buildings show their guard portrait instead of the building image.
 				if (repoBuilding.Type == BuildingType.DeputyBuilding)
@@ -188,9 +188,9 @@ public class RepositionMenu : PopupController
 				{
 					spriteName = Helpers.GetImageName(buildingType);
 				}
-				component.SetBuildingType(buildingType, CharacterType.None, spriteName, num2, GameManager.instance.GetRepositionBuildingAmount(buildingType, num2));
-				component.ClickablePlace.SetEventHandler(new GUIEventHandler(this.OnItemClick), null);
-				num3++;
+				item.SetBuildingType(buildingType, CharacterType.None, spriteName, buildingLevel, GameManager.instance.GetRepositionBuildingAmount(buildingType, buildingLevel));
+				item.ClickablePlace.SetEventHandler(new GUIEventHandler(this.OnItemClick), null);
+				itemIndex++;
 			}
 		}
 		this.itemContainer.ResetPosition();
@@ -204,10 +204,10 @@ public class RepositionMenu : PopupController
 		{
 			for (int i = 0; i < this.items.Count; i++)
 			{
-				Vector3 vector = this.items[i].transform.localPosition;
+				Vector3 position = this.items[i].transform.localPosition;
 				// Re-packs items after a removal so no gap is left.
-				vector.x = (float)(this.itemWidth * i);
-				this.items[i].transform.localPosition = vector;
+				position.x = (float)(this.itemWidth * i);
+				this.items[i].transform.localPosition = position;
 			}
 		}
 	}
@@ -226,31 +226,31 @@ public class RepositionMenu : PopupController
 	public void OnItemClick(GUIEventTarget eventTarget, string eventType)
 	{
 		Debug.Log("Item click");
-		RepositionItem component = eventTarget.gameObject.GetComponent<RepositionItem>();
-		if (component != null)
+		RepositionItem clickedItem = eventTarget.gameObject.GetComponent<RepositionItem>();
+		if (clickedItem != null)
 		{
-			BuildingView repositionBuilding = GameManager.instance.GetRepositionBuilding(component.buildingType, component.buildingLevel);
+			BuildingView repositionBuilding = GameManager.instance.GetRepositionBuilding(clickedItem.buildingType, clickedItem.buildingLevel);
 			TownManager.instance.townView.SelectBuilding(repositionBuilding);
 			// The last building of a group removes its item; otherwise only the count drops by
 			// one.
-			if (component.buildingAmount == 1)
+			if (clickedItem.buildingAmount == 1)
 			{
 				RepositionItem item = null;
 				for (int i = 0; i < this.items.Count; i++)
 				{
-					if (this.items[i].buildingLevel == component.buildingLevel && this.items[i].buildingType == component.buildingType)
+					if (this.items[i].buildingLevel == clickedItem.buildingLevel && this.items[i].buildingType == clickedItem.buildingType)
 					{
 						item = this.items[i];
 						break;
 					}
 				}
 				this.items.Remove(item);
-				UnityEngine.Object.Destroy(component.gameObject);
+				UnityEngine.Object.Destroy(clickedItem.gameObject);
 				this.UpdateItems();
 			}
 			else
 			{
-				component.UpdateAmount(component.buildingAmount - 1);
+				clickedItem.UpdateAmount(clickedItem.buildingAmount - 1);
 			}
 		}
 	}
