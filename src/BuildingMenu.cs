@@ -190,20 +190,20 @@ public class BuildingMenu : GUIController
         TroopsModel troops = GameManager.instance.playerModel.Troops;
         if (building.model.BuildTime > 0)
         {
-            int num = GameManager.instance.gameEconomyData.TimeToDiamonds(building.model.BuildTime);
-            diamondCostBuilding.text = Helpers.FormatNumber(num);
+            int buildingCost = GameManager.instance.gameEconomyData.TimeToDiamonds(building.model.BuildTime);
+            diamondCostBuilding.text = Helpers.FormatNumber(buildingCost);
             diamondCostBuilding.color = CurrencyColor;
-            if (GameManager.instance.playerModel.Diamonds.Value < num)
+            if (GameManager.instance.playerModel.Diamonds.Value < buildingCost)
             {
                 diamondCostBuilding.color = CurrencyAlertColor;
             }
         }
         if (building.model.Guard != null && building.model.Guard.BuildTime > 0)
         {
-            int num2 = GameManager.instance.gameEconomyData.TimeToDiamonds(building.model.Guard.BuildTime);
-            diamondCostGuard.text = Helpers.FormatNumber(num2);
+            int guardCost = GameManager.instance.gameEconomyData.TimeToDiamonds(building.model.Guard.BuildTime);
+            diamondCostGuard.text = Helpers.FormatNumber(guardCost);
             diamondCostGuard.color = CurrencyColor;
-            if (GameManager.instance.playerModel.Diamonds.Value < num2)
+            if (GameManager.instance.playerModel.Diamonds.Value < guardCost)
             {
                 diamondCostGuard.color = CurrencyAlertColor;
             }
@@ -405,10 +405,10 @@ public class BuildingMenu : GUIController
                 SetCollectButtonColor();
                 buttons.Add(clickableCollect.gameObject);
             }
-            // Clamped to MaxLevel, so a max-level building gets num equal to its Level and no
+            // Clamped to MaxLevel, so a max-level building gets nextLevel equal to its Level and no
             // upgrade button. Buildings with a guard never show this button.
-            int num = Mathf.Min(building.model.Level + 1, building.model.Data.MaxLevel);
-            if (num != building.model.Level && building.model.Guard == null)
+            int nextLevel = Mathf.Min(building.model.Level + 1, building.model.Data.MaxLevel);
+            if (nextLevel != building.model.Level && building.model.Guard == null)
             {
                 buttons.Add(clickableUpgrade.gameObject);
             }
@@ -450,18 +450,18 @@ public class BuildingMenu : GUIController
     /// </summary>
     protected void MoveButtons()
     {
-        float num = -0.5f * buttonSpacing * (float)(buttons.Count - 1);
-        int num4 = 0;
-        while (num4 < (buttons == null ? 0 : buttons.Count))
+        float buttonX = -0.5f * buttonSpacing * (float)(buttons.Count - 1);
+        int i = 0;
+        while (i < (buttons == null ? 0 : buttons.Count))
         {
-            TweenPosition tweenPosition = TweenPosition.Begin(buttons[num4], 0.1f, new Vector3(num, 0f, -1f));
-            tweenPosition.delay = 0.02f * (float)(buttons.Count - 1 - num4);
+            TweenPosition tweenPosition = TweenPosition.Begin(buttons[i], 0.1f, new Vector3(buttonX, 0f, -1f));
+            tweenPosition.delay = 0.02f * (float)(buttons.Count - 1 - i);
             tweenPosition.method = UITweener.Method.Linear;
             // The final argument marks the callback as one-shot, so reusing a tween does not stack
             // bounce handlers.
             EventDelegate.Add(tweenPosition.onFinished, ScaleButtonUp, true);
-            num += buttonSpacing;
-            num4++;
+            buttonX += buttonSpacing;
+            i++;
         }
     }
 
@@ -494,15 +494,15 @@ public class BuildingMenu : GUIController
         {
             return;
         }
-        bool flag = true;
-        for (int i = 0; i < buttons.Count && flag; i++)
+        bool ready = true;
+        for (int i = 0; i < buttons.Count && ready; i++)
         {
             if (buttons[i].GetComponent<UITweener>().enabled)
             {
-                flag = false;
+                ready = false;
             }
         }
-        if (flag)
+        if (ready)
         {
             TownManager.instance.townView.cameraController.AdjustToFitUI(base.gameObject, TownManager.instance.townView.hud.hudCamera);
             adjustCamera = false;
@@ -612,14 +612,14 @@ public class BuildingMenu : GUIController
     protected void OnClickInfo(GUIEventTarget target, string eventType)
     {
         DrillLog.Log("OnClickInfo");
-        TownHUD component = GameObject.FindGameObjectWithTag("HUD").GetComponent<TownHUD>();
+        TownHUD hud = GameObject.FindGameObjectWithTag("HUD").GetComponent<TownHUD>();
         if (building.model.Type == BuildingType.Saloon)
         {
-            component.saloonInfo.Open(building.model.Type, building.model.Level);
+            hud.saloonInfo.Open(building.model.Type, building.model.Level);
         }
         else
         {
-            component.buildingInfo.Open(building.model.Type, building.model.Level);
+            hud.buildingInfo.Open(building.model.Type, building.model.Level);
         }
         // Hides the menu object without calling Close, so the selected building and its
         // subscriptions stay in place.
@@ -685,18 +685,18 @@ public class BuildingMenu : GUIController
             return;
         }
         GameManager.instance.NotifyClick(target, "building-menu-upgrade");
-        TownHUD component = GameObject.FindGameObjectWithTag("HUD").GetComponent<TownHUD>();
+        TownHUD hud = GameObject.FindGameObjectWithTag("HUD").GetComponent<TownHUD>();
         if (building.model.Type == BuildingType.Saloon)
         {
-            component.saloonUpgradeConfirm.Open(building);
+            hud.saloonUpgradeConfirm.Open(building);
         }
         else if (building.model.Type == BuildingType.Courthouse)
         {
-            component.courthouseUpgradeConfirm.Open(building);
+            hud.courthouseUpgradeConfirm.Open(building);
         }
         else
         {
-            component.buildingUpgradeConfirm.Open(building);
+            hud.buildingUpgradeConfirm.Open(building);
         }
         base.gameObject.SetActive(false);
     }
