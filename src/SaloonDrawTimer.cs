@@ -36,25 +36,25 @@ public class SaloonDrawTimer : MonoBehaviour
 	/// </summary>
 	private long GetNewTime()
 	{
-		long num = 0L;
+		long newTime = 0L;
 		if (this.saloon != null)
 		{
-			num = this.saloon.BuildTime;
+			newTime = this.saloon.BuildTime;
 		}
-		if (num == 0L)
+		if (newTime == 0L)
 		{
 			RecruitModel recruit = GameManager.instance.playerModel.Recruit;
-			num = (long)Mathf.Min((float)(recruit.CooldownTime + GameManager.instance.PendingRecruitTime.GetTotal()), (float)recruit.CooldownDuration);
+			newTime = (long)Mathf.Min((float)(recruit.CooldownTime + GameManager.instance.PendingRecruitTime.GetTotal()), (float)recruit.CooldownDuration);
 		}
-		return num;
+		return newTime;
 	}
 
 	public void SetCollider(bool enable)
 	{
-		BoxCollider component = base.gameObject.GetComponent<BoxCollider>();
-		if (component != null)
+		BoxCollider boxCollider = base.gameObject.GetComponent<BoxCollider>();
+		if (boxCollider != null)
 		{
-			component.enabled = enable;
+			boxCollider.enabled = enable;
 		}
 	}
 
@@ -64,8 +64,8 @@ public class SaloonDrawTimer : MonoBehaviour
 		{
 			if (base.gameObject.activeSelf)
 			{
-				long num = 0L;
-				int num2 = 0;
+				long buildTime = 0L;
+				int buildDuration = 0;
 				// Waits for the saloon to exist; nothing is drawn until then.
 				if (this.saloon == null)
 				{
@@ -81,20 +81,20 @@ public class SaloonDrawTimer : MonoBehaviour
 				}
 				if (this.saloon != null)
 				{
-					num = this.saloon.BuildTime;
-					num2 = this.saloon.BuildDuration;
+					buildTime = this.saloon.BuildTime;
+					buildDuration = this.saloon.BuildDuration;
 					if (this.CompleteBG != null)
 					{
 						this.CompleteBG.enabled = false;
 					}
 				}
-				if (num > 0L)
+				if (buildTime > 0L)
 				{
-					this.DrawTime.text = Helpers.FormatTime2ofDHMS(TimeSpan.FromMilliseconds((double)num));
+					this.DrawTime.text = Helpers.FormatTime2ofDHMS(TimeSpan.FromMilliseconds((double)buildTime));
 					if (this.DrawMeter != null)
 					{
 						// Meter fills from 0 at full duration to 1 at zero time left.
-						this.DrawMeter.fillAmount = Mathf.InverseLerp((float)num2, 0f, (float)num);
+						this.DrawMeter.fillAmount = Mathf.InverseLerp((float)buildDuration, 0f, (float)buildTime);
 					}
 					if (this.CompleteBG != null && this.CompleteBG.enabled)
 					{
@@ -109,11 +109,11 @@ public class SaloonDrawTimer : MonoBehaviour
 					// go gives 5000 ms per second.
 					if (this.currentTime > 0L && this.fastForwardSpeed == 0f)
 					{
-						float num3 = 2f;
-						long num4 = this.currentTime - newTime;
-						if ((float)num4 > num3 * 1000f)
+						float fastForwardTime = 2f;
+						long timeDrop = this.currentTime - newTime;
+						if ((float)timeDrop > fastForwardTime * 1000f)
 						{
-							this.fastForwardSpeed = (float)num4 / num3;
+							this.fastForwardSpeed = (float)timeDrop / fastForwardTime;
 						}
 					}
 					if (this.fastForwardSpeed > 0f)
