@@ -15,39 +15,39 @@ public class BuildingUpgradeableIndicator : BuildingIndicator
 
     protected override void LateUpdate()
     {
-        bool flag = false;
+        bool upgradeable = false;
         BuildingModel model = Building.model;
         if (PrimaryIndicator != null)
         {
             if (model.Type == BuildingType.Fort && (model.Town.Player.CanUgradeBattleAbility(BattleAbilityType.Rally) || model.Town.Player.CanUgradeBattleAbility(BattleAbilityType.Deployment)) && !model.IsBuilding())
             {
-                flag = true;
+                upgradeable = true;
             }
         }
         else if (!model.IsBuilding())
         {
-            // Returns null past the max level, which leaves the flag false.
+            // Returns null past the max level, which leaves upgradeable false.
             BuildingLevelData levelData = GameManager.instance.gameEconomyData.GetBuildingData(model.Type).GetLevelData(model.Level + 1);
             int level = GameManager.instance.playerModel.Town.GetBuilding(BuildingType.Courthouse).Level;
             if (levelData != null)
             {
-                int num = model.Town.Player.GetCurrency(CurrencyType.Coins).Value;
-                int num2 = model.Town.Player.GetCurrency(CurrencyType.Goods).Value;
-                int num3 = model.Town.Player.GetCurrency(CurrencyType.Steel).Value;
+                int coins = model.Town.Player.GetCurrency(CurrencyType.Coins).Value;
+                int goods = model.Town.Player.GetCurrency(CurrencyType.Goods).Value;
+                int steel = model.Town.Player.GetCurrency(CurrencyType.Steel).Value;
                 int buildCostCoins = model.GetBuildCostCoins(model.Level + 1);
                 int buildCostGoods = model.GetBuildCostGoods(model.Level + 1);
                 int buildCostSteel = model.GetBuildCostSteel(model.Level + 1);
                 // The marker needs the Courthouse level, all three currencies, and, for the
                 // Courthouse only, the player level.
-                if (level >= levelData.CourthouseLevelRequired && buildCostCoins <= num && buildCostGoods <= num2 && buildCostSteel <= num3 && (model.Type != BuildingType.Courthouse || levelData.PlayerLevelRequired <= GameManager.instance.playerModel.Level))
+                if (level >= levelData.CourthouseLevelRequired && buildCostCoins <= coins && buildCostGoods <= goods && buildCostSteel <= steel && (model.Type != BuildingType.Courthouse || levelData.PlayerLevelRequired <= GameManager.instance.playerModel.Level))
                 {
-                    flag = true;
+                    upgradeable = true;
                 }
             }
         }
         // During the tutorial, the marker shows only on the Courthouse, and only when upgrading is
-        // allowed. Outside the tutorial, it shows whenever the flag is set.
-        if (flag && !TutorialLogic.instance.Running || (TutorialLogic.instance.Running && TutorialLogic.instance.Allow("upgrade") && model.Type == BuildingType.Courthouse))
+        // allowed. Outside the tutorial, it shows whenever upgradeable is set.
+        if (upgradeable && !TutorialLogic.instance.Running || (TutorialLogic.instance.Running && TutorialLogic.instance.Allow("upgrade") && model.Type == BuildingType.Courthouse))
         {
             icon.SetActive(true);
             Active = true;
@@ -57,12 +57,12 @@ public class BuildingUpgradeableIndicator : BuildingIndicator
             icon.SetActive(false);
             Active = false;
         }
-        Vector3 zero = Vector3.zero;
+        Vector3 position = Vector3.zero;
         if (PrimaryIndicator != null && PrimaryIndicator.Active)
         {
-            zero.y = 5.36f;
+            position.y = 5.36f;
         }
-        Vector3 localPosition = zero;
+        Vector3 localPosition = position;
         // The transform is written only when the position differs, which avoids a per-frame
         // change.
         if (localPosition != base.transform.localPosition)

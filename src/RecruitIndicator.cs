@@ -12,10 +12,10 @@ public class RecruitIndicator : BuildingIndicator
 	{
 		// The icon shows only when recruiting is ready, tutorial allows recruit or premium, and no
 		// guard placement, guard move or town reposition is in progress.
-		bool flag = TutorialLogic.instance.Allow("recruit") || TutorialLogic.instance.Allow("premium");
-		bool flag2 = this.Building.model.CanRecruitNow();
-		bool flag3 = flag2 && !this.Building.town.isPlacingGuard && !this.Building.town.IsMovingGuard() && flag && !GameManager.instance.RepositionInProgress;
-		if (flag3)
+		bool tutorialAllows = TutorialLogic.instance.Allow("recruit") || TutorialLogic.instance.Allow("premium");
+		bool canRecruit = this.Building.model.CanRecruitNow();
+		bool showIcon = canRecruit && !this.Building.town.isPlacingGuard && !this.Building.town.IsMovingGuard() && tutorialAllows && !GameManager.instance.RepositionInProgress;
+		if (showIcon)
 		{
 			this.icon.SetActive(true);
 			base.LateUpdate();
