@@ -274,16 +274,16 @@ public class TutorialLogic : TutorialBase
 		}
 		// The spawn anchor is 2 tiles left and 3 tiles up from the courthouse centre.
 		GridPosition gridPosition = this.town.GetBuilding(BuildingType.Courthouse).CenterPosition + new GridPosition(-2f, 3f);
-		int num = 2;
-		for (int j = 0; j < num; j++)
+		int outlawCount = 2;
+		for (int j = 0; j < outlawCount; j++)
 		{
-			int num2 = j;
-			// The x position is anchor.x + num - 1 - j, so with num 2 the outlaws stand at
+			int outlawIndex = j;
+			// The x position is anchor.x + outlawCount - 1 - j, so with outlawCount 2 the outlaws stand at
 			// anchor.x + 1 and anchor.x, one tile apart on the same row.
-			characterModel = this.SpawnCharacter(CharacterType.Outlaw, gridPosition.x + (float)num - 1f - (float)num2, gridPosition.y, true, true, 0, CharacterState.Idle);
+			characterModel = this.SpawnCharacter(CharacterType.Outlaw, gridPosition.x + (float)outlawCount - 1f - (float)outlawIndex, gridPosition.y, true, true, 0, CharacterState.Idle);
 			// Each outlaw is advanced by j times a random 100 to 300 ms, so the second one is
 			// offset from the first and they do not move in lockstep. The first gets 0.
-			characterModel.Tick((long)((float)num2 * UnityEngine.Random.Range(100f, 300f)));
+			characterModel.Tick((long)((float)outlawIndex * UnityEngine.Random.Range(100f, 300f)));
 		}
 	}
 
@@ -302,12 +302,12 @@ public class TutorialLogic : TutorialBase
 				return characterModel;
 			}
 		}
-		int num = 3;
+		int outlawCount = 3;
 		CharacterModel result = null;
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < outlawCount; j++)
 		{
 			// Three outlaws take formation slots 0 to 2 around map position (47, 20). The j % 6
-			// wraps only if num grows past 6.
+			// wraps only if outlawCount grows past 6.
 			GridPosition gridPosition = this.townView.GetTroopFormation(new GridPosition(47f, 20f), j % 6);
 			result = this.SpawnCharacter(CharacterType.Outlaw, gridPosition, true, true, delayMillis, CharacterState.Idle);
 		}
@@ -826,10 +826,10 @@ public class TutorialLogic : TutorialBase
 		yield return base.StartCoroutine(this.WaitClick("saloon-card", true));
 		base.SetAnalyticsStep("28. Tap Jakob");
 		this.forceAmman = false;
-		foreach (object obj2 in UnityEngine.Object.FindObjectsOfType(typeof(RecruitCard)))
+		foreach (object obj in UnityEngine.Object.FindObjectsOfType(typeof(RecruitCard)))
 		{
-			RecruitCard recruitCard2 = (RecruitCard)obj2;
-			recruitCard2.GetComponent<RecruitCard>().DisableTutorialArrow();
+			RecruitCard recruitCard = (RecruitCard)obj;
+			recruitCard.GetComponent<RecruitCard>().DisableTutorialArrow();
 		}
 		yield break;
 	}
@@ -860,10 +860,10 @@ public class TutorialLogic : TutorialBase
 		yield return base.StartCoroutine(this.WaitClick("saloon-card", true));
 		base.SetAnalyticsStep("30. Tap Gunslinger");
 		this.forceGunslinger = false;
-		foreach (object obj2 in UnityEngine.Object.FindObjectsOfType(typeof(RecruitCard)))
+		foreach (object obj in UnityEngine.Object.FindObjectsOfType(typeof(RecruitCard)))
 		{
-			RecruitCard recruitCard2 = (RecruitCard)obj2;
-			recruitCard2.GetComponent<RecruitCard>().DisableTutorialArrow();
+			RecruitCard recruitCard = (RecruitCard)obj;
+			recruitCard.GetComponent<RecruitCard>().DisableTutorialArrow();
 		}
 		yield return this.dialog.Hide();
 		this.allowRecruit = false;
