@@ -294,8 +294,8 @@ public class CardInfo : PopupController
 				removeCardCommand.CardId = cardData.Id;
 				// Discarding removes exactly one copy of the card.
 				removeCardCommand.Amount = 1;
-				var obj = GameManager.instance.modelManager.ExecuteCommand(removeCardCommand);
-				var cmd = obj as WestModel.DrillModelCommandRespond;
+				var response = GameManager.instance.modelManager.ExecuteCommand(removeCardCommand);
+				var cmd = response as WestModel.DrillModelCommandRespond;
 				var res = cmd.GetModelResult();
 				if (res == WestModel.DrillModelResult.OK)
 				{
@@ -340,9 +340,9 @@ public class CardInfo : PopupController
 		}
 		// A fresh card image is created on every open, so the previous one is destroyed first to
 		// avoid stacking images.
-		GameObject obj = Helpers.InstantiateToParent(CardImagePrefab, CardImageHolder);
-		obj.transform.localPosition = Vector3.zero;
-		cardImage = obj.GetComponent<RecruitCard>();
+		GameObject cardImageObject = Helpers.InstantiateToParent(CardImagePrefab, CardImageHolder);
+		cardImageObject.transform.localPosition = Vector3.zero;
+		cardImage = cardImageObject.GetComponent<RecruitCard>();
 		cardImage.SetType(cardId, true);
 
 		CardTitle.text = GameManager.instance.GetCardName(cardId);
@@ -581,13 +581,13 @@ public class CardInfo : PopupController
 		for (int i = 0; i < stats.Count; i++)
 		{
 			var stat = stats[i];
-			GameObject obj = Helpers.InstantiateToParent(StatisticPrefab, StatisticHolder);
-			Vector3 pos = obj.transform.localPosition;
+			GameObject statisticObject = Helpers.InstantiateToParent(StatisticPrefab, StatisticHolder);
+			Vector3 pos = statisticObject.transform.localPosition;
 			// Rows stack downward, statisticOffset apart, e.g. the third row (i = 2) sits at y =
 			// -80.
 			pos.y = -(i * statisticOffset);
-			obj.transform.localPosition = pos;
-			CardStatistic cs = obj.GetComponent<CardStatistic>();
+			statisticObject.transform.localPosition = pos;
+			CardStatistic cs = statisticObject.GetComponent<CardStatistic>();
 			// The first row has no divider above it.
 			if (i == 0)
 			{
