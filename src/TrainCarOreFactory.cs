@@ -30,20 +30,20 @@ public class TrainCarOreFactory : TrainCarPropFactory
 			return;
 		}
 		LivestockType carType = trainView.GetCarType(this.transform.parent.gameObject);
-		GameObject gameObject = null;
+		GameObject prefab = null;
 		if (carType == LivestockType.Cow)
 		{
-			gameObject = this.GoldPrefab;
+			prefab = this.GoldPrefab;
 		}
 		else if (carType == LivestockType.Horse)
 		{
-			gameObject = this.GemPrefab;
+			prefab = this.GemPrefab;
 		}
 		else
 		{
 			return;
 		}
-		GameObject gameObject2 = Helpers.InstantiateToParent(gameObject, this.gameObject);
-		trainView.AddCattle(gameObject2);
+		GameObject prop = Helpers.InstantiateToParent(prefab, this.gameObject);
+		trainView.AddCattle(prop);
 	}
 }
