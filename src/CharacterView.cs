@@ -635,9 +635,9 @@ public class CharacterView : ViewObject<CharacterModel>
 		moveDirection = new Vector3(target.x - current.x, 0f, target.y - current.y);
 		moveDistance = moveDirection.magnitude;
 		moveDirection.Normalize();
-		// 57.29578 converts radians to degrees. The result is mapped into [0, 360) so the sector
+		// The angle in degrees is mapped into [0, 360) so the sector
 		// tests in SetAnimation6 and SetAnimation8 only need to handle positive angles.
-		moveAngle = Mathf.Atan2(moveDirection.z, moveDirection.x) * 57.29578f;
+		moveAngle = Mathf.Atan2(moveDirection.z, moveDirection.x) * Mathf.Rad2Deg;
 		if (moveAngle < 0f)
 		{
 			moveAngle += 360f;

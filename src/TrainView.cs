@@ -251,7 +251,7 @@ public class TrainView : WagonView
 		{
 			// Steam pulses with the wheel cycle: the factor is 1 at phase 0.18 and 0.68 and drops
 			// to 0 a quarter cycle away from those, all scaled by velocity.
-			float steamFactor = this.velocity * (1f - Mathf.Abs(Mathf.Sin((phase - 0.18f) * 2f * 3.14159274f)));
+			float steamFactor = this.velocity * (1f - Mathf.Abs(Mathf.Sin((phase - 0.18f) * 2f * Mathf.PI)));
 			if (this.trainMoving)
 			{
 				this.ParticlesSteam1.emissionRate = this.emissionRateSteam1 * steamFactor;
