@@ -645,6 +645,14 @@ public class MapRaidJobsTests : GameTest
 		FrameLoop.Run(15);
 		popup.Open(defence, Vector3.zero, icon, Vector3.one);
 		Assert.True(popup.clickableRevenge.gameObject.activeSelf);
+		// A lost defence without steel lost hides the steel; one that lost steel shows it again.
+		Assert.False(popup.SteelSprite.gameObject.activeSelf);
+		FrameLoop.Run(15);
+		popup.Close();
+		defence.DefenderLostSteel = 40;
+		FrameLoop.Run(15);
+		popup.Open(defence, Vector3.zero, icon, Vector3.one);
+		Assert.True(popup.SteelSprite.gameObject.activeSelf);
 
 		// The farm's outlaws can't be revenged.
 		RevengeCommand wrong = new RevengeCommand();
