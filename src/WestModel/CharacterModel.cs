@@ -346,7 +346,7 @@ namespace WestModel
 				Debug.LogError( "Tried to build above max level" );
 				return DrillModelResult.AlreadyMaxLevel;
 			}
-			CurrencyModel diamonds = (CurrencyModel) Town.Player.GetCurrency( CurrencyType.Diamonds );
+			CurrencyModel diamonds = Town.Player.GetCurrency( CurrencyType.Diamonds );
 			CharacterLevelData levelData = Data.GetLevelData( targetLevel );
 			// The diamond price covers the coins, the goods and the training time.
 			int cost = GameEconomyData.CurrencyToDiamonds( GetBuildCostCoins( targetLevel ) ) + GameEconomyData.CurrencyToDiamonds( GetBuildCostGoods( targetLevel ) ) + GameEconomyData.TimeToDiamonds( levelData.TrainingTime * 1000 );
@@ -376,7 +376,7 @@ namespace WestModel
 			{
 				return DrillModelResult.Error;
 			}
-			CurrencyModel diamonds = (CurrencyModel) Town.Player.Diamonds;
+			CurrencyModel diamonds = Town.Player.Diamonds;
 			int cost = GameEconomyData.TimeToDiamonds( BuildTime );
 			if( diamonds.Value < cost )
 			{
@@ -391,13 +391,13 @@ namespace WestModel
 
 		public void Nerf(float multiplier)
 		{
-			int hitpointNerf = (int)((float)this.HitPoints *multiplier);
+			int hitpointNerf = (int)(this.HitPoints *multiplier);
 			// The boosts are set relative to base level values, so the result is multiplier times
 			// the current value.
 			this.SetHPBoost(hitpointNerf - this.LevelData.HitPoints);
 			if( this.Weapon != null )
 			{
-				int dpsNerf = (int)((float)this.Weapon.DamagePerSecond * multiplier);
+				int dpsNerf = (int)(this.Weapon.DamagePerSecond * multiplier);
 				this.Weapon.SetBoost(dpsNerf - this.LevelData.DamagePerSecond);
 			}
 		}

@@ -670,7 +670,7 @@ namespace WestModel
 				// UpgradeTime is in milliseconds and is clamped so it never goes below 0. Reaching
 				// exactly 0 here is the only path by which a timed upgrade completes during
 				// ticking.
-				UpgradeTime = System.Math.Max (UpgradeTime - (long)deltaTime, 0);
+				UpgradeTime = System.Math.Max (UpgradeTime - deltaTime, 0);
 				if (UpgradeTime == 0)
 				{
 					SetUpgradeComplete(); // Upgrade has completed!

@@ -257,9 +257,9 @@ namespace WestModel
 
             // The operands are cast to long before multiplying so the product, and the later
             // ×1000, cannot overflow int.
-            long _farms = (long)mapData.RespawnFarm * (long)mapData.RetakeFarm;
-            long _prospectors = (long)mapData.RespawnProspector * (long)mapData.RetakeProspector;
-            long _opponents = (long)mapData.RespawnPlayerOpponent * (long)mapData.RetakePlayerOpponent;
+            long _farms = mapData.RespawnFarm * (long)mapData.RetakeFarm;
+            long _prospectors = mapData.RespawnProspector * (long)mapData.RetakeProspector;
+            long _opponents = mapData.RespawnPlayerOpponent * (long)mapData.RetakePlayerOpponent;
 
             // A type whose respawn or retake is zero adds nothing to the cap.
             return Math.Max(Math.Max(_farms, _prospectors), _opponents) * 1000;
@@ -2282,8 +2282,8 @@ namespace WestModel
             float r1 = Manager.GameEconomyData.LootMultiplierMin + Random.Next() * (Manager.GameEconomyData.LootMultiplierMax - Manager.GameEconomyData.LootMultiplierMin);
             float r2 = Manager.GameEconomyData.LootMultiplierMin + Random.Next() * (Manager.GameEconomyData.LootMultiplierMax - Manager.GameEconomyData.LootMultiplierMin);
 
-            int coins = (int)((float)mapMissionData.GoldReward * r1);
-            int goods = (int)((float)mapMissionData.GoodsReward * r2);
+            int coins = (int)(mapMissionData.GoldReward * r1);
+            int goods = (int)(mapMissionData.GoodsReward * r2);
             
             mapTile.RaidRewardGold = coins;
             mapTile.RaidRewardGoods = goods;

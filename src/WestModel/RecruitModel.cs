@@ -892,7 +892,7 @@ namespace WestModel
 			{
 				// Rolls into the summed rarity weights. For example, with weights 60/30/9/1, a
 				// roll of 95 gives Epic, because 95 is at least 60+30 and less than 60+30+9.
-				int roll = (int)((float)(deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards) * this.Random.Next());
+				int roll = (int)((deckData.CommonCards + deckData.RareCards + deckData.EpicCards + deckData.LegendaryCards) * this.Random.Next());
 				if (roll < deckData.CommonCards)
 				{
 					// finalDraw holds only for the last card of the last allowed hand, which is
@@ -916,7 +916,7 @@ namespace WestModel
 			// earlier slot so its position does not reveal it.
 			if (deckData.TargetValue > 0)
 			{
-				int slot = (int)((float)hand.Count * this.Random.Next());
+				int slot = (int)(hand.Count * this.Random.Next());
 				int index = hand.Count - 1;
 				if (slot < index)
 				{
@@ -1134,7 +1134,7 @@ namespace WestModel
 							}
 							// Picks uniformly among the leading cards that share the lowest value,
 							// then moves it to the front so it is tried first in the scan below.
-							int index = (int)((float)tiedCount * this.Random.Next());
+							int index = (int)(tiedCount * this.Random.Next());
 							RecruitCard value = candidates[0];
 							candidates[0] = candidates[index];
 							candidates[index] = value;
@@ -1183,7 +1183,7 @@ namespace WestModel
 					drawnCards.Add(commonCardId);
 					continue;
 				}
-				int roll = (int)((float)totalWeight * this.Random.Next());
+				int roll = (int)(totalWeight * this.Random.Next());
 				int skippedIndex = -1;
 				// When a card already appears twice in the current hand, its weight is removed
 				// from the total and the roll is redone. Only the last such card found is skipped
@@ -1199,7 +1199,7 @@ namespace WestModel
 							totalWeight -= this.GetRarity(recruitCard, type);
 							totalWeight += this.DrawnCount(drawnCards, recruitCard.CardId);
 							Debug.Log("Already had two of same, removed " + recruitCard.CardId);
-							roll = (int)((float)totalWeight * this.Random.Next());
+							roll = (int)(totalWeight * this.Random.Next());
 						}
 					}
 				}

@@ -80,7 +80,7 @@ namespace WestModel {
 		/// </summary>
 		protected void CalculateLoot() {
 			if (Building != null) {
-				float f = (float)Building.HitPoints / (float)Building.MaxHitPoints;
+				float f = Building.HitPoints / (float)Building.MaxHitPoints;
 				Loot = (int)Math.Ceiling(Amount * f);
 				Looted = Amount - Loot;
 			} else {

@@ -1588,7 +1588,7 @@ namespace WestModel
 			BuildingModel medicineWagon = this.GetBuilding(BuildingType.MedicineWagon);
 			if(medicineWagon == null)
 			{
-				return new GridPosition((int)(this.GridWidth/2), (int)(this.GridHeight/2));
+				return new GridPosition(this.GridWidth/2, this.GridHeight/2);
 			}
 			
 			GridPosition end = new GridPosition();
@@ -1912,8 +1912,8 @@ namespace WestModel
 				// An attacker lands at a random offset inside the tapped cell, in 1/128 steps. For
 				// example, Next returning 64 puts it at the cell's x + 0.5. The fixed-point math
 				// keeps the result deterministic for replays.
-				FixedPoint spawnPosX = (int)Random.Next(128) / (FixedPoint)128;
-				FixedPoint spawnPosY = (int)Random.Next(128) / (FixedPoint)128;
+				FixedPoint spawnPosX = Random.Next(128) / (FixedPoint)128;
+				FixedPoint spawnPosY = Random.Next(128) / (FixedPoint)128;
 				spawnPosition.x = (float)((spawnPosX) + ((int)spawnPosition.x));
 				spawnPosition.y = (float)((spawnPosY) + ((int)spawnPosition.y));
 			}	
