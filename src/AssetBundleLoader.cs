@@ -346,7 +346,7 @@ public class AssetBundleLoader : MonoBehaviour {
 					bundles[i].Load();
 				}
 				
-				if (IsResourceBundleType (bundles[i].Type) && (AssetBundle)bundles [i].Bundle != null)
+				if (IsResourceBundleType (bundles[i].Type) && bundles [i].Bundle != null)
 				{
 					resourceAssetBundles.Add (bundles [i]);	
 				}

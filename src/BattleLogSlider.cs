@@ -239,7 +239,7 @@ public class BattleLogSlider : MonoBehaviour
 		var lifetimeMs = GameManager.instance.playerModel.LifeTime;
 		// The player's lifetime in milliseconds, read as ticks since year 1, is the same time base
 		// used for each raid end time below.
-		var dtNow = new DateTime((long)lifetimeMs * TimeSpan.TicksPerMillisecond);
+		var dtNow = new DateTime(lifetimeMs * TimeSpan.TicksPerMillisecond);
 
 		int day = -1;
 		offSet = 0;
@@ -249,7 +249,7 @@ public class BattleLogSlider : MonoBehaviour
 		// 2 and 5.
 		for(int i = 0; raidResults.Count > i; i++)
 		{
-			DateTime raidEndTime = new DateTime((long)raidResults[i].RaidTargetEndTime * TimeSpan.TicksPerMillisecond);
+			DateTime raidEndTime = new DateTime(raidResults[i].RaidTargetEndTime * TimeSpan.TicksPerMillisecond);
 			TimeSpan ts = dtNow - raidEndTime;
 			int curday = Mathf.FloorToInt((float)ts.TotalDays);
 			if (curday > day) {

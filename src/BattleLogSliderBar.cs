@@ -134,7 +134,7 @@ public class BattleLogSliderBar : MonoBehaviour {
 	{
 		List<RaidResultData> filter = new List<RaidResultData>();
 		for (int i = 0; i < data.Count; i++) {
-			DateTime raidEndTime = new DateTime((long)data[i].RaidTargetEndTime * TimeSpan.TicksPerMillisecond);
+			DateTime raidEndTime = new DateTime(data[i].RaidTargetEndTime * TimeSpan.TicksPerMillisecond);
 			TimeSpan ts = currentDay - raidEndTime;
 			int curday = Mathf.FloorToInt((float)ts.TotalDays);
 			if (curday == day)

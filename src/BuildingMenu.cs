@@ -450,12 +450,12 @@ public class BuildingMenu : GUIController
     /// </summary>
     protected void MoveButtons()
     {
-        float buttonX = -0.5f * buttonSpacing * (float)(buttons.Count - 1);
+        float buttonX = -0.5f * buttonSpacing * (buttons.Count - 1);
         int i = 0;
         while (i < (buttons == null ? 0 : buttons.Count))
         {
             TweenPosition tweenPosition = TweenPosition.Begin(buttons[i], 0.1f, new Vector3(buttonX, 0f, -1f));
-            tweenPosition.delay = 0.02f * (float)(buttons.Count - 1 - i);
+            tweenPosition.delay = 0.02f * (buttons.Count - 1 - i);
             tweenPosition.method = UITweener.Method.Linear;
             // The final argument marks the callback as one-shot, so reusing a tween does not stack
             // bounce handlers.

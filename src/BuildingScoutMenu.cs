@@ -95,7 +95,7 @@ public class BuildingScoutMenu : GUIController
             {
                 // This offset centres the first row. For example, with 3 cards and spacing 100,
                 // the offset is 100, so the cards sit at -100, 0 and 100.
-                float rowOffset = buttonSpacingH * ((float)troopTypesInCamp.Count / 2f) - buttonSpacingH / 2f;
+                float rowOffset = buttonSpacingH * (troopTypesInCamp.Count / 2f) - buttonSpacingH / 2f;
                 unitContainer.SetActive(true);
                 for (int i = 0; i < troopTypesInCamp.Count; i++)
                 {

@@ -52,7 +52,7 @@ public class BuildingView : ViewObject<BuildingModel>
 		{
 			if (model.Producer != null && !editMode)
 			{
-				float amount = (float)model.Producer.Amount / (float)model.Producer.Capacity;
+				float amount = model.Producer.Amount / (float)model.Producer.Capacity;
 
 				// Auto-collect turns on when the stored share reaches
 				// collectVisualizationTreshold, e.g. 40 of 100 with a threshold of 0.4; never
@@ -258,7 +258,7 @@ public class BuildingView : ViewObject<BuildingModel>
 		// Only a fresh level 1 building whose remaining build time still equals the full level
 		// build time (seconds times 1000, so milliseconds) is dropped from the sky; upgrades and
 		// partly built buildings appear in place.
-		if (model.BuildLevel == 1 && model.BuildTime > 0L && model.BuildTime == (long)(model.LevelData.BuildTime * 1000))
+		if (model.BuildLevel == 1 && model.BuildTime > 0L && model.BuildTime == model.LevelData.BuildTime * 1000)
 		{
 			DrillLog.Log("dropping building");
 
@@ -608,7 +608,7 @@ public class BuildingView : ViewObject<BuildingModel>
 
 		// Health as a percentage, e.g. 250 of 1000 hit points gives 25; effects start at or below
 		// their StartDMGPercent and stop at or below their StopDMGPercent.
-		float percentAsFloat = (float)model.HitPoints / (float)model.MaxHitPoints * 100f;
+		float percentAsFloat = model.HitPoints / (float)model.MaxHitPoints * 100f;
 
 		for (int i = 0; i < damageFX.Effects.Count; i++)
 		{
@@ -755,7 +755,7 @@ public class BuildingView : ViewObject<BuildingModel>
 				// health climbs linearly from RecoveryHitPoints to MaxHitPoints over RecoverTime
 				// seconds. Example: RecoveryHitPoints 200, MaxHitPoints 1000, RecoverTime 3, dt
 				// 1.5 gives 600. Mathf.Lerp clamps, so a late frame never overshoots the maximum.
-				UpdateHealth((int)Mathf.Lerp(model.RecoveryHitPoints, model.MaxHitPoints, ((float)model.MaxHitPoints / (float)model.MaxHitPoints) * (dt / RecoverTime)), model.MaxHitPoints, Color.white, true);
+				UpdateHealth((int)Mathf.Lerp(model.RecoveryHitPoints, model.MaxHitPoints, (model.MaxHitPoints / (float)model.MaxHitPoints) * (dt / RecoverTime)), model.MaxHitPoints, Color.white, true);
 
 				if (dt >= RecoverTime)
 				{

@@ -501,8 +501,8 @@ public class CardInfo : PopupController
 				// shows as free.
 				if (cardData.CombineCostSteel == 0)
 				{
-					CostCoins.text = (cardData.CombineCostCoins == 0) ? LocalizationManager.GetText("LOC_PREMIUM_FREE") : Helpers.FormatNumber((int)cardData.CombineCostCoins);
-					CostGoods.text = (cardData.CombineCostGoods == 0) ? LocalizationManager.GetText("LOC_PREMIUM_FREE") : Helpers.FormatNumber((int)cardData.CombineCostGoods);
+					CostCoins.text = (cardData.CombineCostCoins == 0) ? LocalizationManager.GetText("LOC_PREMIUM_FREE") : Helpers.FormatNumber(cardData.CombineCostCoins);
+					CostGoods.text = (cardData.CombineCostGoods == 0) ? LocalizationManager.GetText("LOC_PREMIUM_FREE") : Helpers.FormatNumber(cardData.CombineCostGoods);
 				}
 				else
 				{
@@ -515,9 +515,9 @@ public class CardInfo : PopupController
 					CostCoinsSteel.gameObject.SetActive(cardData.CombineCostCoins != 0);
 					IconGoodsSteel.gameObject.SetActive(cardData.CombineCostGoods != 0);
 					CostGoodsSteel.gameObject.SetActive(cardData.CombineCostGoods != 0);
-					CostCoinsSteel.text = Helpers.FormatNumber((int)cardData.CombineCostCoins);
-					CostGoodsSteel.text = Helpers.FormatNumber((int)cardData.CombineCostGoods);
-					CostSteel.text = Helpers.FormatNumber((int)cardData.CombineCostSteel);
+					CostCoinsSteel.text = Helpers.FormatNumber(cardData.CombineCostCoins);
+					CostGoodsSteel.text = Helpers.FormatNumber(cardData.CombineCostGoods);
+					CostSteel.text = Helpers.FormatNumber(cardData.CombineCostSteel);
 					IconCoinsSteel.transform.parent.GetComponent<UITable>().repositionNow = true;
 				}
 			}
@@ -576,7 +576,7 @@ public class CardInfo : PopupController
 	public void SetUpStatistics()
 	{
 		// Statistics depend on the character type and the shown card's rank.
-		List<CardStatisticItem> stats = GetCharacterStatistics(cardData.CharacterType, (int)cardData.Rank);
+		List<CardStatisticItem> stats = GetCharacterStatistics(cardData.CharacterType, cardData.Rank);
 		statistics = new List<CardStatistic>();
 		for (int i = 0; i < stats.Count; i++)
 		{
@@ -611,7 +611,7 @@ public class CardInfo : PopupController
 			ret.Add(new CardStatisticItem()
 			{
 				Title = LocalizationManager.GetText("LOC_CARD_STAT_HEALTH"),
-				Value = Helpers.FormatNumber((int)levelData.HitPoints)
+				Value = Helpers.FormatNumber(levelData.HitPoints)
 			});
 		}
 
@@ -634,7 +634,7 @@ public class CardInfo : PopupController
 			{
 				ret.Add(new CardStatisticItem() {
 					Title = LocalizationManager.GetText("LOC_CARD_STAT_HEALING"),
-					Value = Helpers.FormatNumber((int)levelData.DamagePerSecond) + LocalizationManager.GetText("LOC_UNIT_PER_SECOND")
+					Value = Helpers.FormatNumber(levelData.DamagePerSecond) + LocalizationManager.GetText("LOC_UNIT_PER_SECOND")
 				} );
 			}
 			else
@@ -642,7 +642,7 @@ public class CardInfo : PopupController
 				ret.Add(new CardStatisticItem()
 				{
 					Title = LocalizationManager.GetText("LOC_CARD_STAT_DAMAGE"),
-					Value = Helpers.FormatNumber((int)levelData.DamagePerSecond) + LocalizationManager.GetText("LOC_UNIT_PER_SECOND")
+					Value = Helpers.FormatNumber(levelData.DamagePerSecond) + LocalizationManager.GetText("LOC_UNIT_PER_SECOND")
 				} );
 			}
 		}

@@ -382,7 +382,7 @@ public class CharacterView : ViewObject<CharacterModel>
 		}
 		// Step length for this frame: MoveSpeed scaled by SlowEffect as a percentage, so 30 gives
 		// 70% speed, 100 stops movement and above 100 walks backwards.
-		float step = model.Data.MoveSpeed * (1f - (float)model.SlowEffect / 100f) * Time.deltaTime;
+		float step = model.Data.MoveSpeed * (1f - model.SlowEffect / 100f) * Time.deltaTime;
 		// The path is walked from its last entry down to index 0. When the remaining distance to
 		// the current node is under one step plus 0.01, the node counts as reached without
 		// snapping; at index 0 this brings pathIndex to -1 and ends the move.
@@ -422,7 +422,7 @@ public class CharacterView : ViewObject<CharacterModel>
 		{
 			// With no slow effect the factor is 0, so ClipFps is set to 0. With SlowEffect 50 the
 			// factor is 0.5 and fps becomes clip fps / 0.75, so a 12 fps clip plays at 16.
-			float speedFactor = ((model.SlowEffect != 0) ? (1f - (float)model.SlowEffect / 100f) : 0f);
+			float speedFactor = ((model.SlowEffect != 0) ? (1f - model.SlowEffect / 100f) : 0f);
 			animatedSprite.ClipFps = ((speedFactor != 0f) ? (animatedSprite.CurrentClip.fps / ((1f + speedFactor) * 0.5f)) : 0f);
 		}
 	}
@@ -465,8 +465,8 @@ public class CharacterView : ViewObject<CharacterModel>
 		if (attackTarget is BuildingModel)
 		{
 			BuildingModel buildingModel = attackTarget as BuildingModel;
-			gridPosition.x += (float)buildingModel.GridSize.x * 0.5f;
-			gridPosition.y += (float)buildingModel.GridSize.y * 0.5f;
+			gridPosition.x += buildingModel.GridSize.x * 0.5f;
+			gridPosition.y += buildingModel.GridSize.y * 0.5f;
 		}
 		float angle = GetAngle(gridPosition);
 		if (guard)
@@ -895,7 +895,7 @@ public class CharacterView : ViewObject<CharacterModel>
 				// flyDuration before DamageDelay (given in ms), and the wind-up anim starts 0.6 s
 				// before that; both are clamped at 0. For example, a DamageDelay of 1500 with
 				// flyDuration 0.5 launches at 1.0 s and starts the anim at 0.4 s.
-				float launchDelay = Mathf.Max((float)weapon.DamageDelay * 0.001f - projectile.flyDuration, 0f);
+				float launchDelay = Mathf.Max(weapon.DamageDelay * 0.001f - projectile.flyDuration, 0f);
 				float time = Mathf.Max(launchDelay - windUpTime, 0f);
 				Invoke("PlayLaunchAnim", time);
 				Invoke("LaunchProjectile", launchDelay);
@@ -941,7 +941,7 @@ public class CharacterView : ViewObject<CharacterModel>
 		}
 		if (eventType == "fire" && model.Type != CharacterType.TinMan && model.Type != CharacterType.Bigfoot)
 		{
-			float damageDelay = (float)weapon.DamageDelay / 1000f;
+			float damageDelay = weapon.DamageDelay / 1000f;
 			// Effects start at a random point up to 0.1 s before the damage delay, so that
 			// shooters firing together don't all sound in sync.
 			float delay = UnityEngine.Random.Range(damageDelay - 0.1f, damageDelay);
@@ -952,7 +952,7 @@ public class CharacterView : ViewObject<CharacterModel>
 				// varies. Range(1, 3) with ints returns only 1 or 2.
 				for (int i = 0; i < UnityEngine.Random.Range(1, 3); i++)
 				{
-					StartCoroutine(PlayFireEffects(delay + ((float)(i + 1) * 0.1f), true));
+					StartCoroutine(PlayFireEffects(delay + ((i + 1) * 0.1f), true));
 				}
 			}
 		}

@@ -18,7 +18,7 @@ public class HealthBar : MonoBehaviour
 		Vector3 newscale = spriteBar.transform.localScale;
 		float oldvalue = newscale.x;
 		// The bar's x scale is the health fraction, e.g. 30 of 120 hit points gives 0.25.
-		newscale.x = (float)hitPoints/(float)maxHitPoints;
+		newscale.x = hitPoints/(float)maxHitPoints;
 		if((newscale.x != oldvalue)||newTarget)
 		{
 			// A changed value or new target restarts the three-second visible period.

@@ -357,7 +357,7 @@ public class Helpers {
 		/// This way is applied because current device profile determination functionality is extremely buggy.
 		int min = Mathf.Min (Screen.width, Screen.height);
 		int max = Mathf.Max (Screen.width, Screen.height);
-		float maxToMinRatio = (float)max / (float)min;
+		float maxToMinRatio = max / (float)min;
 		float a = -289.81f;
 		float b = 1154.41f;
 		float currentPixelRatio = a * maxToMinRatio + b;
@@ -1048,7 +1048,7 @@ public class Helpers {
 		Texture2D result = new Texture2D(targetWidth,targetHeight,source.format, false);
 		for(int i = 0; i < result.height; i++) {
 			for(int j = 0; j < result.width; j++) {
-				result.SetPixel(j, i, source.GetPixelBilinear((float)j/(float)result.width, (float)i/(float)result.height));
+				result.SetPixel(j, i, source.GetPixelBilinear(j/(float)result.width, i/(float)result.height));
 			}
 		}
 		result.Apply();

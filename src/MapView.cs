@@ -754,7 +754,7 @@ public class MapView : MonoBehaviour
 			{
 				// LifeTime minus the tile's stamp is treated as milliseconds; with the default 48
 				// hours, opponents are refreshed after more than 172,800,000 ms.
-				long lifeTimeDelta = (long)GameManager.instance.playerModel.LifeTime - mapTiles[i].RefreshTimeStamp;
+				long lifeTimeDelta = GameManager.instance.playerModel.LifeTime - mapTiles[i].RefreshTimeStamp;
 				TimeSpan span = TimeSpan.FromMilliseconds(lifeTimeDelta);
 				
 				// Each hashed id is requested once even if several tiles show the same opponent.
@@ -877,7 +877,7 @@ public class MapView : MonoBehaviour
 		}
 		
 		// Parse and update
-		List<PlayerInfo> infos = (List<PlayerInfo>)GameManager.MessageSerializer.DeserializeObject<List<PlayerInfo>>(result);
+		List<PlayerInfo> infos = GameManager.MessageSerializer.DeserializeObject<List<PlayerInfo>>(result);
 		if (infos != null)
 			model.Manager.UpdatePlayerInfo(infos, "PlayerOpponents");
 	}

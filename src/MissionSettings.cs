@@ -77,7 +77,7 @@ public class MissionSettings : MonoBehaviour {
 
 		// X and Z are gridScale times the tile count, and Y is fixed at 2. For example, gridScale
 		// 10 and gridSize (4,3) give (40,2,30).
-		var newScale = new Vector3(townView.gridScale * (float)gridSize.x, 2, townView.gridScale * (float)gridSize.y); 
+		var newScale = new Vector3(townView.gridScale * gridSize.x, 2, townView.gridScale * gridSize.y); 
 		if(gridObject.transform.localScale != newScale)
 		{
 			gridObject.transform.localScale = newScale;

@@ -72,7 +72,7 @@ public class ModuleSettings : MonoBehaviour {
 		
 		// For example, gridScale 10 and gridSize (2,5) give a localScale of (20,2,50). Y is always
 		// 2.
-		var newScale = new Vector3(townView.gridScale * (float)gridSize.x, 2, townView.gridScale * (float)gridSize.y); 
+		var newScale = new Vector3(townView.gridScale * gridSize.x, 2, townView.gridScale * gridSize.y); 
 		if(gridObject.transform.localScale != newScale)
 		{
 			gridObject.transform.localScale = newScale;

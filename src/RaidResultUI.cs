@@ -81,7 +81,7 @@ public class RaidResultUI : GUIController
       if (building != null && building.BuildTime > 0)
         resultPanel.drawSpeedUp.text = LocalizationManager.GetText("LOC_RAIDRESULT_NO_LESSDRAWTIME");
       else
-        resultPanel.drawSpeedUp.text = LocalizationManager.GetText((string)"LOC_RAIDRESULT_LESSDRAWTIME",  (object)Helpers.FormatTime2ofDHMS(System.TimeSpan.FromMilliseconds((double)raidResultData.BonusDrawTime))); 
+        resultPanel.drawSpeedUp.text = LocalizationManager.GetText("LOC_RAIDRESULT_LESSDRAWTIME",  Helpers.FormatTime2ofDHMS(System.TimeSpan.FromMilliseconds((double)raidResultData.BonusDrawTime))); 
     }
     else
     {
@@ -239,13 +239,13 @@ public class RaidResultUI : GUIController
         // truncate, so the shown value reaches the target only once progress hits 1. Mathf.Lerp
         // clamps progress, so later frames stay at the target. A coinTime of zero makes the ratio
         // undefined.
-        this.goodsValue = (int)Mathf.Lerp(0.0f, (float)playerRaidResultData.AttackerBonusGoods, 1.0f - this.coinSpeed / this.coinTime);
-        this.coinsValue = (int)Mathf.Lerp(0.0f, (float)playerRaidResultData.AttackerBonusCoins, 1.0f - this.coinSpeed / this.coinTime);
-        this.steelValue = (int)Mathf.Lerp(0.0f, (float)playerRaidResultData.AttackerBonusSteel, 1.0f - this.coinSpeed / this.coinTime);
+        this.goodsValue = (int)Mathf.Lerp(0.0f, playerRaidResultData.AttackerBonusGoods, 1.0f - this.coinSpeed / this.coinTime);
+        this.coinsValue = (int)Mathf.Lerp(0.0f, playerRaidResultData.AttackerBonusCoins, 1.0f - this.coinSpeed / this.coinTime);
+        this.steelValue = (int)Mathf.Lerp(0.0f, playerRaidResultData.AttackerBonusSteel, 1.0f - this.coinSpeed / this.coinTime);
 
-        this.goodsPerHourValue = (int)Mathf.Lerp(0.0f, (float)playerRaidResultData.BonusGoodsPerHour, 1.0f - this.coinSpeed / this.coinTime);
-        this.coinsPerHourValue = (int)Mathf.Lerp(0.0f, (float)playerRaidResultData.BonusCoinsPerHour, 1.0f - this.coinSpeed / this.coinTime);
-        this.scoreValue = (int)Mathf.Lerp(0.0f, (float)playerRaidResultData.BonusScore, 1.0f - this.coinSpeed / this.coinTime);
+        this.goodsPerHourValue = (int)Mathf.Lerp(0.0f, playerRaidResultData.BonusGoodsPerHour, 1.0f - this.coinSpeed / this.coinTime);
+        this.coinsPerHourValue = (int)Mathf.Lerp(0.0f, playerRaidResultData.BonusCoinsPerHour, 1.0f - this.coinSpeed / this.coinTime);
+        this.scoreValue = (int)Mathf.Lerp(0.0f, playerRaidResultData.BonusScore, 1.0f - this.coinSpeed / this.coinTime);
 
         if (playerRaidResultData.Target == WestModel.MapTileType.RaidSite && playerModel.DailyEventModel != null)
         {
@@ -266,8 +266,8 @@ public class RaidResultUI : GUIController
 
           // On raid sites, the goods label shows the livestock bonus and the steel label shows the
           // wagon reward. These overwrite the standard coin and score values computed above.
-          this.coinsValue = (int)Mathf.Lerp(0.0f, (float)attackerBonusAmount, 1.0f - this.coinSpeed / this.coinTime);
-          this.scoreValue = (int)Mathf.Lerp(0.0f, (float)attackerWagonRewardAmount, 1.0f - this.coinSpeed / this.coinTime);
+          this.coinsValue = (int)Mathf.Lerp(0.0f, attackerBonusAmount, 1.0f - this.coinSpeed / this.coinTime);
+          this.scoreValue = (int)Mathf.Lerp(0.0f, attackerWagonRewardAmount, 1.0f - this.coinSpeed / this.coinTime);
 
           // Stops when the wagon-reward count equals BonusScore and the livestock count reaches
           // its target. If the wagon reward differs from BonusScore, animateCurrency stays set,

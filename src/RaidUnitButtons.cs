@@ -578,7 +578,7 @@ public class RaidUnitButtons : MonoBehaviour
         // reserved points. Workers are ignored.
         for (ii = 0; ii < troops.Cards.Count; ii++)
         {
-            TroopCard card = (TroopCard)troops.Cards[ii];
+            TroopCard card = troops.Cards[ii];
             if(card.CardData.CharacterType == CharacterType.Worker)
                 continue;
 

@@ -120,10 +120,10 @@ public class RecruitCard : MonoBehaviour
 		GameObject MergeFX = MergeFXRuggedPrefab;
 		switch(rank)
 		{
-			case (int) CardRank.Common: MergeFX = MergeFXRuggedPrefab; break;
-			case (int) CardRank.Rugged: MergeFX = MergeFXVeteranPrefab; break;
-			case (int) CardRank.Veteran: MergeFX = MergeFXNotoriousPrefab; break;
-			case (int) CardRank.Notorious: MergeFX = MergeFXLegendaryPrefab; break;
+			case CardRank.Common: MergeFX = MergeFXRuggedPrefab; break;
+			case CardRank.Rugged: MergeFX = MergeFXVeteranPrefab; break;
+			case CardRank.Veteran: MergeFX = MergeFXNotoriousPrefab; break;
+			case CardRank.Notorious: MergeFX = MergeFXLegendaryPrefab; break;
 		}
 		
 		Helpers.InstantiateToParent(MergeFX, this.gameObject);
@@ -154,14 +154,14 @@ public class RecruitCard : MonoBehaviour
 
 			// A rank outside Common to Legendary keeps whatever banner, colour and FX the card
 			// already had.
-			if(d.Rank == (int) CardRank.Common)
+			if(d.Rank == CardRank.Common)
 			{
 				SetBackfaceColor(d.Rank);
 				RankBannerBGSprite.spriteName = commonRankBannerName;
 				
 				InstantSprite.color = CommonBackColor;
 			}
-			else if(d.Rank == (int) CardRank.Rugged)
+			else if(d.Rank == CardRank.Rugged)
 			{
 				RareFX.SetActive(true);
 				
@@ -170,7 +170,7 @@ public class RecruitCard : MonoBehaviour
 				
 				InstantSprite.color = RuggedBackColor;
 			}
-			else if(d.Rank == (int) CardRank.Veteran)
+			else if(d.Rank == CardRank.Veteran)
 			{
 				EpicFX.SetActive(true);
 				
@@ -179,7 +179,7 @@ public class RecruitCard : MonoBehaviour
 				InstantSprite.color = VeteranBackColor;
 				
 			}
-			else if(d.Rank == (int) CardRank.Notorious)
+			else if(d.Rank == CardRank.Notorious)
 			{
 				NotoriousFX.SetActive(true);
 				
@@ -188,7 +188,7 @@ public class RecruitCard : MonoBehaviour
 				RankBannerBGSprite.spriteName = notoriousRankBannerName;
 				InstantSprite.color = NotoriousBackColor;
 			}
-			else if(d.Rank == (int) CardRank.Legendary)
+			else if(d.Rank == CardRank.Legendary)
 			{
 				LegendaryFX.SetActive(true);
 				
@@ -275,30 +275,30 @@ public class RecruitCard : MonoBehaviour
 			
 			cardSprite.spriteName = Helpers.GetLargeCardName(d.Rank);
 
-			if(d.Rank == (int) CardRank.Common)
+			if(d.Rank == CardRank.Common)
 			{
 				RankBannerBGSprite.spriteName = commonRankBannerName;
 				
 				InstantSprite.color = CommonBackColor;
 			}
-			else if(d.Rank == (int) CardRank.Rugged)
+			else if(d.Rank == CardRank.Rugged)
 			{
 				RankBannerBGSprite.spriteName = rareRankBannerName;
 				
 				InstantSprite.color = RuggedBackColor;
 			}
-			else if(d.Rank == (int) CardRank.Veteran)
+			else if(d.Rank == CardRank.Veteran)
 			{
 				RankBannerBGSprite.spriteName = epicRankBannerName;
 				InstantSprite.color = VeteranBackColor;
 				
 			}
-			else if(d.Rank == (int) CardRank.Notorious)
+			else if(d.Rank == CardRank.Notorious)
 			{
 				RankBannerBGSprite.spriteName = notoriousRankBannerName;
 				InstantSprite.color = NotoriousBackColor;
 			}
-			else if(d.Rank == (int) CardRank.Legendary)
+			else if(d.Rank == CardRank.Legendary)
 			{
 				RankBannerBGSprite.spriteName = LegendaryRankBannerName;
 				InstantSprite.color = LegendaryBackColor;
@@ -368,29 +368,29 @@ public class RecruitCard : MonoBehaviour
 				
 				cardSprite.spriteName = Helpers.GetLargeCardName(d.Rank);
 				
-				if(d.Rank == (int) CardRank.Common)
+				if(d.Rank == CardRank.Common)
 				{
 					RankBannerBGSprite.spriteName = commonRankBannerName;
 					
 					InstantSprite.color = CommonBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Rugged)
+				else if(d.Rank == CardRank.Rugged)
 				{
 					RankBannerBGSprite.spriteName = rareRankBannerName;
 					
 					InstantSprite.color = RuggedBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Veteran)
+				else if(d.Rank == CardRank.Veteran)
 				{
 					RankBannerBGSprite.spriteName = epicRankBannerName;
 					InstantSprite.color = VeteranBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Notorious)
+				else if(d.Rank == CardRank.Notorious)
 				{
 					RankBannerBGSprite.spriteName = notoriousRankBannerName;
 					InstantSprite.color = NotoriousBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Legendary)
+				else if(d.Rank == CardRank.Legendary)
 				{
 					RankBannerBGSprite.spriteName = LegendaryRankBannerName;
 					InstantSprite.color = LegendaryBackColor;
@@ -427,29 +427,29 @@ public class RecruitCard : MonoBehaviour
 				
 				cardSprite.spriteName = Helpers.GetLargeCardName(d.Rank);
 				
-				if(d.Rank == (int) CardRank.Common)
+				if(d.Rank == CardRank.Common)
 				{
 					RankBannerBGSprite.spriteName = commonRankBannerName;
 					
 					InstantSprite.color = CommonBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Rugged)
+				else if(d.Rank == CardRank.Rugged)
 				{
 					RankBannerBGSprite.spriteName = rareRankBannerName;
 					
 					InstantSprite.color = RuggedBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Veteran)
+				else if(d.Rank == CardRank.Veteran)
 				{
 					RankBannerBGSprite.spriteName = epicRankBannerName;
 					InstantSprite.color = VeteranBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Notorious)
+				else if(d.Rank == CardRank.Notorious)
 				{
 					RankBannerBGSprite.spriteName = notoriousRankBannerName;
 					InstantSprite.color = NotoriousBackColor;
 				}
-				else if(d.Rank == (int) CardRank.Legendary)
+				else if(d.Rank == CardRank.Legendary)
 				{
 					RankBannerBGSprite.spriteName = LegendaryRankBannerName;
 					InstantSprite.color = LegendaryBackColor;
@@ -511,16 +511,16 @@ public class RecruitCard : MonoBehaviour
 		
 		switch(d.Rank)
 		{
-		case (int) CardRank.Rugged:
+		case CardRank.Rugged:
 			RareFX.SetActive(true);
 			break;
-		case (int) CardRank.Veteran:
+		case CardRank.Veteran:
 			EpicFX.SetActive(true);
 			break;
-		case (int) CardRank.Notorious:
+		case CardRank.Notorious:
 			NotoriousFX.SetActive(true);
 			break;
-		case (int) CardRank.Legendary:
+		case CardRank.Legendary:
 			LegendaryFX.SetActive(true);
 			break;
 		}
@@ -629,19 +629,19 @@ public class RecruitCard : MonoBehaviour
 		
 		switch(rank)
 		{
-		case (int) CardRank.Common:
+		case CardRank.Common:
 			c = CommonBackColor;
 			break;
-		case (int) CardRank.Rugged:
+		case CardRank.Rugged:
 			c = RuggedBackColor;
 			break;
-		case (int) CardRank.Veteran:
+		case CardRank.Veteran:
 			c = VeteranBackColor;
 			break;
-		case (int) CardRank.Notorious:
+		case CardRank.Notorious:
 			c = NotoriousBackColor;
 			break;
-		case (int) CardRank.Legendary:
+		case CardRank.Legendary:
 			c = LegendaryBackColor;
 			break;
 			
@@ -657,19 +657,19 @@ public class RecruitCard : MonoBehaviour
 		
 		switch(rank)
 		{
-		case (int) CardRank.Common:
+		case CardRank.Common:
 			c = CommonDetailColor;
 			break;
-		case (int) CardRank.Rugged:
+		case CardRank.Rugged:
 			c = RuggedDetailColor;
 			break;
-		case (int) CardRank.Veteran:
+		case CardRank.Veteran:
 			c = VeteranDetailColor;
 			break;
-		case (int) CardRank.Notorious:
+		case CardRank.Notorious:
 			c = NotoriousDetailColor;
 			break;
-		case (int) CardRank.Legendary:
+		case CardRank.Legendary:
 			c = LegendaryDetailColor;
 			break;
 			

@@ -28,7 +28,7 @@ public class RepositionMenu : PopupController
 		this.SetEventHandler(this.clickableCancel, new GUIEventHandler(this.OnCloseClick));
 		this.SetEventHandler(this.clickableSave, new GUIEventHandler(this.OnSaveClick));
 		// Starts closed; items are created only in OnOpen.
-		this.Close(true, (GUIEventHandler)null, true);
+		this.Close(true, null, true);
 	}
 
 	protected override void OnOpen()
@@ -63,7 +63,7 @@ public class RepositionMenu : PopupController
 	public void OnCloseClick(GUIEventTarget eventTarget, string eventType)
 	{
 		GameManager.instance.CancelRepositionTown();
-		this.Close(true, (GUIEventHandler)null, true);
+		this.Close(true, null, true);
 	}
 
 	/// <summary>
@@ -114,7 +114,7 @@ public class RepositionMenu : PopupController
 					// command; on failure the player stays in reposition mode.
 					GameManager.instance.playerModel.ForceUpdate();
 					GameManager.instance.FinishRepositionTown();
-					this.Close(true, (GUIEventHandler)null, true);
+					this.Close(true, null, true);
 				}
 				else
 				{
@@ -162,7 +162,7 @@ public class RepositionMenu : PopupController
 				Vector3 position = itemObject.transform.localPosition;
 				// Items are laid out left to right, itemWidth apart; the third item sits at 2 *
 				// itemWidth.
-				position.x += (float)(this.itemWidth * itemIndex);
+				position.x += this.itemWidth * itemIndex;
 				itemObject.transform.localPosition = position;
 				RepositionItem item = itemObject.GetComponent<RepositionItem>();
 				this.items.Add(item);
@@ -206,7 +206,7 @@ public class RepositionMenu : PopupController
 			{
 				Vector3 position = this.items[i].transform.localPosition;
 				// Re-packs items after a removal so no gap is left.
-				position.x = (float)(this.itemWidth * i);
+				position.x = this.itemWidth * i;
 				this.items[i].transform.localPosition = position;
 			}
 		}
@@ -218,7 +218,7 @@ public class RepositionMenu : PopupController
 		this.itemContainer.ResetPosition();
 		Vector3 position = this.itemContainer.gameObject.transform.localPosition;
 		// Places the strip 40 units above the bottom edge of the screen.
-		position.y = -((float)Screen.height / 2f - 40f);
+		position.y = -(Screen.height / 2f - 40f);
 		this.itemContainer.gameObject.transform.localPosition = position;
 		yield break;
 	}

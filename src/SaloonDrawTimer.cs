@@ -44,7 +44,7 @@ public class SaloonDrawTimer : MonoBehaviour
 		if (newTime == 0L)
 		{
 			RecruitModel recruit = GameManager.instance.playerModel.Recruit;
-			newTime = (long)Mathf.Min((float)(recruit.CooldownTime + GameManager.instance.PendingRecruitTime.GetTotal()), (float)recruit.CooldownDuration);
+			newTime = (long)Mathf.Min(recruit.CooldownTime + GameManager.instance.PendingRecruitTime.GetTotal(), recruit.CooldownDuration);
 		}
 		return newTime;
 	}
@@ -94,7 +94,7 @@ public class SaloonDrawTimer : MonoBehaviour
 					if (this.DrawMeter != null)
 					{
 						// Meter fills from 0 at full duration to 1 at zero time left.
-						this.DrawMeter.fillAmount = Mathf.InverseLerp((float)buildDuration, 0f, (float)buildTime);
+						this.DrawMeter.fillAmount = Mathf.InverseLerp(buildDuration, 0f, buildTime);
 					}
 					if (this.CompleteBG != null && this.CompleteBG.enabled)
 					{
@@ -111,9 +111,9 @@ public class SaloonDrawTimer : MonoBehaviour
 					{
 						float fastForwardTime = 2f;
 						long timeDrop = this.currentTime - newTime;
-						if ((float)timeDrop > fastForwardTime * 1000f)
+						if (timeDrop > fastForwardTime * 1000f)
 						{
-							this.fastForwardSpeed = (float)timeDrop / fastForwardTime;
+							this.fastForwardSpeed = timeDrop / fastForwardTime;
 						}
 					}
 					if (this.fastForwardSpeed > 0f)
@@ -142,7 +142,7 @@ public class SaloonDrawTimer : MonoBehaviour
 						this.DrawTime.text = Helpers.FormatTime2ofDHMS(TimeSpan.FromMilliseconds((double)this.currentTime));
 						if (this.DrawMeter != null)
 						{
-							this.DrawMeter.fillAmount = Mathf.InverseLerp((float)recruit.CooldownDuration, 0f, (float)this.currentTime);
+							this.DrawMeter.fillAmount = Mathf.InverseLerp(recruit.CooldownDuration, 0f, this.currentTime);
 						}
 						if (this.CompleteBG != null && this.CompleteBG.enabled)
 						{

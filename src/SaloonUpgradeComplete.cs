@@ -33,7 +33,7 @@ public class SaloonUpgradeComplete : UpgradeComplete
 			{
 				GameObject cardObject = ReparentObject(this.saloonCards[i].gameObject);
 				CollectTweenAnim collectTweenAnim = cardObject.AddComponent<CollectTweenAnim>();
-				collectTweenAnim.Delay = 0.1f + (float)i * 0.1f;
+				collectTweenAnim.Delay = 0.1f + i * 0.1f;
 				collectTweenAnim.Target = this.CardAnimationTarget;
 				collectTweenAnim.TweenTarget = this.CardAnimationTweenTarget;
 				collectTweenAnim.TweenTargetEnabled = true;
@@ -140,7 +140,7 @@ public class SaloonUpgradeComplete : UpgradeComplete
 					Vector3 position = saloonCardSmall.gameObject.transform.localPosition;
 					// Centers each row around x = 0; three cards at spacing 100 sit at -100, 0 and
 					// 100.
-					position.x = (float)j * this.UnlockedItemSpacing - (float)(rowCards - 1) * this.UnlockedItemSpacing * 0.5f;
+					position.x = j * this.UnlockedItemSpacing - (rowCards - 1) * this.UnlockedItemSpacing * 0.5f;
 					position.y = (float)(-(float)i) * this.UnlockedItemVerticalSpacing;
 					saloonCardSmall.gameObject.transform.localPosition = position;
 				}
@@ -154,7 +154,7 @@ public class SaloonUpgradeComplete : UpgradeComplete
 			{
 				SaloonCardSmall saloonCardSmall2 = this.saloonCards[k];
 				Vector3 position = saloonCardSmall2.gameObject.transform.localPosition;
-				position.x = (float)k * this.UnlockedItemSpacing - (float)(count - 1) * this.UnlockedItemSpacing * 0.5f;
+				position.x = k * this.UnlockedItemSpacing - (count - 1) * this.UnlockedItemSpacing * 0.5f;
 				position.y = 0f;
 				saloonCardSmall2.gameObject.transform.localPosition = position;
 			}

@@ -184,7 +184,7 @@ public class SettingsMenu : PopupController
         // instead.
         if (GameManager.instance.Settings.IPodPlaying)
         {
-            TownManager.instance.townView.hud.SetNotification("LOC_USER_MUSIC_PLAYING", (float)4);
+            TownManager.instance.townView.hud.SetNotification("LOC_USER_MUSIC_PLAYING", 4);
             return;
         }
 
@@ -199,7 +199,7 @@ public class SettingsMenu : PopupController
         if (FastClickerPrevention) return;
         if (GameManager.instance.Settings.IPodPlaying)
         {
-            TownManager.instance.townView.hud.SetNotification("LOC_USER_MUSIC_PLAYING", (float)4);
+            TownManager.instance.townView.hud.SetNotification("LOC_USER_MUSIC_PLAYING", 4);
             return;
         }
 
@@ -276,7 +276,7 @@ public class SettingsMenu : PopupController
         else
         {
             // notify user that he is not logged in to game center
-            TownManager.instance.townView.hud.SetNotification("LOC_IOS_NOT_LOGGED_TO_GAME_CENTER", (float)4);
+            TownManager.instance.townView.hud.SetNotification("LOC_IOS_NOT_LOGGED_TO_GAME_CENTER", 4);
         }
 
     }

@@ -507,15 +507,15 @@ public class Shop : PopupController
             }
             else if (result == WestModel.DrillModelResult.NotEnoughCurrency)
             {
-                hud.SetNotification("LOC_NOT_ENOUGH_CURRENCY_TO_BUY", (float)4);
+                hud.SetNotification("LOC_NOT_ENOUGH_CURRENCY_TO_BUY", 4);
             }
             else if (result == WestModel.DrillModelResult.AlreadyMaxAmount)
             {
-                hud.SetNotification("LOC_ALREADY_MAX_AMOUNT_BUILDING", (float)4);
+                hud.SetNotification("LOC_ALREADY_MAX_AMOUNT_BUILDING", 4);
             }
             else if (result == WestModel.DrillModelResult.NoFreeCarpenters)
             {
-                hud.SetNotification("LOC_NO_FREE_CARPENTERS", (float)4);
+                hud.SetNotification("LOC_NO_FREE_CARPENTERS", 4);
             }
             // The shop closes after any attempt on an available guard, even a failed one, so the
             // failure notice appears over the town.
@@ -523,7 +523,7 @@ public class Shop : PopupController
         }
         else
         {
-            TownManager.instance.townView.hud.SetNotification("LOC_ALREADY_MAX_AMOUNT_GUARD", (float)4);
+            TownManager.instance.townView.hud.SetNotification("LOC_ALREADY_MAX_AMOUNT_GUARD", 4);
         }
     }
 
@@ -550,15 +550,15 @@ public class Shop : PopupController
         }
         else if (result == WestModel.DrillModelResult.NotEnoughCurrency)
         {
-            hud.SetNotification("LOC_NOT_ENOUGH_CURRENCY_TO_BUY", (float)4);
+            hud.SetNotification("LOC_NOT_ENOUGH_CURRENCY_TO_BUY", 4);
         }
         else if (result == WestModel.DrillModelResult.AlreadyMaxAmount)
         {
-            hud.SetNotification("LOC_ALREADY_MAX_AMOUNT_BUILDING", (float)4);
+            hud.SetNotification("LOC_ALREADY_MAX_AMOUNT_BUILDING", 4);
         }
         else if (result == WestModel.DrillModelResult.NoFreeCarpenters)
         {
-            hud.SetNotification("LOC_NO_FREE_CARPENTERS", (float)4);
+            hud.SetNotification("LOC_NO_FREE_CARPENTERS", 4);
         }
     }
 

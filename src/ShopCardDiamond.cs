@@ -141,7 +141,7 @@ public class ShopCardDiamond : MonoBehaviour
 			// A new card object is made on every call, so calling SetType again on the same card
 			// adds a second one.
 			GameObject cardGO = Helpers.InstantiateToParent(this.CardPrefab, this.CardHolder);
-			RecruitCard card = cardGO.GetComponent<RecruitCard>() as RecruitCard;
+			RecruitCard card = cardGO.GetComponent<RecruitCard>();
 			string cardId = CardData.GetId(this.productData.CardName, this.productData.CardRank);
 			card.SetType(cardId, true);
 			card.SetBackface(false);

@@ -83,7 +83,7 @@ public class TownArea : MonoBehaviour
             // scene does not add duplicates.
             if (visualizerObject == null && visualizerObjectPrefab != null)
             {
-                visualizerObject = Helpers.InstantiateToParent(visualizerObjectPrefab, visualRoot) as GameObject;
+                visualizerObject = Helpers.InstantiateToParent(visualizerObjectPrefab, visualRoot);
             }
         }
     }

@@ -975,7 +975,7 @@ public class TownView : MonoBehaviour
                 {
                     Vector2 gridPosition = ScreenPositionToGridPosition(Input.mousePosition, false);
                     
-                    GridPosition gridCenterPos = new GridPosition((float)gridPosition.x, (float)gridPosition.y);
+                    GridPosition gridCenterPos = new GridPosition(gridPosition.x, gridPosition.y);
                    
                     // This snaps the tap to a 1/8-cell step by truncating, so 3.37 becomes 3.375
                     // and 3.30 becomes 3.25. The cast to int truncates toward zero, so negative
@@ -989,7 +989,7 @@ public class TownView : MonoBehaviour
                 {
                     Vector2 gridPosition = ScreenPositionToGridPosition(Input.mousePosition, false);
 
-                    GridPosition gridCenterPos = new GridPosition((float)gridPosition.x, (float)gridPosition.y);
+                    GridPosition gridCenterPos = new GridPosition(gridPosition.x, gridPosition.y);
 
                     if (TutorialLogic.instance.Allow("troop-deployment"))
                     {
@@ -1620,9 +1620,9 @@ public class TownView : MonoBehaviour
         if (Physics.Raycast(ray, out hit))
         {
             if (hit.collider.gameObject.tag.CompareTo("Building") == 0 &&
-            ((GameObject)hit.collider.gameObject.transform.parent.gameObject) != null)
+            hit.collider.gameObject.transform.parent.gameObject != null)
             {
-                return ((GameObject)hit.collider.gameObject.transform.parent.gameObject).GetComponent(typeof(BuildingView)) as BuildingView;
+                return hit.collider.gameObject.transform.parent.gameObject.GetComponent(typeof(BuildingView)) as BuildingView;
             }
         }
 
@@ -1721,7 +1721,7 @@ public class TownView : MonoBehaviour
             }
 
             // pan camara if selected building at screen edge
-            Vector2 mousePosOffScreen = new Vector2( (Input.mousePosition.x / ((float)Screen.width)) - 0.5f, (Input.mousePosition.y / ((float)Screen.height)) - 0.5f); 
+            Vector2 mousePosOffScreen = new Vector2( (Input.mousePosition.x / Screen.width) - 0.5f, (Input.mousePosition.y / Screen.height) - 0.5f); 
                 
             // The camera scrolls when the pointer is more than 0.4 of the screen from the centre,
             // since 0.4 squared is 0.16. A pointer at the corner offset (0.35, 0.35) has a squared
@@ -2786,7 +2786,7 @@ public class TownView : MonoBehaviour
             {
                 if (hit.collider.gameObject.transform.parent.gameObject != null)
                 {
-                    BuildingView building = ((GameObject)hit.collider.gameObject.transform.parent.gameObject).GetComponent(typeof(BuildingView)) as BuildingView;
+                    BuildingView building = hit.collider.gameObject.transform.parent.gameObject.GetComponent(typeof(BuildingView)) as BuildingView;
                    
                     if (building != null)
                     {
@@ -2850,7 +2850,7 @@ public class TownView : MonoBehaviour
             {
                 if (hit.collider.gameObject.transform.parent.gameObject != null)
                 {
-                    WagonView wagon = ((GameObject)hit.collider.gameObject.transform.parent.gameObject).GetComponent(typeof(WagonView)) as WagonView;
+                    WagonView wagon = hit.collider.gameObject.transform.parent.gameObject.GetComponent(typeof(WagonView)) as WagonView;
                     if (wagon != null && wagon.CanBeCollected())
                     {
                         wagon.Collect();
@@ -3685,7 +3685,7 @@ public class TownView : MonoBehaviour
             {
                 // The upper bound of Random.Next is exclusive, so the delay never reaches exactly
                 // DestroyDelayMaxMillis.
-                waitTime = (float)rand.Next(DestroyDelayMinMillis, DestroyDelayMaxMillis) * .001f;
+                waitTime = rand.Next(DestroyDelayMinMillis, DestroyDelayMaxMillis) * .001f;
                 viewObject.ShowDestroyedVisualisation();
                 yield return new WaitForSeconds(waitTime);
             }

@@ -133,7 +133,7 @@ public class TrainCar : MonoBehaviour
             CarFillAmountIndicator.fillDirection = UIBasicSprite.FillDirection.Horizontal;
             // Example: 3 of 4 gives 0.75; at 4 of 4 or more the fill reaches 1 and the reward
             // gives way to the tick.
-            float fillAmount = (float)CurrentAmountCattleInCar / (float)MaxCattleInCar;
+            float fillAmount = CurrentAmountCattleInCar / (float)MaxCattleInCar;
             CarFillAmountIndicator.fillAmount = fillAmount;
 
             // Nothing here turns the reward back on, so once full the car stays showing the tick

@@ -280,10 +280,10 @@ public class TutorialLogic : TutorialBase
 			int outlawIndex = j;
 			// The x position is anchor.x + outlawCount - 1 - j, so with outlawCount 2 the outlaws stand at
 			// anchor.x + 1 and anchor.x, one tile apart on the same row.
-			characterModel = this.SpawnCharacter(CharacterType.Outlaw, gridPosition.x + (float)outlawCount - 1f - (float)outlawIndex, gridPosition.y, true, true, 0, CharacterState.Idle);
+			characterModel = this.SpawnCharacter(CharacterType.Outlaw, gridPosition.x + outlawCount - 1f - outlawIndex, gridPosition.y, true, true, 0, CharacterState.Idle);
 			// Each outlaw is advanced by j times a random 100 to 300 ms, so the second one is
 			// offset from the first and they do not move in lockstep. The first gets 0.
-			characterModel.Tick((long)((float)outlawIndex * UnityEngine.Random.Range(100f, 300f)));
+			characterModel.Tick((long)(outlawIndex * UnityEngine.Random.Range(100f, 300f)));
 		}
 	}
 
@@ -1753,7 +1753,7 @@ public class TutorialLogic : TutorialBase
 		for (int i = 0; i < 3; i++)
 		{
 			DeployAnim anim = this.hud.CreateDeployAnim();
-			anim.StartAnimation(Vector3.zero, endPosition, card, (float)i / 3f, null, null);
+			anim.StartAnimation(Vector3.zero, endPosition, card, i / 3f, null, null);
 		}
 		yield return new WaitForSeconds(2f);
 		this.allowCardMerge = true;
