@@ -405,8 +405,8 @@ public class BuildingMenu : GUIController
                 SetCollectButtonColor();
                 buttons.Add(clickableCollect.gameObject);
             }
-            // Clamped to MaxLevel, so a max-level building gets nextLevel equal to its Level and no
-            // upgrade button. Buildings with a guard never show this button.
+            // Clamped to MaxLevel, so a max-level building gets nextLevel equal to its Level and
+            // no upgrade button. Buildings with a guard never show this button.
             int nextLevel = Mathf.Min(building.model.Level + 1, building.model.Data.MaxLevel);
             if (nextLevel != building.model.Level && building.model.Guard == null)
             {

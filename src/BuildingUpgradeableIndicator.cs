@@ -62,12 +62,11 @@ public class BuildingUpgradeableIndicator : BuildingIndicator
         {
             position.y = 5.36f;
         }
-        Vector3 localPosition = position;
         // The transform is written only when the position differs, which avoids a per-frame
         // change.
-        if (localPosition != base.transform.localPosition)
+        if (position != base.transform.localPosition)
         {
-            base.transform.localPosition = localPosition;
+            base.transform.localPosition = position;
         }
     }
 }

@@ -277,13 +277,12 @@ public class TutorialLogic : TutorialBase
 		int outlawCount = 2;
 		for (int j = 0; j < outlawCount; j++)
 		{
-			int outlawIndex = j;
-			// The x position is anchor.x + outlawCount - 1 - j, so with outlawCount 2 the outlaws stand at
-			// anchor.x + 1 and anchor.x, one tile apart on the same row.
-			characterModel = this.SpawnCharacter(CharacterType.Outlaw, gridPosition.x + outlawCount - 1f - outlawIndex, gridPosition.y, true, true, 0, CharacterState.Idle);
+			// The x position is anchor.x + outlawCount - 1 - j, so with outlawCount 2 the outlaws
+			// stand at anchor.x + 1 and anchor.x, one tile apart on the same row.
+			characterModel = this.SpawnCharacter(CharacterType.Outlaw, gridPosition.x + outlawCount - 1f - j, gridPosition.y, true, true, 0, CharacterState.Idle);
 			// Each outlaw is advanced by j times a random 100 to 300 ms, so the second one is
 			// offset from the first and they do not move in lockstep. The first gets 0.
-			characterModel.Tick((long)(outlawIndex * UnityEngine.Random.Range(100f, 300f)));
+			characterModel.Tick((long)(j * UnityEngine.Random.Range(100f, 300f)));
 		}
 	}
 

@@ -324,8 +324,7 @@ namespace WestModel
 			int drawHands = this.GameEconomyData.GetDeckData(deckName, this.GetSaloonLevel()).DrawHands;
 			if (this.Player.HasBooster(BoosterType.ExtraDraw))
 			{
-				int baseHands = drawHands;
-				return baseHands + this.GameEconomyData.GetBoosterData(BoosterType.ExtraDraw).EffectAmount;
+				return drawHands + this.GameEconomyData.GetBoosterData(BoosterType.ExtraDraw).EffectAmount;
 			}
 			return drawHands;
 		}
@@ -707,27 +706,26 @@ namespace WestModel
 
 		private void AddInstantCardReward(string instantEffectType, int amount, bool DiamondsAsBought)
 		{
-			string currencyType = instantEffectType;
-			if (currencyType == null)
+			if (instantEffectType == null)
 			{
 				return;
 			}
-			if (currencyType == "Coins")
+			if (instantEffectType == "Coins")
 			{
 				this.Player.Coins.Add(amount, false, true);
 				return;
 			}
-			if (currencyType == "Goods")
+			if (instantEffectType == "Goods")
 			{
 				this.Player.Goods.Add(amount, false, true);
 				return;
 			}
-			if (currencyType == "Steel")
+			if (instantEffectType == "Steel")
 			{
 				this.Player.Steel.Add(amount, false, true);
 				return;
 			}
-			if (currencyType == "Diamonds")
+			if (instantEffectType == "Diamonds")
 			{
 				if (DiamondsAsBought)
 				{
