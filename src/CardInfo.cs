@@ -295,9 +295,9 @@ public class CardInfo : PopupController
 				// Discarding removes exactly one copy of the card.
 				removeCardCommand.Amount = 1;
 				var response = GameManager.instance.modelManager.ExecuteCommand(removeCardCommand);
-				var cmd = response as WestModel.DrillModelCommandRespond;
-				var res = cmd.GetModelResult();
-				if (res == WestModel.DrillModelResult.OK)
+				var respond = response as WestModel.DrillModelCommandRespond;
+				var result = respond.GetModelResult();
+				if (result == WestModel.DrillModelResult.OK)
 				{
 					Close();
 				}
