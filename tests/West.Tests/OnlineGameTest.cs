@@ -92,14 +92,7 @@ public abstract class OnlineGameTest : IDisposable
 
 	protected static string Request(SignalRClient client, string method, string arg1, string arg2)
 	{
-		string answer = null;
-		bool answered = false;
-		client.RequestCommand(method, arg1, arg2, delegate(string result)
-		{
-			answered = true;
-			answer = result;
-		});
-		Assert.True(RunUntil(() => answered), method + " got no answer");
+		string answer = client.RequestCommandAndWait(method, arg1, arg2, 15000);
 		Assert.Null(client.lastError);
 		return answer;
 	}
