@@ -167,10 +167,8 @@ public partial class GameManager
 				playerId = mapTile.PlayerOpponent.HashedId;
 			SignalRClient.instance.RequestCommand("LoadPlayer", playerId, mode.ToString(), delegate(string json)
 			{
-				if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+				if (RequestFailed("LoadPlayer " + playerId, json))
 				{
-					DrillLog.Log("LoadPlayer " + playerId + " failed: " + SignalRClient.instance.lastError);
-					SignalRClient.instance.ClearError();
 					TownHUD hud = GetHUD();
 					if (hud != null)
 						hud.SetNotification("LOC_UNABLE_UPDATE_PLAYER_INFO", 4f);
@@ -318,10 +316,8 @@ public partial class GameManager
 	{
 		SignalRClient.instance.RequestCommand("LoadReplay", replayGuid, null, delegate(string json)
 		{
-			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			if (RequestFailed("LoadReplay " + replayGuid, json))
 			{
-				DrillLog.Log("LoadReplay " + replayGuid + " failed: " + SignalRClient.instance.lastError);
-				SignalRClient.instance.ClearError();
 				CurrentRaidResultData = null;
 				return;
 			}
@@ -349,10 +345,8 @@ public partial class GameManager
 		SignalRClient.instance.RequestCommand("LockPlayer", hashedPlayerId, null, delegate(string json)
 		{
 			BaseModel.LockRespond respond;
-			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			if (RequestFailed("LockPlayer " + hashedPlayerId, json))
 			{
-				DrillLog.Log("LockPlayer " + hashedPlayerId + " failed: " + SignalRClient.instance.lastError);
-				SignalRClient.instance.ClearError();
 				respond = new BaseModel.LockRespond();
 				respond.Status = BaseModel.LockRespond.LockStatus.Failed;
 			}
@@ -401,11 +395,8 @@ public partial class GameManager
 		{
 			SignalRClient.instance.RequestCommand("GetPlayerOpponents", playerModel.Level.ToString(), positions.Count.ToString(), delegate(string json)
 			{
-				if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
-				{
-					SignalRClient.instance.ClearError();
+				if (RequestFailed("GetPlayerOpponents", json))
 					return;
-				}
 				List<BaseModel.IPlayerModel> players = new List<BaseModel.IPlayerModel>(MessageSerializer.DeserializeObject<List<Opponent>>(json));
 				playerModel.Map.SetPlayerOpponents(positions.GetRange(0, players.Count), players);
 			});
@@ -437,10 +428,8 @@ public partial class GameManager
 	{
 		SignalRClient.instance.RequestCommand("GetHighScores", list, HighScoreCount.ToString(), delegate(string json)
 		{
-			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			if (RequestFailed("GetHighScores " + list, json))
 			{
-				DrillLog.Log("GetHighScores " + list + " failed: " + SignalRClient.instance.lastError);
-				SignalRClient.instance.ClearError();
 				return;
 			}
 			BaseModel.HighScores scores = MessageSerializer.DeserializeObject<BaseModel.HighScores>(json);
@@ -456,12 +445,23 @@ public partial class GameManager
 	}
 
 	/// <summary>
-	/// A failed posse request ends in the posse window's offline notice.
+	/// True when a request failed or was answered with nothing; the failure is logged and the
+	/// client's error cleared.
 	/// </summary>
-	private void ReportPossesOffline(string request)
+	private static bool RequestFailed(string request, string json)
 	{
+		if (SignalRClient.instance.lastError == null && !string.IsNullOrEmpty(json))
+			return false;
 		DrillLog.Log(request + " failed: " + SignalRClient.instance.lastError);
 		SignalRClient.instance.ClearError();
+		return true;
+	}
+
+	/// <summary>
+	/// A failed posse request ends in the posse window's offline notice.
+	/// </summary>
+	private void ReportPossesOffline()
+	{
 		TownHUD hud = GetHUD();
 		if (hud == null)
 			return;
@@ -480,9 +480,9 @@ public partial class GameManager
 		PosseSearchKeyword = keyword;
 		SignalRClient.instance.RequestCommand("SearchPosses", keyword, null, delegate(string json)
 		{
-			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			if (RequestFailed("SearchPosses", json))
 			{
-				ReportPossesOffline("SearchPosses");
+				ReportPossesOffline();
 				return;
 			}
 			PosseSearchResult = MessageSerializer.DeserializeObject<List<PosseModel>>(json);
@@ -499,9 +499,9 @@ public partial class GameManager
 	{
 		SignalRClient.instance.RequestCommand("GetGroupModel", posseId, null, delegate(string json)
 		{
-			if (SignalRClient.instance.lastError != null || string.IsNullOrEmpty(json))
+			if (RequestFailed("GetPosseInfo " + posseId, json))
 			{
-				ReportPossesOffline("GetPosseInfo " + posseId);
+				ReportPossesOffline();
 				return;
 			}
 			TownHUD hud = GetHUD();
