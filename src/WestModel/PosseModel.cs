@@ -1198,8 +1198,8 @@ namespace WestModel
 
         public bool HasPermission (PosseMemberRole modifierRole, PosseMemberRole targetRole) {
             
-            // Cannot modify none role
-            if (modifierRole == PosseMemberRole.None || targetRole == PosseMemberRole.None) {
+            // A plain member modifies nobody, and nobody modifies the none role
+            if (modifierRole == PosseMemberRole.None || modifierRole == PosseMemberRole.Member || targetRole == PosseMemberRole.None) {
                 
                 return false;
                 

@@ -641,6 +641,9 @@ public class SocialOfflineJobsTests : GameTest
 		Assert.Equal(-1, posse.AcceptRequestToJoin("m4", "m5", "", 6));
 		Assert.Equal(0, posse.AcceptRequestToJoin("m3", "m5", "", 6));
 		Assert.True(posse.IsPosseMember("m5"));
+		// A plain member neither bans nor removes another.
+		Assert.Equal(-1, posse.BanPosseMember("m4", "m5", "", 6));
+		Assert.Equal(-1, posse.LeavePosse("m4", "m5", "", 6));
 		// Nobody removes a higher rank, and the leader leaves only when alone.
 		Assert.Equal(-1, posse.LeavePosse("m1", "leader", "", 7));
 		Assert.Equal(-1, posse.LeavePosse("leader", "leader", "", 7));
