@@ -505,8 +505,9 @@ namespace WestModel
             if(BuildTime > 0 && BuildTime < deltaTime)
             {
                 Debug.Log("BuildingModel.Tick Finish build");
-                Tick(BuildTime);
-                deltaTime -= BuildTime;
+                long remainingTime = BuildTime;
+                Tick(remainingTime);
+                deltaTime -= remainingTime;
             }
 
             // During tutorial steps 0 to 10 the Courthouse is frozen: no base tick and no build

@@ -190,6 +190,14 @@ public class TownJobsTests : GameTest
 		Assert.True(view.Collect());
 		Assert.Equal(before + produced, currency.Value);
 		Assert.Equal(0, cabin.Producer.Amount);
+
+		// One tick past an upgrade's end, as a town is run forward when it is visited, counts the
+		// rest once: the build's time without production, then half an hour at level 2's rate.
+		RaiseCourthouse(2);
+		Assert.Equal(DrillModelResult.OK, cabin.StartBuild(2));
+		gm.modelManager.Tick(cabin.BuildTime + 1800 * 1000);
+		Assert.Equal(2, cabin.Level);
+		Assert.Equal(cabin.LevelData.ProductionRate / 2, cabin.Producer.Amount);
 	}
 
 	[Fact]
