@@ -600,9 +600,9 @@ namespace WestModel
 				if (hasStorage)
 					continue;
 				
-				if (HasCurrency(building, preferredCurrency) && d < minDistance)
+				if (HasCurrency(building, preferredCurrency) && (!HasCurrency(target, preferredCurrency) || d < minDistance))
 				{
-					controller.Debug.Log("building has preferred currency and nearest is further");
+					controller.Debug.Log("building has preferred currency and nearest doesn't or is further");
 					
 					target = building;
 					minDistance = d;

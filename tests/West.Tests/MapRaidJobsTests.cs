@@ -340,6 +340,20 @@ public class MapRaidJobsTests : GameTest
 	}
 
 	[Fact]
+	public void ABanditTakesTheBuildingHoldingItsCurrencyBeforeAnotherStorage()
+	{
+		TownModel town = gm.playerModel.Town;
+		foreach (BuildingModel building in town.Buildings.Models)
+			building.HitPoints = 0;
+		// A bank for coins near the bandit, a farm of goods farther off.
+		town.SpawnBuilding(BuildingType.Bank, 1, new GridPosition(6, 6));
+		BuildingModel farm = town.SpawnBuilding(BuildingType.Farm, 1, new GridPosition(20, 20));
+		CharacterModel bandit = town.SpawnCharacter(CharacterType.Bandit, 1, new GridPosition(2, 2), true);
+		bandit.CharacterController.SetPreferredCurrency(CurrencyType.Goods);
+		Assert.Same(farm, Call(bandit.CharacterController.Logic, "FindNearestTarget", bandit.GridPosition, 100f, 0f));
+	}
+
+	[Fact]
 	public void LootTownWagonUpToStorageAndMapDiamondBag()
 	{
 		FinishTutorial();
