@@ -148,13 +148,14 @@ public class WebSocketSignalRBackend
                 if (connectionState == ConnectionState.Connecting || connectionState == ConnectionState.Reconnecting)
                 {
                     // While connecting, silence past DisconnectTimeout (30000 ms by default) gives
-                    // up. Otherwise a new attempt starts every ReconnectRetryTimeout (2000 ms),
+                    // up. Otherwise a new attempt starts every ReconnectRetryTimeout (2000 ms), or
+                    // once silence since the last message and attempt passes KeepAliveTimeout,
                     // since Open resets TimeSinceLastReconnect.
                     if (TimeSinceLastMessage > DisconnectTimeout)
                     {
                         Disconnect();
                     }
-                    else if (TimeSinceLastMessage > KeepAliveTimeout || TimeSinceLastReconnect > ReconnectRetryTimeout)
+                    else if (Math.Min(TimeSinceLastMessage, TimeSinceLastReconnect) > KeepAliveTimeout || TimeSinceLastReconnect > ReconnectRetryTimeout)
                     {
                         reconnect = true;
                     }
@@ -326,6 +327,8 @@ public class WebSocketSignalRBackend
             {
                 return;
             }
+            // A socket that opens is a sign of life, so the silence before it ends here.
+            TimeSinceLastMessage = 0;
         }
         SetState(ConnectionState.Connected);
     }

@@ -33,6 +33,13 @@ public class ServerConnectionTests : OnlineGameTest
 		Assert.True(RunUntil(() => client.Connected && server.Reconnects == 1));
 		Assert.Equal("connected", statuses[statuses.Count - 1]);
 		Assert.False(client.ShouldShowIndicator);
+
+		// A connection silent past its keep-alive is made again once, and then holds.
+		GetField<WebSocketSignalRBackend>(client, "backend").KeepAliveTimeout = 1000;
+		Assert.True(RunUntil(() => server.Reconnects == 2));
+		RunUntil(() => false, 500);
+		Assert.Equal(2, server.Reconnects);
+		Assert.True(client.Connected);
 	}
 
 	[Fact]
